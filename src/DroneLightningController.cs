@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+
+/// <summary>
+/// Controller with no behaviour of its own.
+/// </summary>
+public class DroneLightningController : MonoBehaviour {
+
+}

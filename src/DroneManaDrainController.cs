@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Controller with no behaviour of its own.
+/// </summary>
+public class DroneManaDrainController : MonoBehaviour {
+    
+}

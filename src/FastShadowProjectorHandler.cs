@@ -1,0 +1,10 @@
+using UnityEngine;
+using FastShadowProjector;
+
+/// <summary>
+/// Empty component with no behaviour of its own; presence on an object is all it provides.
+/// </summary>
+public class FastShadowProjectorHandler : MonoBehaviour
+{
+
+}

@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[Serializable]
+public class PlayerHonorData
+{
+	/// <summary>
+	/// Each raw entry is "playfabId,badge1,badge2,..."; Init parses these into dataDictionary.
+	/// </summary>
+	public List<string> dataRawList;
+	public Dictionary<string, PlayerHonorData.SinglePlayerData> dataDictionary;
+
+	public PlayerHonorData()
+	{
+		this.dataRawList = new List<string>();
+		this.dataDictionary = new Dictionary<string, PlayerHonorData.SinglePlayerData>(5);
+	}
+
+	public void Init()
+	{
+		// Rebuilds the dictionary from scratch, since JsonUtility does not fill dictionaries.
+		this.dataDictionary = new Dictionary<string, PlayerHonorData.SinglePlayerData>(this.dataRawList.Count);
+		int num = 0;
+		foreach (string text in this.dataRawList)
+		{
+			if (!string.IsNullOrEmpty(text))
+			{
+				PlayerHonorData.SinglePlayerData singlePlayerData = new PlayerHonorData.SinglePlayerData();
+				singlePlayerData.Init(text);
+				// For a repeated player id only the first entry is kept.
+				if (!this.dataDictionary.ContainsKey(singlePlayerData.playfabId))
+				{
+					num++;
+					this.dataDictionary.Add(singlePlayerData.playfabId, singlePlayerData);
+				}
+			}
+		}
+		if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.LOW))
+		{
+			Debug.LogFormat("Honor Badge Manager is initialized. There are {0} players with badges.", new object[]
+			{
+				num
+			});
+		}
+	}
+
+	[Serializable]
+	public class SinglePlayerData
+	{
+		[NonSerialized]
+		public string playfabId;
+
+		[NonSerialized]
+		public List<string> badgeIds = new List<string>(3);
+
+		public int BadgeAmount
+		{
+			get
+			{
+				return (this.badgeIds != null) ? this.badgeIds.Count : 0;
+			}
+		}
+
+		public void Init(string rawData)
+		{
+			if (!string.IsNullOrEmpty(rawData))
+			{
+				try
+				{
+					string[] array = rawData.Split(new char[]
+					{
+						','
+					});
+					for (int i = 0; i < array.Length; i++)
+					{
+						if (i == 0)
+						{
+							this.playfabId = array[0];
+						}
+						else if (!string.IsNullOrEmpty(array[i]))
+						{
+							this.badgeIds.Add(array[i]);
+						}
+					}
+					// Reversed so the last listed badge comes first.
+					this.badgeIds.Reverse();
+				}
+				catch
+				{
+					if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.SYSTEM, DebugLogUtility.Degree.HIGH))
+					{
+						Debug.LogErrorFormat("Failed to get splitted badge id from badge id text: {0}", new object[]
+						{
+							rawData
+						});
+					}
+				}
+			}
+		}
+	}
+}
+
+public class HonorBadgeManager
+{
+	public const string KEY = "HonorBadges";
+
+	private bool initilized;
+
+	private PlayerHonorData playerHonorData;
+
+	public void Initialize(string titleData)
+	{
+		try
+		{
+			// On a parse failure an empty PlayerHonorData is used so the lookups still work and
+			// return nothing.
+			this.playerHonorData = JsonUtility.FromJson<PlayerHonorData>(titleData);
+		}
+		catch (Exception arg)
+		{
+			this.playerHonorData = new PlayerHonorData();
+			if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.SYSTEM, DebugLogUtility.Degree.HIGH))
+			{
+				Debug.LogErrorFormat("Failed to parse player honor data from title data. Exception: {0}", new object[]
+				{
+					arg
+				});
+			}
+		}
+		this.playerHonorData.Init();
+		// Until Initialize runs, every lookup returns zero or no badges.
+		this.initilized = true;
+	}
+
+	public int GetBadgeAmountOfPlayer(string playerId)
+	{
+		if (!this.initilized)
+		{
+			return 0;
+		}
+		int result = 0;
+		PlayerHonorData.SinglePlayerData singlePlayerData;
+		if (this.playerHonorData.dataDictionary.TryGetValue(playerId, out singlePlayerData))
+		{
+			result = singlePlayerData.BadgeAmount;
+		}
+		return result;
+	}
+
+	public IEnumerable<string> GetBadgesOfPlayer(string playerId)
+	{
+		if (!this.initilized)
+		{
+			yield break;
+		}
+		// The loop body returns on its first pass when found, so it acts as a single lookup.
+		for (int i = 0; i < this.playerHonorData.dataDictionary.Count; i++)
+		{
+			PlayerHonorData.SinglePlayerData singlePlayerData;
+			if (this.playerHonorData.dataDictionary.TryGetValue(playerId, out singlePlayerData))
+			{
+				foreach (string badgeId in singlePlayerData.badgeIds)
+				{
+					yield return badgeId;
+				}
+				yield break;
+			}
+		}
+		yield break;
+	}
+
+	public string GetBadgeDescription(string badgeId)
+	{
+		TextDatabase instance = Singleton<TextDatabase>.Instance;
+		string result = string.Empty;
+		// A text entry keyed by the badge id plus "_d" overrides the generated monthly
+		// description.
+		string key = badgeId + "_d";
+		if (instance.uielementDict.TryGetValue(key, out result))
+		{
+			return result;
+		}
+		if (CustomMethods.ContainsString(badgeId, "UI_monthlyleaderboard_", StringComparison.OrdinalIgnoreCase))
+		{
+			string text = "2019";
+			string arg = "1";
+			try
+			{
+				// Expected id form is UI_monthlyleaderboard_<year>_<month>, for example
+				// UI_monthlyleaderboard_2020_3.
+				string text2 = badgeId.Remove(0, "UI_monthlyleaderboard_".Length);
+				string[] array = text2.Split(new char[]
+				{
+					'_'
+				});
+				text = array[0];
+				arg = array[1];
+			}
+			catch (Exception arg2)
+			{
+				if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.SYSTEM, DebugLogUtility.Degree.HIGH))
+				{
+					Debug.LogErrorFormat("Failed to get year and month from the badge id {0}. Use 2019 and 1 instead. Exception: {1}", new object[]
+					{
+						badgeId,
+						arg2
+					});
+				}
+			}
+			string text3 = instance.uielementData.honorbadge_survivalMonthly_d;
+			try
+			{
+				// The format string receives the month as {0} and the year as {1}.
+				result = string.Format(text3, arg, text);
+			}
+			catch (Exception)
+			{
+				result = instance.uielementData.honorbadge_unknown_d;
+			}
+		}
+		else
+		{
+			result = instance.uielementData.honorbadge_unknown_d;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Returns months elapsed between the badge's month and the current server month; non-monthly
+	/// or unparsable ids come out very large.
+	/// </summary>
+	public int badgeAgeInMonths(string badgeId)
+	{
+		int num = 9999;
+		if (CustomMethods.ContainsString(badgeId, "UI_monthlyleaderboard_", StringComparison.OrdinalIgnoreCase))
+		{
+			string text = "2019";
+			string text2 = "1";
+			try
+			{
+				string text3 = badgeId.Remove(0, "UI_monthlyleaderboard_".Length);
+				string[] array = text3.Split(new char[]
+				{
+					'_'
+				});
+				text = array[0];
+				text2 = array[1];
+				int num2;
+				if (!int.TryParse(text, out num2))
+				{
+					num2 = 9999;
+				}
+				int num3;
+				if (!int.TryParse(text2, out num3))
+				{
+					num3 = 9999;
+				}
+				// Counts months since 1970, for example 2020_3 gives 50*12 + 3 = 603.
+				num = (num2 - 1970) * 12 + num3;
+			}
+			catch (Exception)
+			{
+				return 9999;
+			}
+		}
+		// Server time is taken as a span since 1970-01-01, so the same month counting applies to
+		// both sides.
+		DateTime dateTime = new DateTime(1970, 1, 1) + Singleton<PlayFabManager>.Instance.currentServerTime;
+		num = (dateTime.Year - 1970) * 12 + dateTime.Month - num;
+		return num;
+	}
+}

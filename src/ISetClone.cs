@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public interface ISetClone : IEventSystemHandler
+{
+    /// <summary>
+    /// A bool setter, so the same call both marks and clears clone status.
+    /// </summary>
+    void SetClone(bool clone);
+}

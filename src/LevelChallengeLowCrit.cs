@@ -1,0 +1,112 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+[CreateAssetMenu(fileName = "New LevelChallengeLowCrit", menuName = "Zombieville/LevelChallenge/LevelChallengeLowCrit")]
+public class LevelChallengeLowCrit : LevelChallengeMod {
+    private AttributeModifier critChanceModifier;
+    private Dictionary<int, float> attributeChangeRecords;
+
+    private BattleInfo battleInfo;
+
+    public LevelChallengeLowCrit()
+        : base() {
+        type = LevelChallenge.Type.lowCrit;
+        // Each tick lowers crit chance by a further 0.01 per hero; the value is tracked per hero
+        // ID.
+        critChanceModifier = new AttributeModifier(-0.01f, AttributeModifierAlgorithmType.Addition);
+        battleInfo = new BattleInfo("CRIT-", Color.red, 55);
+    }
+
+    #region Property
+
+    private int interval {
+        get {
+            // Seconds per tick: 10 for other modes; survival and any modes use 11 - 4 per level,
+            // normal uses 8 - 4 per level, both at least 2.
+            int val = 10;
+            if (levelMode == LevelMode.any || levelMode == LevelMode.survival) {
+                val = Mathf.Max(2, 11 - 4 * level);
+            } else if (levelMode == LevelMode.normal) {
+                val = Mathf.Max(2, 8 - 4 * level);
+            }
+            return val;
+        }
+    }
+
+    #endregion
+
+    public override string GetCondition() {
+        try {
+            return string.Format(m_textData.description, interval);
+        } catch {
+            return base.GetCondition();
+        }
+    }
+
+    public override void StartTracking() {
+        base.StartTracking();
+
+        // There is no stop hook for the loop; it ends when state leaves running, checked after
+        // each wait.
+        SingleInstance<BattleController>.Instance.StartCoroutine(MainCoroutine());
+    }
+
+    public override void StopTracking() {
+        base.StopTracking();
+    }
+
+    IEnumerator MainCoroutine() {
+
+        if (attributeChangeRecords == null) {
+            attributeChangeRecords = new Dictionary<int, float>(3);
+        }
+
+        attributeChangeRecords.Clear();
+        critChanceModifier.value = -0.01f;
+
+        // The interval is read once per run.
+        var waitForNextTick = new WaitForSeconds(interval);
+
+        var heroSequence = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence;
+
+        while (state == LevelChallenge.State.running) {
+
+            yield return waitForNextTick;
+
+            try {
+
+                Hero hero = Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero;
+
+                float current = 0;
+
+                // Each hero has its own running total, so switching heroes resumes that hero's
+                // penalty.
+                if (!attributeChangeRecords.TryGetValue(hero.ID, out current)) {
+                    current = -0.01f;
+                    attributeChangeRecords.Add(hero.ID, current);
+                }
+                // One shared modifier instance is reused with a per-hero value before it is added.
+                critChanceModifier.value = current;
+
+                CustomAttribute attribute = hero.GetAttribute(5);
+
+                // Stops once crit chance reaches 0, so the value never goes below 0 from this
+                // step.
+                if (attribute.CurrentValue > 0) {
+                    attribute.AddModifier(critChanceModifier);
+
+                    // Next tick for this hero subtracts 0.01 more: -0.01, -0.02, -0.03, ...
+                    attributeChangeRecords[hero.ID] = attributeChangeRecords[hero.ID] - 0.01f;
+
+                    heroSequence.CurrentHero.MyGameObject.GetComponent<InfoQueue>().Enqueue(battleInfo);
+                }
+            } catch {
+                if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.MEDIUM)) {
+                    UnityEngine.Debug.LogErrorFormat("Failed to pop battle info for challenge {0}",type);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+/// <summary>
+/// Special mode where heroes trade all health for huge attack and crit chance.
+/// </summary>
+public class LevelChallengeOnePunchMan : LevelChallengeSpecialMode
+{
+    int attackModValue = 30;
+    float critChanceModValue = 0.5f;
+
+    public LevelChallengeOnePunchMan()
+    {
+        type = Type.onePunchMan;
+    }
+    public override void StartTracking()
+    {
+        base.StartTracking();
+
+        // Every hero's attribute 0 is pinned to 1 and the health max is synced from it, so heroes
+        // die in one hit while attribute 1 is multiplied by 30 and attribute 5 gains 0.5.
+        AttributeModifier baseValMod = new AttributeModifier(1, AttributeModifierAlgorithmType.Equal);
+        AttributeModifier attackMod = new AttributeModifier(attackModValue, AttributeModifierAlgorithmType.LinearMultiplication);
+        AttributeModifier critChanceMod = new AttributeModifier(critChanceModValue, AttributeModifierAlgorithmType.Addition);
+
+        foreach (Hero hero in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
+        {
+            hero.GetAttribute(0).AddModifier(baseValMod);
+            hero.GetAttribute(1).AddModifier(attackMod);
+            hero.GetAttribute(5).AddModifier(critChanceMod);
+            // MaxHP is copied once here, after the modifier is added; it does not follow later
+            // changes to attribute 0.
+            hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(0).CurrentValue;
+        }
+    }
+}

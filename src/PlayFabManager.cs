@@ -1,0 +1,235 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+using PlayFab;
+using PlayFab.ClientModels;
+
+public partial class PlayFabManager : Singleton<PlayFabManager> {
+
+	public const string itemTag_itemBundle = "ItemBundle";
+	public const string itemTag_onlyOneVc = "OnlyOneVC";
+	public const string itemTag_NotInventory = "NotInventory";
+	public const string itemTag_NotVisible = "NotVisible";
+	public const string default_Password = "<default-password>";
+	public const string defaultTitleID = "<playfab-title-id>";
+	public const string VIP_ITEMID = "com.landetra.pinballquest.adsremoval";
+
+	[Header("Currency")]
+	public const string gemCode = "GM";
+	public const string goldCode = "GC";
+	public const string vitalityCode = "VT";
+	public const string realMoneyCode = "RM";
+	public const string survivalTicketsCode = "ST";
+	public const string weeklyTicketsCode = "WT";
+	public const string dailyScoreCode = "DS";
+	public const string skillDustCode = "SD";
+
+	public bool forceReset;
+	public bool timerDidHitZero;
+	public bool shouldResetDailyQuestPanel;
+	private float vitalityRefreshTime;
+	[HideInInspector]
+	public VirtualCurrencyRechargeTime vitalityRechargeTime;
+	private bool initLimitedStoreTimer;
+	private bool waitingForRefreshServerCallback;
+	private bool waitingForVitalityServerCallback;
+	[HideInInspector]
+	public GetCatalogItemsResult catalogItems;
+	private GetTitleNewsResult titleNewsResult;
+	private Dictionary<string, GetLeaderboardResult> topLeaderboardResult;
+	private Dictionary<string, GetLeaderboardAroundPlayerResult> nearLeaderboardResult;
+	private TimeSpan lastPullServerTime;
+	private float ingameUnscaledTime;
+	public string m_userName;
+	public Dictionary<string, string> playfabTitleData;
+	public GetPlayerCombinedInfoResultPayload combinedPlayerInfo;
+	public List<FriendInfo> friendList;
+	public List<MessageDataItem> messageList;
+	public bool isLoggedIn;
+	private LevelPlayedAmountList levelPlayedAmountList;
+
+	[Header("Verify Session")]
+	public string sessionTicket;
+	public bool isSessionVerified;
+	public bool isGuestMode;
+	public bool isGuestModeWaitForClose;
+	[HideInInspector]
+	public Dictionary<string, int> levelXPs;
+	public bool pulledServerTime;
+	public bool didResetDailies;
+	protected bool isUpdatingDailies;
+
+	[Header("Firebase Messaging")]
+	public string pushToken;
+	public string lastMsg;
+	private object levelFinishParameter;
+	private List<StoreItem> newLimitedItemsToDisplay;
+	public List<StoreItem> currentLimitedItemsToDisplay;
+
+	private string timeValString;
+	private GetUserDataRequest getMessageListRequest;
+	private SkillValue skillValueData;
+	private const int VERIFYSESSION_RETRY_DELAY_INBATTLE = 10;
+	private Coroutine autoUpdateSessionTicketCoroutine;
+	private const float authenciateSocialTime = 15f;
+	public int tryAuthenticateSocialTimes;
+	private bool receivedAuthenticateCallback;
+	public const int notification_id_inactivity = 1;
+	public const int notification_id_maxEnergy = 2;
+
+	/// <summary>
+	/// Seconds; 85000 is just under a full day (86400).
+	/// </summary>
+	public float refreshTimer = 85000f;
+	/// <summary>
+	/// Negative means the vitality countdown has not been started.
+	/// </summary>
+	public float vitalityRefreshTimer = -1f;
+	[HideInInspector]
+	public float limitedStoreTimer = 28800f;
+
+	[Header("Shop")]
+	public string CatalogName = "EVMEZACatalog";
+	public string GemStoreName = "GemStore";
+	public string GoldStoreName = "GoldStore";
+	public string LimitedStoreName = "LimitedStore";
+	public string MiscellaneousStoreName = "MiscellaneousStore";
+	public string PotionStoreName = "PotionStore";
+	public string QuickBuyStoreName = "QuickBuyStore";
+	public string BundleStoreName = "BundleStore";
+	public string GachaStoreName = "GachaStore";
+	public Dictionary<string, string> nearDailyLeaderboardForFriendSuggestion = new Dictionary<string, string>();
+	[HideInInspector]
+	public miscItems miscItemData = new miscItems();
+	private int currentVerifySessionRequestId = -1;
+	private List<int> nullifiedSessionRequestIdList = new List<int>();
+	public ReceiveStoreDataResult limitedStoreCache = new ReceiveStoreDataResult();
+	public ReceiveStoreDataResult potionStoreCache = new ReceiveStoreDataResult();
+	public ReceiveStoreDataResult goldStoreCache = new ReceiveStoreDataResult();
+	public ReceiveStoreDataResult gemStoreCache = new ReceiveStoreDataResult();
+	public ReceiveStoreDataResult quickBuyStoreCache = new ReceiveStoreDataResult();
+	public ReceiveStoreDataResult bundleStoreCache = new ReceiveStoreDataResult();
+	public ReceiveStoreDataResult gachaStoreCache = new ReceiveStoreDataResult();
+
+	protected PlayFabManager() {
+	}
+
+	[HideInInspector]
+	public string PlayFabId {
+		// The id comes from the current player's saved meta info, not from the login result, so it
+		// is only as current as that save.
+		get {
+			return Singleton<GlobalGameController>.Instance.CurrentPlayer.metaInfo.savedID;
+		}
+	}
+
+	public GetTitleNewsResult TitleNewsResult {
+		get {
+			return titleNewsResult;
+		}
+	}
+
+	public Dictionary<string, GetLeaderboardResult> TopLeaderboardResult {
+		get {
+			return topLeaderboardResult;
+		}
+	}
+
+	public Dictionary<string, GetLeaderboardAroundPlayerResult> NearLeaderboardResult {
+		get {
+			return nearLeaderboardResult;
+		}
+	}
+
+	public int EventLeaderboardScore {
+		get {
+			// Reads only the first entry of the around-player result, and throws if that list is
+			// empty; the lookup itself also throws if the near-leaderboard dictionary has not been
+			// assigned yet.
+			if (NearLeaderboardResult.ContainsKey("Halloween_Score")) {
+				return NearLeaderboardResult["Halloween_Score"].Leaderboard[0].StatValue;
+			}
+			return 0;
+		}
+	}
+
+	/// <summary>
+	/// Server time is estimated between pulls as the last pulled value plus in-game unscaled
+	/// seconds accumulated since then.
+	/// </summary>
+	public TimeSpan currentServerTime {
+		get {
+			// Ticks are 100 ns, so 10,000,000 ticks per second: 2.5 s of unscaled time adds
+			// 25,000,000 ticks to the last pulled server time.
+			return lastPullServerTime + new TimeSpan((long)(ingameUnscaledTime * 10000000f));
+		}
+		// Assigning a freshly pulled server time restarts the local elapsed counter, so the getter
+		// measures only time since that pull.
+		set {
+			lastPullServerTime = value;
+			ingameUnscaledTime = 0f;
+		}
+	}
+
+	public bool forceRefreshLimitedStore {
+		get;
+		set;
+	}
+
+	/// <summary>
+	/// An id of -1 means no verification request is in flight; any value from 0 up counts as
+	/// pending.
+	/// </summary>
+	public bool HasOngoingSessionVerificationRequest {
+		get {
+			return currentVerifySessionRequestId > -1;
+		}
+	}
+
+	/// <summary>
+	/// Moves the in-flight verification id into the nullified list and clears it, so a late reply
+	/// for that id can be told apart; returns false and changes nothing when no request is pending.
+	/// </summary>
+	public bool NullifyCurrentSessionRequest() {
+		bool wasNullified = false;
+		if (HasOngoingSessionVerificationRequest) {
+			nullifiedSessionRequestIdList.Add(currentVerifySessionRequestId);
+			currentVerifySessionRequestId = -1;
+			wasNullified = true;
+		}
+		return wasNullified;
+	}
+
+	public int CreatedTimeInSeconds {
+		get {
+			if (combinedPlayerInfo != null && combinedPlayerInfo.AccountInfo != null) {
+				// Seconds since 1900-01-01, not the Unix epoch; a count beyond int range overflows
+				// the cast. Returns 0 when account info has not been received.
+				return (int)combinedPlayerInfo.AccountInfo.Created.Subtract(new DateTime(1900, 1, 1)).TotalSeconds;
+			}
+			return 0;
+		}
+	}
+
+	public static event OnPlayerGotServerTime onPlayerGotServerTime;
+
+	public static event OnReceivedStoreData onReceivedStoreData;
+
+	public static event OnPurchaseItem onPurchaseItem;
+
+	public static event OnMiscPurchase onMiscPurchase;
+
+	public static event OnPlayerFinishLevelCallback onPlayerFinishLevelCallback;
+
+	public static event OnSubtractCurrencyCallback onSubtractCurrencyCallback;
+
+	public static event OnAddCurrencyCallback onAddCurrencyCallback;
+
+	public static event OnSubtractLocalCurrencyCallback onSubtractLocalCurrencyCallback;
+
+	public static event OnAddLocalCurrencyCallback onAddLocalCurrencyCallback;
+
+	public static event OnRegistrationAttempt onRegistrationAttempt;
+
+	public static event OnRetrievedLoginRewards onRetrievedLoginRewards;
+}

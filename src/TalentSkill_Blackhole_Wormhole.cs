@@ -1,0 +1,19 @@
+public class TalentSkill_Blackhole_Wormhole: TalentSkill
+{
+	public float swapZombieRatio = 0.3f;
+	public TalentSkill_Blackhole_Wormhole(Talent.SerializedData _data)
+	{
+		data =_data;
+		// If param_1 does not parse, TryParse sets swapZombieRatio to 0, not the 0.3 default.
+		float.TryParse(data.param_1, out swapZombieRatio);
+	}
+	public override string GetDescription(){
+		try{
+			return string.Format(
+			Singleton<TextDatabase>.Instance.uielementDict[data.className+"_d"],
+			swapZombieRatio*100);
+		}catch(System.FormatException){
+			return base.GetDescription();
+		}
+	}
+}

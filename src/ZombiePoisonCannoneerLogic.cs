@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses ZombieLogic behavior unchanged.
+/// </summary>
+public class ZombiePoisonCannoneerLogic : ZombieLogic 
+{
+}
