@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
-using CraftSynth.BuildingBlocks;
 using Rewired;
 using ZombieRollerz;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AudioPackage;
 
 /// <summary>
 /// Stretches a line, two particle trails and a box collider between two anchors; deactivates itself

@@ -1,11 +1,6 @@
 using UnityEngine.EventSystems;
 
 
-public enum IdleAnimWay
-{
-   normal = 0
-}
-
 public enum DanceType
 {
     none = 0,

@@ -1,4 +1,3 @@
-using DordaVel;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

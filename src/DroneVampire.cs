@@ -1,5 +1,3 @@
-using EnumExtension;
-using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,4 +1,3 @@
-using DordaVel;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using EnumExtension;
-using UniRx;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FastShadowProjector;
 
 /// <summary>
 /// Empty component with no behaviour of its own; presence on an object is all it provides.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using AudioPackage;
 
 /// <summary>
 /// Slash hitbox that damages, stuns, and can burn and push each enemy it touches.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using AudioPackage;
 
 /// <summary>
 /// Frost projectile that freezes, damages and counts the enemies it hits, and spawns souls that fly

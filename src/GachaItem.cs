@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using I2.Loc;
 using ZombieRollerz;
 
 [System.Serializable]

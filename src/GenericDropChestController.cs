@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Com.LuisPedroFonseca.ProCamera2D;
 
 /// <summary>
 /// Drops a chest onto this object's position after a stage is won, and finishes the stage only once

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
-using Kamgam.SimpleTextEffects;
 
 
 public class GlobalGameAssetManager : Singleton<GlobalGameAssetManager> {

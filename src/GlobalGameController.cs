@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Qhelper;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;

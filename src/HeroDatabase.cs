@@ -242,3 +242,14 @@ public class HeroAttributeUpgradeDatabase
 
     public List<Data> dataList;
 }
+
+/// <summary>
+/// The hero table, loaded by HeroPool from the "hero" configuration file.
+/// </summary>
+[System.Serializable]
+public class HeroDatabase
+{
+    public static string path = "Assets/Resources/Data/Hero/HeroDatabase.json";
+
+    public List<HeroData> pool = new List<HeroData>();
+}

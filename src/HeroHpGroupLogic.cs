@@ -1,5 +1,4 @@
 using UnityEngine;
-using JsonFx.Json;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

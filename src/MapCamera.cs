@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using PlayFab.ClientModels;
-using UnityStandardAssets.ImageEffects;
 
 public class MapCamera : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Generic.SolmeZa;
 
 public class PassiveSkill_BoostAttack : PassiveSkill_BoostAttribute
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Pinball;
 
 /// <summary>
 /// This lets player have more energies for their skill, and let the skill cost less energies

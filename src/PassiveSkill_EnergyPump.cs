@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Pinball;
 
 /// <summary>
 /// This let player refill energies constantly, as well as refilling when hit by a mage's elemental ammo

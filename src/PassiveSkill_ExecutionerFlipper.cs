@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pinball;
 
 /// <summary>
 /// Axes on the flippers execute the hit zombie, then turn back and recharge over a cooldown

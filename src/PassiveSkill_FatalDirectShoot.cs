@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.EventSystems;
-using Pinball;
 
 /// <summary>
 /// A direct shot may become fatal and deal multiplied damage; the chance depends on the distance to the ship.

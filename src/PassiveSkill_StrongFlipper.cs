@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Torlelio;
 /// <summary>
 /// Passive skill for flippers: more damage and knockback, interrupts warrior spells at level 10,
 /// and a faint on landing from extraKnockDown_level on.

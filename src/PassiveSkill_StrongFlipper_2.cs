@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Torlelio;
 /// <summary>
 /// Flipper skill driven by growable values: force and damage boosts, ball homing, reload cut, and
 /// turning zombies into props at polymorph_level.

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Unity.Jobs;
 using UnityEngine.EventSystems;
 /// <summary>
 /// Passive thorn field in front of the ship: damage and slow, poison from level 3, ticking damage

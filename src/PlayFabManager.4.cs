@@ -1,4 +1,3 @@
-using DentedPixel;
 using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;

@@ -16,8 +16,6 @@ using Firebase.Messaging;
 
 public partial class PlayFabManager : Singleton<PlayFabManager>
 {
-	public delegate void OnLoginSuccessEvent(bool isInitiatedOnLogin);
-
 	private void GenericOnLoginSuccess(LoginResult result)
 	{
 		combinedPlayerInfo = result.InfoResultPayload;

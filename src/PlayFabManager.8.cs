@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
-using Stores;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Action = System.Action;

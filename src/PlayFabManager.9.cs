@@ -6,15 +6,12 @@ using Rewired;
 using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
-using Stores;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using System.Xml.Serialization;
 using UnityEngine.UI;
-using firebase;
 using Area730.Notifications;
 
-using Ramen;
 
 public partial class PlayFabManager : Singleton<PlayFabManager> {
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using PlayFab.ClientModels;
-using UIHelper;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using com.ootii.Messages;
 using System.Security.Cryptography;
 
 public class PlayerSave

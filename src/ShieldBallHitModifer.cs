@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
-using I2.Loc;
-using DarkTonic.MasterAudio;
 using UnityEngine.EventSystems;
-using DarkTonic;
 using Rewired;
 public class ShieldBallHitModifer : BallHitModifier
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using I2.Loc;
 
 /// <summary>
 /// Base for ship items; caches child renderers and particles once in Awake, so children added later

@@ -1,7 +1,4 @@
 using UnityEngine;
-using I2.Loc;
-using DarkTonic.MasterAudio;
-using DarkTonic;
 
 public class StickyBomb : GenericBomb
 {

@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using PlayFab;
 using System.Linq;
-using I2.Loc;
 
 /// <summary>
 /// Superdust drop tuning is read from PlayFab title data under Key as JSON.

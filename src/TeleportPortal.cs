@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// One end of a portal pair. Sucking pulls the ball in and hides it; the paired portal later spits

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using DeityUtility;
 
 /// <summary>
 /// Logic of spawing of a certain group of zombies.

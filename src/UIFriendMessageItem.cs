@@ -177,7 +177,7 @@ public class UIFriendMessageItem : MonoBehaviour
                         // Keys that map to a virtual-currency item type become currency rewards;
                         // any other key is looked up as an item id in the item pool.
                         var _itemType = PlayFabManager.virtualCurrencyToItemType(i.key);
-                        if (_itemType != ItemType.None)
+                        if (_itemType != ItemType.none)
                         {
                             SingleInstance<UI_RewardPanel>.Instance.addList(new Reward(_itemType, i.value));
                         }

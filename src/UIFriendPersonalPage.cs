@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using PlayFab;
 using PlayFab.ClientModels;
-using Obsanex.JsonContracts;
 using TMPro;
 using PlayFab.Json;
 

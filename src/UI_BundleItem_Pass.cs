@@ -1,6 +1,5 @@
 using System;
 using PlayFab.ClientModels;
-using Stores;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

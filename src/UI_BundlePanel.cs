@@ -1,4 +1,3 @@
-using Frontiers;
 using PlayFab.ClientModels;
 using System;
 using System.Collections;

@@ -1,4 +1,3 @@
-using DordaVel;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EasyMobile;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;

@@ -1,7 +1,4 @@
 using System;
-using Core.CosmeticSystem;
-using Core.CosmeticSystem.Database;
-using Core.CosmeticSystem.System;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -54,7 +54,7 @@ public class UI_HelpWindowItem : MonoBehaviour
 
         // Solo rows also lock when the stage itself is open but solo play there is not yet
         // unlocked.
-        if (level.LevelProgressData.st == LevelState.locked || (isSolo && !level.LevelProgressData.isUnlockSolo))
+        if (level.LevelProgressData.st == LevelStatus.locked || (isSolo && !level.LevelProgressData.isUnlockSolo))
         {
             SetLocked();
         }
@@ -92,7 +92,7 @@ public class UI_HelpWindowItem : MonoBehaviour
         isElite = _elite;
         eliteIcon.enabled = isElite;
 
-        if (level.LevelProgressData.st == LevelState.locked)
+        if (level.LevelProgressData.st == LevelStatus.locked)
         {
             SetLocked();
         }

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Shows the badge-to-skill-point reward panel. It closes when tapped; tapping during the animation

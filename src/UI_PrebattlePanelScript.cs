@@ -1311,7 +1311,7 @@ public class UI_PrebattlePanelScript : UI_Panel
                         Reward puReward = weeklyManager.GetPuStoneRewardOfTheDay(weeklyCounter);
                         Sprite iconSprite = null;
 
-                        if (heroReward.myRewardType != ItemType.nullObj)
+                        if (heroReward.myRewardType != ItemType.none)
                         {
                             int hId;
                             if (int.TryParse(heroReward.param_1, out hId))
@@ -1327,7 +1327,7 @@ public class UI_PrebattlePanelScript : UI_Panel
                             tomorrowTooltip.tooltipText = string.Format(Singleton<TextDatabase>.Instance.uielementData.weeklyTomorrowTooltip,
                                 Singleton<ItemPool>.Instance.RewardToItem(heroReward).GetDisplayName());
                         }
-                        else if (puReward.myRewardType != ItemType.nullObj)
+                        else if (puReward.myRewardType != ItemType.none)
                         {
                             iconSprite = Singleton<ItemPool>.Instance.RewardToItem(puReward).GetIconSprite();
                             tomorrowTooltip.tooltipText = string.Format(Singleton<TextDatabase>.Instance.uielementData.weeklyTomorrowTooltip,

@@ -8,8 +8,6 @@ using UnityEngine.UI;
 using PlayFab;
 using PlayFab.ClientModels;
 
-using Zalsarix;
-using Zalsarix.UI;
 using ZombieRollerz;
 
 public class UI_PurchaseableBundle : MonoBehaviour

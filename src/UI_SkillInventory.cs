@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using TMPro;
-using DG.Tweening;
 
 /// <summary>
 /// Skill browser that lists every skill in one of four per-element columns, with owned/total level

@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using TMPro;
-using Databrain.Attributes;
-using DG.Tweening;
 using System;
 using UnityEngine.EventSystems;
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Rewired;
-using PlayerProfile;
-using ValrarioSDK.Util;
 
 /// <summary>
 /// Ground-targeted ultimate: the player taps up to maxTotemAmount ground points during the QTE,

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DeityUtility;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,4 @@
 using System;
-using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
 public class ZombiePathGroup : MonoBehaviour
 {

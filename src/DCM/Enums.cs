@@ -1,17 +1,6 @@
 using System;
 
 //同一文件夹下	Zombie.cs		使用
-public enum ElementType
-{
-    /// <summary>
-    /// none is 10000 and fire starts at 1, so 0 is no named element and default(ElementType) is 0;
-    /// ice is 2, shock 3.
-    /// </summary>
-    none = 10000,
-    fire = 1,
-    ice,
-    shock
-}
 
 /// <summary>
 /// none is a set bit (1), so zero means no flag at all; ground|air is 6.
@@ -25,45 +14,6 @@ public enum UnitSpaceType
 public enum ConditionLogicType
 {
 	OR, AND
-}
-
-public enum BattleEffectGenre
-{
-    Attack,
-    Defense,
-    Debuff
-}
-
-/// <summary>
-/// Values follow declaration order (OnFire 0, Burn 1); inserting a member shifts every later value.
-/// </summary>
-public enum BattleEffectName
-{
-    //Attack
-	OnFire,
-	Burn,
-    Frozen,
-    Shocked,
-
-    //Defense
-    Reflect,
-    Conversion,
-
-    //Debuff
-    Poisoned,
-    Slow,
-    Snared,
-               
-    Knockback,
-    Blinded,
-    Confusion,			//视觉效果
-    Sturn,
-    Flanch,   
-    Slipper,
-
-    Assisted,
-    fear,
-	swordTrap
 }
 
 /// <summary>
@@ -150,21 +100,6 @@ public enum WalkAnimWay
 	exorcised
 }
 
-public enum FallDownAnimWay
-{
-	random,
-    front,
-    back
-}
-
-public enum HitAnimWay
-{
-	/// <summary>
-	/// normal starts at 1, so rotate is 2 and 0 is unnamed.
-	/// </summary>
-	normal = 1, rotate
-}
-
 /// <summary>
 /// Bits 0-5 are stage kinds; enemyCanAttack is bit 10 (1024) and killEnemy bit 20 (1048576),
 /// leaving bits 6-9 and 11-19 unused.
@@ -182,19 +117,6 @@ public enum StageModeMask
     enemyCanAttack = 1 << 10,
 
     killEnemy = 1 << 20
-}
-
-/// <summary>
-/// Unknown is last (5), not 0, so default(DayMoment) is Dawn.
-/// </summary>
-public enum DayMoment 
-{
-    Dawn,
-    Midday,
-    Dusk, 
-    Twilight,
-    Midnight,
-    Unknown
 }
 
 public enum Avatar 
@@ -551,15 +473,6 @@ public enum PrefabsGenre
 	Hero
 };
 
-public enum HealingLevel
-{
-	/// <summary>
-	/// High is 0 and Low 1; default(HealingLevel) is High, unlike IHealth's Low default.
-	/// </summary>
-	High,
-	Low
-}
-
 public enum Language
 {
 	enUS,
@@ -617,24 +530,11 @@ public enum VitalityMultiplierStatus
     notEliteDifficulty = 4
 }
 
-public enum UIRectPoint
-{
-    topLeft, top, topRight, right, bottomRight, bottom, bottomLeft, left 
-}
-
 public enum UIMappingMode
 {
     None,
     HeroIcon,
     Engergy
-}
-
-public enum HitDegree
-{
-    /// <summary>
-    /// heavy is 0, so default(HitDegree) is heavy; IFaintable passes mid explicitly.
-    /// </summary>
-    heavy, mid, light
 }
 
 public enum FlipperState
@@ -653,13 +553,6 @@ public enum StaffTypes
 public enum BlackBarStatus
 {
     up, down
-}
-
-[Serializable]
-public enum CleanOozeLevel
-{
-	normal,
-	density
 }
 
 public enum PinballAttributeName 

@@ -232,7 +232,7 @@ public class ExcelColumnData
 
                     Reward reward = GetRewardFromCellData(columnData.cellDatas[i]);
                     // Cells with no mapped reward or a zero amount are logged, not added.
-                    if (reward.myRewardType != ItemType.None && reward.amount > 0)
+                    if (reward.myRewardType != ItemType.none && reward.amount > 0)
                     {
                         rewardListData.rewardList.Add(reward);
                         Debug.LogFormat("Level {0}'s {1} reward is updated: reward type {2}, amount {3}, param 1: {4}, param 2: {5}.", levelMetaData.id, correctStarId, reward.myRewardType, reward.amount, reward.param_1, reward.param_2);

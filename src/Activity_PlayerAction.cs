@@ -1,0 +1,6 @@
+using System;
+
+[Serializable]
+public abstract class Activity_PlayerAction : EventActivity
+{
+}

@@ -1,0 +1,6 @@
+using System;
+
+[Serializable]
+public class Activity_Progress : Activity_PlayerAction
+{
+}

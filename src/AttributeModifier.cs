@@ -1,0 +1,39 @@
+/// <summary>
+/// One change to a CustomAttribute. Kept by reference, so the owner can change value later and
+/// remove the same instance again. Modifiers apply in ascending level, then in the order added.
+/// </summary>
+public class AttributeModifier
+{
+    public float value;
+    public AttributeModifierAlgorithmType algorithmType;
+    public int level;
+
+    public AttributeModifier(float _value, AttributeModifierAlgorithmType _algorithmType)
+    {
+        value = _value;
+        algorithmType = _algorithmType;
+    }
+
+    public void SetValue(float _value)
+    {
+        value = _value;
+    }
+
+    /// <summary>
+    /// Applies this modifier to source through StaticAttributeModifier; None leaves it unchanged.
+    /// </summary>
+    public float Apply(float source)
+    {
+        switch (algorithmType)
+        {
+            case AttributeModifierAlgorithmType.LinearMultiplication:
+                return StaticAttributeModifier.LinearMultiplicationMultiplier(source, value);
+            case AttributeModifierAlgorithmType.Addition:
+                return StaticAttributeModifier.AdditionMultiplier(source, value);
+            case AttributeModifierAlgorithmType.Equal:
+                return StaticAttributeModifier.FixedValueMultiplier(source, value);
+            default:
+                return StaticAttributeModifier.NoChangeMultiplier(source, value);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using ZombieRollerz;
+
+[System.Serializable]
+public class Costume : Item
+{
+}

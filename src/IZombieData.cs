@@ -1,0 +1,6 @@
+/// <summary>
+/// The zombie table as GlobalData holds it.
+/// </summary>
+public interface IZombieData
+{
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// One folder of the level editor window's folder list (LevelEditorWindowData).
+/// </summary>
+[Serializable]
+public class LevelFolderMetaData
+{
+}

@@ -1,0 +1,326 @@
+// Stands in for the PlayFab service itself: one title and the players made on it, held in memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using PlayFab.ClientModels;
+using PlayFab.Json;
+
+namespace PlayFab
+{
+    /// <summary>
+    /// The in-memory title. Title data, news, catalogs and stores are empty until a test sets them
+    /// through the setters below; players are made by the logins and registrations.
+    /// </summary>
+    public static class PlayFabBackend
+    {
+        internal class Player
+        {
+            public string PlayFabId, CustomId, DeviceId, GameCenterId, Username, Password, Email, DisplayName;
+            public DateTime Created, LastLogin;
+            public Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
+            public Dictionary<string, UserDataRecord> ReadOnlyData = new Dictionary<string, UserDataRecord>();
+            public uint DataVersion, ReadOnlyDataVersion;
+            public Dictionary<string, int> Statistics = new Dictionary<string, int>();
+            public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
+            public List<ItemInstance> Inventory = new List<ItemInstance>();
+            public List<string> Friends = new List<string>();
+        }
+
+        internal class Refusal : Exception
+        {
+            public readonly PlayFabErrorCode Code;
+
+            public Refusal(PlayFabErrorCode code, string message) : base(message)
+            {
+                Code = code;
+            }
+        }
+
+        internal static readonly List<Player> Players = new List<Player>();
+        internal static Player Current;
+        internal static readonly Dictionary<string, string> TitleData = new Dictionary<string, string>();
+        internal static readonly List<TitleNewsItem> News = new List<TitleNewsItem>();
+        internal static readonly Dictionary<string, List<CatalogItem>> Catalogs = new Dictionary<string, List<CatalogItem>>();
+        internal static readonly Dictionary<string, List<StoreItem>> Stores = new Dictionary<string, List<StoreItem>>();
+        static string primaryCatalog;
+        static readonly Random random = new Random();
+
+        /// <summary>The logged-in player's id, or null before a login.</summary>
+        public static string LoggedInPlayFabId
+        {
+            get { return Current == null ? null : Current.PlayFabId; }
+        }
+
+        /// <summary>Forgets every player, the session and all title content.</summary>
+        public static void Reset()
+        {
+            Players.Clear();
+            Current = null;
+            TitleData.Clear();
+            News.Clear();
+            Catalogs.Clear();
+            Stores.Clear();
+            primaryCatalog = null;
+        }
+
+        /// <summary>Sets one title data key; a null value removes it.</summary>
+        public static void SetTitleData(string key, string value)
+        {
+            if (value == null)
+                TitleData.Remove(key);
+            else
+                TitleData[key] = value;
+        }
+
+        public static void AddNews(string title, string body)
+        {
+            News.Add(new TitleNewsItem { NewsId = NewId(), Title = title, Body = body, Timestamp = DateTime.UtcNow });
+        }
+
+        /// <summary>Sets a catalog version's items; the first version set is the title's primary catalog.</summary>
+        public static void SetCatalog(string catalogVersion, List<CatalogItem> items)
+        {
+            Catalogs[catalogVersion] = items;
+            if (primaryCatalog == null)
+                primaryCatalog = catalogVersion;
+        }
+
+        public static void SetStore(string catalogVersion, string storeId, List<StoreItem> items)
+        {
+            Stores[StoreKey(catalogVersion, storeId)] = items;
+        }
+
+        /// <summary>Read-only data is the server's to write: a test sets it here.</summary>
+        public static void SetUserReadOnlyData(string playFabId, string key, string value)
+        {
+            Player player = Find(playFabId);
+            player.ReadOnlyData[key] = new UserDataRecord { Value = value, LastUpdated = DateTime.UtcNow, Permission = UserDataPermission.Private };
+            player.ReadOnlyDataVersion++;
+        }
+
+        public static void SetVirtualCurrency(string playFabId, string currency, int balance)
+        {
+            Find(playFabId).VirtualCurrency[currency] = balance;
+        }
+
+        internal static Player Find(string playFabId)
+        {
+            Player player = Players.Find(p => p.PlayFabId == playFabId);
+            if (player == null)
+                throw new Refusal(PlayFabErrorCode.AccountNotFound, "User not found");
+            return player;
+        }
+
+        /// <summary>Logs the found player in, or makes one when the login may create an account.</summary>
+        internal static LoginResult Login(Func<Player, bool> match, bool? createAccount, Action<Player> fill, GetPlayerCombinedInfoRequestParams info)
+        {
+            Player player = Players.Find(p => match(p));
+            bool created = false;
+            if (player == null)
+            {
+                if (createAccount != true)
+                    throw new Refusal(PlayFabErrorCode.AccountNotFound, "User not found");
+                player = NewPlayer();
+                fill(player);
+                created = true;
+            }
+            DateTime? lastLogin = created ? (DateTime?)null : player.LastLogin;
+            player.LastLogin = DateTime.UtcNow;
+            Current = player;
+            return new LoginResult
+            {
+                PlayFabId = player.PlayFabId,
+                SessionTicket = player.PlayFabId + "-" + NewId(),
+                NewlyCreated = created,
+                LastLoginTime = lastLogin,
+                InfoResultPayload = info == null ? null : Payload(player, info),
+            };
+        }
+
+        internal static Player NewPlayer()
+        {
+            Player player = new Player { PlayFabId = NewId(), Created = DateTime.UtcNow, LastLogin = DateTime.UtcNow };
+            Players.Add(player);
+            return player;
+        }
+
+        static GetPlayerCombinedInfoResultPayload Payload(Player player, GetPlayerCombinedInfoRequestParams info)
+        {
+            GetPlayerCombinedInfoResultPayload payload = new GetPlayerCombinedInfoResultPayload();
+            if (info.GetUserAccountInfo)
+                payload.AccountInfo = AccountInfo(player);
+            if (info.GetUserInventory)
+                payload.UserInventory = player.Inventory;
+            if (info.GetUserVirtualCurrency)
+                payload.UserVirtualCurrency = player.VirtualCurrency;
+            if (info.GetUserData)
+            {
+                payload.UserData = player.Data;
+                payload.UserDataVersion = player.DataVersion;
+            }
+            if (info.GetUserReadOnlyData)
+            {
+                payload.UserReadOnlyData = player.ReadOnlyData;
+                payload.UserReadOnlyDataVersion = player.ReadOnlyDataVersion;
+            }
+            if (info.GetPlayerStatistics)
+                payload.PlayerStatistics = player.Statistics.Select(s => new StatisticValue { StatisticName = s.Key, Value = s.Value }).ToList();
+            if (info.GetPlayerProfile)
+                payload.PlayerProfile = Profile(player, info.ProfileConstraints);
+            if (info.GetTitleData)
+                payload.TitleData = TitleData;
+            return payload;
+        }
+
+        internal static UserAccountInfo AccountInfo(Player player)
+        {
+            return new UserAccountInfo
+            {
+                PlayFabId = player.PlayFabId,
+                Username = player.Username,
+                Created = player.Created,
+                TitleInfo = new UserTitleInfo { DisplayName = player.DisplayName, Created = player.Created, LastLogin = player.LastLogin, isBanned = false },
+            };
+        }
+
+        /// <summary>The profile with the parts the constraints ask for; no real money was ever paid here.</summary>
+        internal static PlayerProfileModel Profile(Player player, PlayerProfileViewConstraints constraints)
+        {
+            PlayerProfileModel profile = new PlayerProfileModel { PlayerId = player.PlayFabId };
+            if (constraints != null)
+            {
+                if (constraints.ShowDisplayName)
+                    profile.DisplayName = player.DisplayName;
+                if (constraints.ShowCreated)
+                    profile.Created = player.Created;
+                if (constraints.ShowLastLogin)
+                    profile.LastLogin = player.LastLogin;
+                if (constraints.ShowTotalValueToDateInUsd)
+                    profile.TotalValueToDateInUSD = 0;
+            }
+            return profile;
+        }
+
+        /// <summary>Own records all; another player's only the public ones.</summary>
+        internal static Dictionary<string, UserDataRecord> ReadData(Dictionary<string, UserDataRecord> data, bool own, List<string> keys)
+        {
+            return data.Where(r => (own || r.Value.Permission == UserDataPermission.Public) && (keys == null || keys.Contains(r.Key)))
+                .ToDictionary(r => r.Key, r => r.Value);
+        }
+
+        internal static List<CatalogItem> Catalog(string catalogVersion)
+        {
+            List<CatalogItem> items;
+            return Catalogs.TryGetValue(catalogVersion ?? primaryCatalog ?? string.Empty, out items) ? items : new List<CatalogItem>();
+        }
+
+        internal static List<StoreItem> Store(string catalogVersion, string storeId)
+        {
+            List<StoreItem> items;
+            return Stores.TryGetValue(StoreKey(catalogVersion ?? primaryCatalog, storeId), out items) ? items : new List<StoreItem>();
+        }
+
+        static string StoreKey(string catalogVersion, string storeId)
+        {
+            return catalogVersion + "/" + storeId;
+        }
+
+        /// <summary>Grants one of a catalog item: a stackable one adds its uses to the instance held, any other is a new instance.</summary>
+        internal static ItemInstance Grant(Player player, CatalogItem item, string catalogVersion, string currency, uint price, string bundleParent)
+        {
+            int? uses = item.Consumable == null || item.Consumable.UsageCount == null ? (int?)null : (int)item.Consumable.UsageCount.Value;
+            ItemInstance held = item.IsStackable ? player.Inventory.Find(i => i.ItemId == item.ItemId) : null;
+            if (held != null)
+            {
+                if (uses != null)
+                    held.RemainingUses = held.RemainingUses.GetValueOrDefault() + uses;
+                return held;
+            }
+            ItemInstance instance = new ItemInstance
+            {
+                ItemId = item.ItemId,
+                ItemInstanceId = NewId(),
+                ItemClass = item.ItemClass,
+                CatalogVersion = catalogVersion,
+                DisplayName = item.DisplayName,
+                BundleParent = bundleParent,
+                PurchaseDate = DateTime.UtcNow,
+                RemainingUses = uses,
+                UnitCurrency = currency,
+                UnitPrice = price,
+            };
+            player.Inventory.Add(instance);
+            return instance;
+        }
+
+        /// <summary>Grants a catalog item and, for a bundle, what it bundles; answers every instance granted.</summary>
+        internal static List<ItemInstance> GrantWithContents(Player player, CatalogItem item, string catalogVersion, string currency, uint price)
+        {
+            List<ItemInstance> granted = new List<ItemInstance> { Grant(player, item, catalogVersion, currency, price, null) };
+            if (item.Bundle != null)
+            {
+                granted.AddRange(GrantContents(player, item.Bundle.BundledItems, item.Bundle.BundledVirtualCurrencies, catalogVersion, granted[0].ItemInstanceId));
+            }
+            return granted;
+        }
+
+        internal static List<ItemInstance> GrantContents(Player player, List<string> itemIds, Dictionary<string, uint> currencies, string catalogVersion, string parent)
+        {
+            List<ItemInstance> granted = new List<ItemInstance>();
+            foreach (string id in itemIds ?? new List<string>())
+            {
+                CatalogItem content = Catalog(catalogVersion).Find(c => c.ItemId == id);
+                if (content != null)
+                    granted.Add(Grant(player, content, catalogVersion, null, 0, parent));
+            }
+            foreach (KeyValuePair<string, uint> vc in currencies ?? new Dictionary<string, uint>())
+                AddCurrency(player, vc.Key, (int)vc.Value);
+            return granted;
+        }
+
+        internal static int AddCurrency(Player player, string currency, int amount)
+        {
+            int balance;
+            player.VirtualCurrency.TryGetValue(currency, out balance);
+            player.VirtualCurrency[currency] = balance + amount;
+            return balance + amount;
+        }
+
+        /// <summary>Takes the amount off, refusing when the balance is short.</summary>
+        internal static int SubtractCurrency(Player player, string currency, int amount)
+        {
+            int balance;
+            player.VirtualCurrency.TryGetValue(currency, out balance);
+            if (balance < amount)
+                throw new Refusal(PlayFabErrorCode.InsufficientFunds, "Insufficient funds: " + currency + " balance " + balance + ", needs " + amount);
+            return AddCurrency(player, currency, -amount);
+        }
+
+        internal static List<PlayerLeaderboardEntry> Leaderboard(string statisticName, string includePlayFabId)
+        {
+            List<Player> ranked = Players.Where(p => p.Statistics.ContainsKey(statisticName) || p.PlayFabId == includePlayFabId)
+                .OrderByDescending(p => Statistic(p, statisticName)).ToList();
+            return ranked.Select((p, i) => new PlayerLeaderboardEntry { PlayFabId = p.PlayFabId, DisplayName = p.DisplayName, StatValue = Statistic(p, statisticName), Position = i }).ToList();
+        }
+
+        static int Statistic(Player player, string statisticName)
+        {
+            int value;
+            player.Statistics.TryGetValue(statisticName, out value);
+            return value;
+        }
+
+        /// <summary>An answer goes over the wire: the caller gets its own copy, never the backend's objects.</summary>
+        internal static T Wire<T>(T answer)
+        {
+            return JsonWrapper.DeserializeObject<T>(JsonWrapper.SerializeObject(answer));
+        }
+
+        static string NewId()
+        {
+            lock (random)
+                return random.Next().ToString("X8") + random.Next().ToString("X8");
+        }
+    }
+}

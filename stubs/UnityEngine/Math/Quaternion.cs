@@ -1,0 +1,258 @@
+// Stands in for the engine's Quaternion: rotations with real math (Euler order Z, X, Y like the engine).
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Quaternion : IEquatable<Quaternion>
+    {
+        public const float kEpsilon = 1E-06f;
+
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    case 2: return z;
+                    case 3: return w;
+                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    case 2: z = value; break;
+                    case 3: w = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+                }
+            }
+        }
+
+        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
+
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
+
+        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+
+        public static Quaternion Normalize(Quaternion q)
+        {
+            float mag = (float)Math.Sqrt(Dot(q, q));
+            if (mag < Mathf.Epsilon) return identity;
+            return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+        }
+        public void Normalize() { this = Normalize(this); }
+        public Quaternion normalized => Normalize(this);
+
+        public static Quaternion Euler(float x, float y, float z)
+        {
+            float hx = x * Mathf.Deg2Rad * 0.5f, hy = y * Mathf.Deg2Rad * 0.5f, hz = z * Mathf.Deg2Rad * 0.5f;
+            float sx = (float)Math.Sin(hx), cx = (float)Math.Cos(hx);
+            float sy = (float)Math.Sin(hy), cy = (float)Math.Cos(hy);
+            float sz = (float)Math.Sin(hz), cz = (float)Math.Cos(hz);
+            return new Quaternion(
+                sx * cy * cz + cx * sy * sz,
+                cx * sy * cz - sx * cy * sz,
+                cx * cy * sz - sx * sy * cz,
+                cx * cy * cz + sx * sy * sz);
+        }
+        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                Quaternion q = Normalize(this);
+                float m12 = 2f * (q.y * q.z - q.w * q.x);
+                float m02 = 2f * (q.x * q.z + q.w * q.y);
+                float m22 = 1f - 2f * (q.x * q.x + q.y * q.y);
+                float cosX = (float)Math.Sqrt(m02 * m02 + m22 * m22);
+                float ex = (float)Math.Atan2(-m12, cosX) * Mathf.Rad2Deg, ey, ez;
+                if (cosX < 1E-05f)
+                {
+                    // looking straight up or down: yaw and roll turn the same way, the engine keeps it in y
+                    float m00 = 1f - 2f * (q.y * q.y + q.z * q.z);
+                    float m20 = 2f * (q.x * q.z - q.w * q.y);
+                    ey = (float)Math.Atan2(-m20, m00) * Mathf.Rad2Deg;
+                    ez = 0f;
+                }
+                else
+                {
+                    float m10 = 2f * (q.x * q.y + q.w * q.z);
+                    float m11 = 1f - 2f * (q.x * q.x + q.z * q.z);
+                    ey = (float)Math.Atan2(m02, m22) * Mathf.Rad2Deg;
+                    ez = (float)Math.Atan2(m10, m11) * Mathf.Rad2Deg;
+                }
+                return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
+            }
+            set { this = Euler(value); }
+        }
+
+        static float Wrap360(float a)
+        {
+            a = Mathf.Repeat(a, 360f);
+            return a >= 360f ? 0f : a;
+        }
+
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            Vector3 n = axis.normalized;
+            if (n.sqrMagnitude < Mathf.Epsilon) return identity;
+            float half = angle * Mathf.Deg2Rad * 0.5f;
+            float s = (float)Math.Sin(half);
+            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
+        }
+
+        public void ToAngleAxis(out float angle, out Vector3 axis)
+        {
+            Quaternion q = Normalize(this);
+            float w = Mathf.Clamp(q.w, -1f, 1f);
+            angle = 2f * (float)Math.Acos(w) * Mathf.Rad2Deg;
+            float s = (float)Math.Sqrt(1f - w * w);
+            axis = s < 1E-06f ? new Vector3(1f, 0f, 0f) : new Vector3(q.x / s, q.y / s, q.z / s);
+        }
+
+        public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+        {
+            Vector3 f = fromDirection.normalized, t = toDirection.normalized;
+            if (f.sqrMagnitude < Mathf.Epsilon || t.sqrMagnitude < Mathf.Epsilon) return identity;
+            float dot = Mathf.Clamp(Vector3.Dot(f, t), -1f, 1f);
+            if (dot > 0.999999f) return identity;
+            if (dot < -0.999999f)
+            {
+                Vector3 axis = Vector3.Cross(f, Mathf.Abs(f.x) < 0.9f ? Vector3.right : Vector3.up).normalized;
+                return AngleAxis(180f, axis);
+            }
+            return AngleAxis((float)Math.Acos(dot) * Mathf.Rad2Deg, Vector3.Cross(f, t));
+        }
+        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
+
+        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
+            Vector3 zAxis = forward.normalized;
+            if (zAxis.sqrMagnitude < Mathf.Epsilon) return identity;
+            Vector3 xAxis = Vector3.Cross(upwards, zAxis);
+            if (xAxis.sqrMagnitude < 1E-10f)
+                return FromToRotation(Vector3.forward, zAxis);
+            xAxis.Normalize();
+            Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
+            return FromBasis(xAxis, yAxis, zAxis);
+        }
+        public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
+        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
+
+        // rotation whose matrix has the given columns
+        internal static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2)
+        {
+            float m00 = c0.x, m10 = c0.y, m20 = c0.z;
+            float m01 = c1.x, m11 = c1.y, m21 = c1.z;
+            float m02 = c2.x, m12 = c2.y, m22 = c2.z;
+            float trace = m00 + m11 + m22;
+            Quaternion q;
+            if (trace > 0f)
+            {
+                float s = (float)Math.Sqrt(trace + 1f) * 2f;
+                q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
+            }
+            else if (m00 > m11 && m00 > m22)
+            {
+                float s = (float)Math.Sqrt(1f + m00 - m11 - m22) * 2f;
+                q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+            }
+            else if (m11 > m22)
+            {
+                float s = (float)Math.Sqrt(1f + m11 - m00 - m22) * 2f;
+                q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
+            }
+            else
+            {
+                float s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
+                q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
+            }
+            return Normalize(q);
+        }
+
+        public static Quaternion Inverse(Quaternion rotation)
+        {
+            float d = Dot(rotation, rotation);
+            if (d < Mathf.Epsilon) return identity;
+            return new Quaternion(-rotation.x / d, -rotation.y / d, -rotation.z / d, rotation.w / d);
+        }
+
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            a = Normalize(a); b = Normalize(b);
+            float dot = Dot(a, b);
+            if (dot < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); dot = -dot; }
+            if (dot > 0.9995f) return LerpUnclamped(a, b, t);
+            float theta = (float)Math.Acos(Mathf.Clamp(dot, -1f, 1f));
+            float sinTheta = (float)Math.Sin(theta);
+            float wa = (float)Math.Sin((1f - t) * theta) / sinTheta;
+            float wb = (float)Math.Sin(t * theta) / sinTheta;
+            return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
+        }
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+            return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
+        }
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float angle = Angle(from, to);
+            if (angle == 0f) return to;
+            return SlerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
+        }
+        public static float Angle(Quaternion a, Quaternion b)
+        {
+            float dot = Mathf.Min(Mathf.Abs(Dot(a, b)), 1f);
+            return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+        }
+
+        public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
+            => new Quaternion(
+                lhs.w * rhs.x + lhs.x * rhs.w + lhs.y * rhs.z - lhs.z * rhs.y,
+                lhs.w * rhs.y + lhs.y * rhs.w + lhs.z * rhs.x - lhs.x * rhs.z,
+                lhs.w * rhs.z + lhs.z * rhs.w + lhs.x * rhs.y - lhs.y * rhs.x,
+                lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
+
+        public static Vector3 operator *(Quaternion rotation, Vector3 point)
+        {
+            float x2 = rotation.x * 2f, y2 = rotation.y * 2f, z2 = rotation.z * 2f;
+            float xx = rotation.x * x2, yy = rotation.y * y2, zz = rotation.z * z2;
+            float xy = rotation.x * y2, xz = rotation.x * z2, yz = rotation.y * z2;
+            float wx = rotation.w * x2, wy = rotation.w * y2, wz = rotation.w * z2;
+            return new Vector3(
+                (1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
+                (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
+                (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
+        }
+
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - kEpsilon;
+        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
+
+        public override bool Equals(object other) => other is Quaternion q && Equals(q);
+        public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        public override string ToString() => ToString("F1");
+        public string ToString(string format)
+        {
+            var f = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
+            return "(" + x.ToString(format, f) + ", " + y.ToString(format, f) + ", " + z.ToString(format, f) + ", " + w.ToString(format, f) + ")";
+        }
+    }
+}
