@@ -263,7 +263,7 @@ public class BallModifier_Chill : BallModifier
                     CalculatedDamageData onHit_damageData = new CalculatedDamageData();
                     // The damage is owner power × damageMultiplier truncated to int, and all of it
                     // counts as element damage. For example, power 12 at level 10 gives 720.
-                    onHit_damageData.damage = (int)(owner.GetAttribute(AttributeType.power).CurrentValue * damageMultiplier);
+                    onHit_damageData.damage = (int)(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue * damageMultiplier);
                     onHit_damageData.source = gameObject;
                     onHit_damageData.elementDamage = onHit_damageData.damage;
 

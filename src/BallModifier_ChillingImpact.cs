@@ -67,7 +67,7 @@ public class BallModifier_ChillingImpact : BallModifier
         {
             // Zero below level 3. Example: baseDamageScale 1, damageScalePerLevel 0.5, level 5,
             // owner damage 100, L6 multiplier 1 gives (1 + 0.5*2) * 100 * 1 = 200.
-            return (Level < 3) ? 0f : (baseDamageScale + damageScalePerLevel * (Level - 3)) * owner.GetAttribute(AttributeType.Damage).CurrentValue * calculatedL6DamageMultiplier;
+            return (Level < 3) ? 0f : (baseDamageScale + damageScalePerLevel * (Level - 3)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier;
         }
     }
 

@@ -67,7 +67,7 @@ public class BallModifier_DeathRecycler : BallModifier
         {
             // Level 3 with defaults gives 0.3 + 2*0.15 = 0.6 times skill damage, times the level-6
             // multiplier.
-            return (this.barrelBaseDamage + (float)(this.Level - 1) * this.barrelDamagePerLevel) * this.owner.GetAttribute(AttributeType.skillDamage).CurrentValue * calculatedL6DamageMultiplier;
+            return (this.barrelBaseDamage + (float)(this.Level - 1) * this.barrelDamagePerLevel) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier;
         }
     }
 

@@ -328,7 +328,7 @@ public class BallModifier_Exorcise : BallModifier
 
 					foreach (Hero hero in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
                     {
-                        CustomAttribute heroHP = hero.GetAttribute(AttributeType.MaxHealth);
+                        CustomAttribute heroHP = hero.GetAttribute(CharacterAttributeName.Health);
                         // The same modifier object is added again on each qualifying hit; hero max
                         // HP is then set from the recalculated attribute.
                         heroHP.AddModifier(this.bullseye_hpModifier);
@@ -345,7 +345,7 @@ public class BallModifier_Exorcise : BallModifier
 		// 1.
 		if (this.level >= bullseye_level && this.bullseye_hpModifier.value > 1f)
 		{
-			CustomAttribute heroHP = hero.GetAttribute(AttributeType.MaxHealth);
+			CustomAttribute heroHP = hero.GetAttribute(CharacterAttributeName.Health);
 			heroHP.AddModifier(this.bullseye_hpModifier);
 			hero.MyHealth.MaxHP = heroHP.CurrentIntValue;
 		}

@@ -140,7 +140,7 @@ public class BallModifier_Katamari : BallModifier
 
             if (owner != null)
             {
-                owner.GetAttribute(AttributeType.AttackSpeed).RemoveModifier(atkModifier);
+                owner.GetAttribute(CharacterAttributeName.AttackInterval).RemoveModifier(atkModifier);
             }
         }
 
@@ -423,7 +423,7 @@ public class BallModifier_Katamari : BallModifier
         damageData.source = gameObject;
         // The rolling damage is fixed here from the owner's current attack, so later changes to
         // attack or level do not reach it until SetOwner runs again.
-        damageData.damage = (int)(RollingDamageMultiplier * owner.GetAttribute(AttributeType.Attack).CurrentValue);
+        damageData.damage = (int)(RollingDamageMultiplier * owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue);
     }
 
     private void OnBallDisappeared(PinballGameLogic pinballGameLogic)

@@ -160,7 +160,7 @@ public class BallModifier_MegaBall : BallModifier_KnockDown
             this.pinballPhysicLogic.RadiusAttribute.RemoveModifier(this.radiusModifier);
             this.pinballPhysicLogic.DensityAttribute.RemoveModifier(this.densityModifier);
             if(this.owner != null)
-                this.owner.GetAttribute(InGameProfile.Attribute.DAMAGE_ACTUAL_SKILL).RemoveModifier(this.attackModifier);
+                this.owner.GetAttribute(CharacterAttributeName.ElementAttack).RemoveModifier(this.attackModifier);
         }
 
         this.isJumpingAndSmashing = false;
@@ -414,7 +414,7 @@ public class BallModifier_MegaBall : BallModifier_KnockDown
             pinball.DensityAttribute.AddModifier(this.densityModifier);
             this.pinballPhysicLogic.ApplyBallPhysicalAttributes();
             if(this.owner != null)
-                this.owner.GetAttribute(InGameProfile.Attribute.DAMAGE_ACTUAL_SKILL).AddModifier(this.attackModifier);
+                this.owner.GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(this.attackModifier);
         }
     }
 
@@ -428,7 +428,7 @@ public class BallModifier_MegaBall : BallModifier_KnockDown
                 this.pinballPhysicLogic.RadiusAttribute.RemoveModifier(this.radiusModifier);
                 this.pinballPhysicLogic.DensityAttribute.RemoveModifier(this.densityModifier);
                 if(this.owner != null)
-                    this.owner.GetAttribute(InGameProfile.Attribute.DAMAGE_ACTUAL_SKILL).RemoveModifier(this.attackModifier);
+                    this.owner.GetAttribute(CharacterAttributeName.ElementAttack).RemoveModifier(this.attackModifier);
             }
 
             this.controlledJump_extraEnergyCost = 0;

@@ -60,7 +60,7 @@ public class BallModifier_MusicalConductor : BallModifier
     /// </summary>
     protected float calculatedDotDamage
     {get{return (baseDOTdamage + dotDamagePerLevel * (Level-1))
-                * owner.GetAttribute(CharacterSkillAttr.ElementAffectionRate).CurrentValue * calculatedL6DamageMultiplier;}}
+                * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier;}}
     
     protected float calculatedDanceDuration;
     protected float calculatedRadius;
@@ -78,7 +78,7 @@ public class BallModifier_MusicalConductor : BallModifier
             {
                 return (baseDamageScalingToDancingZombie 
                         + damageScalingToDancingZombiePerLevel * (Level - 3))
-                        * owner.GetAttribute(CharacterSkillAttr.ElementAffectionRate).CurrentValue;
+                        * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
             }
             else
             {
@@ -242,8 +242,8 @@ public class BallModifier_MusicalConductor : BallModifier
         AttributeModifier critCAm = getCritChance(hitAmount);
         AttributeModifier critDAm = getCritDamage(hitAmount);
             
-        owner.GetAttribute(CharacterSkillAttr.CriticalChance).AddModifier(critCAm);
-        owner.GetAttribute(CharacterSkillAttr.CriticalDamageBounus).AddModifier(critDAm);
+        owner.GetAttribute(CharacterAttributeName.CritChance).AddModifier(critCAm);
+        owner.GetAttribute(CharacterAttributeName.CritDamage).AddModifier(critDAm);
         
         float timer = bonusDuration + calculatedDanceDuration;
 
@@ -254,8 +254,8 @@ public class BallModifier_MusicalConductor : BallModifier
             yield return null;
         }
         
-        owner.GetAttribute(CharacterSkillAttr.CriticalChance).RemoveModifier(critCAm);
-        owner.GetAttribute(CharacterSkillAttr.CriticalDamageBounus).RemoveModifier(critDAm);
+        owner.GetAttribute(CharacterAttributeName.CritChance).RemoveModifier(critCAm);
+        owner.GetAttribute(CharacterAttributeName.CritDamage).RemoveModifier(critDAm);
     }
 
     public void makeZoneDance(Vector3 position)

@@ -226,7 +226,7 @@ public class BallModifier_Penetrate : BallModifier
                 // owner's crit chance.
                 if (level >= bullseye_level && pinballGameLogic.IsDirectShoot)
                 {
-                    float criticalChance = this.owner.GetAttribute(CharacterSkillAttr.CriticalChance).CurrentValue;
+                    float criticalChance = this.owner.GetAttribute(CharacterAttributeName.CritChance).CurrentValue;
                     float _random = Random.Range(0f, 1f);
                     if (_random <= criticalChance)
                     {

@@ -246,7 +246,7 @@ public class BallModifier_Rehit : BallModifier {
             // damage.
             if (data.isCritical == false) {
                 data.isCritical = true;
-                data.damage += (int)(data.baseDamage * owner.GetAttribute(AttributeType.Crit_Dmg).CurrentValue);
+                data.damage += (int)(data.baseDamage * owner.GetAttribute(CharacterAttributeName.CritDamage).CurrentValue);
 
                 // fx
                 if (fx_slash_prefab != null) {

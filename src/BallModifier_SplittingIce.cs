@@ -278,7 +278,7 @@ public class BallModifier_SplittingIce : BallModifier
 			{
 				// Bounces scale with elemental attack; 250 at threshold 100 gives 2, and the floor
 				// is 1.
-				int number = Mathf.FloorToInt(owner.GetAttribute(AttributeName.ElementalAttack).CurrentIntValue / bounce_elemAttackToBounceThreshold);
+				int number = Mathf.FloorToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentIntValue / bounce_elemAttackToBounceThreshold);
 				number = Mathf.Max(number, 1);
 				((BouncyAmmo) effectScript).bounce_maxAmount = number;
 			}

@@ -64,7 +64,7 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 
 	public GameObject fx_ballify_smoke;
 	public GameObject explosionFX;
-	public BattleEffectName additionalEffect = BattleEffectName.None;
+	public BattleEffectName additionalEffect = BattleEffectName.none;
 	public ElementType elementType;
 	public BattleEffect.BasicParam effectParam;
 
@@ -530,7 +530,7 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 					ExecuteEvents.Execute<IFaintable>(col.gameObject, null, (x,y)=>x.FallDown(knockdownDuration, true, true, FallDownAnimWay.random));
 				}
 
-				if(ExecuteEvents.CanHandleEvent<IEffectable>(col.gameObject) && additionalEffect != BattleEffectName.None) {
+				if(ExecuteEvents.CanHandleEvent<IEffectable>(col.gameObject) && additionalEffect != BattleEffectName.none) {
 					BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get(additionalEffect, effectParam);
 					if(effect != null) {
 						ExecuteEvents.Execute<IEffectable>(col.gameObject, null, (x,y)=>x.Add(effect));

@@ -78,7 +78,7 @@ public class BasicCharacterMeleeAttack : AbstracterCharacterAttackable
                 // lazily and cached on first success.
                 if (characterRef.GetClassInstance() != null)
                 { // Attribute of instance will be null at Awake
-                    attribute_Damage = characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeDefine.Attribute.Damage);
+                    attribute_Damage = characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeName.Attack);
                 }
                 else if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.MEDIUM))
                 {
@@ -102,7 +102,7 @@ public class BasicCharacterMeleeAttack : AbstracterCharacterAttackable
         {
             if (attribute_AttackRange == null && characterRef.GetClassInstance() != null)
             {
-                attribute_AttackRange = characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeDefine.Attribute.AttackRange);
+                attribute_AttackRange = characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeName.AttackRange);
             }
 
             if (attribute_AttackRange == null)
@@ -122,7 +122,7 @@ public class BasicCharacterMeleeAttack : AbstracterCharacterAttackable
             {
                 if (characterRef.GetClassInstance() != null)
                 { // Attribute of instance will be null at Awake
-                    attribute_AttackInterval = characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeDefine.Attribute.AttackInterval);
+                    attribute_AttackInterval = characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeName.AttackInterval);
                 }
                 else if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.MEDIUM))
                 {

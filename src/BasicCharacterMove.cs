@@ -39,7 +39,7 @@ public class BasicCharacterMove : AbstractCharacterMove {
 			// looked up again on every read.
 			if (attribute_MovementSpeed == null) {
 				if (characterRef.GetClassInstance () != null) {
-					attribute_MovementSpeed = characterRef.GetClassInstance().GetAttribute(character_stats_type.movement_speed);
+					attribute_MovementSpeed = characterRef.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed);
 				} else {
 					attribute_MovementSpeed = null;
 				}

@@ -112,7 +112,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 			{
 				if (characterRef.GetClassInstance() != null)
 				{
-					attribute_Damage = characterRef.GetClassInstance().GetAttribute(AttrType.CHARACTER_ATTACK_DAMAGE);
+					attribute_Damage = characterRef.GetClassInstance().GetAttribute(CharacterAttributeName.Attack);
 				}
 				else
 				{
@@ -139,7 +139,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 		{
 			if ((attribute_AttackRange == null) && (characterRef.GetClassInstance() != null))
 			{
-				attribute_AttackRange = characterRef.GetClassInstance().GetAttribute(AttrType.CHARACTER_ATTACK_RADIUS);
+				attribute_AttackRange = characterRef.GetClassInstance().GetAttribute(CharacterAttributeName.AttackRange);
 			}
 
 			if (attribute_AttackRange == null)
@@ -161,7 +161,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 			{
 				if (characterRef.GetClassInstance() != null)
 				{
-					attribute_AttackInterval = characterRef.GetClassInstance().GetAttribute(AttrType.CHARACTER_ATTACK_INTERVAL);
+					attribute_AttackInterval = characterRef.GetClassInstance().GetAttribute(CharacterAttributeName.AttackInterval);
 				}
 				else
 				{
@@ -483,7 +483,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 	}
 
 	/// <summary>
-	/// The throw sound follows the element; for Natural the field named sfx_throw_normal is used.
+	/// The throw sound follows the element; for None the field named sfx_throw_normal is used.
 	/// </summary>
 	public virtual void ShootAmmo()
 	{
@@ -492,7 +492,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 
 		if (m_Audio != null)
 		{
-			if (sfx_throw_normal != null && elemental.GetElement() == ElementType.Natural)
+			if (sfx_throw_normal != null && elemental.GetElement() == ElementType.None)
 			{
 				AudioManager.PlayAudio(m_Audio, sfx_throw_normal);
 			}
@@ -597,7 +597,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 
 				if (m_Audio != null)
 				{
-					if (sfx_charging_normal != null && elemental.GetElement() == ElementType.Natural)
+					if (sfx_charging_normal != null && elemental.GetElement() == ElementType.None)
 					{
 						AudioManager.PlayAudio(m_Audio, sfx_charging_normal);
 					}

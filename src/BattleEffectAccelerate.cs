@@ -39,8 +39,8 @@ public class BattleEffectAccelerate : BattleEffect
 		}
 		if (this.targetCharacter != null)
 		{
-			this.targetCharacter.GetAttribute(CharacterAttributeType.speed).AddModifier(this.speedMod);
-			this.targetCharacter.GetAttribute(CharacterAttributeType.attackInterval).AddModifier(this.attackIntervalMod);
+			this.targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(this.speedMod);
+			this.targetCharacter.GetAttribute(CharacterAttributeName.AttackInterval).AddModifier(this.attackIntervalMod);
 		}
 		this.timer = this.Duration;
 		this.accelerationBuffInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(BattleEffectAccelerate.particle_accelerationBuff_prefab, this.target.transform.position + Vector3.up * 0.2f, null);
@@ -78,8 +78,8 @@ public class BattleEffectAccelerate : BattleEffect
 		// the character.
 		if (this.targetCharacter != null)
 		{
-			this.targetCharacter.GetAttribute(CharacterAttributeType.speed).RemoveModifier(this.speedMod);
-			this.targetCharacter.GetAttribute(CharacterAttributeType.attackInterval).RemoveModifier(this.attackIntervalMod);
+			this.targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(this.speedMod);
+			this.targetCharacter.GetAttribute(CharacterAttributeName.AttackInterval).RemoveModifier(this.attackIntervalMod);
 		}
 		if (this.accelerationBuffInstance != null)
 		{

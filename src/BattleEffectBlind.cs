@@ -77,7 +77,7 @@ public class BattleEffectBlind : BattleEffect
             {
                 // The degree is reapplied on every start because the modifier instance is reused.
                 attSpeed.SetValue(param.initDegree);
-                targetCharacter.GetAttribute(BattleController.SPEED_ATTRIBUTE).AddModifier(attSpeed);
+                targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(attSpeed);
             }
         }
 
@@ -205,7 +205,7 @@ public class BattleEffectBlind : BattleEffect
         if(targetCharacter != null)
         {
             // Removes the same modifier instance that Start added.
-            targetCharacter.GetAttribute(BattleController.SPEED_ATTRIBUTE).RemoveModifier(attSpeed);
+            targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(attSpeed);
         }
 
         base.Die();

@@ -94,7 +94,7 @@ public class BattleEffectCursedFire : BattleEffectBurn
         {
             // Example: attack 50 with the 0.8 multiplier gives (int)40 per tick; the cast
             // truncates rather than rounds.
-            kicked_aoe_damageData.damage = (int)(sender.GetAttribute(AttributeType.Attack).CurrentValue * kicked_aoe_damageMultiplier);
+            kicked_aoe_damageData.damage = (int)(sender.GetAttribute(CharacterAttributeName.Attack).CurrentValue * kicked_aoe_damageMultiplier);
         }
         else
         {

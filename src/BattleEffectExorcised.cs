@@ -100,8 +100,8 @@ public class BattleEffectExorcised : BattleEffect
         {
             Character character = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
             // Get Attributes
-            attr_def = character.GetAttribute(AttributeType.DefencePhysical);
-            attr_moveSpeed = character.GetAttribute(AttributeType.MovementSpeed);
+            attr_def = character.GetAttribute(CharacterAttributeName.Defense);
+            attr_moveSpeed = character.GetAttribute(CharacterAttributeName.MovementSpeed);
         }
 
         // Play Anim
@@ -126,7 +126,7 @@ public class BattleEffectExorcised : BattleEffect
         // Receive Damage
         if (sender != null) {
             // The hit equals the sender's current physical attack, truncated to an int.
-            damageData.damage = (int)(sender.GetAttribute(AttributeType.AttackPhysical).CurrentValue * 1f);
+            damageData.damage = (int)(sender.GetAttribute(CharacterAttributeName.Attack).CurrentValue * 1f);
         }
         else {
             damageData.damage = 1;

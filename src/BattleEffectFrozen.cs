@@ -131,7 +131,7 @@ public class BattleEffectFrozen : BattleEffect
                 }
                 if (targetCharacter != null)
                 {
-                    targetCharacter.GetAttribute(Character.AttributeType.Def).AddModifier(defMod);
+                    targetCharacter.GetAttribute(CharacterAttributeName.Defense).AddModifier(defMod);
                 }
             }
         }
@@ -140,7 +140,7 @@ public class BattleEffectFrozen : BattleEffect
         onHit_damageData.damage = 0;
         if (sender != null)
         {
-            onHit_damageData.damage = (int)(sender.GetAttribute(Character.AttributeType.Atk).CurrentValue * onHit_damageMultiplier);
+            onHit_damageData.damage = (int)(sender.GetAttribute(CharacterAttributeName.Attack).CurrentValue * onHit_damageMultiplier);
             onHit_damageData.elementDamage = onHit_damageData.damage;
         }
         ExecuteEvents.Execute<IEquipmentOwner>(target, null, (x, y) => x.UnequipAll());
@@ -234,7 +234,7 @@ public class BattleEffectFrozen : BattleEffect
         {
             if (Singleton<KeywordPool>.Instance.IsKeywordTrue(kw_reduceDef))
             {
-                targetCharacter.GetAttribute(Character.AttributeType.Def).RemoveModifier(defMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Defense).RemoveModifier(defMod);
             }
         }
 

@@ -105,16 +105,16 @@ public class BattleEffectFury : BattleEffect
         {
             if (targetCharacter is Hero)
             {
-                targetCharacter.GetAttribute(Character.AttributeType.Atk).AddModifier(atkMod);
-                targetCharacter.GetAttribute(Character.AttributeType.Magic).AddModifier(magicMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(magicMod);
             }
             else if (targetCharacter is Zombie)
             {
-                targetCharacter.GetAttribute(Character.AttributeType.Spd).AddModifier(speedMod);
-                targetCharacter.GetAttribute(Character.AttributeType.SpdAtk).AddModifier(attackSpeedMod);
-                targetCharacter.GetAttribute(Character.AttributeType.Def).AddModifier(defenseMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.AttackInterval).AddModifier(attackSpeedMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Defense).AddModifier(defenseMod);
 
-                var range = targetCharacter.GetAttribute(Character.AttributeType.AtkRange);
+                var range = targetCharacter.GetAttribute(CharacterAttributeName.AttackRange);
 
                 // Only long ranges, above 5, are shortened to 70%.
                 if (range.CurrentValue > 5f)
@@ -169,13 +169,13 @@ public class BattleEffectFury : BattleEffect
         {
             if (targetCharacter is Hero)
             {
-                targetCharacter.GetAttribute(Character.AttributeType.Atk).RemoveModifier(atkMod);
-                targetCharacter.GetAttribute(Character.AttributeType.Magic).RemoveModifier(magicMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Attack).RemoveModifier(atkMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.ElementAttack).RemoveModifier(magicMod);
             }
             else if (targetCharacter is Zombie)
             {
-                targetCharacter.GetAttribute(Character.AttributeType.Spd).RemoveModifier(speedMod);
-                targetCharacter.GetAttribute(Character.AttributeType.SpdAtk).RemoveModifier(attackSpeedMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(speedMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.AttackInterval).RemoveModifier(attackSpeedMod);
 
                 ExecuteEvents.Execute<IEffectImmune>(target, null, (x, y) => x.ImmuneToAllEffects = false);
                 ExecuteEvents.Execute<IFlipperHittable>(target, null, (x, y) => x.ToggleIgnoreFlipperHit(false));
@@ -209,8 +209,8 @@ public class BattleEffectFury : BattleEffect
             // second AddModifier replaces the first or doubles it depends on the attribute.
             if (targetCharacter != null && targetCharacter is Hero)
             {
-                targetCharacter.GetAttribute(Character.AttributeType.Atk).AddModifier(atkMod);
-                targetCharacter.GetAttribute(Character.AttributeType.Magic).AddModifier(magicMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(magicMod);
             }
         }
     }

@@ -30,4 +30,5 @@ public enum BattleEffectName
     reduceDefensePercent = 23,
     voidArmor = 24,
     reduceElementalResistance = 25,
+    lost = 26,
 }

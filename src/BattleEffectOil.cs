@@ -63,8 +63,8 @@ public class BattleEffectOil : BattleEffect
 
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute(Character.Attributes.SPEED).AddModifier(speedMod);
-                targetCharacter.GetAttribute(Character.Attributes.RESISTANCE_FIRE).AddModifier(fireReistanceModifier);
+                targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Fire).AddModifier(fireReistanceModifier);
             }
         }
 
@@ -96,8 +96,8 @@ public class BattleEffectOil : BattleEffect
 
         if (targetCharacter != null)
         {
-            targetCharacter.GetAttribute(Character.Attributes.SPEED).RemoveModifier(speedMod);
-            targetCharacter.GetAttribute(Character.Attributes.RESISTANCE_FIRE).RemoveModifier(fireReistanceModifier);
+            targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(speedMod);
+            targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Fire).RemoveModifier(fireReistanceModifier);
         }
 
         base.Die();

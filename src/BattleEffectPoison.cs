@@ -124,7 +124,7 @@ public class BattleEffectPoison : BattleEffect {
         {
             try
             {
-                targetCharacter.GetAttribute(IHEAttribute<Character.HealthEssence>.HealthEssenceType.LifeRegen).AddModifier(lifeRegenModifier);
+                targetCharacter.GetAttribute(CharacterAttributeName.LifeRegeneration).AddModifier(lifeRegenModifier);
             }
             catch
             {
@@ -185,7 +185,7 @@ public class BattleEffectPoison : BattleEffect {
         {
             try
             {
-                targetCharacter.GetAttribute(IHEAttribute<Character.HealthEssence>.HealthEssenceType.LifeRegen).RemoveModifier(lifeRegenModifier);
+                targetCharacter.GetAttribute(CharacterAttributeName.LifeRegeneration).RemoveModifier(lifeRegenModifier);
             }
             catch
             {

@@ -64,7 +64,7 @@ public class BattleEffectReduceDefense : BattleEffect
         targetCharacter = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
         if (targetCharacter != null)
         {
-            targetCharacter.GetAttribute(AttributeType.Defense).AddModifier(defenseMod);
+            targetCharacter.GetAttribute(CharacterAttributeName.Defense).AddModifier(defenseMod);
         }
 
         fxInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fxPrefab,
@@ -113,7 +113,7 @@ public class BattleEffectReduceDefense : BattleEffect
 
         if (targetCharacter != null)
         {
-            targetCharacter.GetAttribute(AttributeType.Defense).RemoveModifier(defenseMod);
+            targetCharacter.GetAttribute(CharacterAttributeName.Defense).RemoveModifier(defenseMod);
         }
         maxStackLevel = 1;
         base.Die();
@@ -134,7 +134,7 @@ public class BattleEffectReduceDefense : BattleEffect
             defenseMod.value -= BASE_DEFENSE_REDUCTION;
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute(AttributeType.Defense).AddModifier(defenseMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Defense).AddModifier(defenseMod);
             }
         }
     }

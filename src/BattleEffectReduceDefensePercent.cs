@@ -60,12 +60,12 @@ public class BattleEffectReduceDefensePercent : BattleEffect
         {
             // Base defence is read only once, so later changes to base defence do not change this
             // reduction.
-            targetBaseDefenseValue = targetCharacter.GetAttribute(AttributeType.Defense).BaseValue;
+            targetBaseDefenseValue = targetCharacter.GetAttribute(CharacterAttributeName.Defense).BaseValue;
             // At least 20% of base defence is removed; for example base 100 with initDegree 0.3
             // gives -30, and with 0.1 it gives -20.
             defenseMod.value = Mathf.Min(-param.initDegree * targetBaseDefenseValue, -BASE_DEFENSE_MULTIPLIER * targetBaseDefenseValue);
             taretHeight = ObjectPhysicScale.GetGameObjectPhysicScale(target).y;
-            targetCharacter.GetAttribute(AttributeType.Defense).AddModifier(defenseMod);
+            targetCharacter.GetAttribute(CharacterAttributeName.Defense).AddModifier(defenseMod);
         }
 
         fxInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fxPrefab,
@@ -112,7 +112,7 @@ public class BattleEffectReduceDefensePercent : BattleEffect
 
         if (targetCharacter != null)
         {
-            targetCharacter.GetAttribute(AttributeType.Defense).RemoveModifier(defenseMod);
+            targetCharacter.GetAttribute(CharacterAttributeName.Defense).RemoveModifier(defenseMod);
         }
         // Resets the cap to 1, unlike the 9999 set in the constructor, so a reused instance stacks
         // differently.
@@ -134,7 +134,7 @@ public class BattleEffectReduceDefensePercent : BattleEffect
             defenseMod.value = level * Mathf.Min(-param.initDegree * targetBaseDefenseValue, -BASE_DEFENSE_MULTIPLIER * targetBaseDefenseValue);
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute(AttributeType.Defense).AddModifier(defenseMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Defense).AddModifier(defenseMod);
             }
         }
     }

@@ -71,10 +71,10 @@ public class BattleEffectReduceElementalResistance : BattleEffect
 		targetCharacter = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
 		if (targetCharacter != null)
 		{
-			targetCharacter.GetAttribute(AttributeName.ElementPyroResistance).AddModifier(resistanceModifier);
-			targetCharacter.GetAttribute(AttributeName.ElementCryoResistance).AddModifier(resistanceModifier);
-			targetCharacter.GetAttribute(AttributeName.ElementHydroResistance).AddModifier(resistanceModifier);
-			targetCharacter.GetAttribute(AttributeName.ElementElectroResistance).AddModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Fire).AddModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Nature).AddModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Water).AddModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Electricity).AddModifier(resistanceModifier);
 		}
 
 		fxInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fxPrefab, FxPosition(Vector3.zero, target.transform.position), fxPrefab.transform.rotation, SingleInstance<BattleController>.Instance.CurrentStage.transform);
@@ -123,10 +123,10 @@ public class BattleEffectReduceElementalResistance : BattleEffect
 		// attributes.
 		if (targetCharacter != null)
 		{
-			targetCharacter.GetAttribute(AttributeName.ElementPyroResistance).RemoveModifier(resistanceModifier);
-			targetCharacter.GetAttribute(AttributeName.ElementCryoResistance).RemoveModifier(resistanceModifier);
-			targetCharacter.GetAttribute(AttributeName.ElementHydroResistance).RemoveModifier(resistanceModifier);
-			targetCharacter.GetAttribute(AttributeName.ElementElectroResistance).RemoveModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Fire).RemoveModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Nature).RemoveModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Water).RemoveModifier(resistanceModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementResistance_Electricity).RemoveModifier(resistanceModifier);
 		}
 
 		maxStackLevel = 1;

@@ -114,7 +114,7 @@ public class BattleEffectShock : BattleEffect
             int damage = Mathf.RoundToInt(target.GetComponent<IHealth>().CurrentHP * damageMultiplier);
             if(sender != null)
             {
-                damage += Mathf.RoundToInt(sender.GetAttribute(BattleController.ATTACK_ATTRIBUTE).CurrentValue * 0.5f);
+                damage += Mathf.RoundToInt(sender.GetAttribute(CharacterAttributeName.Attack).CurrentValue * 0.5f);
             }
             // Damage is always at least 1 and at most 10, whatever the HP or attack.
             damage = Mathf.Clamp(damage, 1, 10);

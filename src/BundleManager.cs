@@ -76,7 +76,7 @@ public class BundleManager
         foreach (CatalogItem item in limitedBundles)
         {
             customDate expiration = GetExpirationDate(item);
-            DateTime end = expiration != null ? expiration.date : DateTime.MaxValue;
+            DateTime end = expiration != null ? expiration.ToDateTime() : DateTime.MaxValue;
             if (string.IsNullOrEmpty(id) || end < earliest)
             {
                 id = item.ItemId;

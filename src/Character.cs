@@ -181,6 +181,11 @@ public abstract class Character : IEvolvable
         return attribute;
     }
 
+    public CustomAttribute GetAttribute(CharacterAttributeName name)
+    {
+        return GetAttribute((int)name);
+    }
+
     public void ClearAttributeModifier()
     {
         foreach (var entry in attributeMap)

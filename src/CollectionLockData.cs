@@ -189,7 +189,7 @@ public class levelCompleteQuest : Quest
 	/// </summary>
 	private bool checkHeroElements(HeroSequence hs)
 	{
-		if (this.heroElement == ElementType.Neutral)
+		if (this.heroElement == ElementType.None)
 		{
 			return true;
 		}
@@ -208,7 +208,7 @@ public class levelCompleteQuest : Quest
 	/// </summary>
 	private bool checkPowerupElements(HeroSequence hs)
 	{
-		if (this.powerupElement == ElementType.Neutral)
+		if (this.powerupElement == ElementType.None)
 		{
 			return true;
 		}
@@ -493,13 +493,13 @@ public class levelCompleteQuest : Quest
 		{
 			list.Add(string.Format(Singleton<TextDatabase>.Instance.uielementDict["quest_lq_hero_" + this.myHeroCombinationType.ToString()], this.heroSequenceConversion()));
 		}
-		if (this.heroElement != ElementType.Neutral)
+		if (this.heroElement != ElementType.None)
 		{
 			// This looks up the element key by its exact enum name. getFormatConditions lowercases
 			// it, so both spellings need entries.
 			list.Add(string.Format(Singleton<TextDatabase>.Instance.uielementData.quest_lq_heroElement, Singleton<TextDatabase>.Instance.uielementDict[this.heroElement.ToString()]));
 		}
-		if (this.powerupElement != ElementType.Neutral)
+		if (this.powerupElement != ElementType.None)
 		{
 			list.Add(string.Format(Singleton<TextDatabase>.Instance.uielementData.quest_lq_powerupElement, Singleton<TextDatabase>.Instance.uielementDict[this.powerupElement.ToString()]));
 		}
@@ -559,11 +559,11 @@ public class levelCompleteQuest : Quest
 		{
 			list.Add(string.Format(Singleton<TextDatabase>.Instance.uielementDict["quest_lq_hero_" + this.myHeroCombinationType.ToString()], this.heroSequenceConversion()));
 		}
-		if (this.heroElement != ElementType.Neutral)
+		if (this.heroElement != ElementType.None)
 		{
 			list.Add(string.Format(Singleton<TextDatabase>.Instance.uielementData.quest_lq_heroElement, Singleton<TextDatabase>.Instance.uielementDict[this.heroElement.ToString().ToLower()]));
 		}
-		if (this.powerupElement != ElementType.Neutral)
+		if (this.powerupElement != ElementType.None)
 		{
 			list.Add(string.Format(Singleton<TextDatabase>.Instance.uielementData.quest_lq_powerupElement, Singleton<TextDatabase>.Instance.uielementDict[this.powerupElement.ToString().ToLower()]));
 		}

@@ -58,7 +58,7 @@ public static class CustomMethods
     /// <summary>
     /// Distance on the XZ plane only; the Y difference is ignored, e.g. (0,9,0) to (3,0,4) gives 5.
     /// </summary>
-    public static float GetHorizontalDistance(Vector3 v1, Vector3 v2)
+    public static float GetHorizontalDistance(this Vector3 v1, Vector3 v2)
     {
         float xDistance = v1.x - v2.x;
         float zDistance = v1.z - v2.z;
@@ -81,7 +81,7 @@ public static class CustomMethods
         return i % 2 == 0;
     }
 
-    public static bool CompareFloat(float f1, float f2)
+    public static bool CompareFloat(this float f1, float f2)
     {
         // float.Epsilon is the smallest positive float, so this is true almost only for exactly
         // equal values; it is not a tolerance for rounding error.
@@ -141,7 +141,7 @@ public static class CustomMethods
     }
 
     /// <param name="height">for compare convenient</param>
-    public static Vector3 RandomHorizontalPointInsideUnit(Vector3 center, float radius, float height = 0f)
+    public static Vector3 RandomHorizontalPointInsideUnit(this Vector3 center, float radius, float height = 0f)
     {
         // Y is set to height, not taken from center.y, so the result lies on a fixed plane.
         Vector2 randomVec = UnityEngine.Random.insideUnitCircle;
@@ -438,12 +438,12 @@ public static class CustomMethods
     /// <summary>
     /// Both arguments are bitmasks; true if they share any set bit.
     /// </summary>
-    public static bool HasLayer(int layer1, int layer2)
+    public static bool HasLayer(this int layer1, int layer2)
     {
         return (layer1 & layer2) > 0;
     }
 
-    public static bool HasLayer(GameObject target, int layer2)
+    public static bool HasLayer(this GameObject target, int layer2)
     {
         // layer2 is a mask; the object's layer index is turned into a bit first, e.g. layer 8
         // gives 1 << 8 = 256.
@@ -473,7 +473,7 @@ public static class CustomMethods
     /// Calculate a normal vector which perpendicular with input vector on horizontal, if the input vector is a directional unitvector
     /// </summary>
     /// <param name="dir">1 means clockwise, -1 counterclockwise</param>
-    public static Vector3 HorizontalNormalVecotr(Vector3 vector, int dir = 1)
+    public static Vector3 HorizontalNormalVecotr(this Vector3 vector, int dir = 1)
     {
         // Rotates the XZ direction 90 degrees and drops Y, e.g. (1,0,0) with dir 1 gives (0,0,-1).
         return new Vector3(vector.z * dir, 0f, vector.x * (-dir));
@@ -636,7 +636,7 @@ public static class CustomMethods
     /// <summary>
     /// only keep alphabetical character.
     /// </summary>
-    public static string KeepAlphabeticalAndTransToLower(string str)
+    public static string KeepAlphabeticalAndTransToLower(this string str)
     {
         return Regex.Replace(str, "[^a-zA-Z]", string.Empty).ToLower();
     }

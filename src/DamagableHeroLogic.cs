@@ -66,7 +66,7 @@ public class DamagableHeroLogic : DamagableLogic, IAttributeContainerReference<C
     private void Hero_OnHeroLevelup(Hero hero, int level)
     {
         // Level-up resets max to the new Vitality value and heals by that full amount.
-        maxHitPoint = (int)hero.GetAttribute(AttributeTag.Vitality).CurrentValue;
+        maxHitPoint = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         OnHealed(maxHitPoint);
     }
 
@@ -88,7 +88,7 @@ public class DamagableHeroLogic : DamagableLogic, IAttributeContainerReference<C
     {
         hero = (Hero)data;
         hero.MyGameObject = gameObject;
-        maxHitPoint = hero.GetAttribute(AttributeTag.Vitality).CurrentIntValue;
+        maxHitPoint = hero.GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
         hitPoint = maxHitPoint;
     }
     public virtual Character GetClassInstance()
@@ -255,7 +255,7 @@ public class DamagableHeroLogic : DamagableLogic, IAttributeContainerReference<C
         base.gameObject.Execute<CharacterAnim>(x => x.OnAnimIdle(IdleAnimWay.normal));
         SingleInstance<PinballUtility>.Instance.StopSlowMotion();
 
-        maxHitPoint = (int)hero.GetAttribute(AttributeTag.Vitality).CurrentValue;
+        maxHitPoint = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         int reviveHitPoint = Mathf.CeilToInt(maxHitPoint * revivehitPointMultiplier);
         // Revival never lowers hit points. Example: max 500, multiplier 0.3 gives ceil(150) = 150.
         hitPoint = Mathf.Max(hitPoint, reviveHitPoint);

@@ -85,7 +85,7 @@ public class DamagableOnTouch : MonoBehaviour, IHasOwner<Character>
 		// any value from SetDamage and also resets the element type set just above.
 		if (damageMode == DamageMode.multiplier && owner != null)
 		{
-			calculatedDamageData = new CalculatedDamageData(owner.GetAttribute(AttrType.CHARACTER_ATTACK_DAMAGE).CurrentValue, Relation.none, false, gameObject);
+			calculatedDamageData = new CalculatedDamageData(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue, Relation.none, false, gameObject);
 			defaultDamage = calculatedDamageData.damage;
 		}
 	}

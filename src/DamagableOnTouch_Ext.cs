@@ -132,7 +132,7 @@ public class DamagableOnTouch_Ext : DamagableOnTouch
             }
         }
 
-        if (additionalEffect != BattleEffectName.None && ExecuteEvents.CanHandleEvent<IEffectable>(target))
+        if (additionalEffect != BattleEffectName.none && ExecuteEvents.CanHandleEvent<IEffectable>(target))
         {
             var effect = Singleton<BattleEffectPool>.Instance.Get(additionalEffect, owner);
 

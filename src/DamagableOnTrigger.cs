@@ -77,7 +77,7 @@ public class DamagableOnTrigger : MonoBehaviour, IHasOwner<Character>
 
         // 대미지 계산 재조정. 캠퍼스 연구 결과 반영.
         if (damageMode == DamageMode.multiplier && owner != null)
-            calculatedDamageData = new CalculatedDamageData(owner.GetAttribute((int)AttributeType.Damage).CurrentValue * damage * (1 + bonusDamageMultiplier), Relation.none, false, owner.MyGameObject);
+            calculatedDamageData = new CalculatedDamageData(owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue * damage * (1 + bonusDamageMultiplier), Relation.none, false, owner.MyGameObject);
         else
             calculatedDamageData = new CalculatedDamageData(damage * (1 + bonusDamageMultiplier), Relation.none, false, owner != null ? owner.MyGameObject : null);
 
@@ -119,7 +119,7 @@ public class DamagableOnTrigger : MonoBehaviour, IHasOwner<Character>
             }
         }
 
-        if (additionalEffect != BattleEffectName.None && ExecuteEvents.CanHandleEvent<IEffectable>(target))
+        if (additionalEffect != BattleEffectName.none && ExecuteEvents.CanHandleEvent<IEffectable>(target))
         {
             var effect = Singleton<BattleEffectPool>.Instance.Get(additionalEffect, owner);
 

@@ -337,7 +337,7 @@ public class DamagablePedestriansLogic : DamagableLogic, IAttributeContainerRefe
                         infoQueue.Enqueue(new BattleInfo("CRIT!", Color.white, duration));
                     }
 
-                    if (damageData.elementEffect != ElementType.Normal && elementOwner != null)
+                    if (damageData.elementEffect != Relation.none && elementOwner != null)
                     {
                         elementOwner.ShowUIIndicator();
                     }

@@ -534,7 +534,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 			}
 		}
 
-		if (damageData.elementType != ElementType.NONE && damageData.elementDamage > 0)
+		if (damageData.elementType != ElementType.None && damageData.elementDamage > 0)
 		{
 			try
 			{
@@ -677,7 +677,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 							infoQueue.Enqueue(ui_battleInfo_crit);
 						}
 
-						if (damageData.elementEffect != ElementEffect.NONE && elementOwner != null)
+						if (damageData.elementEffect != Relation.none && elementOwner != null)
 						{
 							elementOwner.ShowUIIndicator(false);
 						}
@@ -849,7 +849,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 	{
 		isDead = false;
 
-		MaxHP = (int)character.GetAttribute((int)CharacterAttributeName.MAXHP).CurrentValue;
+		MaxHP = (int)character.GetAttribute((int)CharacterAttributeName.Health).CurrentValue;
 
 		// maxHitPoint is expected to reflect the refreshed MaxHP. A multiplier of 1 restores full
 		// health.
@@ -869,7 +869,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 		// coroutine ends the loop.
 		while (enabled)
 		{
-			lifeRegen = character.GetAttribute((int)CharacterAttributeName.LifeRegen).CurrentIntValue;
+			lifeRegen = character.GetAttribute((int)CharacterAttributeName.LifeRegeneration).CurrentIntValue;
 
 			if (lifeRegen > 0)
 			{

@@ -27,7 +27,7 @@ public class DroneHarassAttack : Drone {
     {
         get
         {
-            return (10f * (float)currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(AttributeType.ATK).CurrentValue);
+            return (10f * (float)currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
         }
     }
 
@@ -59,7 +59,7 @@ public class DroneHarassAttack : Drone {
 		    {
 		        // The DEF modifier added here must be removed by FixedUpdate when maxAttackTimer
 		        // runs out; other paths clear target without removing it.
-		        target.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(AttributeType.DEF).AddModifier(defModifier);
+		        target.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(CharacterAttributeName.Defense).AddModifier(defModifier);
 		        var zq = target.GetComponent<InfoQueue>();
 		        // The message is queued only when the info queue is empty, so repeated locks do
 		        // not stack messages.
@@ -79,7 +79,7 @@ public class DroneHarassAttack : Drone {
 			else {
 			    if (defenseReduction && target.GetComponent<ZombieLogic>() != null)
 			    {
-			        target.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(AttributeType.DEF).RemoveModifier(defModifier);
+			        target.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(CharacterAttributeName.Defense).RemoveModifier(defModifier);
 			    }
 			    target = null;
 				return;

@@ -13,7 +13,7 @@ public class DroneTailAttack : Drone {
         get
         {
             // 10 per tier plus baseDamageScaling percent of the owner's ATK.
-            return (10f * (float)currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(AttributeType.ATK).CurrentValue);
+            return (10f * (float)currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
         }
     }
 	private float baseDamageScaling;

@@ -774,7 +774,7 @@ public class EffectableObject : MonoBehaviour, IEffectable, IEffectImmune, IChan
                     }
 
                     // directly add the new effect if the relationship is neutral
-                    else if (relation == Relation.neutral)
+                    else if (relation == Relation.none)
                     {
 
                     }

@@ -200,7 +200,7 @@ public class ElementalBarrier : MonoBehaviour
     public void setCollider(Hero currentHero)
     {
         // A neutral barrier matches every hero.
-        if (currentHero.Element == myElementType || myElementType == ElementType.neutral)
+        if (currentHero.Element == myElementType || myElementType == ElementType.None)
         {
             colliderReference.gameObject.layer = layerFromLayerMask(layerWhenElementMatched);
         }

@@ -41,7 +41,7 @@ public class ExplosiveRigidbodyAmmo : RigidbodyAmmo, IElemental
         // Fallback damage comes from the owner's current ATK at the moment the bomb is enabled, so
         // later ATK changes do not reach this shot.
         if (owner != null)
-            defaultDamageData.damage = (int)owner.GetAttribute(Stat.ATK).CurrentValue;
+            defaultDamageData.damage = (int)owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue;
         else
             defaultDamageData.damage = (int)damageParam.baseDamage;
     }

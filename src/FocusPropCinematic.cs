@@ -135,7 +135,7 @@ public class FocusPropCinematic : FocusCinematic
 		StartCoroutine(PerformCinematic());
 	}
 
-	public void Defocus(bool rotateCamera)
+	public void Defocus(bool rotateCamera = false)
 	{
 		StartCoroutine(DefocusCoroutine(rotateCamera));
 	}

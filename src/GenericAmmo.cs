@@ -234,7 +234,7 @@ public class GenericAmmo : MonoBehaviour, IAmmo
         {
             // Non-character targets take the owner's raw ATK as physical damage, without
             // damageMultiplier.
-            CalculatedDamageData damageData = new CalculatedDamageData(owner.GetAttribute(Stat.ATK).CurrentValue, Relation.none, false, gameObject);
+            CalculatedDamageData damageData = new CalculatedDamageData(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue, Relation.none, false, gameObject);
             damageData.physicalDamage = damageData.damage;
             ExecuteEvents.Execute<IOnAppyDamage>(target, null,
                 (x, y) => x.OnApplyDamage(damageData));

@@ -409,7 +409,7 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
             ExecutePhysicImpactToEffectedObject(target);
 
             // Skips the effect lookup when there is nothing to add or clear.
-            if (elementalEffect == BattleEffectName.None && !doClearBattleEffect)
+            if (elementalEffect == BattleEffectName.none && !doClearBattleEffect)
             {
                 continue;
             }
@@ -418,7 +418,7 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
             {
                 IEffectable effectable = target.GetComponent<IEffectable>();
 
-                if (elementalEffect != BattleEffectName.None)
+                if (elementalEffect != BattleEffectName.none)
                 {
                     BattleEffect be = Singleton<BattleEffectPool>.Instance.Get(elementalEffect, elementalEffectParam, owner);
 

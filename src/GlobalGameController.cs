@@ -1395,9 +1395,9 @@ public class GlobalGameController : Singleton<GlobalGameController>
 		DayMoment dayMoment = DayMoment.noon;
 		if (dynamicLevelGenerationData.randomDayMoment)
 		{
-			// Range(0, 2) on ints returns 0 or 1, so morning and evening each come up half the
+			// Range(0, 2) on ints returns 0 or 1, so morning and dusk each come up half the
 			// time.
-			dayMoment = UnityEngine.Random.Range(0, 2) == 0 ? DayMoment.morning : DayMoment.evening;
+			dayMoment = UnityEngine.Random.Range(0, 2) == 0 ? DayMoment.morning : DayMoment.dusk;
 		}
 		else
 		{

@@ -71,7 +71,7 @@ public class GroundSurfaceOil : GroundSurfaceObject
     WaitForSeconds waitForInterval = new WaitForSeconds(_interval);
     // Damage is taken once per burn from the hero's current attack; e.g. atk 100, multiplier 0.5,
     // bonus 0.2 gives 60.
-    this.damageData.damage = Mathf.RoundToInt(this.directDamageMultiplier * Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.GetAttribute(AttributeType.atk).CurrentValue * (1f + this.bonusDamageMultiplier));
+    this.damageData.damage = Mathf.RoundToInt(this.directDamageMultiplier * Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.GetAttribute(CharacterAttributeName.Attack).CurrentValue * (1f + this.bonusDamageMultiplier));
     this.damageData.elementDamage = this.damageData.damage;
     this.damageData.elementType = ElementType.Fire;
     while (this.isBurning)

@@ -189,7 +189,7 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
         spellCaster.KillBall();
         // Equal modifier with 0 on HP. Nothing in this class removes it.
         AttributeModifier attributeModifier = new AttributeModifier(0f, AttributeModifierAlgorithmType.Equal);
-        character.GetAttribute(AttributeNameId.HP).AddModifier(attributeModifier);
+        character.GetAttribute(CharacterAttributeName.Health).AddModifier(attributeModifier);
     }
 
     public void StartBreakTielian()

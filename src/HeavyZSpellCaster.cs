@@ -573,7 +573,7 @@ public class HeavyZSpellCaster : BasicCharacterSpellCaster
 		yield return new WaitForSeconds(3f);
 		// modify move speed
 		icemageSpeedMod.SetValue(baseMoveSpeed * Mathf.Pow(speedMultiplier, iceMages.Count));
-		characterRef.GetClassInstance().GetAttribute((int)AttributeType.SPEED_BOOST).AddModifier(icemageSpeedMod);
+		characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeName.MovementSpeed).AddModifier(icemageSpeedMod);
 		movable.IsMovable = true;
 
 		
@@ -647,14 +647,14 @@ public class HeavyZSpellCaster : BasicCharacterSpellCaster
 		if (iceMages.Count != 0)
 		{
 			icemageSpeedMod.SetValue(baseMoveSpeed * Mathf.Pow(speedMultiplier, iceMages.Count));
-			characterRef.GetClassInstance().GetAttribute((int)AttributeType.SPEED_BOOST).AddModifier(icemageSpeedMod);
+			characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeName.MovementSpeed).AddModifier(icemageSpeedMod);
 		}
 		else
 		{
 			// Near the ship the boss keeps its boost and keeps moving.
 			if (!TooCloseToShip)
 			{
-				characterRef.GetClassInstance().GetAttribute((int)AttributeType.SPEED_BOOST).ClearModifier();
+				characterRef.GetClassInstance().GetAttribute((int)CharacterAttributeName.MovementSpeed).ClearModifier();
 				movable.isMovable = false;
 			}
 			logic.canStimulated = true;

@@ -266,9 +266,9 @@ public class Hero: Character , ILevelable
                         }
                 }
 
-                int bonusAtk3 = GetAttribute(AttributeID.high_atk).CurrentIntValue;
-                int bonusAtk1 = GetAttribute(AttributeID.high_atk).CurrentIntValue;
-                int bonusAtk2 = GetAttribute(AttributeID.high_magic).CurrentIntValue;
+                int bonusAtk3 = GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentIntValue;
+                int bonusAtk1 = GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentIntValue;
+                int bonusAtk2 = GetAttribute(CharacterAttributeName.HighLevelMagic).CurrentIntValue;
 
                 int costumeBattlePower = 0;
                 if (!String.IsNullOrEmpty(CostumeId))
@@ -544,7 +544,7 @@ public class Hero: Character , ILevelable
             // property.
             if(attr_high_health == null)
             {
-                attr_high_health = GetAttribute(AttributeID.high_health);
+                attr_high_health = GetAttribute(CharacterAttributeName.HighLevelHealth);
             }
             return attr_high_health; 
         }
@@ -558,7 +558,7 @@ public class Hero: Character , ILevelable
         {
             if(attr_high_attack == null)
             {
-                attr_high_attack = GetAttribute(AttributeID.high_atk);
+                attr_high_attack = GetAttribute(CharacterAttributeName.HighLevelAttack);
             }
             return attr_high_attack; 
         }
@@ -572,7 +572,7 @@ public class Hero: Character , ILevelable
         {
             if(attr_high_magic == null)
             {
-                attr_high_magic = GetAttribute(AttributeID.high_magic);
+                attr_high_magic = GetAttribute(CharacterAttributeName.HighLevelMagic);
             }
             return attr_high_magic; 
         }
@@ -588,7 +588,7 @@ public class Hero: Character , ILevelable
         {
             if(atttribute_Damgae == null)
             {
-                atttribute_Damgae = GetAttribute(AttributeID.atk);
+                atttribute_Damgae = GetAttribute(CharacterAttributeName.Attack);
             }
             return atttribute_Damgae; 
         }
@@ -604,7 +604,7 @@ public class Hero: Character , ILevelable
         {
             if(attribute_ElementAttack == null)
             {
-                attribute_ElementAttack = GetAttribute(AttributeID.elementAttack);
+                attribute_ElementAttack = GetAttribute(CharacterAttributeName.ElementAttack);
             }
             return attribute_ElementAttack; 
         }
@@ -620,7 +620,7 @@ public class Hero: Character , ILevelable
         {
             if(attribute_CritChance == null)
             {
-                attribute_CritChance = GetAttribute(AttributeID.critChance);
+                attribute_CritChance = GetAttribute(CharacterAttributeName.CritChance);
             }
             return attribute_CritChance; 
         }
@@ -636,7 +636,7 @@ public class Hero: Character , ILevelable
         {
             if(attribute_CritDamage == null)
             {
-                attribute_CritDamage = GetAttribute(AttributeID.critDamage);
+                attribute_CritDamage = GetAttribute(CharacterAttributeName.CritDamage);
             }
             return attribute_CritDamage; 
         }
@@ -652,7 +652,7 @@ public class Hero: Character , ILevelable
         {
             if(atttribute_EnergyRefill == null)
             {
-                atttribute_EnergyRefill = GetAttribute(AttributeID.energyRefillSpeed);
+                atttribute_EnergyRefill = GetAttribute(CharacterAttributeName.EnergyRefillSpeed);
             }
             return atttribute_EnergyRefill;
         }
@@ -884,9 +884,9 @@ public class Hero: Character , ILevelable
         // =================================================    
 
         // High level attributes
-        CustomHeroAttribute attrHighLvl_Health = (CustomHeroAttribute)SetAttribute(AttributeID.high_health, (float)baseData.BaseHighLvlHealth, baseData.HealthGrowth);
-        CustomHeroAttribute attrHighLvl_Attack = (CustomHeroAttribute)SetAttribute(AttributeID.high_atk, (float)baseData.BaseHighLvlAttack, baseData.AttackGrowth);
-        CustomHeroAttribute attrHighLvl_Magic = (CustomHeroAttribute)SetAttribute(AttributeID.high_magic, (float)baseData.BaseHighLvlMagic, baseData.MagicGrowth);
+        CustomHeroAttribute attrHighLvl_Health = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelHealth, (float)baseData.BaseHighLvlHealth, baseData.HealthGrowth);
+        CustomHeroAttribute attrHighLvl_Attack = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelAttack, (float)baseData.BaseHighLvlAttack, baseData.AttackGrowth);
+        CustomHeroAttribute attrHighLvl_Magic = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelMagic, (float)baseData.BaseHighLvlMagic, baseData.MagicGrowth);
 
         attrHighLvl_Health.highLevel = true;
         attrHighLvl_Attack.highLevel = true;
@@ -897,31 +897,31 @@ public class Hero: Character , ILevelable
         attrHighLvl_Magic.modifierPerSoloBadge = baseData.MagicModPerSoloBadge;
 
         // Normal (nested) attributes
-        SetAttribute(AttributeID.health, 80f, 
+        SetAttribute((int)CharacterAttributeName.Health, 80f, 
         attrHighLvl_Health, Character.HighLevelAttributeToHealth);
-        SetAttribute(AttributeID.atk, 20f,
+        SetAttribute((int)CharacterAttributeName.Attack, 20f,
         attrHighLvl_Attack, Character.HighLevelAttributeToAttack);
-        SetAttribute(AttributeID.def, 0f,
+        SetAttribute((int)CharacterAttributeName.Defense, 0f,
         attrHighLvl_Health, Character.HighLevelAttributeToDefense);
         
-        SetAttribute(AttributeID.critChance, 0f,
+        SetAttribute((int)CharacterAttributeName.CritChance, 0f,
         attrHighLvl_Attack, Character.HighLevelAttributeToCritChance);
-        SetAttribute(AttributeID.critDamage, 0f,
+        SetAttribute((int)CharacterAttributeName.CritDamage, 0f,
         attrHighLvl_Attack, Character.HighLevelAttributeToCritDamage);
-        SetAttribute(AttributeID.energyRefillSpeed, 0f,
+        SetAttribute((int)CharacterAttributeName.EnergyRefillSpeed, 0f,
         attrHighLvl_Magic, Character.HighLevelAttributeToEnergyRefillSpeed);
-        SetAttribute(AttributeID.elementAttack, 20f,
+        SetAttribute((int)CharacterAttributeName.ElementAttack, 20f,
         attrHighLvl_Magic, Character.HighLevelAttributeToElementAttack);
-        SetAttribute(AttributeID.skillCDReduction, 0f,
+        SetAttribute((int)CharacterAttributeName.SkillCooldownReduction, 0f,
         attrHighLvl_Magic, Character.HighLevelAttributeToSkillCooldown);
        
-        SetAttribute(AttributeID.damage, 0f, 1);
+        SetAttribute((int)CharacterAttributeName.Damage, 0f, 1);
         
-        SetAttribute(AttributeID.ball_cdr, 0f, 1);
+        SetAttribute((int)CharacterAttributeName.BallCooldownReduction, 0f, 1);
         
-        SetAttribute(AttributeID.atk_spd, 0f, 1);
+        SetAttribute((int)CharacterAttributeName.AttackInterval, 0f, 1);
         
-        SetAttribute(AttributeID.range, 0f, 1);
+        SetAttribute((int)CharacterAttributeName.AttackRange, 0f, 1);
 
 		ballName = baseData.defaultBall;
         // Default costume id from the hero name, kept to letters and lowercased; a name "Ab C"
@@ -985,9 +985,9 @@ public class Hero: Character , ILevelable
     {
         get 
         {
-            int value = GetAttribute(AttributeID.health).CurrentIntValue;
+            int value = GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
 
-            float skillResponsibleDef = GetAttribute(AttributeID.def).CurrentIntValue;
+            float skillResponsibleDef = GetAttribute(CharacterAttributeName.Defense).CurrentIntValue;
             // Converts the defense value into the displayed damage-reduction percentage.
             float damageReceive = 1 - DamageCalculator.DamageMultiplierWithDefense(skillResponsibleDef);
             
@@ -1000,10 +1000,10 @@ public class Hero: Character , ILevelable
     {
         get 
         {
-           int value = GetAttribute(AttributeID.atk).CurrentIntValue;
+           int value = GetAttribute(CharacterAttributeName.Attack).CurrentIntValue;
  
-           float atkSpd =  GetAttribute(AttributeID.critChance).CurrentValue;
-           float critChance = GetAttribute(AttributeID.critDamage).CurrentValue;
+           float atkSpd =  GetAttribute(CharacterAttributeName.CritChance).CurrentValue;
+           float critChance = GetAttribute(CharacterAttributeName.CritDamage).CurrentValue;
 
            string s = string.Format(Singleton<TextDatabase>.Instance.uielementData.t_highLvlAttack, value, atkSpd * 100, critChance * 100);
            return s;
@@ -1014,9 +1014,9 @@ public class Hero: Character , ILevelable
     {
         get 
         {
-            int value = GetAttribute(AttributeID.elementAttack).CurrentIntValue;
+            int value = GetAttribute(CharacterAttributeName.ElementAttack).CurrentIntValue;
  
-            float elementChance = GetAttribute(AttributeID.energyRefillSpeed).CurrentValue;
+            float elementChance = GetAttribute(CharacterAttributeName.EnergyRefillSpeed).CurrentValue;
 
             string s = string.Format(Singleton<TextDatabase>.Instance.uielementData.t_highLvlMagic, value, elementChance);
             
@@ -1049,12 +1049,12 @@ public class Hero: Character , ILevelable
             // Each stone gives +5 health, capped by tier. At tier 0 the cap is 10 stones, so 50
             // health at most.
             hpModifierFromHeroStone.value = amount * 5;
-            GetAttribute(AttributeID.health).AddModifier(hpModifierFromHeroStone);
+            GetAttribute(CharacterAttributeName.Health).AddModifier(hpModifierFromHeroStone);
         }
         else
         {
             // Without a soul-stone item for this hero, the bonus is removed.
-            GetAttribute(AttributeID.health).RemoveModifier(hpModifierFromHeroStone);
+            GetAttribute(CharacterAttributeName.Health).RemoveModifier(hpModifierFromHeroStone);
         }
     }
 

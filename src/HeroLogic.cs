@@ -287,8 +287,8 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
 
     public void FindPowerupFromManager()
     {
-        // UNKOWN marks a hero with no powerup.
-        if (powerupData.genre == PowerupGenre.UNKOWN)
+        // none marks a hero with no powerup.
+        if (powerupData.genre == PowerUp.Genre.none)
             return;
 
         m_Powerup = SingleInstance<BattleController>.Instance.powerupManager.GetPowerupInstance(powerupData.genre);
@@ -309,15 +309,15 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
         hero = (Hero)data;
         hero.MyGameObject = gameObject;
 
-        hero.GetAttribute(AttributeType.HP).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroHealth), AttributeModifierAlgorithmType.LinearMultiplication));
-        hero.GetAttribute(AttributeType.Element).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroElement), AttributeModifierAlgorithmType.LinearMultiplication));
-        hero.GetAttribute(AttributeType.AT).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroAttack), AttributeModifierAlgorithmType.LinearMultiplication));
-        hero.GetAttribute(AttributeType.HP).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroFlatHealth), AttributeModifierAlgorithmType.Addition));
-        hero.GetAttribute(AttributeType.Element).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroFlatElement), AttributeModifierAlgorithmType.Addition));
-        hero.GetAttribute(AttributeType.AT).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroFlatAttack), AttributeModifierAlgorithmType.Addition));
-        hero.GetAttribute(AttributeType.CR).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroCritChance), AttributeModifierAlgorithmType.LinearMultiplication));
-        hero.GetAttribute(AttributeType.CT).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroCritDamage), AttributeModifierAlgorithmType.LinearMultiplication));
-        hero.GetAttribute(AttributeType.SkillCooldownReduction).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroSkillCooldownReduction), AttributeModifierAlgorithmType.Addition));
+        hero.GetAttribute(CharacterAttributeName.Health).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroHealth), AttributeModifierAlgorithmType.LinearMultiplication));
+        hero.GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroElement), AttributeModifierAlgorithmType.LinearMultiplication));
+        hero.GetAttribute(CharacterAttributeName.Attack).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroAttack), AttributeModifierAlgorithmType.LinearMultiplication));
+        hero.GetAttribute(CharacterAttributeName.Health).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroFlatHealth), AttributeModifierAlgorithmType.Addition));
+        hero.GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroFlatElement), AttributeModifierAlgorithmType.Addition));
+        hero.GetAttribute(CharacterAttributeName.Attack).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroFlatAttack), AttributeModifierAlgorithmType.Addition));
+        hero.GetAttribute(CharacterAttributeName.CritChance).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroCritChance), AttributeModifierAlgorithmType.LinearMultiplication));
+        hero.GetAttribute(CharacterAttributeName.CritDamage).AddModifier(new AttributeModifier(1f + Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroCritDamage), AttributeModifierAlgorithmType.LinearMultiplication));
+        hero.GetAttribute(CharacterAttributeName.SkillCooldownReduction).AddModifier(new AttributeModifier(Singleton<GlobalGameController>.Instance.CurrentPlayer.GetTotalZombieCardMultiplier(ZombieData.ZombieCardType.HeroSkillCooldownReduction), AttributeModifierAlgorithmType.Addition));
         // Ball, passive skills, powerup, costume and refill rate are set up only in the battle
         // scene.
         if(GlobalGameController.currentScene == "BattleScene")
@@ -354,7 +354,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
         IHealth healthObject = GetComponent<IHealth>();
         // Max HP is read after all modifiers and hero stone bonuses, and the hero starts at full
         // HP.
-        healthObject.MaxHP = hero.GetAttribute(AttributeType.HP).CurrentIntValue;
+        healthObject.MaxHP = hero.GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
         healthObject.CurrentHP = healthObject.MaxHP;
     }
 
@@ -439,7 +439,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
     {
         EventActivity.applyCharacterAttributeBonuses(hero);
         // Max HP is updated for the event bonuses, but current HP is not changed here.
-        GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(AttributeType.HP).CurrentValue;
+        GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         playSwitchingSounds = true;
     }
 

@@ -37,7 +37,11 @@ public class HeroSequence
         heros = new List<Hero>(_maxHeroNum);
     }
 
-    public int CurrentOrder => currentOrder;
+    public int CurrentOrder
+    {
+        get { return currentOrder; }
+        set { currentOrder = value; }
+    }
 
     public Hero CurrentHero => currentOrder >= 0 && currentOrder < heros.Count ? heros[currentOrder] : null;
 

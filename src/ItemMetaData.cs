@@ -12,6 +12,13 @@ public class ItemMetaData
     public int amount;
     public DateTime? expiration;
 
+    /// <summary>
+    /// For the serialiser.
+    /// </summary>
+    private ItemMetaData()
+    {
+    }
+
     public ItemMetaData(string _id, string _instanceId, int _amount)
     {
         id = _id;

@@ -66,7 +66,7 @@ public class LevelChallengeBullseyeToEnergy : LevelChallengeMod
 
     void DisableEnergyRegen(Hero hero)
     {
-        hero.GetAttribute(HeroAttribute.Type.ENERGY_RECOVERY).AddModifier(energyRegenModifier);
+        hero.GetAttribute(CharacterAttributeName.EnergyRefillSpeed).AddModifier(energyRegenModifier);
     }
 
     void HeroSequence_OnHeroAddedInBattle(Hero hero)

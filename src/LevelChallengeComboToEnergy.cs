@@ -71,7 +71,7 @@ public class LevelChallengeComboToEnergy : LevelChallengeMod
 
     void DisableEnergyRegen(Hero hero)
     {
-        hero.GetAttribute(HeroAttribute.Type.ENERGY_RECOVERY).AddModifier(energyRegenModifier);
+        hero.GetAttribute(CharacterAttributeName.EnergyRefillSpeed).AddModifier(energyRegenModifier);
     }
 
     void HeroSequence_OnHeroAddedInBattle(Hero hero)

@@ -57,10 +57,10 @@ public class LevelChallengeCounterAttackAugment : LevelChallengeMod
         // Only non-boss zombies with a ranged attack component get the extra HP.
         if(zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss && zombie.GetComponent<BasicCharacterRangeAttack>() != null)
         {
-            zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).AddModifier(healthModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).AddModifier(healthModifier);
             IHealth health = zombie.GetComponent<IHealth>();
             if(health != null)
-                health.MaxHP = zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).CurrentIntValue;
+                health.MaxHP = zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
         }
     }
 }

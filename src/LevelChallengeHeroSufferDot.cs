@@ -50,8 +50,8 @@ public class LevelChallengeHeroSufferDot : LevelChallengeMod
         base.StartTracking();
         foreach(var i in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
         {
-            i.GetAttribute(AttributeType.meleeAttack).AddModifier(atkMod);
-            i.GetAttribute(AttributeType.rangeAttack).AddModifier(atkMod);
+            i.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkMod);
+            i.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkMod);
         }
         // Healing at Medium level or below is blocked for heroes; this is not reset when tracking
         // stops.
@@ -77,8 +77,8 @@ public class LevelChallengeHeroSufferDot : LevelChallengeMod
     {
         if(h != null)
         {
-            h.GetAttribute(AttributeType.meleeAttack).AddModifier(atkMod);
-            h.GetAttribute(AttributeType.rangeAttack).AddModifier(atkMod);
+            h.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkMod);
+            h.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkMod);
         }
     }
 

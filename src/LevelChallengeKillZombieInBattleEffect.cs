@@ -85,7 +85,7 @@ public class LevelChallengeKillZombieInBattleEffect : LevelChallenge
             IEffectable effectable = damagable.GetComponent<IEffectable>();
             if (effectable != null)
             {
-                if (effectable.ContainsEffect(battleEffectName) || BattleEffectName.NONE == battleEffectName)
+                if (effectable.ContainsEffect(battleEffectName) || BattleEffectName.none == battleEffectName)
                 {
                     count++;
                     PopupProgressUI(Color.green);

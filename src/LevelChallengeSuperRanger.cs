@@ -49,7 +49,7 @@ public class LevelChallengeSuperRanger : LevelChallengeMod
             try
             {
                 var zombie = zombieLogic.ZombieInstance;
-                zombie.GetAttribute(Zombie.AttributeType.MAX_HP).AddModifier(hpModifier);
+                zombie.GetAttribute(CharacterAttributeName.Health).AddModifier(hpModifier);
                 var hpLogic = zombieLogic.GetComponent<IHealth>();
                 // Example: a max HP of 200 becomes 10. The enemy is then refilled to the new
                 // maximum.

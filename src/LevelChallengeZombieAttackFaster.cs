@@ -51,7 +51,7 @@ public class LevelChallengeZombieAttackFaster : LevelChallengeMod
     {
         if(zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss)
         {
-            zombie.ZombieInstance.GetAttribute(AttributeType.attackInterval).AddModifier(attackIntervalModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.AttackInterval).AddModifier(attackIntervalModifier);
         }
     }
 }

@@ -48,7 +48,7 @@ public class LevelChallengeZombieAttackPowerAugment : LevelChallengeMod
     {
         if(zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss)
         {
-            zombie.ZombieInstance.GetAttribute(AttributeType.attackPower).AddModifier(attackModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Attack).AddModifier(attackModifier);
         }
     }
 }

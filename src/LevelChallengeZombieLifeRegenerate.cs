@@ -62,11 +62,11 @@ public class LevelChallengeZombieLifeRegenerate : LevelChallengeMod
     {
         if(zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss)
         {
-            zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).AddModifier(healthModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).AddModifier(healthModifier);
             IHealth health = zombie.GetComponent<IHealth>();
             if(health != null)
             {
-                health.MaxHP = zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).CurrentIntValue;
+                health.MaxHP = zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
                 // Group leaders get half the regen.
                 float multi = 1;
                 ZombieGroupLeader a = zombie.GetComponent<ZombieGroupLeader>();
@@ -77,7 +77,7 @@ public class LevelChallengeZombieLifeRegenerate : LevelChallengeMod
                 // This single modifier is shared by every zombie, and setting its value here
                 // changes it for all zombies already holding it. Example: 0.3 × 1 × 200 HP = 60.
                 lifeRegenModifier.value = Mathf.RoundToInt(currentLifeRegenMultiplier * multi * health.MaxHP);
-                zombie.ZombieInstance.GetAttribute(AttributeType.hpRecoverValue).AddModifier(lifeRegenModifier);
+                zombie.ZombieInstance.GetAttribute(CharacterAttributeName.LifeRegeneration).AddModifier(lifeRegenModifier);
             }
         }
     }

@@ -53,11 +53,11 @@ public class LevelChallengeZombieMoreDefense : LevelChallengeMod
     {
         if(zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss)
         {
-            zombie.ZombieInstance.GetAttribute(AttributeType.defense).AddModifier(defModifier);
-            zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).AddModifier(healthModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Defense).AddModifier(defModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).AddModifier(healthModifier);
             IHealth health = zombie.GetComponent<IHealth>();
             if(health != null)
-                health.MaxHP = zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).CurrentIntValue;
+                health.MaxHP = zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
         }
     }
 }

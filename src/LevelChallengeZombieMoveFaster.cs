@@ -56,13 +56,13 @@ public class LevelChallengeZombieMoveFaster : LevelChallengeMod
     {
         if(zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss)
         {
-            zombie.ZombieInstance.GetAttribute(AttributeType.moveSpeed).AddModifier(moveSpeedModifier);
-            zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).AddModifier(healthModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(moveSpeedModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).AddModifier(healthModifier);
             // Max HP is pushed to the health component because changing the attribute alone does
             // not update it.
             IHealth health = zombie.GetComponent<IHealth>();
             if(health != null)
-                health.MaxHP = zombie.ZombieInstance.GetAttribute(AttributeType.maxHp).CurrentIntValue;
+                health.MaxHP = zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
         }
     }
 }

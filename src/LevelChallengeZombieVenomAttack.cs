@@ -94,7 +94,7 @@ public class LevelChallengeZombieVenomAttack : LevelChallengeMod
     {
         if(zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss)
         {
-            zombie.ZombieInstance.GetAttribute(AttributeType.attackPower).AddModifier(attackModifier);
+            zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Attack).AddModifier(attackModifier);
         }
     }
 }

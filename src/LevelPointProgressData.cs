@@ -25,6 +25,13 @@ public class LevelPointProgressData
     /// </summary>
     public int c;
 
+    /// <summary>
+    /// For the serialiser.
+    /// </summary>
+    private LevelPointProgressData()
+    {
+    }
+
     public LevelPointProgressData(int _id, LevelStatus _st)
     {
         id = _id;

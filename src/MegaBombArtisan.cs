@@ -223,7 +223,7 @@ public class MegaBombArtisan : GenericBomb, IBallHit {
             for (int i = 0; i < num; i++)
             {
                 Collider other = slowTargetHeap[i];
-                if (other != null && additionalEffect != BattleEffectName.empty)
+                if (other != null && additionalEffect != BattleEffectName.none)
                 {
                     GameObject target = other.gameObject;
                     if (ExecuteEvents.CanHandleEvent<IEffectable>(target))

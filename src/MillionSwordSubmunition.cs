@@ -73,7 +73,7 @@ public class MillionSwordSubmunition : FlyLogic
             {
                 // Fallback uses the owner's attack as plain physical damage; it requires owner to
                 // be set.
-                damageData = new CalculatedDamageData(owner.GetAttribute(ERPGAttrType.Atk).CurrentValue, Relation.none,
+                damageData = new CalculatedDamageData(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue, Relation.none,
                     false, gameObject);
                 damageData.physicalDamage = damageData.damage;
             }

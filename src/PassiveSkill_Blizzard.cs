@@ -194,7 +194,7 @@ public class PassiveSkill_Blizzard : PassiveSkill
                     continue;
                 }
 
-                hero.GetAttribute((int)CharacterAttributeName.CriticalRate).AddModifier(this.blizzardBuff_critChanceModifier);
+                hero.GetAttribute((int)CharacterAttributeName.CritChance).AddModifier(this.blizzardBuff_critChanceModifier);
                 HeroLogic logic = hero.MyGameObject.GetComponent<HeroLogic>();
                 logic.AddBuffFx(SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(this.blizzardBuff_critVfxPrefab, hero.MyGameObject.transform.position));
             }
@@ -213,7 +213,7 @@ public class PassiveSkill_Blizzard : PassiveSkill
                     continue;
                 }
 
-                hero.GetAttribute((int)CharacterAttributeName.CriticalRate).RemoveModifier(this.blizzardBuff_critChanceModifier);
+                hero.GetAttribute((int)CharacterAttributeName.CritChance).RemoveModifier(this.blizzardBuff_critChanceModifier);
                 HeroLogic logic = hero.MyGameObject.GetComponent<HeroLogic>();
                 logic.RemoveBuffFx(this.blizzardBuff_critVfxPrefab.name);
             }

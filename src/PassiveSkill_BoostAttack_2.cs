@@ -202,7 +202,7 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
                 // One shared modifier holds the whole stack bonus, e.g. 3 stacks at 0.05 give
                 // 1.15.
                 magicMod.value = 1 + this.MagicModValuePerStack * StackLevel;
-                Hero.GetAttribute((int)CharacterAttributeName.MagicAttack).AddModifier(this.magicMod);
+                Hero.GetAttribute((int)CharacterAttributeName.ElementAttack).AddModifier(this.magicMod);
             }
 
             if (level >= extraBuff_level) {
@@ -249,9 +249,9 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
                 // At zero stacks the shared modifier is taken off; otherwise it stays on with the
                 // lower value.
                 if (StackLevel > 0) {
-                    Hero.GetAttribute((int)CharacterAttributeName.MagicAttack).AddModifier(this.magicMod);
+                    Hero.GetAttribute((int)CharacterAttributeName.ElementAttack).AddModifier(this.magicMod);
                 }else {
-                    Hero.GetAttribute((int)CharacterAttributeName.MagicAttack).RemoveModifier(this.magicMod);
+                    Hero.GetAttribute((int)CharacterAttributeName.ElementAttack).RemoveModifier(this.magicMod);
                 }
             }
 
@@ -285,7 +285,7 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
             HeroLogic heroLogic = Hero.MyGameObject.GetComponent<HeroLogic>();
 
             if (Hero != null) {
-                Hero.GetAttribute((int)CharacterAttributeName.MagicAttack).RemoveModifier(this.magicMod);
+                Hero.GetAttribute((int)CharacterAttributeName.ElementAttack).RemoveModifier(this.magicMod);
             }
 
             if (fx_aura_instance != null) {

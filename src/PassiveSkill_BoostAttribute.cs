@@ -41,7 +41,7 @@ public class PassiveSkill_BoostAttribute : PassiveSkill
         attributeModifier.value = this.ModifierValue;
         hero.GetAttribute((int)attributeModifierData.attributeName).AddModifier(attributeModifier);
         // if this is hp buff, does ship own the buff?no.and skill description only mention hero can get the buff (foe now, I dont find anything about ship)
-        if (attributeModifierData.attributeName == CharacterAttributeName.MaxHP || attributeModifierData.attributeName == CharacterAttributeName.HighLevelHealth)
+        if (attributeModifierData.attributeName == CharacterAttributeName.Health || attributeModifierData.attributeName == CharacterAttributeName.HighLevelHealth)
         {
             // Health's MaxHP is copied from the attribute so the component follows the buffed
             // value.
@@ -66,7 +66,7 @@ public class PassiveSkill_BoostAttribute : PassiveSkill
             Hero hero = heroSeq.heros[i];
             hero.GetAttribute((int)attributeModifierData.attributeName).RemoveModifier(attributeModifier);
             // if this is hp buff, does ship own the buff?no.and skill description only mention hero can get the buff (foe now, I dont find anything about ship)
-            if (attributeModifierData.attributeName == CharacterAttributeName.MaxHP || attributeModifierData.attributeName == CharacterAttributeName.HighLevelHealth)
+            if (attributeModifierData.attributeName == CharacterAttributeName.Health || attributeModifierData.attributeName == CharacterAttributeName.HighLevelHealth)
             {
                 hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute((int)attributeModifierData.attributeName).CurrentValue;
             }

@@ -77,7 +77,7 @@ public class PassiveSkill_BullyLowHpEnemy : PassiveSkill
                 {
                     // Crit is turned into a percent chance; a crit value of 0.5 with the 0.1 ratio
                     // gives a 5% chance.
-                    var chance = Mathf.RoundToInt(owner.GetAttribute((int)CharacterAttributeName.Crit).CurrentValue * antiFury_critToChance * 100);
+                    var chance = Mathf.RoundToInt(owner.GetAttribute((int)CharacterAttributeName.CritChance).CurrentValue * antiFury_critToChance * 100);
                     var roll = UnityEngine.Random.Range(0, 100);
 
                     if(roll < chance)

@@ -79,10 +79,10 @@ public class PassiveSkill_Charging : PassiveSkill
                     hero.Attribute_HighLevelMagic.RemoveModifier(mgcModifier);
                 if (activeWaterHeroHealthier)
                 {
-                    hero.GetAttribute(Character.AttributeType.Health).RemoveModifier(healthModifier);
+                    hero.GetAttribute(CharacterAttributeName.Health).RemoveModifier(healthModifier);
                     // MaxHP is reset from the attribute after the modifier is removed, so the
                     // health component matches the lowered value.
-                    hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(Character.AttributeType.Health).CurrentValue;
+                    hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
                 }
             }
             
@@ -123,10 +123,10 @@ public class PassiveSkill_Charging : PassiveSkill
             hero.Attribute_HighLevelMagic.AddModifier(mgcModifier);
         if (activeWaterHeroHealthier)
         {
-            hero.GetAttribute(Character.AttributeType.Health).AddModifier(healthModifier);
+            hero.GetAttribute(CharacterAttributeName.Health).AddModifier(healthModifier);
             // MaxHP is cast to int from the attribute's current value after the modifier is added,
             // e.g. 500 × 1.4 gives 700.
-            hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(Character.AttributeType.Health).CurrentValue;
+            hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         }
     }
 }

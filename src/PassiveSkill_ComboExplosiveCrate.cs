@@ -84,7 +84,7 @@ public class PassiveSkill_ComboExplosiveCrate : PassiveSkill_BoostAttribute
         if (level >= crateDamage_level)
         {
             // Damage is 400 plus the owner's element value times the level multiplier, rounded.
-            int damage = crateDamage_base + Mathf.RoundToInt(owner.GetAttribute(Character.AttributeType.Element).CurrentValue * crateDamage_elemMul.finalValue(level));
+            int damage = crateDamage_base + Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * crateDamage_elemMul.finalValue(level));
             crate.SetDamage(damage);
         }
 

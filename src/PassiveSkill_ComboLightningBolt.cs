@@ -151,7 +151,7 @@ public class PassiveSkill_ComboLightningBolt : PassiveSkill {
             if (level >= multiBolt_level) {
                 // From level 10, the skill adds one extra bolt per full 100 element points, e.g.
                 // 250 gives 3 bolts.
-                boltNum += Mathf.FloorToInt(owner.GetAttribute(Character.AttributeType.Element).CurrentValue / multiBolth_elementalAttackToBoltAmount);
+                boltNum += Mathf.FloorToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue / multiBolth_elementalAttackToBoltAmount);
             }
 
             for (int i = 0; i < boltNum; i++)

@@ -42,7 +42,7 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
             // Explosions only exist from level 3; below that the damage is 0. At level 3 the scale
             // is just baseExplosionDamageScale, since (Level - 3) is 0.
             if (Level >= 3) {
-                return (baseExplosionDamageScale + explosionDamageScalePerLevel * (Level - 3)) * owner.GetAttribute(AttributeType.MagPower).CurrentValue * calculatedL6DamageMultiplier;
+                return (baseExplosionDamageScale + explosionDamageScalePerLevel * (Level - 3)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier;
             } else {
                 return 0;
             }
@@ -174,8 +174,8 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
     private void removeAllModifiers() {
         for (int a = 0; a < attributeModifierList.Count; a++) {
             for (int b = 0; b < Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros.Count; b++) {
-                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[b].GetAttribute(AttributeType.PhysPower).RemoveModifier(attributeModifierList[a]);
-                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[b].GetAttribute(AttributeType.MagPower).RemoveModifier(attributeModifierList[a]);
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[b].GetAttribute(CharacterAttributeName.Attack).RemoveModifier(attributeModifierList[a]);
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[b].GetAttribute(CharacterAttributeName.ElementAttack).RemoveModifier(attributeModifierList[a]);
             }
         }
         attributeModifierList.Clear();
@@ -254,8 +254,8 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
             if (herosRemaining == 1) {
                 AttributeModifier modifier = new AttributeModifier(1 + L10_bonusStatsWhenOneHeroLeft, AttributeModifierAlgorithmType.LinearMultiplication);
                 attributeModifierList.Add(modifier);
-                dieingHero.GetAttribute(AttributeType.PhysPower).AddModifier(modifier);
-                dieingHero.GetAttribute(AttributeType.MagPower).AddModifier(modifier);
+                dieingHero.GetAttribute(CharacterAttributeName.Attack).AddModifier(modifier);
+                dieingHero.GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(modifier);
             }
         }
         dieingHero.MyGameObject.GetComponent<EffectableObject>().PushColorChange(dieingColorMod);
@@ -334,8 +334,8 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
             AttributeModifier modifier = new AttributeModifier(statMultiplier, AttributeModifierAlgorithmType.LinearMultiplication);
             attributeModifierList.Add(modifier);
             for (int a = 0; a < Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros.Count; a++) {
-                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[a].GetAttribute(AttributeType.PhysPower).AddModifier(modifier);
-                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[a].GetAttribute(AttributeType.MagPower).AddModifier(modifier);
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[a].GetAttribute(CharacterAttributeName.Attack).AddModifier(modifier);
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros[a].GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(modifier);
             }
 
         }

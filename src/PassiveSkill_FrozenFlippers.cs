@@ -309,7 +309,7 @@ public class PassiveSkill_FrozenFlippers : PassiveSkill {
       // The bonus adds the base damage again plus a crit-scaled amount per charge, all times the
       // level-6 multiplier, so at level 5 with no charges a flipper hit already deals double
       // damage.
-      damageData.damage = damageData.damage + (int)((damageData.damage + bonusDamagePerCharge * owner.GetAttribute (AttributeName.CRITICAL_STRIKE_FACTOR).CurrentValue * currentCharges) * calculatedL6DamageMultiplier);
+      damageData.damage = damageData.damage + (int)((damageData.damage + bonusDamagePerCharge * owner.GetAttribute (CharacterAttributeName.CritDamage).CurrentValue * currentCharges) * calculatedL6DamageMultiplier);
     }
   }
 

@@ -36,7 +36,7 @@ public class PassiveSkill_NapalmBallista : PassiveSkill
     /// AttackPower, which is read on every access, so each trail uses the value at the moment it is
     /// created.
     /// </summary>
-    protected float calculatedDamageScale { get { if (Level >= 1) { return ((baseFireTrailDamageScale + fireTrailDamageScalePerLevel * (Level - 1))) * owner.GetAttribute(CharacterAttributeName.AttackPower).CurrentValue; } else return 0f; } }
+    protected float calculatedDamageScale { get { if (Level >= 1) { return ((baseFireTrailDamageScale + fireTrailDamageScalePerLevel * (Level - 1))) * owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue; } else return 0f; } }
 
     protected bool createdFireTrail;
 

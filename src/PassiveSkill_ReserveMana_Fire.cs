@@ -203,7 +203,7 @@ public class PassiveSkill_ReserveMana_Fire : PassiveSkill_ReserveMana
         {
             // Number of blasts = attack / 100, rounded down, and at least one. An attack of 350
             // gives 3.
-            int count = owner.GetAttribute(EAttribute.eamage).CurrentIntValue / comboAOE_elemAttackToAmountDivision;
+            int count = owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentIntValue / comboAOE_elemAttackToAmountDivision;
             count = Mathf.Max(1, count);
 
             for(int i = 0; i < count; ++i)

@@ -42,7 +42,7 @@ public class PassiveSkill_SolidProjectile : PassiveSkill
     /// Zero below level 3. Otherwise (base + per-level × levels above 3) × attack × the level-6
     /// multiplier.
     /// </summary>
-    protected float calculatedDamageToChillFrozen { get { return Level < 3 ? 0 : (baseDamageToChillFrozen + damageToChillFrozenPerLevel * (Level - 3)) * owner.GetAttribute(EAttribute.eamage).CurrentValue * calculatedL6DamageMultiplier; } }
+    protected float calculatedDamageToChillFrozen { get { return Level < 3 ? 0 : (baseDamageToChillFrozen + damageToChillFrozenPerLevel * (Level - 3)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier; } }
     /// <summary>
     /// Has a value of 1 until level 6. With defaults, level 6 gives 2 and level 8 gives 4.
     /// </summary>
@@ -203,7 +203,7 @@ public class PassiveSkill_SolidProjectile : PassiveSkill
 
                     if (Level >= 5 && removesBurningBattleEffect && effectableObject.ContainsEffect(BattleEffectName.burn))
                     {
-                        damageData.damage += (int)(bonusDamageToBurning * owner.GetAttribute(EAttribute.eamage).CurrentValue * calculatedL6DamageMultiplier);
+                        damageData.damage += (int)(bonusDamageToBurning * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier);
                         effectableObject.Remove(BattleEffectName.burn);
                     }
                 }

@@ -49,7 +49,7 @@ public class PassiveSkill_StrongFlipper : PassiveSkill
     {
         // Damage scales with the owner's current skill points, rounded: 30 points at level 3 gives
         // 30 * 4 = 120.
-        get => Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.SkillPoint).CurrentValue * extraDamageMultiplier);
+        get => Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * extraDamageMultiplier);
     }
     /// <summary>
     /// 额外击飞力度倍率

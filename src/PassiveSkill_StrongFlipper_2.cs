@@ -199,7 +199,7 @@ public class PassiveSkill_StrongFlipper_2 : PassiveSkill
         //ATTACK based
         damageData.damage += Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue * m);
         //SKILLPOINT based
-        damageData.damage += Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.SkillPoint).CurrentValue * m);
+        damageData.damage += Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * m);
 
         if (level >= polymorph_level)
         {

@@ -48,7 +48,7 @@ public class PassiveSkill_ToxicBallista : PassiveSkill
     {
         get
         {
-            return (baseSuperGasDamageScale + superGasDamageScalePerLevel * (Level - 1)) * owner.GetAttribute(CharacterAttributeType.MAG).CurrentValue;
+            return (baseSuperGasDamageScale + superGasDamageScalePerLevel * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
         }
     }
 
@@ -154,7 +154,7 @@ public class PassiveSkill_ToxicBallista : PassiveSkill
                 damageData.damage = (int)bonusImpactDamage;
                 if (Level>= 5 && affectedZombie.ZombieInstance.Element == ElementType.Electricity)
                 {
-                    bonusMagicDamage = (int)(magicBonusAgainstElectric * owner.GetAttribute(CharacterAttributeType.MAG).CurrentValue);
+                    bonusMagicDamage = (int)(magicBonusAgainstElectric * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue);
                     damageData.damage += bonusMagicDamage;
                 }
             }
@@ -195,7 +195,7 @@ public class PassiveSkill_ToxicBallista : PassiveSkill
             poison.applyChance = 1f;
             poison.applyRate = 1f;
             poison.defaultDamageData.source = owner.MyGameObject;
-            poison.defaultDamageData.damage = (int)(owner.GetAttribute(CharacterAttributeType.MAG).CurrentValue * baseCloudPoisonDamageScaling);
+            poison.defaultDamageData.damage = (int)(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * baseCloudPoisonDamageScaling);
            
             //if target already dead,deal super high damage based only on up to date magic attribute
             if (zombieHealth.IsDead)

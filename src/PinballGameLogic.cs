@@ -760,11 +760,11 @@ public class PinballGameLogic : MonoBehaviour, IHasOwner<Character>, IPinballOnR
     }
 
     /// <summary>
-    /// Small push on a normal hit, skipped for boss-degree targets and while the ball is airborne.
+    /// Small push on a normal hit, skipped for super-degree targets and while the ball is airborne.
     /// </summary>
     public void ApplySmallHitBack(GameObject target, IFaintable faintable, float forceMultiplier = 1f)
     {
-        if (pinballPhysics.IsOnGround && faintable != null && faintable.MyHitDegree < HitDegree.boss)
+        if (pinballPhysics.IsOnGround && faintable != null && faintable.MyHitDegree < HitDegree.super)
         {
             Vector3 builtinForce = (target.transform.position - pinballPhysics.LastestPastFrame);
             builtinForce.y = 0;

@@ -181,7 +181,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			{
 				this.displayLoadingPanel(false);
 			}
-			PlayFabClientAPI.PurchaseItem(request, delegate(PurchaseItemResult result)
+			PlayFabClientAPI.PurchaseItem(request, delegate(PlayFab.ClientModels.PurchaseItemResult result)
 			{
 				for (int i = 0; i < result.Items.Count; i++)
 				{

@@ -428,9 +428,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
         {
             Data = new Dictionary<string, string>
             {
-                { "pTeam_HeroSequence",  Json.JsonWrapper.SerializeObject(Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.heroData.heroSequenceIDs) },
-                { "pTeam_PowerSequence",  Json.JsonWrapper.SerializeObject(Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence) },
-                { "pTeam_PowerLevels",  Json.JsonWrapper.SerializeObject(powerLevels) },
+                { "pTeam_HeroSequence",  JsonWrapper.SerializeObject(Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.heroData.heroSequenceIDs) },
+                { "pTeam_PowerSequence",  JsonWrapper.SerializeObject(Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence) },
+                { "pTeam_PowerLevels",  JsonWrapper.SerializeObject(powerLevels) },
             },
             Permission = UserDataPermission.Public
         };

@@ -390,7 +390,7 @@ public class Player : MonoBehaviour {
 		// The hero-count quest counts owned heroes only and runs only after the game controller is
 		// initialized.
 		if (GlobalGameController.initialized)
-			Singleton<QuestPool>.Instance.advanceCollectQuests(collectQuest.collectType.HeroCount, heroInventory.Heros.FindAll(heroI => !heroI.IsBorrowed).Count);
+			Singleton<QuestPool>.Instance.advanceCollectQuests(collectQuest.collectType.heroes, heroInventory.Heros.FindAll(heroI => !heroI.IsBorrowed).Count);
 		if (null != OnPlayerAddHero)
 			OnPlayerAddHero(this, hero);
 		// Flags the map hero panel to rebuild, if that panel exists.
@@ -615,7 +615,7 @@ public class Player : MonoBehaviour {
 	public void PickRewardInBattle(Reward reward) {
 		// The scaled amount is written back into the reward, so OnPlayerGetReward listeners see
 		// the multiplied value. The cast truncates: 7 gems at 1.5 gives 10.
-		if (reward.myRewardType == ItemType.unknown)
+		if (reward.myRewardType == ItemType.none)
 			return;
 
 		if (reward.myRewardType == ItemType.gems) {
@@ -650,7 +650,7 @@ public class Player : MonoBehaviour {
 	/// Pick the reward permantently.
 	/// </summary>
 	public void PickRewardPermantently(Reward reward) {
-		if (reward.myRewardType == ItemType.unknown)
+		if (reward.myRewardType == ItemType.none)
 			return;
 
 		if (reward.myRewardType == ItemType.gems || reward.myRewardType == ItemType.gold ||

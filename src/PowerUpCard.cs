@@ -9,6 +9,13 @@ public class PowerUpCard
     public PowerUp.Genre genre;
     public int amount;
 
+    /// <summary>
+    /// For the serialiser.
+    /// </summary>
+    private PowerUpCard()
+    {
+    }
+
     public PowerUpCard(PowerUp.Genre _genre, int _amount)
     {
         genre = _genre;

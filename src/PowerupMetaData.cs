@@ -13,6 +13,13 @@ public class PowerupMetaData
     public int investment;
     public bool isNew = true;
 
+    /// <summary>
+    /// For the serialiser.
+    /// </summary>
+    private PowerupMetaData()
+    {
+    }
+
     public PowerupMetaData(PowerUp.Genre _genre)
     {
         genre = _genre;

@@ -216,12 +216,12 @@ public class PrebattleItemRevive : PrebattleItem
 
     public void addModifier(Hero h)
     {
-        h.GetAttribute(AttributeType.criticalChance).AddModifier(critChanceModifier);
+        h.GetAttribute(CharacterAttributeName.CritChance).AddModifier(critChanceModifier);
     }
 
     public void removeModifier(Hero h)
     {
-        h.GetAttribute(AttributeType.criticalChance).RemoveModifier(critChanceModifier);
+        h.GetAttribute(CharacterAttributeName.CritChance).RemoveModifier(critChanceModifier);
     }
 
     public override string GetDescription
@@ -394,7 +394,7 @@ public class PrebattleItemMercenary : PrebattleItem
         obj.transform.localScale = Vector3.one * 80f;
 
         humanLogic = obj.GetComponent<HumanLogic>();
-        humanLogic.GetClassInstance().GetAttribute(AttributeType.extraHP).AddModifier(new AttributeModifier(30f, AttributeModifierAlgorithmType.Equal));
+        humanLogic.GetClassInstance().GetAttribute(CharacterAttributeName.Health).AddModifier(new AttributeModifier(30f, AttributeModifierAlgorithmType.Equal));
         humanLogic.isOnShip = true;
 
 
@@ -404,7 +404,7 @@ public class PrebattleItemMercenary : PrebattleItem
         int sum = 0;
         for (int i = 0; i < player.heroSequence.heros.Count; i++)
         {
-            sum += player.heroSequence.heros[i].GetAttribute(AttributeType.ATK).CurrentIntValue;
+            sum += player.heroSequence.heros[i].GetAttribute(CharacterAttributeName.Attack).CurrentIntValue;
         }
 
         // Uses integer division over the heroes' average ATK. Max(1, …) avoids dividing by zero
@@ -415,8 +415,8 @@ public class PrebattleItemMercenary : PrebattleItem
         // The same modifier instance is added to both ATK and SPAtk, so both get the same bonus.
         atkModifier.value = Mathf.Min(sum * atkBuffMultiplier , atkBuffMax);
 
-        humanLogic.GetClassInstance().GetAttribute(AttributeType.ATK).AddModifier(atkModifier);
-        humanLogic.GetClassInstance().GetAttribute(AttributeType.SPAtk).AddModifier(atkModifier);
+        humanLogic.GetClassInstance().GetAttribute(CharacterAttributeName.Attack).AddModifier(atkModifier);
+        humanLogic.GetClassInstance().GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(atkModifier);
 
         return true;
     }

@@ -14,6 +14,15 @@ public class QuestReward
     }
 
     /// <summary>
+    /// A list of count empty rewards to fill in, such as one per login day.
+    /// </summary>
+    public QuestReward(int count)
+    {
+        for (int i = 0; i < count; i++)
+            rewardList.Add(Reward.None);
+    }
+
+    /// <summary>
     /// A copy with its own reward list, for a quest cloned from a template.
     /// </summary>
     public QuestReward(QuestReward other)

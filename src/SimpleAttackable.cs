@@ -35,7 +35,7 @@ public class SimpleAttackable : MonoBehaviour, IAttackable, IAttributeContainerR
     {
         get {
             if ( attribute_AttackRange == null && character != null ) {
-                attribute_AttackRange = character.GetAttribute( AttributeType.AttackRange );
+                attribute_AttackRange = character.GetAttribute( CharacterAttributeName.AttackRange );
             }
             // Attribute is looked up lazily once a character exists; without one the range falls
             // back to 10.

@@ -17,4 +17,22 @@ public struct StarRatingDynamicParameters
     public int maxChallengeStar;
     public int normalXp;
     public int eliteXp;
+
+    /// <summary>
+    /// Back to a level of three normal stars, one elite and one challenge star, each with an empty
+    /// reward list, and no thresholds, super rewards or XP.
+    /// </summary>
+    public void Init()
+    {
+        maxNormalStar = 3;
+        maxEliteStar = 1;
+        maxChallengeStar = 1;
+        thresholds = new List<float>();
+        rewards = new List<RewardListData>();
+        for (int i = 0; i < maxNormalStar + maxEliteStar + maxChallengeStar; i++)
+            rewards.Add(new RewardListData { rewardList = new List<Reward>() });
+        superRewards = new List<Reward>();
+        normalXp = 0;
+        eliteXp = 0;
+    }
 }

@@ -744,15 +744,15 @@ public class SurvivalModeZombieSpawner : MonoBehaviour, ILevelID, IZombieSpawner
                 // modifier instances are shared by all zombies.
                 if (stageController.CurrentPhase >= stageController.period * 3 + 1)
                 {
-                    ((ZombieLogic)zombieLogic).ZombieInstance.GetAttribute((int)AttributeType.MovementSpeed).AddModifier(attrMod_p4_movementSpeed);
+                    ((ZombieLogic)zombieLogic).ZombieInstance.GetAttribute((int)CharacterAttributeName.MovementSpeed).AddModifier(attrMod_p4_movementSpeed);
                 }
                 if (stageController.CurrentPhase >= stageController.period * 4 + 1)
                 {
-                    ((ZombieLogic)zombieLogic).ZombieInstance.GetAttribute((int)AttributeType.Attack).AddModifier(attrMod_p5_attack);
+                    ((ZombieLogic)zombieLogic).ZombieInstance.GetAttribute((int)CharacterAttributeName.Attack).AddModifier(attrMod_p5_attack);
                 }
                 if (stageController.CurrentPhase >= stageController.period * 6 + 1)
                 {
-                    ((ZombieLogic)zombieLogic).ZombieInstance.GetAttribute((int)AttributeType.MaxHP).AddModifier(attrMod_p6_hp);
+                    ((ZombieLogic)zombieLogic).ZombieInstance.GetAttribute((int)CharacterAttributeName.Health).AddModifier(attrMod_p6_hp);
                 }
                 // At most one leader per wave. The first leader-capable ZombieLogic that spawns
                 // takes it and records the success.

@@ -89,7 +89,7 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
             && Random.Range(1, 11) < 5) {
             damageData.isCritical = true;
             // Casting the critical attribute to int drops any fraction: 1.5 becomes 1.
-            damageData.damage = damageData.damage * (int)ballMod.GetOwner().GetAttribute((int)CharacterAttributeName.CritcalDamage).CurrentValue;
+            damageData.damage = damageData.damage * (int)ballMod.GetOwner().GetAttribute((int)CharacterAttributeName.CritDamage).CurrentValue;
 
             if (fx_slash_prefab != null) {
                 Vector3 forward = target.position - ballMod.MyBall.transform.position;
@@ -186,7 +186,7 @@ public class TalentBallMod_Rehit_Penetrate : TalentBallMod_Rehit {
         // Assumes the ball has a trail whose material has a "_TintColor" property; it is cached so
         // Exit can restore it.
         initTrailColor = trail.material.GetColor("_TintColor");
-        elementalDamage = (int)ballMod.GetOwner().GetAttribute((int)CharacterAttributeName.ElementalDamage).CurrentValue;
+        elementalDamage = (int)ballMod.GetOwner().GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue;
     }
 
     public override void Update(BallModifier ballMod) {

@@ -65,7 +65,7 @@ public class UIBallHitZombieReview : MonoBehaviour, IActive
 		if (label == null)
 			return;
 
-		if (relation == Relation.medium)
+		if (relation == Relation.none)
 			return;
 
 		SetActive(true);

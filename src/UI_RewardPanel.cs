@@ -38,6 +38,13 @@ public class UI_RewardPanel : SingleInstance<UI_RewardPanel>
             this.m_isRandomItem = isRandomItem;
         }
 
+        /// <summary>
+        /// One of an item, not random.
+        /// </summary>
+        public IconName(Sprite icon, string name) : this(icon, name, 1, false)
+        {
+        }
+
         public IconName(Sprite icon, string name, int amount, bool isRandomItem)
         {
             this.m_Icon = icon;

@@ -243,7 +243,7 @@ public class UltimateSkill_BallChain : UltimateSkill
                 chain.dealHpBasedDamage = level >= hpBasedDamage_level;
                 // The HP-based damage cap is the owner's element damage times the growable factor,
                 // rounded. For example, 200 * 1.5 gives 300.
-                chain.hpDamage_maxValue = Mathf.RoundToInt(this.owner.GetAttribute(AttributeType.ElementDamage).CurrentValue * this.chainMaxDamageToElementalAttack.finalValue(this.level));
+                chain.hpDamage_maxValue = Mathf.RoundToInt(this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * this.chainMaxDamageToElementalAttack.finalValue(this.level));
                 chain.hpDamage_mul = hpBasedDamageMultiplier.finalValue(level);
                 chain.moreDamageToShockImmune = level >= shockImmune_level;
                 chain.damageMulToShockImmuneTarget = shockImmune_damageMul.finalValue(level);

@@ -243,7 +243,7 @@ public class UltimateSkill_BallistaOverdrive : UltimateSkill
 
         // Damage is the Attack value times the multiplier, truncated, and is counted entirely as
         // physical damage.
-        damageData.damage = (int)(owner.GetAttribute(AttributeType.Attack).CurrentValue * Explosion_DamageMultiplier);
+        damageData.damage = (int)(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue * Explosion_DamageMultiplier);
         damageData.physicalDamage = damageData.damage;
 
         if (fx_explosion_Prefab != null)

@@ -67,7 +67,7 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
         {
             // At level 1 this is 15% of the owner's damage, rising by 5% per level. For example,
             // level 3 with 100 damage gives 25 per tick.
-            return (basedamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(AttributeType.Damage).CurrentValue;  
+            return (basedamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;  
         }
     }
 
@@ -275,7 +275,7 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
                 {
                     // Each direct hit adds the bonus on top of the current damage, so tick damage
                     // keeps rising until the skill ends.
-                    int bonus = (int)(myDamagableOnTouch.damage + calculatedBonusDirectHit * owner.GetAttribute(AttributeType.Damage).CurrentValue);
+                    int bonus = (int)(myDamagableOnTouch.damage + calculatedBonusDirectHit * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue);
                     myDamagableOnTouch.SetDamage(bonus, bonus, 0);
                 }
             }

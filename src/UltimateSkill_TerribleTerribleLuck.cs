@@ -56,9 +56,9 @@ public class UltimateSkill_TerribleTerribleLuck : UltimateSkill {
 			// From level 5, every activation adds a percentage to the damage. Example: with 0.1
 			// per activation, the 3rd activation gives x1.3.
 			if (Level >= 5)
-			{	return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(AttributeType.ATK).CurrentValue * (1f + damageIncreasePerActivation * currentActivations);	}
+			{	return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue * (1f + damageIncreasePerActivation * currentActivations);	}
 			else 
-			{	return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(AttributeType.ATK).CurrentValue;	}
+			{	return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue;	}
 		} 
 	//Higher level: + chance and + dmg each bounce
 	}

@@ -263,8 +263,8 @@ public class UltimateSkill_ThreePinball : UltimateSkill
         buff_modifier.value = 1 + buff_value.finalValue(level);
         foreach (Hero hero in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
         {
-            hero.GetAttribute(AttributeName.CriticalRange).AddModifier(buff_modifier);
-            hero.GetAttribute(AttributeName.AttackRange).AddModifier(buff_modifier);
+            hero.GetAttribute(CharacterAttributeName.CritChance).AddModifier(buff_modifier);
+            hero.GetAttribute(CharacterAttributeName.AttackRange).AddModifier(buff_modifier);
         }
     }
 
@@ -274,8 +274,8 @@ public class UltimateSkill_ThreePinball : UltimateSkill
         // replaced while active.
         foreach (Hero hero in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
         {
-            hero.GetAttribute(AttributeName.CriticalRange).RemoveModifier(buff_modifier);
-            hero.GetAttribute(AttributeName.AttackRange).RemoveModifier(buff_modifier);
+            hero.GetAttribute(CharacterAttributeName.CritChance).RemoveModifier(buff_modifier);
+            hero.GetAttribute(CharacterAttributeName.AttackRange).RemoveModifier(buff_modifier);
         }
     }
 

@@ -212,7 +212,7 @@ public class Zombie : Character {
 		// Defense may fall to -30 and movement speed no lower than 0.15.
 		SetAttribute((int)CharacterAttributeName.Defense, data.Defense).minValue = -30;
 		SetAttribute((int)CharacterAttributeName.CritChance, data.CritChance);
-		SetAttribute((int)CharacterAttributeName.CritDamageMultiplier, data.CritDamageMultiplier);
+		SetAttribute((int)CharacterAttributeName.CritDamage, data.CritDamageMultiplier);
 		SetAttribute((int)CharacterAttributeName.ElementAttack, data.ElementAttack);
 		SetAttribute((int)CharacterAttributeName.MovementSpeed, data.MovementSpeed).minValue = 0.15f;
 		SetAttribute((int)CharacterAttributeName.AttackInterval, data.AttackInterval);

@@ -91,7 +91,7 @@ public class ZombieAttributeModifierGroup : MonoBehaviour
 			for(int i = 0; i < mods.Length; i++)
 			{
 				CharacterAttributeModifier mod = mods[i];
-				if(mod.algorithm != CharacterAttributeModifier.Algorithm.None)
+				if(mod.algorithm != AttributeModifierAlgorithmType.None)
 				{
 					//给怪物添加属性
 					CustomAttribute attribute = zombie.GetAttribute((int)mod.attributeName);
@@ -99,11 +99,11 @@ public class ZombieAttributeModifierGroup : MonoBehaviour
 					{
 						attribute.AddModifier(mod.Mod);
 						//同步血量在外面血条
-						if(mod.attributeName == CharacterAttributeModifier.AttributeName.MaxHealth)
+						if(mod.attributeName == CharacterAttributeName.Health)
 						{
 							// The health bar keeps its own maximum, so it is reset from the
 							// attribute's value after the modifier, truncated to int.
-							zombie.MyGameObject.GetComponent<IHealth>().MaxHP = (int)zombie.GetAttribute((int)CharacterAttributeModifier.AttributeName.MaxHealth).CurrentValue;
+							zombie.MyGameObject.GetComponent<IHealth>().MaxHP = (int)zombie.GetAttribute((int)CharacterAttributeName.Health).CurrentValue;
 						}
 						//如果有时间限制，时间到了要删除属性
 						if(mod.modDuration > 0)

@@ -15,6 +15,13 @@ public class ZombieCardMetaData
     public bool canUpgrade;
     public bool isNew = true;
 
+    /// <summary>
+    /// For the serialiser.
+    /// </summary>
+    private ZombieCardMetaData()
+    {
+    }
+
     public ZombieCardMetaData(string _zombieName, int _zombieTier, bool _isBoss)
     {
         zombieName = _zombieName;

@@ -277,7 +277,7 @@ public class ZombieDevourerDamagableLogic : DamagableZombieLogic {
         this.EnterInvulnerable(1e8f);
 
         // inc attack
-        this.character.GetAttribute(CharacterAttributeType.ATK).AddModifier(this.state_1_attackMod);
+        this.character.GetAttribute(CharacterAttributeName.Attack).AddModifier(this.state_1_attackMod);
 
         // focus camera on character
         if (this.focusCinematic != null)

@@ -392,7 +392,7 @@ public class ZombieDevourerSpellCaster : BasicCharacterSpellCaster, IBallHit {
         // Approaching gives up after 15s of chasing. The timer only counts down while a target
         // exists.
         float timer = 15f;
-        characterRef.GetClassInstance().GetAttribute(AttributeType.MoveSpeed).AddModifier(speedMod);
+        characterRef.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedMod);
         yield return new WaitUntil(() => {
             if ((IsTargetEatable(foodTarget) == false) && isApproachingFood) {
                 return true;
@@ -419,7 +419,7 @@ public class ZombieDevourerSpellCaster : BasicCharacterSpellCaster, IBallHit {
             }
             return false;
         });
-        characterRef.GetClassInstance().GetAttribute(AttributeType.MoveSpeed).RemoveModifier(speedMod);
+        characterRef.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(speedMod);
         isApproachingFood = false;
         // When the eat animation was started, isCastingSpell is cleared here even though eating
         // continues. isEatingFood still marks the eat in progress.
@@ -657,7 +657,7 @@ public class ZombieDevourerSpellCaster : BasicCharacterSpellCaster, IBallHit {
             GameObject newZombie = Singleton<ZombiePool>.Instance.Spawn(zombieName, pos, Quaternion.Euler(Vector3.forward), transform.parent, 1f, _tier, ElementType.None);
             SingleInstance<BattleController>.Instance.CurrentStage.AddZombie(newZombie);
             ZombieLogic newZombieLogic = newZombie.GetComponent<ZombieLogic>();
-            newZombieLogic.ZombieInstance.GetAttribute(AttributeType.MoveSpeed).AddModifier(speedModOnSummonedZombie);
+            newZombieLogic.ZombieInstance.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedModOnSummonedZombie);
             newZombieLogic.DiveUndergroundImmediatelly();
             newZombieLogic.CrawlOntoGround(OnSummonedZombieCrawlOntoGround);
             ExecuteEvents.Execute<IActive>(newZombie, null, (x, y) => x.SetActive(true));

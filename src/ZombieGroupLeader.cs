@@ -97,7 +97,7 @@ public class ZombieGroupLeader : MonoBehaviour, IDeath
         {
             // Init
             var character = referenceParent.GetClassInstance();
-            var hpAtt = character.GetAttribute(CharacterAttributeName.hp);
+            var hpAtt = character.GetAttribute(CharacterAttributeName.Health);
             hpAtt.AddModifier(hpMod);
 
             // After add attribute

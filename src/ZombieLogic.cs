@@ -339,8 +339,8 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             elemAttackMod.value = 1 + (elemAttackMod.value- 1) * attackMultiplier;
             zombieInstance.GetAttribute((int)CharacterAttributeName.Health).AddModifier(hpMod);
             zombieInstance.GetAttribute((int)CharacterAttributeName.Attack).AddModifier(attackMod);
-            zombieInstance.GetAttribute((int)CharacterAttributeName.SpellPower).AddModifier(elemAttackMod);
-            zombieInstance.GetAttribute((int)CharacterAttributeName.MoveSpeed).AddModifier(moveSpeedMod);
+            zombieInstance.GetAttribute((int)CharacterAttributeName.ElementAttack).AddModifier(elemAttackMod);
+            zombieInstance.GetAttribute((int)CharacterAttributeName.MovementSpeed).AddModifier(moveSpeedMod);
             zombieInstance.GetAttribute((int)CharacterAttributeName.AttackInterval).AddModifier(attackIntervalMod);
 
             // The card reduction is applied as a further linear multiplier. For example, a total
@@ -622,7 +622,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
                     return false;
                 }
             }
-        } else if (currentStimulationInfo.type != StimulationType.none) {
+        } else if (currentStimulationInfo.type != StimulationType.None) {
             if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.LOW)) {
                 Debug.LogError("stimulator is null");
             }

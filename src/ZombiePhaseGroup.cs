@@ -344,7 +344,7 @@ public class ZombiePhaseGroup : MonoBehaviour, ILevelID
                     logic.DiveUndergroundImmediatelly();
                     logic.CrawlOntoGround(null);
                 }
-                if (this.initEffect != BattleEffectName.NONE)
+                if (this.initEffect != BattleEffectName.none)
                 {
                     // Checked up front so that the effect is not taken from the pool when the
                     // zombie cannot hold it.

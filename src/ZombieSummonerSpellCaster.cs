@@ -277,8 +277,8 @@ public class ZombieSummonerSpellCaster :BasicCharacterSpellCaster,IDeath
                         hatInstance.GetComponent<WatermelonHat>().InstallBomb(col.gameObject, bombGO, damagable, characterBody.hat);
                         // The riding bomb deals double attack while the zombie carrying it moves
                         // at speedModValueOnOccupiedZombie of its speed.
-                        bombGO.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(AttributeType.ATK).AddModifier(atkModOnOccupyingBomb);
-                        col.gameObject.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(AttributeType.MoveSpeed).AddModifier(speedModOnOccupiedZombie);
+                        bombGO.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkModOnOccupyingBomb);
+                        col.gameObject.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedModOnOccupiedZombie);
                     }
                 }
             }

@@ -18,8 +18,6 @@ namespace FullSerializer
         internal readonly JToken token;
 
         internal fsData(JToken token) { this.token = token; }
-
-        public override string ToString() { return fsJsonPrinter.CompressedJson(this); }
     }
 
     /// <summary>Outcome of a (de)serialisation: success, or the reason it failed.</summary>
@@ -28,10 +26,6 @@ namespace FullSerializer
         private readonly Exception error;
 
         internal fsResult(Exception error) { this.error = error; }
-
-        public bool Succeeded { get { return error == null; } }
-
-        public bool Failed { get { return error != null; } }
 
         public fsResult AssertSuccessWithoutWarnings()
         {

@@ -27,7 +27,6 @@ namespace PlayFab.ClientModels
         public Dictionary<string, UserDataRecord> UserData;
         public uint UserDataVersion;
         public Dictionary<string, UserDataRecord> UserReadOnlyData;
-        public uint UserReadOnlyDataVersion;
         public List<StatisticValue> PlayerStatistics;
         public PlayerProfileModel PlayerProfile;
         public Dictionary<string, string> TitleData;
@@ -72,7 +71,6 @@ namespace PlayFab.ClientModels
         public string PlayFabId;
         public string SessionTicket;
         public bool NewlyCreated;
-        public DateTime? LastLoginTime;
         public GetPlayerCombinedInfoResultPayload InfoResultPayload;
     }
 
@@ -81,15 +79,12 @@ namespace PlayFab.ClientModels
         public string TitleId;
         public string Username;
         public string Password;
-        public string Email;
         public bool? RequireBothUsernameAndEmail;
     }
 
     public class RegisterPlayFabUserResult : PlayFabResultCommon
     {
         public string PlayFabId;
-        public string SessionTicket;
-        public string Username;
     }
 
     public class AddUsernamePasswordRequest
@@ -125,7 +120,7 @@ namespace PlayFab.ClientModels
 
     public class GetAccountInfoRequest
     {
-        public string PlayFabId;
+        public string TitleDisplayName;
     }
 
     public class GetAccountInfoResult : PlayFabResultCommon
@@ -144,8 +139,6 @@ namespace PlayFab.ClientModels
     public class UserTitleInfo
     {
         public string DisplayName;
-        public DateTime Created;
-        public DateTime? FirstLogin;
         public DateTime? LastLogin;
         public bool? isBanned;
     }
@@ -160,8 +153,6 @@ namespace PlayFab.ClientModels
 
     public class PlayerProfileModel
     {
-        public string PlayerId;
-        public string DisplayName;
         public DateTime? Created;
         public DateTime? LastLogin;
         public uint? TotalValueToDateInUSD;
@@ -186,8 +177,6 @@ namespace PlayFab.ClientModels
     public class UserDataRecord
     {
         public string Value;
-        public DateTime LastUpdated;
-        public UserDataPermission? Permission;
     }
 
     public class GetUserDataRequest
@@ -199,7 +188,6 @@ namespace PlayFab.ClientModels
     public class GetUserDataResult : PlayFabResultCommon
     {
         public Dictionary<string, UserDataRecord> Data;
-        public uint DataVersion;
     }
 
     public class UpdateUserDataRequest
@@ -237,9 +225,6 @@ namespace PlayFab.ClientModels
     public class TitleNewsItem
     {
         public string NewsId;
-        public string Title;
-        public string Body;
-        public DateTime Timestamp;
     }
 
     public class GetContentDownloadUrlRequest
@@ -274,7 +259,6 @@ namespace PlayFab.ClientModels
 
     public class ExecuteCloudScriptResult : PlayFabResultCommon
     {
-        public string FunctionName;
         public object FunctionResult;
     }
 }

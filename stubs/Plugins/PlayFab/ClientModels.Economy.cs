@@ -8,8 +8,6 @@ namespace PlayFab.ClientModels
     public class CatalogItem
     {
         public string ItemId;
-        public string ItemClass;
-        public string CatalogVersion;
         public string DisplayName;
         public string Description;
         public string ItemImageUrl;
@@ -36,6 +34,7 @@ namespace PlayFab.ClientModels
     public class CatalogItemBundleInfo
     {
         public List<string> BundledItems;
+        public List<string> BundledResultTables;
         public Dictionary<string, uint> BundledVirtualCurrencies;
     }
 
@@ -51,12 +50,8 @@ namespace PlayFab.ClientModels
     {
         public string ItemId;
         public string ItemInstanceId;
-        public string ItemClass;
-        public string CatalogVersion;
-        public string DisplayName;
-        public string BundleParent;
-        public DateTime? PurchaseDate;
         public int? RemainingUses;
+        public DateTime? Expiration;
         public string UnitCurrency;
         public uint UnitPrice;
     }
@@ -64,7 +59,6 @@ namespace PlayFab.ClientModels
     public class VirtualCurrencyRechargeTime
     {
         public int RechargeMax;
-        public DateTime RechargeTime;
         public int SecondsToRecharge;
     }
 
@@ -86,8 +80,6 @@ namespace PlayFab.ClientModels
 
     public class GetStoreItemsResult : PlayFabResultCommon
     {
-        public string CatalogVersion;
-        public string StoreId;
         public List<StoreItem> Store;
     }
 
@@ -99,7 +91,6 @@ namespace PlayFab.ClientModels
     {
         public List<ItemInstance> Inventory;
         public Dictionary<string, int> VirtualCurrency;
-        public Dictionary<string, VirtualCurrencyRechargeTime> VirtualCurrencyRechargeTimes;
     }
 
     public class PurchaseItemRequest
@@ -124,21 +115,16 @@ namespace PlayFab.ClientModels
 
     public class ConsumeItemResult : PlayFabResultCommon
     {
-        public string ItemInstanceId;
-        public int RemainingUses;
     }
 
     public class UnlockContainerItemRequest
     {
         public string ContainerItemId;
-        public string CatalogVersion;
     }
 
     public class UnlockContainerItemResult : PlayFabResultCommon
     {
-        public string UnlockedItemInstanceId;
         public List<ItemInstance> GrantedItems;
-        public Dictionary<string, uint> VirtualCurrency;
     }
 
     public class AddUserVirtualCurrencyRequest
@@ -155,10 +141,6 @@ namespace PlayFab.ClientModels
 
     public class ModifyUserVirtualCurrencyResult : PlayFabResultCommon
     {
-        public string PlayFabId;
-        public string VirtualCurrency;
-        public int Balance;
-        public int BalanceChange;
     }
 
     public class RedeemCouponRequest
@@ -169,14 +151,10 @@ namespace PlayFab.ClientModels
 
     public class RedeemCouponResult : PlayFabResultCommon
     {
-        public List<ItemInstance> GrantedItems;
     }
 
     public class ValidateIOSReceiptRequest
     {
-        public string ReceiptData;
-        public string CurrencyCode;
-        public int PurchasePrice;
     }
 
     public class ValidateIOSReceiptResult : PlayFabResultCommon

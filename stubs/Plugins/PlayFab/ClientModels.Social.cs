@@ -30,7 +30,6 @@ namespace PlayFab.ClientModels
         public string PlayFabId;
         public string DisplayName;
         public int StatValue;
-        public int Position;
     }
 
     public class GetLeaderboardRequest
@@ -61,7 +60,6 @@ namespace PlayFab.ClientModels
     {
         public string FriendPlayFabId;
         public string TitleDisplayName;
-        public string Username;
         public PlayerProfileModel Profile;
     }
 

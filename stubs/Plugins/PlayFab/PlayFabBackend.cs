@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 
@@ -14,13 +13,14 @@ namespace PlayFab
     /// </summary>
     public static class PlayFabBackend
     {
-        internal class Player
+        internal class PlayerAccount
         {
             public string PlayFabId, CustomId, DeviceId, GameCenterId, Username, Password, Email, DisplayName;
             public DateTime Created, LastLogin;
             public Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
+            public HashSet<string> PublicKeys = new HashSet<string>();
             public Dictionary<string, UserDataRecord> ReadOnlyData = new Dictionary<string, UserDataRecord>();
-            public uint DataVersion, ReadOnlyDataVersion;
+            public uint DataVersion;
             public Dictionary<string, int> Statistics = new Dictionary<string, int>();
             public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
             public List<ItemInstance> Inventory = new List<ItemInstance>();
@@ -37,8 +37,8 @@ namespace PlayFab
             }
         }
 
-        internal static readonly List<Player> Players = new List<Player>();
-        internal static Player Current;
+        internal static readonly List<PlayerAccount> Players = new List<PlayerAccount>();
+        internal static PlayerAccount Current;
         internal static readonly Dictionary<string, string> TitleData = new Dictionary<string, string>();
         internal static readonly List<TitleNewsItem> News = new List<TitleNewsItem>();
         internal static readonly Dictionary<string, List<CatalogItem>> Catalogs = new Dictionary<string, List<CatalogItem>>();
@@ -73,9 +73,10 @@ namespace PlayFab
                 TitleData[key] = value;
         }
 
-        public static void AddNews(string title, string body)
+        /// <summary>Publishes a news item; the newest comes first.</summary>
+        public static void AddNews(string newsId)
         {
-            News.Add(new TitleNewsItem { NewsId = NewId(), Title = title, Body = body, Timestamp = DateTime.UtcNow });
+            News.Insert(0, new TitleNewsItem { NewsId = newsId });
         }
 
         /// <summary>Sets a catalog version's items; the first version set is the title's primary catalog.</summary>
@@ -91,12 +92,13 @@ namespace PlayFab
             Stores[StoreKey(catalogVersion, storeId)] = items;
         }
 
-        /// <summary>Read-only data is the server's to write: a test sets it here.</summary>
+        /// <summary>Read-only data is the server's to write: a test sets it here (private to the player); a null value removes the key.</summary>
         public static void SetUserReadOnlyData(string playFabId, string key, string value)
         {
-            Player player = Find(playFabId);
-            player.ReadOnlyData[key] = new UserDataRecord { Value = value, LastUpdated = DateTime.UtcNow, Permission = UserDataPermission.Private };
-            player.ReadOnlyDataVersion++;
+            if (value == null)
+                Find(playFabId).ReadOnlyData.Remove(key);
+            else
+                Find(playFabId).ReadOnlyData[key] = new UserDataRecord { Value = value };
         }
 
         public static void SetVirtualCurrency(string playFabId, string currency, int balance)
@@ -104,18 +106,26 @@ namespace PlayFab
             Find(playFabId).VirtualCurrency[currency] = balance;
         }
 
-        internal static Player Find(string playFabId)
+        internal static string Required(string value)
         {
-            Player player = Players.Find(p => p.PlayFabId == playFabId);
+            if (string.IsNullOrEmpty(value))
+                throw new Refusal(PlayFabErrorCode.InvalidParams, "A required parameter is empty");
+            return value;
+        }
+
+        internal static PlayerAccount Find(string playFabId)
+        {
+            PlayerAccount player = Players.Find(p => p.PlayFabId == playFabId);
             if (player == null)
                 throw new Refusal(PlayFabErrorCode.AccountNotFound, "User not found");
             return player;
         }
 
-        /// <summary>Logs the found player in, or makes one when the login may create an account.</summary>
-        internal static LoginResult Login(Func<Player, bool> match, bool? createAccount, Action<Player> fill, GetPlayerCombinedInfoRequestParams info)
+        /// <summary>Logs in the player whose id (of the login's kind) this is, or makes one when the login may create an account.</summary>
+        internal static LoginResult Login(string id, Func<PlayerAccount, string> idOf, bool? createAccount, Action<PlayerAccount> fill, GetPlayerCombinedInfoRequestParams info)
         {
-            Player player = Players.Find(p => match(p));
+            Required(id);
+            PlayerAccount player = Players.Find(p => idOf(p) == id);
             bool created = false;
             if (player == null)
             {
@@ -125,7 +135,6 @@ namespace PlayFab
                 fill(player);
                 created = true;
             }
-            DateTime? lastLogin = created ? (DateTime?)null : player.LastLogin;
             player.LastLogin = DateTime.UtcNow;
             Current = player;
             return new LoginResult
@@ -133,19 +142,18 @@ namespace PlayFab
                 PlayFabId = player.PlayFabId,
                 SessionTicket = player.PlayFabId + "-" + NewId(),
                 NewlyCreated = created,
-                LastLoginTime = lastLogin,
                 InfoResultPayload = info == null ? null : Payload(player, info),
             };
         }
 
-        internal static Player NewPlayer()
+        internal static PlayerAccount NewPlayer()
         {
-            Player player = new Player { PlayFabId = NewId(), Created = DateTime.UtcNow, LastLogin = DateTime.UtcNow };
+            PlayerAccount player = new PlayerAccount { PlayFabId = NewId(), Created = DateTime.UtcNow, LastLogin = DateTime.UtcNow };
             Players.Add(player);
             return player;
         }
 
-        static GetPlayerCombinedInfoResultPayload Payload(Player player, GetPlayerCombinedInfoRequestParams info)
+        static GetPlayerCombinedInfoResultPayload Payload(PlayerAccount player, GetPlayerCombinedInfoRequestParams info)
         {
             GetPlayerCombinedInfoResultPayload payload = new GetPlayerCombinedInfoResultPayload();
             if (info.GetUserAccountInfo)
@@ -160,10 +168,7 @@ namespace PlayFab
                 payload.UserDataVersion = player.DataVersion;
             }
             if (info.GetUserReadOnlyData)
-            {
                 payload.UserReadOnlyData = player.ReadOnlyData;
-                payload.UserReadOnlyDataVersion = player.ReadOnlyDataVersion;
-            }
             if (info.GetPlayerStatistics)
                 payload.PlayerStatistics = player.Statistics.Select(s => new StatisticValue { StatisticName = s.Key, Value = s.Value }).ToList();
             if (info.GetPlayerProfile)
@@ -173,25 +178,23 @@ namespace PlayFab
             return payload;
         }
 
-        internal static UserAccountInfo AccountInfo(Player player)
+        internal static UserAccountInfo AccountInfo(PlayerAccount player)
         {
             return new UserAccountInfo
             {
                 PlayFabId = player.PlayFabId,
                 Username = player.Username,
                 Created = player.Created,
-                TitleInfo = new UserTitleInfo { DisplayName = player.DisplayName, Created = player.Created, LastLogin = player.LastLogin, isBanned = false },
+                TitleInfo = new UserTitleInfo { DisplayName = player.DisplayName, LastLogin = player.LastLogin, isBanned = false },
             };
         }
 
         /// <summary>The profile with the parts the constraints ask for; no real money was ever paid here.</summary>
-        internal static PlayerProfileModel Profile(Player player, PlayerProfileViewConstraints constraints)
+        internal static PlayerProfileModel Profile(PlayerAccount player, PlayerProfileViewConstraints constraints)
         {
-            PlayerProfileModel profile = new PlayerProfileModel { PlayerId = player.PlayFabId };
+            PlayerProfileModel profile = new PlayerProfileModel();
             if (constraints != null)
             {
-                if (constraints.ShowDisplayName)
-                    profile.DisplayName = player.DisplayName;
                 if (constraints.ShowCreated)
                     profile.Created = player.Created;
                 if (constraints.ShowLastLogin)
@@ -203,9 +206,9 @@ namespace PlayFab
         }
 
         /// <summary>Own records all; another player's only the public ones.</summary>
-        internal static Dictionary<string, UserDataRecord> ReadData(Dictionary<string, UserDataRecord> data, bool own, List<string> keys)
+        internal static Dictionary<string, UserDataRecord> ReadData(PlayerAccount player, Dictionary<string, UserDataRecord> data, List<string> keys)
         {
-            return data.Where(r => (own || r.Value.Permission == UserDataPermission.Public) && (keys == null || keys.Contains(r.Key)))
+            return data.Where(r => (player == Current || player.PublicKeys.Contains(r.Key)) && (keys == null || keys.Contains(r.Key)))
                 .ToDictionary(r => r.Key, r => r.Value);
         }
 
@@ -227,7 +230,7 @@ namespace PlayFab
         }
 
         /// <summary>Grants one of a catalog item: a stackable one adds its uses to the instance held, any other is a new instance.</summary>
-        internal static ItemInstance Grant(Player player, CatalogItem item, string catalogVersion, string currency, uint price, string bundleParent)
+        internal static ItemInstance Grant(PlayerAccount player, CatalogItem item, string currency, uint price)
         {
             int? uses = item.Consumable == null || item.Consumable.UsageCount == null ? (int?)null : (int)item.Consumable.UsageCount.Value;
             ItemInstance held = item.IsStackable ? player.Inventory.Find(i => i.ItemId == item.ItemId) : null;
@@ -241,11 +244,6 @@ namespace PlayFab
             {
                 ItemId = item.ItemId,
                 ItemInstanceId = NewId(),
-                ItemClass = item.ItemClass,
-                CatalogVersion = catalogVersion,
-                DisplayName = item.DisplayName,
-                BundleParent = bundleParent,
-                PurchaseDate = DateTime.UtcNow,
                 RemainingUses = uses,
                 UnitCurrency = currency,
                 UnitPrice = price,
@@ -255,56 +253,53 @@ namespace PlayFab
         }
 
         /// <summary>Grants a catalog item and, for a bundle, what it bundles; answers every instance granted.</summary>
-        internal static List<ItemInstance> GrantWithContents(Player player, CatalogItem item, string catalogVersion, string currency, uint price)
+        internal static List<ItemInstance> GrantWithContents(PlayerAccount player, CatalogItem item, string catalogVersion, string currency, uint price)
         {
-            List<ItemInstance> granted = new List<ItemInstance> { Grant(player, item, catalogVersion, currency, price, null) };
+            List<ItemInstance> granted = new List<ItemInstance> { Grant(player, item, currency, price) };
             if (item.Bundle != null)
-            {
-                granted.AddRange(GrantContents(player, item.Bundle.BundledItems, item.Bundle.BundledVirtualCurrencies, catalogVersion, granted[0].ItemInstanceId));
-            }
+                granted.AddRange(GrantContents(player, item.Bundle.BundledItems, item.Bundle.BundledVirtualCurrencies, catalogVersion));
             return granted;
         }
 
-        internal static List<ItemInstance> GrantContents(Player player, List<string> itemIds, Dictionary<string, uint> currencies, string catalogVersion, string parent)
+        internal static List<ItemInstance> GrantContents(PlayerAccount player, List<string> itemIds, Dictionary<string, uint> currencies, string catalogVersion)
         {
             List<ItemInstance> granted = new List<ItemInstance>();
             foreach (string id in itemIds ?? new List<string>())
             {
                 CatalogItem content = Catalog(catalogVersion).Find(c => c.ItemId == id);
                 if (content != null)
-                    granted.Add(Grant(player, content, catalogVersion, null, 0, parent));
+                    granted.Add(Grant(player, content, null, 0));
             }
             foreach (KeyValuePair<string, uint> vc in currencies ?? new Dictionary<string, uint>())
                 AddCurrency(player, vc.Key, (int)vc.Value);
             return granted;
         }
 
-        internal static int AddCurrency(Player player, string currency, int amount)
+        internal static void AddCurrency(PlayerAccount player, string currency, int amount)
         {
             int balance;
             player.VirtualCurrency.TryGetValue(currency, out balance);
             player.VirtualCurrency[currency] = balance + amount;
-            return balance + amount;
         }
 
         /// <summary>Takes the amount off, refusing when the balance is short.</summary>
-        internal static int SubtractCurrency(Player player, string currency, int amount)
+        internal static void SubtractCurrency(PlayerAccount player, string currency, int amount)
         {
             int balance;
             player.VirtualCurrency.TryGetValue(currency, out balance);
             if (balance < amount)
                 throw new Refusal(PlayFabErrorCode.InsufficientFunds, "Insufficient funds: " + currency + " balance " + balance + ", needs " + amount);
-            return AddCurrency(player, currency, -amount);
+            AddCurrency(player, currency, -amount);
         }
 
         internal static List<PlayerLeaderboardEntry> Leaderboard(string statisticName, string includePlayFabId)
         {
-            List<Player> ranked = Players.Where(p => p.Statistics.ContainsKey(statisticName) || p.PlayFabId == includePlayFabId)
+            List<PlayerAccount> ranked = Players.Where(p => p.Statistics.ContainsKey(statisticName) || p.PlayFabId == includePlayFabId)
                 .OrderByDescending(p => Statistic(p, statisticName)).ToList();
-            return ranked.Select((p, i) => new PlayerLeaderboardEntry { PlayFabId = p.PlayFabId, DisplayName = p.DisplayName, StatValue = Statistic(p, statisticName), Position = i }).ToList();
+            return ranked.Select(p => new PlayerLeaderboardEntry { PlayFabId = p.PlayFabId, DisplayName = p.DisplayName, StatValue = Statistic(p, statisticName) }).ToList();
         }
 
-        static int Statistic(Player player, string statisticName)
+        static int Statistic(PlayerAccount player, string statisticName)
         {
             int value;
             player.Statistics.TryGetValue(statisticName, out value);

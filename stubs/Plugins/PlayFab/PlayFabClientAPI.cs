@@ -5,7 +5,7 @@ using System.Linq;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using PlayFab.SharedModels;
-using Player = PlayFab.PlayFabBackend.Player;
+using PlayerAccount = PlayFab.PlayFabBackend.PlayerAccount;
 using Refusal = PlayFab.PlayFabBackend.Refusal;
 
 namespace PlayFab
@@ -16,19 +16,19 @@ namespace PlayFab
 
         public static void LoginWithCustomID(LoginWithCustomIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, false, () => PlayFabBackend.Login(p => p.CustomId == Required(request.CustomId), request.CreateAccount,
+            Answer(resultCallback, errorCallback, false, () => PlayFabBackend.Login(request.CustomId, p => p.CustomId, request.CreateAccount,
                 p => p.CustomId = request.CustomId, request.InfoRequestParameters));
         }
 
         public static void LoginWithIOSDeviceID(LoginWithIOSDeviceIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, false, () => PlayFabBackend.Login(p => p.DeviceId == Required(request.DeviceId), request.CreateAccount,
+            Answer(resultCallback, errorCallback, false, () => PlayFabBackend.Login(request.DeviceId, p => p.DeviceId, request.CreateAccount,
                 p => p.DeviceId = request.DeviceId, request.InfoRequestParameters));
         }
 
         public static void LoginWithGameCenter(LoginWithGameCenterRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, false, () => PlayFabBackend.Login(p => p.GameCenterId == Required(request.PlayerId), request.CreateAccount,
+            Answer(resultCallback, errorCallback, false, () => PlayFabBackend.Login(request.PlayerId, p => p.GameCenterId, request.CreateAccount,
                 p => p.GameCenterId = request.PlayerId, request.InfoRequestParameters));
         }
 
@@ -36,10 +36,10 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, false, () =>
             {
-                Player player = PlayFabBackend.Players.Find(p => p.Username == Required(request.Username));
+                PlayerAccount player = PlayFabBackend.Players.Find(p => p.Username == request.Username);
                 if (player != null && player.Password != request.Password)
                     throw new Refusal(PlayFabErrorCode.InvalidUsernameOrPassword, "Invalid username or password");
-                return PlayFabBackend.Login(p => p == player, false, null, request.InfoRequestParameters);
+                return PlayFabBackend.Login(request.Username, p => p.Username, false, null, request.InfoRequestParameters);
             });
         }
 
@@ -47,14 +47,13 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, false, () =>
             {
-                ClaimUsername(Required(request.Username));
-                Required(request.Password);
-                Player player = PlayFabBackend.NewPlayer();
+                ClaimUsername(PlayFabBackend.Required(request.Username));
+                PlayFabBackend.Required(request.Password);
+                PlayerAccount player = PlayFabBackend.NewPlayer();
                 player.Username = request.Username;
                 player.Password = request.Password;
-                player.Email = request.Email;
                 PlayFabBackend.Current = player;
-                return new RegisterPlayFabUserResult { PlayFabId = player.PlayFabId, SessionTicket = player.PlayFabId + "-" + player.Created.Ticks, Username = player.Username };
+                return new RegisterPlayFabUserResult { PlayFabId = player.PlayFabId };
             });
         }
 
@@ -84,10 +83,10 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                ClaimUsername(Required(request.Username));
-                Player player = PlayFabBackend.Current;
+                ClaimUsername(PlayFabBackend.Required(request.Username));
+                PlayerAccount player = PlayFabBackend.Current;
+                player.Password = PlayFabBackend.Required(request.Password);
                 player.Username = request.Username;
-                player.Password = Required(request.Password);
                 player.Email = request.Email;
                 return new AddUsernamePasswordResult { Username = player.Username };
             });
@@ -97,23 +96,31 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                if (PlayFabBackend.Players.Exists(p => p.GameCenterId == Required(request.GameCenterId) && p != PlayFabBackend.Current))
+                string id = PlayFabBackend.Required(request.GameCenterId);
+                if (PlayFabBackend.Players.Exists(p => p.GameCenterId == id && p != PlayFabBackend.Current))
                     throw new Refusal(PlayFabErrorCode.LinkedAccountAlreadyClaimed, "That Game Center account is linked to another player");
                 PlayFabBackend.Current.GameCenterId = request.GameCenterId;
                 return new LinkGameCenterAccountResult();
             });
         }
 
+        /// <summary>The account of the player with that display name, or the logged-in one's.</summary>
         public static void GetAccountInfo(GetAccountInfoRequest request, Action<GetAccountInfoResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => new GetAccountInfoResult { AccountInfo = PlayFabBackend.AccountInfo(Whose(request.PlayFabId)) });
+            Answer(resultCallback, errorCallback, true, () =>
+            {
+                PlayerAccount player = request.TitleDisplayName == null ? PlayFabBackend.Current : PlayFabBackend.Players.Find(p => p.DisplayName == request.TitleDisplayName);
+                if (player == null)
+                    throw new Refusal(PlayFabErrorCode.AccountNotFound, "No player named " + request.TitleDisplayName);
+                return new GetAccountInfoResult { AccountInfo = PlayFabBackend.AccountInfo(player) };
+            });
         }
 
         public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                PlayFabBackend.Current.DisplayName = Required(request.DisplayName);
+                PlayFabBackend.Current.DisplayName = PlayFabBackend.Required(request.DisplayName);
                 return new UpdateUserTitleDisplayNameResult { DisplayName = request.DisplayName };
             });
         }
@@ -124,8 +131,8 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                Player player = Whose(request.PlayFabId);
-                return new GetUserDataResult { Data = PlayFabBackend.ReadData(player.Data, player == PlayFabBackend.Current, request.Keys), DataVersion = player.DataVersion };
+                PlayerAccount player = Whose(request.PlayFabId);
+                return new GetUserDataResult { Data = PlayFabBackend.ReadData(player, player.Data, request.Keys) };
             });
         }
 
@@ -133,8 +140,8 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                Player player = Whose(request.PlayFabId);
-                return new GetUserDataResult { Data = PlayFabBackend.ReadData(player.ReadOnlyData, player == PlayFabBackend.Current, request.Keys), DataVersion = player.ReadOnlyDataVersion };
+                PlayerAccount player = Whose(request.PlayFabId);
+                return new GetUserDataResult { Data = PlayFabBackend.ReadData(player, player.ReadOnlyData, request.Keys) };
             });
         }
 
@@ -143,13 +150,17 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                Player player = PlayFabBackend.Current;
+                PlayerAccount player = PlayFabBackend.Current;
                 foreach (KeyValuePair<string, string> kv in request.Data ?? new Dictionary<string, string>())
                 {
                     if (kv.Value == null)
                         player.Data.Remove(kv.Key);
                     else
-                        player.Data[kv.Key] = new UserDataRecord { Value = kv.Value, LastUpdated = DateTime.UtcNow, Permission = request.Permission ?? UserDataPermission.Private };
+                        player.Data[kv.Key] = new UserDataRecord { Value = kv.Value };
+                    if (request.Permission == UserDataPermission.Public)
+                        player.PublicKeys.Add(kv.Key);
+                    else
+                        player.PublicKeys.Remove(kv.Key);
                 }
                 foreach (string key in request.KeysToRemove ?? new List<string>())
                     player.Data.Remove(key);
@@ -173,7 +184,7 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () => new GetTitleNewsResult
             {
-                News = Enumerable.Reverse(PlayFabBackend.News).Take(request.Count ?? 10).ToList(),
+                News = PlayFabBackend.News.Take(request.Count ?? 10).ToList(),
             });
         }
 
@@ -192,7 +203,7 @@ namespace PlayFab
         /// <summary>The title's server scripts are not here: each function answers an empty FunctionResult.</summary>
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => new ExecuteCloudScriptResult { FunctionName = request.FunctionName, FunctionResult = new JsonObject() });
+            Answer(resultCallback, errorCallback, true, () => new ExecuteCloudScriptResult { FunctionResult = new JsonObject() });
         }
 
         // ---- economy ----
@@ -204,12 +215,7 @@ namespace PlayFab
 
         public static void GetStoreItems(GetStoreItemsRequest request, Action<GetStoreItemsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => new GetStoreItemsResult
-            {
-                CatalogVersion = request.CatalogVersion,
-                StoreId = request.StoreId,
-                Store = PlayFabBackend.Store(request.CatalogVersion, request.StoreId),
-            });
+            Answer(resultCallback, errorCallback, true, () => new GetStoreItemsResult { Store = PlayFabBackend.Store(request.CatalogVersion, request.StoreId) });
         }
 
         public static void GetUserInventory(GetUserInventoryRequest request, Action<GetUserInventoryResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
@@ -253,7 +259,7 @@ namespace PlayFab
                 item.RemainingUses -= request.ConsumeCount;
                 if (item.RemainingUses == 0)
                     PlayFabBackend.Current.Inventory.Remove(item);
-                return new ConsumeItemResult { ItemInstanceId = item.ItemInstanceId, RemainingUses = item.RemainingUses.Value };
+                return new ConsumeItemResult();
             });
         }
 
@@ -262,32 +268,35 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                Player player = PlayFabBackend.Current;
+                PlayerAccount player = PlayFabBackend.Current;
                 ItemInstance container = player.Inventory.Find(i => i.ItemId == request.ContainerItemId);
-                CatalogItem item = container == null ? null : PlayFabBackend.Catalog(request.CatalogVersion ?? container.CatalogVersion).Find(c => c.ItemId == container.ItemId);
+                CatalogItem item = container == null ? null : PlayFabBackend.Catalog(null).Find(c => c.ItemId == container.ItemId);
                 if (item == null || item.Container == null)
                     throw new Refusal(PlayFabErrorCode.ItemNotFound, "No container " + request.ContainerItemId + " held");
                 if (container.RemainingUses > 1)
                     container.RemainingUses--;
                 else
                     player.Inventory.Remove(container);
-                return new UnlockContainerItemResult
-                {
-                    UnlockedItemInstanceId = container.ItemInstanceId,
-                    GrantedItems = PlayFabBackend.GrantContents(player, item.Container.ItemContents, item.Container.VirtualCurrencyContents, container.CatalogVersion, container.ItemInstanceId),
-                    VirtualCurrency = item.Container.VirtualCurrencyContents,
-                };
+                return new UnlockContainerItemResult { GrantedItems = PlayFabBackend.GrantContents(player, item.Container.ItemContents, item.Container.VirtualCurrencyContents, null) };
             });
         }
 
         public static void AddUserVirtualCurrency(AddUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => Modified(request.VirtualCurrency, request.Amount, PlayFabBackend.AddCurrency(PlayFabBackend.Current, Required(request.VirtualCurrency), request.Amount)));
+            Answer(resultCallback, errorCallback, true, () =>
+            {
+                PlayFabBackend.AddCurrency(PlayFabBackend.Current, PlayFabBackend.Required(request.VirtualCurrency), request.Amount);
+                return new ModifyUserVirtualCurrencyResult();
+            });
         }
 
         public static void SubtractUserVirtualCurrency(SubtractUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => Modified(request.VirtualCurrency, -request.Amount, PlayFabBackend.SubtractCurrency(PlayFabBackend.Current, Required(request.VirtualCurrency), request.Amount)));
+            Answer(resultCallback, errorCallback, true, () =>
+            {
+                PlayFabBackend.SubtractCurrency(PlayFabBackend.Current, PlayFabBackend.Required(request.VirtualCurrency), request.Amount);
+                return new ModifyUserVirtualCurrencyResult();
+            });
         }
 
         /// <summary>The title has no coupons.</summary>
@@ -315,7 +324,7 @@ namespace PlayFab
             Answer(resultCallback, errorCallback, true, () =>
             {
                 foreach (StatisticUpdate update in request.Statistics ?? new List<StatisticUpdate>())
-                    PlayFabBackend.Current.Statistics[Required(update.StatisticName)] = update.Value;
+                    PlayFabBackend.Current.Statistics[PlayFabBackend.Required(update.StatisticName)] = update.Value;
                 return new UpdatePlayerStatisticsResult();
             });
         }
@@ -333,7 +342,7 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                Player player = Whose(request.PlayFabId);
+                PlayerAccount player = Whose(request.PlayFabId);
                 List<PlayerLeaderboardEntry> board = PlayFabBackend.Leaderboard(request.StatisticName, player.PlayFabId);
                 int count = request.MaxResultsCount ?? 10;
                 int start = Math.Max(0, Math.Min(board.FindIndex(e => e.PlayFabId == player.PlayFabId) - count / 2, board.Count - count));
@@ -349,7 +358,6 @@ namespace PlayFab
                 {
                     FriendPlayFabId = f.PlayFabId,
                     TitleDisplayName = f.DisplayName,
-                    Username = f.Username,
                     Profile = PlayFabBackend.Profile(f, request.ProfileConstraints),
                 }).ToList(),
             });
@@ -359,7 +367,7 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                Player friend = PlayFabBackend.Find(request.FriendPlayFabId);
+                PlayerAccount friend = PlayFabBackend.Find(request.FriendPlayFabId);
                 if (PlayFabBackend.Current.Friends.Contains(friend.PlayFabId))
                     throw new Refusal(PlayFabErrorCode.UsersAlreadyFriends, "Already friends");
                 PlayFabBackend.Current.Friends.Add(friend.PlayFabId);
@@ -419,13 +427,6 @@ namespace PlayFab
             }
         }
 
-        static string Required(string value)
-        {
-            if (string.IsNullOrEmpty(value))
-                throw new Refusal(PlayFabErrorCode.InvalidParams, "A required parameter is empty");
-            return value;
-        }
-
         static void ClaimUsername(string username)
         {
             if (PlayFabBackend.Players.Exists(p => p.Username == username))
@@ -433,7 +434,7 @@ namespace PlayFab
         }
 
         /// <summary>The player named, or the logged-in one when no id is given.</summary>
-        static Player Whose(string playFabId)
+        static PlayerAccount Whose(string playFabId)
         {
             return string.IsNullOrEmpty(playFabId) ? PlayFabBackend.Current : PlayFabBackend.Find(playFabId);
         }
@@ -444,11 +445,6 @@ namespace PlayFab
             if (item == null)
                 throw new Refusal(PlayFabErrorCode.ItemNotFound, "No item instance " + itemInstanceId + " held");
             return item;
-        }
-
-        static ModifyUserVirtualCurrencyResult Modified(string currency, int change, int balance)
-        {
-            return new ModifyUserVirtualCurrencyResult { PlayFabId = PlayFabBackend.Current.PlayFabId, VirtualCurrency = currency, Balance = balance, BalanceChange = change };
         }
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for the engine's GameObject: components, active state, tag, layer, scene and the lookups.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -19,7 +17,7 @@ namespace UnityEngine
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, false)
         {
-            foreach (var t in components) AddComponent(t);
+            foreach (var t in components) World.AddComponent(this, t);
         }
 
         internal GameObject(string name, bool asset)
@@ -37,7 +35,6 @@ namespace UnityEngine
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
         public bool CompareTag(string tag) { return m_Tag == tag; }
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -52,7 +49,6 @@ namespace UnityEngine
                 return false;
             }
         }
-        public Scene scene { get { return new Scene(Root.m_Scene); } }
 
         internal GameObject Root { get { var t = m_Transform; while (t.m_Parent != null) t = t.m_Parent; return t.m_GameObject; } }
 
@@ -66,8 +62,7 @@ namespace UnityEngine
 
         // ---- components ----
 
-        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-        public Component AddComponent(Type componentType) { return World.AddComponent(this, componentType); }
+        public T AddComponent<T>() where T : Component { return (T)World.AddComponent(this, typeof(T)); }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type)
@@ -80,11 +75,8 @@ namespace UnityEngine
             foreach (var c in m_Components) if (!c.m_Destroyed && c.GetType().Name == type) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 
-        public T[] GetComponents<T>() { var r = new List<T>(); GetComponents(r); return r.ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); Collect(typeof(T), results); }
-        public Component[] GetComponents(Type type) { var r = new List<Component>(); Collect(type, r); return r.ToArray(); }
+        public T[] GetComponents<T>() { var r = new List<T>(); Collect(typeof(T), r); return r.ToArray(); }
 
         void Collect<T>(Type type, List<T> results)
         {
@@ -93,8 +85,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive)
+        internal Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (includeInactive || activeInHierarchy)
             {
@@ -110,10 +101,7 @@ namespace UnityEngine
         }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { var r = new List<T>(); GetComponentsInChildren(includeInactive, r); return r.ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); CollectInChildren(typeof(T), includeInactive, results); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { var r = new List<Component>(); CollectInChildren(type, includeInactive, r); return r.ToArray(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { var r = new List<T>(); CollectInChildren(typeof(T), includeInactive, r); return r.ToArray(); }
 
         void CollectInChildren<T>(Type type, bool includeInactive, List<T> results)
         {
@@ -124,8 +112,7 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-        public Component GetComponentInParent(Type type, bool includeInactive)
+        internal Component GetComponentInParent(Type type, bool includeInactive)
         {
             for (var t = m_Transform; t != null; t = t.m_Parent)
             {
@@ -136,19 +123,8 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var r = new List<T>();
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.activeInHierarchy) t.m_GameObject.Collect(typeof(T), r);
-            return r.ToArray();
-        }
-
         // ---- messages ----
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -164,11 +140,6 @@ namespace UnityEngine
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var c in GetComponentsInChildren<Transform>(false)) c.m_GameObject.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
         }
 
         // ---- find ----
@@ -191,12 +162,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in World.LiveObjects()) if (go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             var r = new List<GameObject>();

@@ -41,7 +41,7 @@ namespace UnityEngine
             if (file != null && type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllBytes(file));
             else if (type == typeof(TextAsset)) return null;
             else if (type == typeof(Object) || type == typeof(GameObject)) asset = new GameObject(name, true);
-            else if (typeof(Component).IsAssignableFrom(type)) asset = new GameObject(name, true).AddComponent(type);
+            else if (typeof(Component).IsAssignableFrom(type)) asset = World.AddComponent(new GameObject(name, true), type);
             else if (typeof(ScriptableObject).IsAssignableFrom(type)) asset = type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
             else asset = type.IsAbstract ? null : (Object)Activator.CreateInstance(type, true);
             if (asset == null) return null;

@@ -11,12 +11,10 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData m_Data;
         internal Scene(SceneData data) { m_Data = data; }
 
-        public int handle { get { return m_Data == null ? 0 : m_Data.handle; } }
+        internal int handle { get { return m_Data == null ? 0 : m_Data.handle; } }
         public string name { get { return m_Data?.name; } }
         public int buildIndex { get { return m_Data == null ? -1 : m_Data.buildIndex; } }
-        public string path { get { return m_Data == null ? "" : "Assets/Scenes/" + m_Data.name + ".unity"; } }
         public bool isLoaded { get { return m_Data != null && m_Data.loaded; } }
-        public int rootCount { get { return m_Data == null ? 0 : World.RootsOf(m_Data).Count; } }
         public bool IsValid() { return m_Data != null && (m_Data.loaded || m_Data == World.s_DontDestroy); }
 
         public GameObject[] GetRootGameObjects()
@@ -47,12 +45,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount { get { return World.s_Scenes.Count; } }
 
         public static Scene GetActiveScene() { return new Scene(World.s_Active); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            World.SetActive(scene.m_Data);
-            return true;
-        }
         public static Scene GetSceneAt(int index) { return new Scene(World.s_Scenes[index]); }
         public static Scene GetSceneByName(string name)
         {

@@ -10,10 +10,8 @@ namespace UnityEngine
         internal readonly List<Transform> m_Children = new List<Transform>();
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount { get { return m_Children.Count; } }
         public int hierarchyCapacity { get; set; }
-        public bool hasChanged { get; set; }
 
         public Transform GetChild(int index) { return m_Children[index]; }
         public IEnumerator GetEnumerator() { return new List<Transform>(m_Children).GetEnumerator(); }
@@ -29,12 +27,6 @@ namespace UnityEngine
             Attach(p, worldPositionStays);
             go.m_Scene = p != null ? null : scene;
             World.ActiveChanged(go, wasActive);
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.m_Parent) if (t == p) return true;
-            return false;
         }
 
         public Transform Find(string n)
@@ -65,11 +57,6 @@ namespace UnityEngine
             go.m_Components[go.m_Components.IndexOf(old)] = this;
             go.m_Transform = this;
             old.m_Destroyed = true;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
         }
 
         List<Transform> Siblings { get { return m_Parent != null ? m_Parent.m_Children : World.RootsOf(m_GameObject.Root.m_Scene); } }

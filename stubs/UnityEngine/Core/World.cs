@@ -26,9 +26,11 @@ namespace UnityEngine
 
         static World() { Reset("Start"); }
 
-        // Drops every object without messages and starts again from one empty scene at time 0.
+        // Disables every script (OnDisable, so static subscriptions are dropped), then drops every object without OnDestroy
+        // (which some scripts take as the application quitting) and starts again from one empty scene at time 0.
         internal static void Reset(string sceneName)
         {
+            foreach (var mb in s_Scripts.ToArray()) if (!mb.m_Destroyed) { mb.m_Destroying = true; Refresh(mb); }
             foreach (var go in s_Objects) { go.m_Destroyed = true; foreach (var c in go.m_Components) c.m_Destroyed = true; }
             foreach (var c in s_Coroutines) c.m_Done = true;
             s_Objects.Clear(); s_Scripts.Clear(); s_PendingStart.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
@@ -285,7 +287,6 @@ namespace UnityEngine
             var dst = new GameObject(src.m_Name);
             dst.tag = src.tag;
             dst.layer = src.layer;
-            dst.isStatic = src.isStatic;
             dst.m_ActiveSelf = src.m_ActiveSelf;
             map[src] = dst;
             if (src.m_Transform.GetType() != typeof(Transform)) ((Transform)Activator.CreateInstance(src.m_Transform.GetType(), true)).TakeOver(dst.m_Transform);

@@ -106,7 +106,7 @@ namespace UnityEngine
         float m_ShapeAngle = 25f;
         float m_ShapeLength = 5f;
         MinMaxCurve m_SizeOverLifetime = 1f;
-        bool m_Playing, m_Paused;
+        bool m_Playing;
         int m_ParticleCount;
 
         public MainModule main { get { return new MainModule(this); } }
@@ -122,7 +122,6 @@ namespace UnityEngine
         public bool enableEmission { get { return m_EmissionEnabled; } set { m_EmissionEnabled = value; } }
 
         public bool isPlaying { get { return m_Playing; } }
-        public bool isStopped { get { return !m_Playing && !m_Paused && m_ParticleCount == 0; } }
         public int particleCount { get { return m_ParticleCount; } }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren)
@@ -131,14 +130,14 @@ namespace UnityEngine
             return gameObject.GetComponentsInChildren<ParticleSystem>(true);
         }
 
-        public void Play(bool withChildren = true) { foreach (var s in Systems(withChildren)) { s.m_Playing = true; s.m_Paused = false; } }
-        public void Pause(bool withChildren = true) { foreach (var s in Systems(withChildren)) { s.m_Playing = false; s.m_Paused = true; } }
+        public void Play(bool withChildren = true) { foreach (var s in Systems(withChildren)) s.m_Playing = true; }
+        public void Pause(bool withChildren = true) { foreach (var s in Systems(withChildren)) s.m_Playing = false; }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             foreach (var s in Systems(withChildren))
             {
-                s.m_Playing = s.m_Paused = false;
+                s.m_Playing = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) s.m_ParticleCount = 0;
             }
         }
@@ -155,7 +154,6 @@ namespace UnityEngine
             {
                 if (restart) s.m_ParticleCount = 0;
                 s.m_Playing = false;
-                s.m_Paused = true;
             }
         }
     }

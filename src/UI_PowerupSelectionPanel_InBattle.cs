@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The powerup choice offered during a battle.
+/// </summary>
+public class UI_PowerupSelectionPanel_InBattle : MonoBehaviour
+{
+}

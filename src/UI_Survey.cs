@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The player survey of the overlay canvas.
+/// </summary>
+public class UI_Survey : MonoBehaviour
+{
+}

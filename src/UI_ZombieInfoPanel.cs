@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The description of a zombie.
+/// </summary>
+public class UI_ZombieInfoPanel : MonoBehaviour
+{
+}
