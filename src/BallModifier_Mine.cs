@@ -500,7 +500,7 @@ public class BallModifier_Mine : BallModifier
 
 	private void SpawnShockWave(Vector3 position)
 	{
-		float critChance = owner.GetAttribute(ActorAttribute.CriticalChance).CurrentValue * shockWave_critChanceMul;
+		float critChance = owner.GetAttribute(CharacterAttributeName.CritChance).CurrentValue * shockWave_critChanceMul;
 		// The shockwave only happens on a crit roll, which uses the owner's critical chance times
 		// shockWave_critChanceMul.
 		float rand = Random.Range(0f, 1f);

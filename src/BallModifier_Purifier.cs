@@ -69,7 +69,7 @@ public class BallModifier_Purifier : BallModifier
     {
         get
         {
-            return (baseDamagePerStack + (level - 1) * baseDamagePerStackScaling + (baseElementalScaling + (Level - 1) * elementalScalingPerLevel) * owner.GetAttribute(AttributeKeyList.Element).CurrentValue) * calculatedL6DamageMultiplier;
+            return (baseDamagePerStack + (level - 1) * baseDamagePerStackScaling + (baseElementalScaling + (Level - 1) * elementalScalingPerLevel) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue) * calculatedL6DamageMultiplier;
         }
     }
 

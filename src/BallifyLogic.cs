@@ -99,19 +99,19 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 	private bool talentActiveAndIsProp;
 	private bool talentActiveAndIsFlipper;
 	private float timer;
-	private BorderGroupLogic[] bglList;
+	protected BorderGroupLogic[] bglList;
 
 #region SFX
 	[Header("SFX")]
 	public AudioClip[] sfx_onZombieTurnIntoBall_Begin_ZombiePanic;
 	public AudioClip sfx_onZombieTurnIntoBall_Begin_ZombieCrush;
 	public AudioClip sfx_onZombieReturnToNormal;
-	AudioSource m_Audio;
+	protected AudioSource m_Audio;
 #endregion
 
 	public delegate void OnAllZombiesChanged();
 
-	void OnEnable() {
+	protected virtual void OnEnable() {
 		m_Audio = GetComponent<AudioSource>();
 
 		zombiesExorcised = new List<objectStacks>();
@@ -191,7 +191,7 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 		}
 	}
 
-	IEnumerator changeSingleZombie(objectStacks target) {
+	protected IEnumerator changeSingleZombie(objectStacks target) {
 		//important. if zombie hasn't finished turning into a ball yet, AND playtesting a new level/or restarting the level
 		//a bug crops up where the zombie immunity gets messed up.
 		if(markedZombies.Contains(target.obj)) {

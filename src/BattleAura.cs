@@ -31,7 +31,7 @@ public class BattleAura : MonoBehaviour
     private IEnumerator AuraCoroutine()
     {
         yield return new WaitForSeconds(initialDelay);
-        while (true)
+        while (battleEffect != BattleEffectName.none)
         {
             Collider[] colliders = Physics.OverlapSphere(transform.position, radius, targetLayer);
             for (int i = 0; i < colliders.Length; i++)

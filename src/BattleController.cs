@@ -644,6 +644,18 @@ public class BattleController : SingleInstance<BattleController> {
 	/// </summary>
 	/// <value>The extra elemental relation effect.</value>
 	public float extraElementalRelationEffect { get; set; }
+	/// <summary>
+	/// A critical hit on a zombie whose health is below this share of its maximum deals
+	/// fatalDamageMultiplier times the damage.
+	/// </summary>
+	public float fatalHealthThreshold { get; set; }
+	public float fatalDamageMultiplier { get; set; } = 1f;
+	/// <summary>
+	/// Taken from the defense of every zombie that is hit.
+	/// </summary>
+	public int zombieDefenseReduction { get; set; }
+	public bool zombieRangedProjectileReduction { get; set; }
+	public float additionalRewardRateMultiplier { get; set; } = 1f;
 	#endregion
 
 	#region Init and Update:

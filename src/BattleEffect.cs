@@ -305,7 +305,7 @@ public class BattleEffect : IBattleEffect, IActive, IStackable, IBallHit, IEvent
 	[Serializable]
 	public struct BasicParam
 	{
-		public BasicParam(float _duration, float _initDegree, bool _isInfected)
+		public BasicParam(float _duration, float _initDegree, bool _isInfected = false)
 		{
 			this.duration = _duration;
 			this.initDegree = _initDegree;

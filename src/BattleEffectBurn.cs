@@ -48,6 +48,12 @@ public class BattleEffectBurn : BattleEffect
 	public const float passedFireMultiplier = 0.75f;
 
 	public float fireDamageIntervalMod = 0f;
+	/// <summary>
+	/// Set by talents that decorate the burn: a blind effect to add with it, and a duration change.
+	/// </summary>
+	public bool appendBlindEffect;
+	public BattleEffect.BasicParam blindParam;
+	public float durationMod;
 	public float FireDamageInterval {
 		get {
 			return fireDamageIntervalTime + fireDamageIntervalMod;

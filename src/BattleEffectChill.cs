@@ -25,6 +25,10 @@ public class BattleEffectChill : BattleEffect
 
 	public const float frozenEffectDurationMultiplier = 0.2f;
 	public float currentFrozenEffectDurationMultiplier = frozenEffectDurationMultiplier;
+	/// <summary>
+	/// Set by talents that decorate the chill: how much longer it lasts.
+	/// </summary>
+	public float durationMultiplier = 1f;
 
 	private float frozenColorDegree { get {
 			return 1f;

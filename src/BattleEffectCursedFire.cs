@@ -240,7 +240,7 @@ public class BattleEffectCursedFire : BattleEffectBurn
                     });
                     ExecuteEvents.Execute<IOnAppyDamage>(gameObject, null, delegate (IOnAppyDamage x, BaseEventData y)
                     {
-                        x.OnApplyDamage(kicked_aoe_damageData, isDefault: true);
+                        x.OnApplyDamage(kicked_aoe_damageData, showDamageFx: true);
                     });
 
                     Vector3 pos = gameObject.transform.position + Vector3.up;

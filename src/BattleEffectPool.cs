@@ -58,7 +58,7 @@ public class BattleEffectPool : Singleton<BattleEffectPool>
         instance.Die();
     }
 
-    public BattleEffect Get(BattleEffectName name, Character sender)
+    public BattleEffect Get(BattleEffectName name, Character sender = null)
     {
         List<BattleEffect> list = null;
         this.dictionary.TryGetValue(name, out list);
@@ -95,7 +95,7 @@ public class BattleEffectPool : Singleton<BattleEffectPool>
     /// <summary>
     /// Same as Get, then overwrites param on the returned effect, whether pooled or new.
     /// </summary>
-    public BattleEffect Get(BattleEffectName name, BattleEffect.BasicParam param, Character sender)
+    public BattleEffect Get(BattleEffectName name, BattleEffect.BasicParam param, Character sender = null)
     {
         BattleEffect battleEffect = this.Get(name, sender);
         if (battleEffect != null)

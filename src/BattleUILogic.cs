@@ -200,7 +200,7 @@ public class BattleUILogic : SingleInstance<BattleUILogic> {
     /// dialogue to end, then for the XP panel to close, then for delayResultPage to clear, and then
     /// shows the results. A non-final stage only invokes the callback.
     /// </summary>
-    public IEnumerator ShowFinishStageUI(bool isFinal, BattleController.Result result, Action delegateOnHideStageClearPage) {
+    public IEnumerator ShowFinishStageUI(bool isFinal, BattleController.Result result, Action delegateOnHideStageClearPage = null) {
         if(result == BattleController.Result.win) {
             if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly) {
                 if(isFinal) {

@@ -40,6 +40,22 @@ public struct CalculatedDamageData
         source = _source;
     }
 
+    /// <summary>
+    /// No damage and no source.
+    /// </summary>
+    /// <summary>
+    /// A computed amount is rounded to the nearest whole point.
+    /// </summary>
+    public CalculatedDamageData(float _damage, Relation _elementEffect, bool _isCritical, GameObject _source = null)
+        : this(Mathf.RoundToInt(_damage), _elementEffect, _isCritical, _source)
+    {
+    }
+
+    public static CalculatedDamageData Empty
+    {
+        get { return default(CalculatedDamageData); }
+    }
+
     public static CalculatedDamageData One
     {
         get { return new CalculatedDamageData(1, Relation.none, false); }

@@ -96,7 +96,7 @@ public class CircusTent : MonoBehaviour, IBallHit
         anim.Play(anim_hash_suck, -1, 0.0f);
 
         ////increase research data and upgrade
-        MetaPlayer player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+        Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
         researchMetaData data = player.currentSave.upData.researchSaveData.Find(rdata => rdata.rType == researchType.prop_circustent);
         // Every suck counts toward the tent research progress.
         data.increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_circustent));

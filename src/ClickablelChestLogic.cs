@@ -1,8 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// A chest on the stage that the player opens by tapping it; the polar bear tutorial points at it.
+/// A chest on the stage that opens when the player taps it.
 /// </summary>
-public class ClickablelChestLogic : MonoBehaviour
+[RequireComponent(typeof(TreasureLogic))]
+public class ClickablelChestLogic : Clickable
 {
+    protected override void OnClick()
+    {
+        canClick = false;
+        GetComponent<TreasureLogic>().Open(0f);
+    }
 }

@@ -12,6 +12,10 @@ public class CustomAttribute
     protected float baseValue;
     protected float leveledValue;
     public float minValue = float.MinValue;
+    /// <summary>
+    /// Attribute points spent on this attribute.
+    /// </summary>
+    public int upgradeLevel;
     protected List<AttributeModifier> modifiers = new List<AttributeModifier>();
 
     public CustomAttribute()

@@ -65,7 +65,7 @@ public class DamagableHeroLogic : DamagableLogic, IAttributeContainerReference<C
 
     private void Hero_OnHeroLevelup(Hero hero, int level)
     {
-        // Level-up resets max to the new Vitality value and heals by that full amount.
+        // Level-up resets max to the new Health value and heals by that full amount.
         maxHitPoint = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         OnHealed(maxHitPoint);
     }

@@ -35,6 +35,7 @@ public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IAc
     /// A positive value keeps hit points from falling below maxHitPoint times it.
     /// </summary>
     public float lockHealthThreshold;
+    public int hitPoint;
     public bool isDamagable = true;
     public bool canBeDamagedByBall = true;
     public bool canBeDamagedByZombies;
@@ -65,12 +66,16 @@ public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IAc
     public bool useObjectrPool;
     public AudioClip[] audio_OnDeath;
 
-    protected int hitPoint;
     protected bool isDead;
     protected bool isActivated;
     protected bool didSpawnFX_Damage_Param;
     protected DamagableObjectHPBar hpBarInstance;
     protected AudioSource m_Audio;
+
+    public DamagableObjectHPBar HPBarInstance
+    {
+        get { return hpBarInstance; }
+    }
 
     /// <summary>
     /// The source of the hit that killed this object.
@@ -93,7 +98,6 @@ public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IAc
 
     protected virtual void OnDisable()
     {
-        StopAllCoroutines();
     }
 
     #region IHealth
@@ -112,7 +116,7 @@ public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IAc
     public int CurrentHP
     {
         get { return hitPoint; }
-        set { hitPoint = Mathf.Clamp(value, 0, maxHitPoint); }
+        set { hitPoint = value; }
     }
 
     public virtual void OnHealed(int amount, HealingLevel healingLevel = HealingLevel.Low)
@@ -247,11 +251,11 @@ public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IAc
 
     #region HP bar
     /// <summary>
-    /// The top of the head, or the object's position when there is no head.
+    /// The top of the head, or of the object's collider when there is no head.
     /// </summary>
     public Vector3 TopPosition
     {
-        get { return headTransform != null ? headTransform.position : transform.position; }
+        get { return headTransform != null ? headTransform.position : ObjectPhysicScale.GetGameObjectPhysicTop(gameObject); }
     }
 
     public Vector3 HpBarPosition

@@ -473,9 +473,9 @@ public class DamagablePedestriansLogic : DamagableLogic, IAttributeContainerRefe
     {
         isDead = false;
 
-        // MaxHP is rebuilt from the character's PDefense attribute on every revive; character must
+        // MaxHP is rebuilt from the character's Health attribute on every revive; character must
         // already be set through SetClassInstance or this throws.
-        MaxHP = (int) character.GetAttribute(CharacterAttribute.PDefense).CurrentValue;
+        MaxHP = (int) character.GetAttribute(CharacterAttributeName.Health).CurrentValue;
 
         // With reviveHPMultiplier 0.5 and maxHitPoint 200, HP returns at 100. SetActive revives
         // with 1, i.e. full health.

@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Turns an attacker's attributes into CalculatedDamageData: physical share from Attack, element
 /// share from ElementAttack, the element relation against the defender, the defender's defense and
-/// the attacker's crit.
+/// the attacker's crit. The battle's zombieDefenseReduction lowers a zombie's defense, and a crit on
+/// a zombie below fatalHealthThreshold of its health is multiplied by fatalDamageMultiplier.
 /// </summary>
 public static class DamageCalculator
 {
@@ -21,7 +22,7 @@ public static class DamageCalculator
         /// <summary>
         /// Added to the physical share; with damageMode fixedValue it is the whole damage.
         /// </summary>
-        public int baseDamage;
+        public float baseDamage;
         public DamageMode damageMode;
         public bool considerElementRelation;
         public bool ignoreDefense;
@@ -77,6 +78,7 @@ public static class DamageCalculator
 
     public static CalculatedDamageData Calculate(Character attacker, Character defender, float multiplier, GameObject source, Param param)
     {
+        BattleController battle = SingleInstance<BattleController>.Instance;
         CalculatedDamageData data = new CalculatedDamageData(0, Relation.none, false, source);
         data.elementType = param.individualElementType || attacker == null ? param.element : attacker.Element;
 
@@ -102,7 +104,12 @@ public static class DamageCalculator
             }
             if (!param.ignoreDefense)
             {
-                physical *= DamageMultiplierWithDefense(Value(defender, CharacterAttributeName.Defense, 0f));
+                float defense = Value(defender, CharacterAttributeName.Defense, 0f);
+                if (defender is Zombie && battle != null)
+                {
+                    defense -= battle.zombieDefenseReduction;
+                }
+                physical *= DamageMultiplierWithDefense(defense);
             }
         }
 
@@ -113,6 +120,11 @@ public static class DamageCalculator
         {
             data.isCritical = true;
             float critDamage = Value(attacker, CharacterAttributeName.CritDamage, 1f) * param.critDamageMultiplier;
+            if (defender is Zombie && battle != null && defender.MyHealth != null
+                && defender.MyHealth.CurrentHP < defender.MyHealth.MaxHP * battle.fatalHealthThreshold)
+            {
+                critDamage *= battle.fatalDamageMultiplier;
+            }
             physical *= critDamage;
             element *= critDamage;
         }

@@ -91,7 +91,10 @@ public static class DebugLogUtility
         }
     }
 
-    public static bool CanDisplayLog(LogGenre genre, Degree degree)
+    /// <summary>
+    /// Without a degree, a message shows whenever its genre is configured at all.
+    /// </summary>
+    public static bool CanDisplayLog(LogGenre genre, Degree degree = Degree.HIGHEST)
     {
 
         // Release builds never log, and skip loading the config.
@@ -121,5 +124,14 @@ public static class DebugLogUtility
 
         return is_valid;
 
+    }
+
+    /// <summary>
+    /// Logs the message as an error when its genre and degree pass CanDisplayLog.
+    /// </summary>
+    public static void LogError(LogGenre genre, Degree degree, string message)
+    {
+        if (CanDisplayLog(genre, degree))
+            Debug.LogError(message);
     }
 }

@@ -41,7 +41,7 @@ public class FauxShadowHandler : MonoBehaviour {
 	{
         // Only the normal branch disables this script. The faux and fast branches leave it
         // enabled.
-        if (GlobalGameController.MyShadowQuality == GlobalGameController.ShadowQuality.normal)
+        if (GlobalGameController.MyShadowQuality == GlobalGameController.ShadowQuality.real)
         {
             setNormalShadows(fauxShadowType.none);
             setNormalShadows(fauxShadowType.bossZombie);

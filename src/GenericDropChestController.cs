@@ -81,7 +81,7 @@ public class GenericDropChestController : MonoBehaviour {
     public virtual void DropChest() {
 
         // Any skip path must still call Finish, or the stage never shows its finish UI.
-        if (chest == null || !supportDifficulty || (spawnOnlyOnce && hasSpawnedOnce) || SingleInstance<BattleController>.Instance.CurrentLevelMode != LevelMode.normal) {
+        if (chest == null || !supportDifficulty || (spawnOnlyOnce && hasSpawnedOnce) || SingleInstance<BattleController>.Instance.CurrentLevelMode != LevelMode.adventure) {
             Finish();
             return;
         }

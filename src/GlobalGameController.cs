@@ -694,7 +694,7 @@ public class GlobalGameController : Singleton<GlobalGameController>
             yield break;
 		}
 
-        survivalLevelManager.GetHighestSurvivalTier();
+        survivalLevelManager.GetHighestSurvivalTier(null);
         // This is reached only after a successful Init, which is what makes currentSave safe to
         // read.
         currentSurvivalModeTier = player.currentSave.basicData.lastSurvivalModeTier;

@@ -81,7 +81,7 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
         switch (rageLevel)
         {
             case 1:
-                if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.standard)
+                if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure)
                 {
                     EnrageAndJump();
                 }
@@ -216,7 +216,7 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
     /// </summary>
     public void BreakTielianComplete()
     {
-        if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.standard)
+        if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure)
         {
             StartCoroutine(JumpCoroutine());
             return;
@@ -363,7 +363,7 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
         this.spellCaster.laserReceiver.Stop();
         // The death close-up is skipped when the boss is too close to the ship, and in modes other
         // than standard.
-        if (!this.spellCaster.TooCloseToShip && SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.standard)
+        if (!this.spellCaster.TooCloseToShip && SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure)
         {
             StartCoroutine(DeathFocus());
         }
@@ -379,7 +379,7 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
     public override void OnDisappear()
     {
         base.OnDisappear();
-        if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.standard)
+        if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure)
         {
         }
     }

@@ -46,7 +46,7 @@ public class HeavyZLogic : ZombieLogic, IDeath
         base.SetActive(active);
         if (active)
         {
-            if (SingleInstance<BattleController>.Instance != null && SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.standard)
+            if (SingleInstance<BattleController>.Instance != null && SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure)
             {
                 // In standard mode the next stage is told about this boss when it activates. That
                 // stage must have a HeavyZLevel2Logic component.

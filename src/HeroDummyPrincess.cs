@@ -174,7 +174,7 @@ public class HeroDummyPrincess : MonoBehaviour, ILevelID {
 
 
         dialog = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.hero_heroPrincess_rescued_princessSleep,
-            bubbleStyle: DialogManager.DialogBubbleStyle.lowerRight_small, style: UIDialogBubble.Style.repeatTyping, scaleIn: 0.7f, dialogTime: 999);
+            bubbleStyle: DialogManager.DialogBubbleStyle.lowerRight_small, _style: UIDialogBubble.Style.repeatTyping, bubbleSize: 0.7f, _maxWait: 999);
 
         if (anim != null) {
             anim.Play("Shake");

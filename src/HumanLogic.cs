@@ -404,7 +404,7 @@ public partial class HumanLogic : IEvolvable
 			zombieInstance.SetTier(tier);
 		}
 		// Max HP is taken from the zombie's HP attribute for the current tier.
-		ExecuteEvents.Execute<IHealth>(gameObject, null, (x, y) => x.MaxHP = (int)zombieInstance.GetAttribute(AttDef.imHpInt).CurrentValue);
+		ExecuteEvents.Execute<IHealth>(gameObject, null, (x, y) => x.MaxHP = (int)zombieInstance.GetAttribute(CharacterAttributeName.Health).CurrentValue);
 	}
 
 	public int Tier

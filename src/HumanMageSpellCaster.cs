@@ -86,7 +86,7 @@ public class HumanMageSpellCaster : BasicCharacterSpellCaster
 		this.smoke.Play ();
 		// One effect is chosen uniformly from the list, which must not be empty.
 		var effect = BattleEffect.GetEffect (effects [UnityEngine.Random.Range (0, this.effects.Count)]);
-		effect.param = new BattleEffect.BasicParam (spellDuration, 1 * spellInitDegreeMultiplier, forceSpread : false);
+		effect.param = new BattleEffect.BasicParam (spellDuration, 1 * spellInitDegreeMultiplier, _isInfected : false);
 		ExecuteEvents.Execute <IEffectable> (this.spellTarget, null, (x, y) => x.Add (effect));
 		yield return new WaitForSeconds (1f);
 		this.spellFx.SetActive (false);

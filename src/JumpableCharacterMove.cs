@@ -88,7 +88,7 @@ public class JumpableCharacterMove : BasicCharacterMove
 		// Any state that blocks movement also cancels a jump in progress and marks the time it
 		// finished.
 		if (!IsMovable || this.faintable.InFaint || this.stimulatable.IsStimulated || SingleInstance<BattleController>.Instance.PauseZombieBehavior
-		    || this.crawl.isCrawling || (this.spellCaster != null && this.spellCaster.isCastingSpell) || this.cqt.IsAttacking || this.cqt.IsTargetWithinAttackRange) {
+		    || this.crawl.isCrawling || (this.spellCaster != null && this.spellCaster.isCastingSpell) || this.attackComponent.IsAttacking || this.attackComponent.IsTargetWithinAttackRange) {
 			this.isMoving = false;
 			this.obstacleDetector.enabled = false;
 			if (this.isJumping) {
@@ -157,8 +157,8 @@ public class JumpableCharacterMove : BasicCharacterMove
 			if (SquaredDistanceToDestination < curReachDestinationDistance * curReachDestinationDistance) {
 				if (CurrentPath.IsLastPoint (CurrentPathPointIndex) && !PatrolAlongPath) {
 					this.SetPath (null);
-					if (this.cqt != null && cqt.AttackTarget != null) {
-						this.SetDestination (this.cqt.AttackTarget.transform.position);
+					if (this.attackComponent != null && attackComponent.AttackTarget != null) {
+						this.SetDestination (this.attackComponent.AttackTarget.transform.position);
 					} else {
 						ClearDestination ();
 					}
@@ -176,14 +176,14 @@ public class JumpableCharacterMove : BasicCharacterMove
 			}
 			// Turning toward the destination is skipped when the obstacle ahead is the current
 			// attack target, so the zombie keeps facing it.
-			if (this.obstacleDetector.obstacleAhead == null || this.cqt == null || this.obstacleDetector.obstacleAhead != cqt.AttackTarget) {
+			if (this.obstacleDetector.obstacleAhead == null || this.attackComponent == null || this.obstacleDetector.obstacleAhead != attackComponent.AttackTarget) {
 				this.RotateTo (destination);
 			}
 			this.Move (this.transform.forward);
-			if (this.obstacleDetector.obstacleAhead != null && this.cqt != null) {
+			if (this.obstacleDetector.obstacleAhead != null && this.attackComponent != null) {
 				DamagableLogic target = this.obstacleDetector.obstacleAhead.GetComponent<DamagableLogic> ();
 				if (target != null && target.isDamagable && !target.IsDead && target.canBeDamagedByZombies) {
-					this.cqt.SetAttackTarget (this.obstacleDetector.obstacleAhead);
+					this.attackComponent.SetAttackTarget (this.obstacleDetector.obstacleAhead);
 					this.obstacleDetector.obstacleAhead = null;
 				}
 			}
@@ -226,7 +226,7 @@ public class JumpableCharacterMove : BasicCharacterMove
 			if (this.obstacleDetector.obstacleAhead != null) {
 				IDamagable target = this.obstacleDetector.obstacleAhead.GetComponent<IDamagable> ();
 				if (target != null && target.IsDamagable && target.IsDamagableToZombie) {
-					this.cqt.SetAttackTarget (this.obstacleDetector.obstacleAhead);
+					this.attackComponent.SetAttackTarget (this.obstacleDetector.obstacleAhead);
 					this.obstacleDetector.obstacleAhead = null;
 				} else {
 					this.LocalAvoidance ();

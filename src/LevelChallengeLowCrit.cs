@@ -24,11 +24,11 @@ public class LevelChallengeLowCrit : LevelChallengeMod {
     private int interval {
         get {
             // Seconds per tick: 10 for other modes; survival and any modes use 11 - 4 per level,
-            // normal uses 8 - 4 per level, both at least 2.
+            // adventure uses 8 - 4 per level, both at least 2.
             int val = 10;
             if (levelMode == LevelMode.any || levelMode == LevelMode.survival) {
                 val = Mathf.Max(2, 11 - 4 * level);
-            } else if (levelMode == LevelMode.normal) {
+            } else if (levelMode == LevelMode.adventure) {
                 val = Mathf.Max(2, 8 - 4 * level);
             }
             return val;

@@ -82,7 +82,7 @@ public class LevelChallengeOozeIncubator : LevelChallengeMod
         // The interval is read once, so a change in level during the battle does not affect it.
         var waitForNextSpawn = new WaitForSeconds(ooze_appear_interval);
 
-        while (battleController != null && battleController.CurrentBattleResult == BattleController.Result.undertermined)
+        while (battleController != null && battleController.CurrentBattleResult == BattleController.Result.none)
         {
             yield return waitForNextSpawn;
 

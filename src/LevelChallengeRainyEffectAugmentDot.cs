@@ -15,12 +15,12 @@ public class LevelChallengeRainyEffectAugmentDot : LevelChallengeMod
         get
         {
             int d = 1;
-            // Any mode other than survival, any or scenario deals 1%.
+            // Any mode other than survival, any or adventure deals 1%.
             if(levelMode == LevelMode.survival || levelMode == LevelMode.any)
             {
                 d = 1 + level;
             }
-            else if(levelMode == LevelMode.scenario)
+            else if(levelMode == LevelMode.adventure)
             {
                 d = 3 + level;
             }

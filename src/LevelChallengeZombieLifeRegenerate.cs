@@ -17,12 +17,12 @@ public class LevelChallengeZombieLifeRegenerate : LevelChallengeMod
     {
         get
         {
-            // Any mode other than any, survival or scenario keeps 0.1. The other modes are clamped
+            // Any mode other than any, survival or adventure keeps 0.1. The other modes are clamped
             // to the 0.1 to 0.6 range.
             float m = 0.1f;
             if(levelMode == LevelMode.any || levelMode == LevelMode.survival)
                 m = Mathf.Clamp((0.25f + 0.1f * level), 0.1f, 0.6f);
-            else if(levelMode == LevelMode.scenario)
+            else if(levelMode == LevelMode.adventure)
                 m = Mathf.Clamp((0.3f + 0.05f * level), 0.1f, 0.6f);
             
             return m;

@@ -82,7 +82,7 @@ public class LevelChallengeZombieNearShip : LevelChallengeMod
 
         string[] zombieNames = { "Farmer", "Male", "Boy" };
 
-        while (battleController != null && battleController.CurrentBattleResult == BattleController.Result.undertermined)
+        while (battleController != null && battleController.CurrentBattleResult == BattleController.Result.none)
         {
             // The wait runs before the first wave too, so nothing spawns in the first 50 s.
             yield return waitForNextSpawn;

@@ -389,7 +389,7 @@ public class LevelLogic : MonoBehaviour
             foreach (var levelID in levelIDList) levelID.LevelID = index;
 
             //elite to level logic data
-            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal 
+            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure 
                 || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
             {
                 if (SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.elite
@@ -408,7 +408,7 @@ public class LevelLogic : MonoBehaviour
             // Weather is applied after currentData is chosen, so elite data can set its own
             // weather.
             CurrentWeather = currentData.weather;
-            if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal
+            if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure
                 || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
             {
                 var zombieList = this.GetComponentsInChildren<ZombieLogic>();
@@ -504,7 +504,7 @@ public class LevelLogic : MonoBehaviour
     public virtual void StartStage()
     {
         this.stageStarted = true;
-        if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal
+        if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure
                 || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
         {
             // Phase count is the longer of the two arrays, so a phase can end by timer only, by
@@ -914,7 +914,7 @@ public class LevelLogic : MonoBehaviour
                     if (zombie == sender.gameObject || zombie == null)
                     {
                         alivedZombies.Remove(zombie);
-                        if (CurrentLevelMode == LevelMode.normal || CurrentLevelMode == LevelMode.weekly)
+                        if (CurrentLevelMode == LevelMode.adventure || CurrentLevelMode == LevelMode.weekly)
                         {                            
                             // A negative threshold turns off the enemy-count trigger for this
                             // phase.

@@ -9,6 +9,8 @@ using UnityEngine;
 [Serializable]
 public class LightingPresetPool
 {
+    public static string lightingPresetsDataPath = "Assets/Resources/Data/Lighting/LightingPresets.json";
+
     public List<LightingPreset> presets = new List<LightingPreset>();
 
     public LightingPreset GetLightingPreset(DayMoment moment)

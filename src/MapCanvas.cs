@@ -297,7 +297,7 @@ public class MapCanvas : SingleInstance<MapCanvas>
         {
             Singleton<UIGlobalCanvas>.Instance.ShowLog<MapCanvas>(Singleton<TextDatabase>.Instance.uielementData.error_enterBattle_noHero,
                             this,
-                            confirmButtonAction: "confirm");
+                            confirmText: "confirm");
             return;
         }
 

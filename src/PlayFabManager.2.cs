@@ -159,8 +159,8 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
 				setStoreCache (storeName, res);
 
-				if (eav != null) {
-					eav (res);
+				if (onReceivedStoreData != null) {
+					onReceivedStoreData (res);
 				}
 
 				if(storeName == MiscellaneousStoreName)
@@ -297,13 +297,13 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 						CosumeDuplicatedHero (true);
 					}
 
-					if (eaw != null) {
+					if (onPurchaseItem != null) {
 						var res = new PurchaseItemResult () 
 						{
 							itemList = result.Items,
 							success = true
 						};
-						eaw (res);
+						onPurchaseItem (res);
 
 						if (!string.IsNullOrEmpty (itemBundleId)) {
 							res = new PurchaseItemResult () 
@@ -315,7 +315,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 								},
 								success = true
 							};
-							eaw (res);
+							onPurchaseItem (res);
 						}
 					}
 
@@ -326,13 +326,13 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 					UIGlobalCanvas.Instance.ShowLog<PlayFabManager>(string.Format ("{0}\n{1}", Singleton<TextDatabase>.Instance.uielementData.error_purchase, error.Error), this);
                     hideLoadingPanel ();
 
-                    if (eaw != null)
+                    if (onPurchaseItem != null)
                     {
                         var res = new PurchaseItemResult()
                         {
                             success = false
                         };
-                        eaw(res);
+                        onPurchaseItem(res);
                     }
 				}
 			);
@@ -341,12 +341,12 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			ExceptionHandler (e);
 
 			// Due to exception, inform main ui that task is complete
-			if (eaw != null) {
+			if (onPurchaseItem != null) {
 				var res = new PurchaseItemResult () 
 				{
 					success = false
 				};
-				eaw (res);
+				onPurchaseItem (res);
 			}
 		}
 	}	

@@ -188,9 +188,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 					this.subtractLocalCurrency(result.Items[i].UnitCurrency, (int)result.Items[i].UnitPrice);
 				}
 				this.getVirtualCurrency(true);
-				if (this.onPurchaseMiscItemCallback != null)
+				if (onMiscPurchase != null)
 				{
-					this.onPurchaseMiscItemCallback(true);
+					onMiscPurchase(true);
 				}
 				if (showLoading)
 				{
@@ -198,9 +198,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				}
 			}, delegate(PlayFabError error)
 			{
-				if (this.onPurchaseMiscItemCallback != null)
+				if (onMiscPurchase != null)
 				{
-					this.onPurchaseMiscItemCallback(false);
+					onMiscPurchase(false);
 				}
 				if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.HIGH))
 				{
@@ -242,7 +242,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 					UnityEngine.Debug.Log("Error attempting to Retrieve Catalog Items:");
 					UnityEngine.Debug.Log(error.ErrorMessage);
 				}
-				base.StartCoroutine(this.DelayedAction(this.authenciateSocialTime, delegate
+				base.StartCoroutine(this.DelayedAction(authenciateSocialTime, delegate
 				{
 					this.getCatalogItems(catalogVersion);
 				}));
@@ -300,15 +300,15 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			{
 				this.hideLoadingPanel();
 				this.subtractLocalCurrency(currencyID, amount);
-				if (this.onSubtractCurrencyCallback != null)
+				if (onSubtractCurrencyCallback != null)
 				{
-					this.onSubtractCurrencyCallback(currencyID, amount, true);
+					onSubtractCurrencyCallback(currencyID, amount, true);
 				}
 			}, delegate(PlayFabError error)
 			{
-				if (this.onSubtractCurrencyCallback != null)
+				if (onSubtractCurrencyCallback != null)
 				{
-					this.onSubtractCurrencyCallback(currencyID, amount, false);
+					onSubtractCurrencyCallback(currencyID, amount, false);
 				}
 				this.hideLoadingPanel();
 				string message = string.Empty;
@@ -343,16 +343,16 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			{
 				this.hideLoadingPanel();
 				this.addLocalCurrency(currencyID, amount);
-				if (this.onAddCurrencyCallback != null)
+				if (onAddCurrencyCallback != null)
 				{
-					this.onAddCurrencyCallback(true);
+					onAddCurrencyCallback(true);
 				}
 			}, delegate(PlayFabError error)
 			{
 				this.hideLoadingPanel();
-				if (this.onAddCurrencyCallback != null)
+				if (onAddCurrencyCallback != null)
 				{
-					this.onAddCurrencyCallback(false);
+					onAddCurrencyCallback(false);
 				}
 				Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(string.Format("{0}\n{1}", Singleton<TextDatabase>.Instance.uielementData.error_addCurrency, error.Error), this, false, false, false, false, false, null, "confirm", null);
 			}, null, null);
@@ -396,9 +396,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				{
 					this.hideLoadingPanel();
 				}
-				if (this.onFinishLevelCallback != null)
+				if (onPlayerFinishLevelCallback != null)
 				{
-					this.onFinishLevelCallback(true);
+					onPlayerFinishLevelCallback(true);
 				}
 			}, delegate(PlayFabError error)
 			{
@@ -406,9 +406,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				{
 					this.hideLoadingPanel();
 				}
-				if (this.onFinishLevelCallback != null)
+				if (onPlayerFinishLevelCallback != null)
 				{
-					this.onFinishLevelCallback(false);
+					onPlayerFinishLevelCallback(false);
 				}
 				if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.HIGH))
 				{
@@ -501,9 +501,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				this.waitingForRefreshServerCallback = false;
 				this.pulledServerTime = true;
 				Singleton<ActivityPool>.Instance.canUpdateActivities = true;
-				if (this.onGetServerTimeCallback != null)
+				if (onPlayerGotServerTime != null)
 				{
-					this.onGetServerTimeCallback();
+					onPlayerGotServerTime();
 				}
 			}, delegate(PlayFabError error)
 			{
@@ -668,9 +668,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		if (currentPlayer.bank.ContainsKey(type2))
 		{
 			currentPlayer.subFromBank(type2, amount);
-			if (this.onSubtractLocalCurrencyCallback != null)
+			if (onSubtractLocalCurrencyCallback != null)
 			{
-				this.onSubtractLocalCurrencyCallback();
+				onSubtractLocalCurrencyCallback();
 			}
 			return true;
 		}
@@ -683,9 +683,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		if (itemType != ItemType.none)
 		{
 			Singleton<GlobalGameController>.Instance.CurrentPlayer.addToBank(itemType, amount);
-			if (this.onAddLocalCurrencyCallback != null)
+			if (onAddLocalCurrencyCallback != null)
 			{
-				this.onAddLocalCurrencyCallback();
+				onAddLocalCurrencyCallback();
 			}
 		}
 		else

@@ -296,7 +296,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				FriendMessageData obj = JsonIO.Deserialization<FriendMessageData>(messageJson);
 				messageList = obj.messageList;
 				messageList.Sort((MessageDataItem x, MessageDataItem y) => x.mid.CompareTo(y.mid));
-				onGetMessageList?.Invoke();
+				OnRetrievedMessageList?.Invoke();
 			}
 		}, delegate
 		{
@@ -329,7 +329,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				return 0;
 			});
 			RefreshNearDailyLeaderboardForFriendSuggestion();
-			onGetFriendList?.Invoke();
+			OnRetrievedFriendList?.Invoke();
 		}, delegate(PlayFabError error)
 		{
 			Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>("<color=#3b93ab>[Friend] </color>Failed to get friends list. Error: " + error.ErrorMessage, this);

@@ -660,7 +660,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
     /// <param name="startPos">Start position.</param>
     /// <param name="results">Amount of result per page.</param>
     /// <param name="callback">Callback after got the result from PlayFab.</param>
-    public void getTopLeaderboard(string statName, int startPos, int results, Action<string, GetLeaderboardResult, PlayFabError> callback)
+    public void getTopLeaderboard(string statName, int startPos, int results, Action<string, GetLeaderboardResult, PlayFabError> callback = null)
     {
         GetLeaderboardRequest request = new GetLeaderboardRequest()
         {
@@ -718,7 +718,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
     /// <param name="pfID">Player Id on PlayFab.</param>
     /// <param name="results">Amount of result per page.</param>
     /// <param name="callback">Callback after got the result from PlayFab.</param>
-    public void getNearbyLeaderboard(string statName, string pfID, int results, Action<string, GetLeaderboardAroundPlayerResult, PlayFabError> callback)
+    public void getNearbyLeaderboard(string statName, string pfID, int results, Action<string, GetLeaderboardAroundPlayerResult, PlayFabError> callback = null)
     {
         GetLeaderboardAroundPlayerRequest request = new GetLeaderboardAroundPlayerRequest()
         {
@@ -775,11 +775,12 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
         if(playfabTitleData.TryGetValue("TieredLoginRewards", out rawValue))
         {
             LoginRewardBundle rewardBundle = JsonIO.Deserialization<LoginRewardBundle>(rawValue);
-            // When the key exists but deserialization gives null, or ebe is unset, nothing is
-            // reported. The false notification happens only when the key is missing.
-            if(rewardBundle != null && ebe != null)
+            // When the key exists but deserialization gives null, or onRetrievedLoginRewards is
+            // unset, nothing is reported. The false notification happens only when the key is
+            // missing.
+            if(rewardBundle != null && onRetrievedLoginRewards != null)
             {
-                ebe(rewardBundle, true);
+                onRetrievedLoginRewards(rewardBundle, true);
                 return;
             }
         }
@@ -790,9 +791,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
                 Debug.Log("Error Getting Login Rewards");
             }
 
-            if (ebe != null)
+            if (onRetrievedLoginRewards != null)
             {
-                ebe(null, false);
+                onRetrievedLoginRewards(null, false);
             }
         }
     }

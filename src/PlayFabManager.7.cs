@@ -25,11 +25,11 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		{
 			hideLoadingPanel();
 
-			Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(Singleton<PlayFabManager>.Instance.GetTranslatedErrorCodeMsg(PlayFabErrorCode.AccountBanned), this, isPositive:false, isGlobal:false, hasCancel:false, hasConfirm:true, isManual:true, onYes:null, yes:"confirm", onNo:null);
+			Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(Singleton<PlayFabManager>.Instance.GetTranslatedErrorCodeMsg(PlayFabErrorCode.AccountBanned), this, false, false, false, true, true, null, "confirm", null);
 
-			if(ebn != null)
+			if(LogFailure != null)
 			{
-				ebn(PlayFabErrorCode.AccountBanned);
+				LogFailure(PlayFabErrorCode.AccountBanned);
 			}
 
 			return;
@@ -73,7 +73,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
 			if(!isNewVersion)
 			{
-				Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(Singleton<TextDatabase>.Instance.uielementData.pleaseupdate, this, isPositive:false, isGlobal:true, hasCancel:false, hasConfirm:true, isManual:true, onYes: null, yes: "confirm", onNo: null);
+				Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(Singleton<TextDatabase>.Instance.uielementData.pleaseupdate, this, false, true, false, true, true, null, "confirm", null);
 				return;
 			}
 		}
@@ -99,7 +99,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
 			if(!isNewVersion)
 			{
-				Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(Singleton<TextDatabase>.Instance.uielementData.pleaseupdate, this, isPositive:false, isGlobal:true, hasCancel:false, hasConfirm: false, isManual:true, onYes: null, yes: "confirm", onNo: null);
+				Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(Singleton<TextDatabase>.Instance.uielementData.pleaseupdate, this, false, true, false, false, true, null, "confirm", null);
 			}
 		}
 
@@ -116,11 +116,11 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				{
 					if (Singleton<TextDatabase>.Instance.currentLanguage == Language.zhCN || Singleton<TextDatabase>.Instance.currentLanguage == Language.zhTW)
 					{
-						Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMTInfo.msgCN, this, isPositive:false, isGlobal:true, hasCancel:false, hasConfirm:true, isManual:true, onYes: null, yes: "confirm", onNo: null);
+						Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMTInfo.msgCN, this, false, true, false, true, true, null, "confirm", null);
 					}
 					else
 					{
-						Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMTInfo.msgEN, this, isPositive:false, isGlobal:true, hasCancel:false, hasConfirm:true, isManual:true, onYes: null, yes: "confirm", onNo: null);	
+						Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMTInfo.msgEN, this, false, true, false, true, true, null, "confirm", null);	
 					}
 
 					return;
@@ -138,11 +138,11 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 					{
 						if (Singleton<TextDatabase>.Instance.currentLanguage == Language.zhCN || Singleton<TextDatabase>.Instance.currentLanguage == Language.zhTW)
 						{
-							Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMaintanenceMsg[0], this, isPositive:false, isGlobal:true, hasCancel:false, hasConfirm:true, isManual:true, onYes: null, yes: "confirm", onNo: null);
+							Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMaintanenceMsg[0], this, false, true, false, true, true, null, "confirm", null);
 						}
 						else
 						{
-							Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMaintanenceMsg[1], this, isPositive:false, isGlobal:true, hasCancel:false, hasConfirm:true, isManual:true, onYes: null, yes: "confirm", onNo: null);					
+							Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tmpMaintanenceMsg[1], this, false, true, false, true, true, null, "confirm", null);					
 						}
 
 						return;
@@ -251,9 +251,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 	{
 		hideLoadingPanel ();
 
-		if(ebn != null)
+		if(LogFailure != null)
 		{
-			ebn(error.Error);
+			LogFailure(error.Error);
 		}
 	}
 
@@ -417,7 +417,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 						}
 					}
 					
-					Singleton<UIGlobalCanvas>.Instance.sessionLog.ShowLog(message: currentLanguageString, isPositive: false, isGlobal: false, hasCancel:false, hasConfirm: true, onYes: null, yes: "confirm", onNo: null, no: null);
+					Singleton<UIGlobalCanvas>.Instance.sessionLog.ShowLog(currentLanguageString, false, false, false, true, null, "confirm", null, null);
 					UnityEngine.Debug.LogErrorFormat(currentLanguageString);
 					Singleton<GlobalGameController>.Instance.SetForceQuit();
 
@@ -456,7 +456,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				isSessionVerified = false;
 				string warningMessage = Singleton<TextDatabase>.Instance.uielementData.info_playfab_verifySession_fail;
 
-				Singleton<UIGlobalCanvas>.Instance.sessionLog.ShowLog(message: warningMessage, isPositive: false, isGlobal: false, hasCancel:false, hasConfirm: true, onYes: null, yes: "confirm", onNo: null, no: null);
+				Singleton<UIGlobalCanvas>.Instance.sessionLog.ShowLog(warningMessage, false, false, false, true, null, "confirm", null, null);
 				Singleton<GlobalGameController>.Instance.SetForceQuit();
 
 				if (autoUpdateSessionTicketCoroutine != null)
@@ -600,14 +600,14 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			{
 				Singleton<PlayFabManager>.Instance.LoginWithPlayfab(currentMetaInfo.savedUsername, currentMetaInfo.savedPassword);
 			}
-			else if(ebn != null)
+			else if(LogFailure != null)
 			{
-				ebn(PlayFabErrorCode.AccountNotFound);
+				LogFailure(PlayFabErrorCode.AccountNotFound);
 			}
 		} 
-		else if(ebn != null)
+		else if(LogFailure != null)
 		{
-			ebn(PlayFabErrorCode.AccountNotFound);
+			LogFailure(PlayFabErrorCode.AccountNotFound);
 		}
 	}
 
@@ -616,9 +616,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		if (String.IsNullOrEmpty (_name)) {
 			UnityEngine.Debug.LogError ("Failed to login. The input user name is empty.");
 
-			if(ebn != null)
+			if(LogFailure != null)
 			{
-				ebn(PlayFabErrorCode.AccountNotFound);
+				LogFailure(PlayFabErrorCode.AccountNotFound);
 			}
 			return;
 		}
@@ -666,11 +666,11 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 					message = string.Format("{0}\n{1}", Singleton<TextDatabase>.Instance.uielementData.error_login, error.Error);
 				}
 		
-				Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(message, this, isPositive:false, isGlobal:false, hasCancel:false, hasConfirm:false, isManual: true, onYes: () => {
+				Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(message, this, false, false, false, false, true, () => {
 					   LoginWithPlayfab(_name, _password);
 				},
-				yes: Singleton<TextDatabase>.Instance.uielementData.retry, 
-				onNo: () => {
+				Singleton<TextDatabase>.Instance.uielementData.retry, 
+				() => {
 					GenericOnLoginFailed(error);
 				});
 			}
@@ -728,7 +728,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			}
 
 
-			Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tMStr, this, isPositive:false, isGlobal:false, hasCancel:false, hasConfirm:false, isManual:true, onYes:null, yes:"confirm", onNo:null);
+			Singleton<UIGlobalCanvas>.Instance.ShowLog<PlayFabManager>(tMStr, this, false, false, false, false, true, null, "confirm", null);
 
 			if (DebugLogUtility.CanDisplayLog (DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.HIGH))
 				UnityEngine.Debug.LogError("Failed to register a new account with username: " + rUsername + ". Error: " + error.ErrorMessage + ". Details:" + error.ErrorDetails);

@@ -409,7 +409,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
     }
     #endregion
     #region Android Push Notification
-    public void SendAndroidPushNotification_Inactivity (TimeSpan timeSpan, int id)
+    public void SendAndroidPushNotification_Inactivity (TimeSpan timeSpan, int id = notification_id_inactivity)
     {
         NotificationBuilder builder = new NotificationBuilder(1, Application.productName, TextDatabase.Instance.uielementData.notification_inactivity);
         builder.setTicker(TextDatabase.Instance.uielementData.notification_inactivity).setDelay(timeSpan);

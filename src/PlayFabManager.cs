@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -36,8 +37,8 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 	[HideInInspector]
 	public GetCatalogItemsResult catalogItems;
 	private GetTitleNewsResult titleNewsResult;
-	private Dictionary<string, GetLeaderboardResult> topLeaderboardResult;
-	private Dictionary<string, GetLeaderboardAroundPlayerResult> nearLeaderboardResult;
+	private Dictionary<string, GetLeaderboardResult> topLeaderboardResult = new Dictionary<string, GetLeaderboardResult>();
+	private Dictionary<string, GetLeaderboardAroundPlayerResult> nearLeaderboardResult = new Dictionary<string, GetLeaderboardAroundPlayerResult>();
 	private TimeSpan lastPullServerTime;
 	private float ingameUnscaledTime;
 	public string m_userName;
@@ -112,6 +113,11 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 	public ReceiveStoreDataResult gachaStoreCache = new ReceiveStoreDataResult();
 
 	protected PlayFabManager() {
+	}
+
+	// Accumulates the unscaled seconds that currentServerTime adds to the last pulled server time.
+	private void Update() {
+		ingameUnscaledTime += Time.unscaledDeltaTime;
 	}
 
 	[HideInInspector]
@@ -232,4 +238,168 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 	public static event OnRegistrationAttempt onRegistrationAttempt;
 
 	public static event OnRetrievedLoginRewards onRetrievedLoginRewards;
+
+	public static event OnVirtualCurrencyReceived onVirtualCurrencyReceived;
+
+	public static event OnLoginSuccessEvent ebh;
+
+	public static event Action<PlayFabErrorCode> LogFailure;
+
+	public static event Action<PlayFabErrorCode> ebo;
+
+	public static event OnRetrievedUserData ebf;
+
+	public static event Action<bool, string> OnProcessNativeSocialAuthenticateFinish;
+
+	public static event Action OnRetrievedMessageList;
+
+	public static event Action OnRetrievedFriendList;
+
+	public static event Action<bool> onUploadUserData;
+
+	public static event Action<bool> OnResetData;
+
+	public static event Action<bool> OnResetInventory;
+
+	public event OnModifiedItemUse onModifyItemUsesCallback;
+
+	public event Action<GetCatalogItemsResult> onGetCatalogItemCallback;
+
+	public static class UserData {
+		public static class Key {
+			public const string BASIC = PlayerSave.basicDataKey;
+			public const string ITEM = PlayerSave.itemsDataKey;
+			public const string HERO = PlayerSave.heroDataKey;
+			public const string UPGRADE = PlayerSave.upDataKey;
+			public const string MAP = PlayerSave.mapDataKey;
+			public const string TUTORIAL = PlayerSave.tutorialDataKey;
+			public const string QUEST_BASIC = PlayerSave.questBasicDataKey;
+			public const string QUEST_PROGRESS = PlayerSave.questProgressDataKey;
+			public const string ZOMBIE = PlayerSave.zombieDataKey;
+			public const string BUNDLE = PlayerSave.bundleDataKey;
+			public const string QUEST_CLAIM_DATA = PlayerSave.questClaimDataKey;
+		}
+	}
+
+	/// <summary>
+	/// Runs the action once the given seconds of game time have passed.
+	/// </summary>
+	public IEnumerator DelayedAction(float delay, Action action) {
+		yield return new WaitForSeconds(delay);
+		action();
+	}
+
+	/// <summary>
+	/// The cached content of a store, or null while that store has not been received yet (or has
+	/// no cache).
+	/// </summary>
+	public ReceiveStoreDataResult getStoreCache(string storeID) {
+		ReceiveStoreDataResult cache = null;
+		if (storeID == LimitedStoreName) cache = limitedStoreCache;
+		else if (storeID == PotionStoreName) cache = potionStoreCache;
+		else if (storeID == GoldStoreName) cache = goldStoreCache;
+		else if (storeID == GemStoreName) cache = gemStoreCache;
+		else if (storeID == QuickBuyStoreName) cache = quickBuyStoreCache;
+		else if (storeID == BundleStoreName) cache = bundleStoreCache;
+		else if (storeID == GachaStoreName) cache = gachaStoreCache;
+		return cache != null && cache.success ? cache : null;
+	}
+
+	private void setStoreCache(string storeID, ReceiveStoreDataResult result) {
+		if (storeID == LimitedStoreName) limitedStoreCache = result;
+		else if (storeID == PotionStoreName) potionStoreCache = result;
+		else if (storeID == GoldStoreName) goldStoreCache = result;
+		else if (storeID == GemStoreName) gemStoreCache = result;
+		else if (storeID == QuickBuyStoreName) quickBuyStoreCache = result;
+		else if (storeID == BundleStoreName) bundleStoreCache = result;
+		else if (storeID == GachaStoreName) gachaStoreCache = result;
+	}
+
+	/// <summary>
+	/// Pulls the player's virtual currencies into the bank; with notify, the listeners of
+	/// onVirtualCurrencyReceived are told once the balances are in.
+	/// </summary>
+	public void getVirtualCurrency(bool notify = false) {
+		try {
+			PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result => {
+				foreach (KeyValuePair<string, int> currency in result.VirtualCurrency) {
+					ItemType type = virtualCurrencyToItemType(currency.Key);
+					if (type != ItemType.none)
+						Singleton<GlobalGameController>.Instance.CurrentPlayer.setBank(type, currency.Value);
+				}
+				if (notify && onVirtualCurrencyReceived != null)
+					onVirtualCurrencyReceived();
+			}, error => {
+				if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.HIGH))
+					Debug.Log("Error getting virtual currency: " + error.ErrorMessage);
+			});
+		} catch (Exception e) {
+			ExceptionHandler(e);
+		}
+	}
+
+	/// <summary>
+	/// Counts the bundles of the bundle store that carry a free gift (a version above 0) not yet
+	/// claimed, by the same test as the bundle buttons' notice dots.
+	/// </summary>
+	public int calculateClaimableFreeBundles() {
+		ReceiveStoreDataResult store = getStoreCache(BundleStoreName);
+		if (store == null || combinedPlayerInfo == null)
+			return 0;
+		UserDataRecord claimData = null;
+		combinedPlayerInfo.UserReadOnlyData.TryGetValue("FreeBundleClaimData", out claimData);
+		int count = 0;
+		foreach (StoreItem item in store.itemList) {
+			CatalogItem cItem = getCatalogItem(item.ItemId);
+			string ver;
+			int version;
+			if (cItem != null && deserializeString(cItem.CustomData).TryGetValue("ver", out ver) && int.TryParse(ver, out version) && version > 0
+				&& (claimData == null || !claimData.Value.Contains(string.Format("{0}_v{1}", cItem.ItemId, version))))
+				count++;
+		}
+		return count;
+	}
+
+	/// <summary>
+	/// Resets the player's data on the server by uploading the freshly made save; OnResetData tells
+	/// whether the upload went through.
+	/// </summary>
+	public void ResetData() {
+		Action<bool> handler = null;
+		handler = success => {
+			onUploadUserData -= handler;
+			if (OnResetData != null)
+				OnResetData(success);
+		};
+		onUploadUserData += handler;
+		uploadCurrentUserTitleData();
+	}
+
+	/// <summary>
+	/// Asks the server to clear the player's inventory; OnResetInventory tells whether it did.
+	/// </summary>
+	public void ResetInventory() {
+		ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest {
+			FunctionName = "resetInventory",
+			FunctionParameter = new {},
+			GeneratePlayStreamEvent = true
+		};
+		PlayFabClientAPI.ExecuteCloudScript(request, result => {
+			if (OnResetInventory != null)
+				OnResetInventory(true);
+		}, error => {
+			if (OnResetInventory != null)
+				OnResetInventory(false);
+		});
+	}
+
+	private void OnTokenReceived(object sender, Firebase.Messaging.TokenReceivedEventArgs token) {
+		pushToken = token.Token;
+		RegisterForPush();
+	}
+
+	private void OnMessageReceived(object sender, Firebase.Messaging.MessageReceivedEventArgs e) {
+		if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.LOW))
+			Debug.Log("Received a new push message.");
+	}
 }

@@ -252,7 +252,7 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener
                     Debug.Log("<color=cyan>[Purchaser]</color>:BuyProductID: FAIL. Not purchasing product, not available for purchase");
 
                 // Show error message that product is not available for purchase
-                UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.error_iap_notAvailable, this, confirmButtonLabel: "confirm");
+                UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.error_iap_notAvailable, this, confirmText: "confirm");
                 UIGlobalCanvas.Instance.iapLoadingPanel.hide();
             }
             else
@@ -261,7 +261,7 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener
                     Debug.Log("<color=cyan>[Purchaser]</color>:BuyProductID: FAIL. Not purchasing product, not found");
 
                 // Show error message that the product is not found
-                UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.error_iap_noProduct, this, confirmButtonLabel: "confirm");
+                UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.error_iap_noProduct, this, confirmText: "confirm");
                 UIGlobalCanvas.Instance.iapLoadingPanel.hide();
             }
         }
@@ -273,7 +273,7 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener
                 Debug.Log("<color=cyan>[Purchaser]</color>:BuyProductID FAIL. Not initialized.");
 
             // Show error message 
-            UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.error_iap_notAvailable, this, confirmButtonLabel: "confirm");
+            UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.error_iap_notAvailable, this, confirmText: "confirm");
             UIGlobalCanvas.Instance.iapLoadingPanel.hide();
         }
     }
@@ -536,7 +536,7 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener
 
             retryTimes = 0;
 
-            UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.info_iapfailbutmightsuccess, this, confirmButtonLabel: "confirm");
+            UIGlobalCanvas.Instance.ShowLog(TextDatabase.Instance.uielementData.info_iapfailbutmightsuccess, this, confirmText: "confirm");
             UIGlobalCanvas.Instance.iapLoadingPanel.hide();
         }
         else
@@ -552,7 +552,7 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener
                 retryTimes = 0;
 
                 // Show error message retry until success
-                UIGlobalCanvas.Instance.ShowLog(reason, this, confirmButtonLabel: "confirm");
+                UIGlobalCanvas.Instance.ShowLog(reason, this, confirmText: "confirm");
                 UIGlobalCanvas.Instance.iapLoadingPanel.hide();
             }
         }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Rim light of a colour change: when changeRim is set, the tinted materials get rimColor and
-/// rimPower.
+/// rimPower, the width of the rim.
 /// </summary>
 [Serializable]
 public struct RimProperty
@@ -12,10 +12,10 @@ public struct RimProperty
     public Color rimColor;
     public float rimPower;
 
-    public RimProperty(bool _changeRim, Color _rimColor, float _rimPower)
+    public RimProperty(bool _changeRim, Color _rimColor, float rimWidth)
     {
         changeRim = _changeRim;
         rimColor = _rimColor;
-        rimPower = _rimPower;
+        rimPower = rimWidth;
     }
 }

@@ -2,14 +2,17 @@ using UnityEngine;
 
 /// <summary>
 /// A shield made of stacks: while a stack is left, each hit takes one stack and does no damage.
+/// Each AddStack puts it on the IShieldOwner above it; OnBroken runs when the last
+/// stack is gone.
 /// </summary>
 public class Shield : MonoBehaviour, IShield
 {
     [SerializeField]
-    private int stackLevel = 1;
+    private int stackLevel;
     [SerializeField]
-    private int maxStackLevel = 1;
+    private int maxStackLevel = 99;
     private bool isStackable = true;
+    protected IShieldOwner owner;
 
     public bool IsStackable
     {
@@ -31,20 +34,31 @@ public class Shield : MonoBehaviour, IShield
 
     public void AddStack(int level = 1)
     {
-        if (isStackable)
+        if (!isStackable)
         {
-            StackLevel += level;
+            return;
+        }
+        StackLevel += level;
+        owner = GetComponentInParent<IShieldOwner>();
+        if (owner != null)
+        {
+            owner.Shield = this;
         }
     }
 
     public void RemoveStack(int level = 1)
     {
         StackLevel -= level;
+        if (stackLevel <= 0)
+        {
+            OnBroken();
+        }
     }
 
     public void ClearStack()
     {
         stackLevel = 0;
+        OnBroken();
     }
 
     public void BeforeDamaged(ref CalculatedDamageData damageData, GameObject owner)
@@ -54,5 +68,9 @@ public class Shield : MonoBehaviour, IShield
             RemoveStack();
             damageData.damage = 0;
         }
+    }
+
+    protected virtual void OnBroken()
+    {
     }
 }

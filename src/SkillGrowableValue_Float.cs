@@ -1,17 +1,22 @@
 using System;
 
 /// <summary>
-/// A skill value that grows with the skill level: baseValue at level 1, plus growth for each level
-/// above.
+/// A skill value that starts at a skill level: 0 below level, baseValue at level and growth more for
+/// each level above.
 /// </summary>
 [Serializable]
 public class SkillGrowableValue_Float
 {
     public float baseValue;
     public float growth;
+    public int level = 1;
 
-    public float finalValue(int level)
+    public float finalValue(int skillLevel)
     {
-        return baseValue + growth * (level - 1);
+        if (skillLevel < level)
+        {
+            return 0;
+        }
+        return baseValue + growth * (skillLevel - level);
     }
 }

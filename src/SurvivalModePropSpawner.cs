@@ -77,7 +77,7 @@ public class SurvivalModePropSpawner : MonoBehaviour
             for (int i = 0; i < stageArea.pointList.Count; i++)
             {
                 var point = stageArea.pointList[i];
-                if ((point.supportedMode & StageCoordinatePoint.SupportedMode.SURVIVAL_MODE) > 0)
+                if ((point.supportedMode & StageModeMask.prop) > 0)
                 {
                     validCoordinatePoints.Add(point);
                 }

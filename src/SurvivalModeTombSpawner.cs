@@ -38,7 +38,7 @@ public class SurvivalModeTombSpawner : MonoBehaviour, IActive {
 		if (active) {
 			// Recomputed on every activation, so points added or removed while inactive are picked
 			// up here; Spawn relies on this list being set first.
-			validCoordinates = SingleInstance<BattleController>.Instance.CurrentStage.MyStageArea.pointList.FindAll(x => (x.supportedMode & BattleMode.Survival) > 0);
+			validCoordinates = SingleInstance<BattleController>.Instance.CurrentStage.MyStageArea.pointList.FindAll(x => (x.supportedMode & StageModeMask.tomb) > 0);
 			tempWeight = spawnAttribute.initWeght;
 
 		}
@@ -103,7 +103,7 @@ public class SurvivalModeTombSpawner : MonoBehaviour, IActive {
 
 			if (randomNum <= tempWeight) {
 				for (int i = 0; i < validCoordinates.Count; i++) {
-					if (validCoordinates [i].isUnlocked && validCoordinates [i].currentState == SpawnObstacleState.None) {
+					if (validCoordinates [i].isUnlocked && validCoordinates [i].currentState == StageCoordinatePoint.State.empty) {
 						currentSpawnPoint = validCoordinates[i];
 						break;
 					}
@@ -148,7 +148,7 @@ public class SurvivalModeTombSpawner : MonoBehaviour, IActive {
 			tombNum--;
 
 			for (int i = 0; i < validCoordinates.Count; i++) {
-				if (validCoordinates [i].isUnlocked && validCoordinates [i].currentState == SpawnObstacleState.None) {
+				if (validCoordinates [i].isUnlocked && validCoordinates [i].currentState == StageCoordinatePoint.State.empty) {
 					currentSpawnPoint = validCoordinates[i];
 					break;
 				}

@@ -19,7 +19,7 @@ public class SurvivalModeTroySpawner : MonoBehaviour, IActive {
 		isActive = active;
 
 		if (active) {
-			validCoordinates = SingleInstance<BattleController>.Instance.CurrentStage.MyStageArea.pointList.FindAll(x => (x.supportedMode & BattleMode.SurvivalHero) > 0);
+			validCoordinates = SingleInstance<BattleController>.Instance.CurrentStage.MyStageArea.pointList.FindAll(x => (x.supportedMode & StageModeMask.troy) > 0);
 			tempWeight = spawnAttribute.initWeght;
 		}
 	}
@@ -53,7 +53,7 @@ public class SurvivalModeTroySpawner : MonoBehaviour, IActive {
 			if (randomNum <= tempWeight) {
 
 				for (int i = 0; i < validCoordinates.Count; i++) {
-					if (validCoordinates [i].isUnlocked && validCoordinates [i].currentState == SpawnObstacleState.None) {
+					if (validCoordinates [i].isUnlocked && validCoordinates [i].currentState == StageCoordinatePoint.State.empty) {
 						currentSpawnPoint = validCoordinates[i];
 						break;
 					}

@@ -53,7 +53,7 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
     public override void Start(BallModifier ballMod) {
         base.Start(ballMod);
         if (ballMod is BallModifier_Rehit) {
-            (ballMod as BallModifier_Rehit).maxRehitNum += additionalMaxHitNum;
+            (ballMod as BallModifier_Rehit).maxRehitAmount.baseValue += additionalMaxHitNum;
         }
 
         if (fx_slash_prefab == null) {
@@ -62,7 +62,7 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
     }
 
     public override void Die(BallModifier ballMod) {
-        // A null modifier comes from Clear; returning early keeps maxRehitNum from being reduced
+        // A null modifier comes from Clear; returning early keeps the rehit amount from being reduced
         // twice.
         if (ballMod == null) {
             //force exit
@@ -71,7 +71,7 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
         base.Die(ballMod);
         // Undoes the increase made in Start, so Start and Die must be called in pairs.
         if (ballMod is BallModifier_Rehit) {
-            (ballMod as BallModifier_Rehit).maxRehitNum -= additionalMaxHitNum;
+            (ballMod as BallModifier_Rehit).maxRehitAmount.baseValue -= additionalMaxHitNum;
         }
     }
 

@@ -1,5 +1,8 @@
 using UnityEngine;
 
+/// <summary>
+/// The combo count of the ball hit review.
+/// </summary>
 public class UIComboIndicator : MonoBehaviour
 {
 }

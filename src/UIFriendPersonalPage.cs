@@ -89,7 +89,7 @@ public class UIFriendPersonalPage : UI_Panel {
     }
 
     //let my UIFriendPanel handle me since same instance
-    public void InitPersonalPage(PlayFabManager.FriendInfoResult friendInfo, bool _isFriend, PlayerProfileModel _friendProfile){
+    public void InitPersonalPage(PlayFabManager.FriendInfoResult friendInfo, bool _isFriend, PlayerProfileModel _friendProfile = null){
         // playfabID must already be set before this call, since the send check and the badge
         // lookup both read it.
         isFriend = _isFriend;

@@ -1939,7 +1939,7 @@ public class UIGeneralPointTutorial : MonoBehaviour
         var cards = SingleInstance<MapCanvas>.Instance.LaboratoryPanel.propCardPanel.GetComponentsInChildren<UI_PropCardButton>();
         foreach (var card in cards)
         {
-            if (card.GetResearchType() == ResearchProgress.ProgressType.well_content) return card.gameObject;
+            if (card.GetResearchType() == researchType.prop_well) return card.gameObject;
         }
         return null;
     }

@@ -22,7 +22,7 @@ public static class UIStatic
     /// Dims the screen, opens a focus hole around the button and lays replaceButton over it as a
     /// copy that passes every pointer event on to the real button.
     /// </summary>
-    public static void FocusMapUIButtonAndRegisterReplaceButton(UnityEngine.UI.Button button, UnityEngine.UI.Button replaceButton, float focusMaskSize = 512)
+    public static void FocusMapUIButtonAndRegisterReplaceButton(this UnityEngine.UI.Button button, UnityEngine.UI.Button replaceButton, float focusMaskSize = 512)
     {
 		SingleInstance<UITutorialScreenMask>.Instance.Show();
 
@@ -92,7 +92,7 @@ public static class UIStatic
     /// Removes onClick listeners only; EventTrigger entries stay until the next focus call clears
     /// them.
     /// </summary>
-    public static void HideReplaceButton(UnityEngine.UI.Button button)
+    public static void HideReplaceButton(this UnityEngine.UI.Button button)
     {
         button.onClick.RemoveAllListeners();        
         
@@ -100,7 +100,7 @@ public static class UIStatic
         button.gameObject.SetActive(false);
     }
 
-	public static Vector3 GetWorldPositionOfUIRect(Transform ui, UIRectPoint point)
+	public static Vector3 GetWorldPositionOfUIRect(this Transform ui, UIRectPoint point)
 	{
 		Vector3[] corners = new Vector3[4];
 		RectTransform rt = ui.GetComponent<RectTransform>();
@@ -134,7 +134,7 @@ public static class UIStatic
 	/// Turns viewport 0 to 1 into canvas units measured from the pivot. For example a 1920 wide
 	/// canvas with pivot 0.5 maps viewport x 0.75 to 1440 - 960 = 480.
 	/// </summary>
-	public static Vector2 WorldToCanvasPosition(RectTransform canvas, Camera camera, Vector3 position) 
+	public static Vector2 WorldToCanvasPosition(this RectTransform canvas, Camera camera, Vector3 position) 
 	{
 		Vector2 temp = camera.WorldToViewportPoint(position);
 		temp.x *= canvas.sizeDelta.x;

@@ -249,7 +249,7 @@ public class UI_ArkSubPanel : MonoBehaviour
             case typeOfPanel.quests:
                 // Quests reload only when the daily reset applies while showing daily quests, or
                 // when an earlier load did not finish.
-                if ((Singleton<PlayFabManager>.Instance.shouldResetDailyQuestPanel && SingleInstance<MapCanvas>.Instance.QuestPanel.myPanel == QuestPanel.panelType.daily) || SingleInstance<MapCanvas>.Instance.QuestPanel.didNotFinishLoading)
+                if ((Singleton<PlayFabManager>.Instance.shouldResetDailyQuestPanel && SingleInstance<MapCanvas>.Instance.QuestPanel.myPanel == UI_QuestPanel.currentPanel.dailyP) || SingleInstance<MapCanvas>.Instance.QuestPanel.didNotFinishLoading)
                 {
                     loadQuests();
                 }

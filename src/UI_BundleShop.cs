@@ -61,13 +61,13 @@ public class UI_BundleShop : MonoBehaviour
 		this.initLoadingStore();
 		if (!this.loadEverything)
 		{
-			Purchaser.onPurchaserCallback = (Purchaser.OnPurchaserCallback)Delegate.Combine(Purchaser.onPurchaserCallback, new Purchaser.OnPurchaserCallback(this.onReceivedPurchaserCallback));
+			Purchaser.onPurchaserCallback += new Purchaser.OnPurchaserCallback(this.onReceivedPurchaserCallback);
 		}
 		if (this.category == UI_BundleShop.bundleCategory.daily && this.dailyBundleTimerText != null)
 		{
 			base.StartCoroutine(this.dailyBundleTimerCoroutine());
 		}
-		UI_PurchaseableBundle.onPurchaseableBundleHidden = (UI_PurchaseableBundle.OnPurchaseableBundleHidden)Delegate.Combine(UI_PurchaseableBundle.onPurchaseableBundleHidden, new UI_PurchaseableBundle.OnPurchaseableBundleHidden(this.onBundleHidden));
+		UI_PurchaseableBundle.onPurchaseableBundleHidden += new UI_PurchaseableBundle.OnPurchaseableBundleHidden(this.onBundleHidden);
 		if (this.category == UI_BundleShop.bundleCategory.daily)
 		{
 			BundleManager.onDailyBundlesInitialized = (BundleManager.OnDailyBundlesInitialized)Delegate.Combine(BundleManager.onDailyBundlesInitialized, new BundleManager.OnDailyBundlesInitialized(this.onDailyBundlesInitialized));
@@ -78,9 +78,9 @@ public class UI_BundleShop : MonoBehaviour
 	{
 		if (!this.loadEverything)
 		{
-			Purchaser.onPurchaserCallback = (Purchaser.OnPurchaserCallback)Delegate.Remove(Purchaser.onPurchaserCallback, new Purchaser.OnPurchaserCallback(this.onReceivedPurchaserCallback));
+			Purchaser.onPurchaserCallback -= new Purchaser.OnPurchaserCallback(this.onReceivedPurchaserCallback);
 		}
-		UI_PurchaseableBundle.onPurchaseableBundleHidden = (UI_PurchaseableBundle.OnPurchaseableBundleHidden)Delegate.Remove(UI_PurchaseableBundle.onPurchaseableBundleHidden, new UI_PurchaseableBundle.OnPurchaseableBundleHidden(this.onBundleHidden));
+		UI_PurchaseableBundle.onPurchaseableBundleHidden -= new UI_PurchaseableBundle.OnPurchaseableBundleHidden(this.onBundleHidden);
 		if (this.category == UI_BundleShop.bundleCategory.daily)
 		{
 			BundleManager.onDailyBundlesInitialized = (BundleManager.OnDailyBundlesInitialized)Delegate.Remove(BundleManager.onDailyBundlesInitialized, new BundleManager.OnDailyBundlesInitialized(this.onDailyBundlesInitialized));

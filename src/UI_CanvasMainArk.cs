@@ -16,7 +16,7 @@ public class UI_CanvasMainArk : SingleInstance<UI_CanvasMainArk>
 		{
 			foreach (PlayFabShop playFabShop in base.GetComponentsInChildren<PlayFabShop>(true))
 			{
-				PlayFabManager.onReceivedStoreData = (PlayFabManager.OnReceivedStoreData)Delegate.Combine(PlayFabManager.onReceivedStoreData, new PlayFabManager.OnReceivedStoreData(playFabShop.onStoreReceiveCurrencyItems));
+				PlayFabManager.onReceivedStoreData += playFabShop.onStoreReceiveCurrencyItems;
 			}
 			Singleton<PlayFabManager>.Instance.retrieveAllStores();
 		}
@@ -30,7 +30,7 @@ public class UI_CanvasMainArk : SingleInstance<UI_CanvasMainArk>
 			// removed here.
 			foreach (PlayFabShop playFabShop in base.GetComponentsInChildren<PlayFabShop>(true))
 			{
-				PlayFabManager.onReceivedStoreData = (PlayFabManager.OnReceivedStoreData)Delegate.Remove(PlayFabManager.onReceivedStoreData, new PlayFabManager.OnReceivedStoreData(playFabShop.onStoreReceiveCurrencyItems));
+				PlayFabManager.onReceivedStoreData -= playFabShop.onStoreReceiveCurrencyItems;
 			}
 		}
 		base.OnDestroy();

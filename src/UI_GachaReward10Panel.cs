@@ -174,7 +174,7 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 			waitingForSingleToFinish = true;
 			if (!skipallpulls)
 			{
-				SingleInstance<UI_GachaRewardPanel>.Instance.initGachaLoot(createGatchaResult(pullResult.gachas[currentIndex]), isSummonx10: true);
+				SingleInstance<UI_GachaRewardPanel>.Instance.initGachaLoot(createGatchaResult(pullResult.gachas[currentIndex]), _is10Pull: true);
 			}
 			else
 			{

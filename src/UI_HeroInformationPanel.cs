@@ -595,6 +595,15 @@ public class UI_HeroInformationPanel : UI_Panel
     }
 
     /// <summary>
+    /// A talent of the hero was chosen: its stats and battle power are shown again.
+    /// </summary>
+    public void OnTalentChanged(Talent talent)
+    {
+        initStatGroup();
+        setBattlePower();
+    }
+
+    /// <summary>
     /// Only slots 0 to 3 are read, and out-of-range slots return null. The hero must still have
     /// that many skills, or the array index fails.
     /// </summary>

@@ -431,11 +431,11 @@ public class UI_PurchaseDescriptionPanel : UI_Panel
         {
             if (CustomMethods.ContainsString(reason, "cancel", StringComparison.OrdinalIgnoreCase))
             {
-                Singleton<UIGlobalCanvas>.Instance.ShowLog<UI_PurchaseDescriptionPanel>(String.Format(Singleton<TextDatabase>.Instance.uielementData.info_pay_cancel, PlayFabErrorCode.UnknownError), this, false, okUpdate: "confirm");
+                Singleton<UIGlobalCanvas>.Instance.ShowLog<UI_PurchaseDescriptionPanel>(String.Format(Singleton<TextDatabase>.Instance.uielementData.info_pay_cancel, PlayFabErrorCode.UnknownError), this, false, confirmText: "confirm");
             }
             else
             {
-                Singleton<UIGlobalCanvas>.Instance.ShowLog<UI_PurchaseDescriptionPanel>(String.Format(Singleton<TextDatabase>.Instance.uielementData.info_pay_fail, PlayFabErrorCode.UnknownError), this, false, okUpdate: "confirm");
+                Singleton<UIGlobalCanvas>.Instance.ShowLog<UI_PurchaseDescriptionPanel>(String.Format(Singleton<TextDatabase>.Instance.uielementData.info_pay_fail, PlayFabErrorCode.UnknownError), this, false, confirmText: "confirm");
             }
             Singleton<UIGlobalCanvas>.Instance.iapLoadingPanel.hide();
         }

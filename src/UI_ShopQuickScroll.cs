@@ -28,7 +28,7 @@ public class UI_ShopQuickScroll : MonoBehaviour {
     public void OnPressed()
     {
         ///data race base on whether the panel has loaded into the scene or not...
-        if(SingleInstance<MapCanvas>.Instance.UIArkPanel.currentState == ArkTab.Half)
+        if(SingleInstance<MapCanvas>.Instance.UIArkPanel.currentState == UI_ArkPanel.panelState.open)
         {
             if (SingleInstance<MapCanvas>.Instance.UIArkPanel.panels[0].GetComponent<UI_ArkSubPanel>().hasLoaded == true)
             {

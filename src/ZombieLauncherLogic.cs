@@ -537,9 +537,9 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit
     {
         this.currentHits = 0;
 
-        // Difficulties other than Easy use tier 2. A positive zombieTier overrides this, and the
+        // Difficulties other than normal use tier 2. A positive zombieTier overrides this, and the
         // default of -1 keeps the difficulty-based tier.
-        int tier = (SingleInstance<BattleController>.Instance.CurrentDifficulty != DifficultyType.Easy) ? 2 : 1;
+        int tier = (SingleInstance<BattleController>.Instance.CurrentDifficulty != LevelDifficulty.normal) ? 2 : 1;
 
         if (overrideTier > 0)
         {

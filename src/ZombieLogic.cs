@@ -394,7 +394,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             Vector3 popTextWorldPos = (Vector3.up * 0.2f * transform.localScale.y) + characterBody.headTop.position;
             popTextWorldPos.x = transform.position.x;
             popTextWorldPos.z = transform.position.z;
-            SingleInstance<PinballUtility>.Instance.PopupInWorldCanvas(popTextWorldPos, "!", alertColor, _style: UIDynamicText.PopupStyle.keep);
+            SingleInstance<PinballUtility>.Instance.PopupInWorldCanvas(popTextWorldPos, "!", alertColor, style: UIDynamicText.PopupStyle.keep);
         }
 
         ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimAlert(); }));

@@ -166,7 +166,7 @@
                 if (stage != null)
                 {
                     // Cached on activation: only points whose mask includes the mole mode.
-                    validSlots = stage.pointList.FindAll(p => ((StageModeMask.zombieMole & p.supportedMode) > 0));
+                    validSlots = stage.pointList.FindAll(p => ((StageModeMask.mole & p.supportedMode) > 0));
                 }
             }
         }
