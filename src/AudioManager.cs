@@ -255,7 +255,7 @@ public class AudioManager : Singleton<AudioManager>
     /// <param name="source">Source.</param>
     /// <param name="clips">Clips.</param>
     /// <param name="loop">If set to <c>true</c> loop.</param>
-    public static AudioClip PlayAudio(AudioSource source, AudioClip[] clips, bool loop)
+    public static AudioClip PlayAudio(AudioSource source, AudioClip[] clips, bool loop = false)
     {
         if (source == null || clips == null || clips.Length == 0) return null;
         int totalNumClips = clips.Length;
@@ -281,7 +281,7 @@ public class AudioManager : Singleton<AudioManager>
     /// <param name="source">Source.</param>
     /// <param name="clip">Clip.</param>
     /// <param name="loop">If set to <c>true</c> loop.</param>
-    public static AudioClip PlayAudio(AudioSource source, AudioClip clip, bool loop)
+    public static AudioClip PlayAudio(AudioSource source, AudioClip clip, bool loop = false)
     {
         return PlayAudio(source, clip, loop, 0);
     }

@@ -479,7 +479,7 @@ public static class CustomMethods
         return new Vector3(vector.z * dir, 0f, vector.x * (-dir));
     }
 
-    public static T GetRandomItemFromList<T>(List<T> list)
+    public static T GetRandomItemFromList<T>(this List<T> list)
     {
         if (list.Count == 0)
         {
@@ -512,7 +512,7 @@ public static class CustomMethods
         return default(T);
     }
 
-    public static T GetRandomItemFromArray<T>(T[] array)
+    public static T GetRandomItemFromArray<T>(this T[] array)
     {
         if (array.Length == 0)
         {

@@ -64,7 +64,7 @@ public class GoblinPhaseController : MonoBehaviour {
             spawnPos.y = birthHeight;
 
             var goblinGO = Singleton<ZombiePool>.Instance.Spawn(
-                Profile.ZombieId.Goblin.ToString(),
+                "Goblin",
                 spawnPos,
                 Quaternion.identity,
                 transform,
@@ -76,7 +76,7 @@ public class GoblinPhaseController : MonoBehaviour {
             goblinGO.GetComponent<CharacterPhysics>().FreeRigidboy();
             goblinGO.GetComponent<DamagableLogic>().delegateOnDeath += OnGoblinDead;
             // Spawned in the air and left unconstrained, the goblins fall in before standing up.
-            goblinGO.GetComponent<ZombieLogic>().BlowIntoAir(blowForce: 2f, teleportToAir: true);
+            goblinGO.GetComponent<ZombieLogic>().BlowIntoAir(2f);
             goblinGO.GetComponent<ZombieLogic>().isInTheAir = true;
             goblinGO.transform.SetParent(transform);
             goblinGOs.Add(goblinGO);
@@ -136,7 +136,7 @@ public class GoblinPhaseController : MonoBehaviour {
                         // escape.
                         x.EnterInvulnerable(100000000f);
                     });
-                    goblinGO.GetComponent<GoblinExtraLogic>().dialogBubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(goblinGO.transform.position, dialogBubbleOffset, Singleton<TextDatabase>.Instance.dialogData.goblin_escape.GetRandomItemFromArray());
+                    goblinGO.GetComponent<GoblinExtraLogic>().dialogBubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(goblinGO.transform.position, dialogBubbleOffset, Singleton<TextDatabase>.Instance.dialogData.goblin_escape.GetRandomItemFromArray(), DialogManager.DialogBubbleStyle.lowerRight_small);
                     goblinGO.GetComponent<IMovable>().SetDestination(fleePoints[i % 2].position);
                 }
             }

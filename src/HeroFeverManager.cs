@@ -125,7 +125,7 @@ public class HeroFeverManager : MonoBehaviour, IFeverable
 
     void ComboManager_OnComboAdded(int curCombo) {
         if (!canEnterFeverInAdventureMode) {
-            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventureHard || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
+            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
             {
                 return;
             }
@@ -151,7 +151,7 @@ public class HeroFeverManager : MonoBehaviour, IFeverable
     {
         if (!canEnterFeverInAdventureMode)
         {
-            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventureHard || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
+            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
             {
                 // Unlike the other accesses, this one has no null check on the bar.
                 feverProgressBarInstance.gameObject.SetActive(false);

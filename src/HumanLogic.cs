@@ -618,7 +618,7 @@ public partial class HumanLogic : IFaintable
 }
 public partial class HumanLogic
 {
-	public bool BlowIntoAir(float duration, bool enableCollider, System.Action<GameObject, CharacterPhysics> delegateOnFallOnGround)
+	public bool BlowIntoAir(float duration, bool enableCollider = true, System.Action<GameObject, CharacterPhysics> delegateOnFallOnGround = null)
 	{
 		if (!canAffectPhysicalEffect)
 		{

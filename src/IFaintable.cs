@@ -31,7 +31,7 @@ public interface IFaintable : IEventSystemHandler
         , bool playAnim = true, FallDownAnimWay falldownAnimWay = FallDownAnimWay.random);
     void GetUp();
 
-    bool BlowIntoAir(float duration, bool enableCollider, Action<UnityEngine.GameObject, CharacterPhysics> delegateOnFallOnGround);
+    bool BlowIntoAir(float duration, bool enableCollider = true, Action<UnityEngine.GameObject, CharacterPhysics> delegateOnFallOnGround = null);
 
     /// <summary>
     /// Defaults: mid hit degree, normal anim way, animation not paused.

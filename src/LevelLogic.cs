@@ -105,13 +105,13 @@ public class LevelLogic : MonoBehaviour
         {
             return weather;
         }
-        // Any weather other than normal loads the rain prefab on first use and parents it under
+        // Any weather other than sunny loads the rain prefab on first use and parents it under
         // the actor group. It also adds the rain to the next-level hidden objects, so it is shown
         // and hidden with them.
         set
         {
             weather = value;
-            if (weather == Weather.normal)
+            if (weather == Weather.sunny)
             {
                 if (rainInstance != null)
                 {

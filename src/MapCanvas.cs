@@ -400,7 +400,7 @@ public class MapCanvas : SingleInstance<MapCanvas>
                 Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.weeklyAttemptsToday++;
             }
 
-            Singleton<Statistics>.Instance.setHighestValue(Statistics.trackedStatistic.Battle_Power, Singleton<GlobalGameController>.Instance.CurrentPlayer.heroInventory.Rating());
+            Singleton<Statistics>.Instance.setHighestValue(Statistics.trackedStatistic.Battle_Power, Singleton<GlobalGameController>.Instance.CurrentPlayer.heroInventory.Rating(true));
             Singleton<PlayFabManager>.Instance.updateStatistics(new List<StatisticUpdate>(Singleton<Statistics>.Instance.createStatisticUpdateList()));
 
             // Statistics are sent before entering battle; the backup follows, so it holds the

@@ -10,10 +10,15 @@ using TMPro;
 [Serializable]
 public class MultiLangTextAdjuster
 {
+    public Font font;
     public TMP_FontAsset tmFont;
 
     public void applyChanges(Text text)
     {
+        if (font != null)
+        {
+            text.font = font;
+        }
     }
 
     public void applyChanges(TMP_Text text)

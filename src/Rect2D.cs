@@ -67,7 +67,7 @@ public struct Rect2D
   /// <param name="position">input position</param>
   /// <param name="rect">playground area</param>
   /// <param name="_margin">distance kept from the edges</param>
-  public static void ClampVector3(ref Vector3 position, Rect2D rect, float _margin)
+  public static void ClampVector3(ref Vector3 position, Rect2D rect, float _margin = 0f)
   {
     // Both axes run from (left - width + margin) to (left - margin). For example, left 10, width
     // 20, margin 1 gives x clamped to -9..9.
@@ -82,7 +82,7 @@ public struct Rect2D
       (position.z <= rect.bottom && position.z >= rect.bottom - rect.height);
   }
   
-  public static Vector3 GetRandomLocation(Rect2D rect, float margin)
+  public static Vector3 GetRandomLocation(Rect2D rect, float margin = 0f)
   {
     Vector3 result = Vector3.zero;
     result.x = Random.Range(rect.left - rect.width + margin, rect.left - margin);

@@ -113,7 +113,7 @@ public class StageArea : MonoBehaviour
         // area's origin. For example, width 8 and world x 1.2 give 2.8 before conversion.
         float x = width / 2.0f - worldPosition.x;
         float z = transform.position.z - worldPosition.z;
-        IntVector2 coordinate = new IntVector2(x, z);
+        IntVector2 coordinate = new IntVector2(Mathf.RoundToInt(x), Mathf.RoundToInt(z));
 
         if (IsCoordinateWithinArea(coordinate))
         {

@@ -497,7 +497,7 @@ public class StageSpecifiedScript_PrologueV2 : MonoBehaviour, ILevelID, IEventSy
         // The chain colliders are disabled only when the current skill is the ball chain. Phase 6
         // re-enables them after the ice mage becomes damageable.
         if (spellCaster.CurrentSkill is UltimateSkill_BallChain) {
-            PinballBallChain[] chains = ((UltimateSkill_BallChain)spellCaster.CurrentSkill).GetChains();
+            PinballBallChain[] chains = ((UltimateSkill_BallChain)spellCaster.CurrentSkill).GetChains().ToArray();
             foreach (var chain in chains) {
                 chain.GetComponent<Collider>().enabled = false;
             }
@@ -525,7 +525,7 @@ public class StageSpecifiedScript_PrologueV2 : MonoBehaviour, ILevelID, IEventSy
         yield return new WaitForSeconds(1f);
 
         if (spellCaster.CurrentSkill is UltimateSkill_BallChain) {
-            PinballBallChain[] chains = ((UltimateSkill_BallChain)spellCaster.CurrentSkill).GetChains();
+            PinballBallChain[] chains = ((UltimateSkill_BallChain)spellCaster.CurrentSkill).GetChains().ToArray();
             foreach (var chain in chains) {
                 chain.GetComponent<Collider>().enabled = true;
             }

@@ -302,7 +302,7 @@ public class UIGeneralPointTutorial : MonoBehaviour
                         // The touch mask is lifted so the player can close the hero panel
                         // themselves. The panel is checked again after 3 seconds in case it was
                         // reopened.
-                        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d16f", manualClick: false, showMask: true, position: 2);
+                        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d16f", showMask: true, position: 2);
                         avoidTouchMask.SetActive(false);
                         yield return new WaitWhile(() => SingleInstance<UI_CanvasOverlay>.Instance.HeroInformationPanel.foreground.activeInHierarchy);
                         yield return new WaitForSeconds(3);

@@ -456,7 +456,7 @@ public class UI_ArkPanel : MonoBehaviour {
 		}
 
 		// Special Shop tutorial free chests
-		PlayerBaseSaveData save = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave;
+		PlayerSave save = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave;
 		if(save.tutorialData.fakeGatcha1)
 			availableFreeChestCount++;
 

@@ -62,7 +62,7 @@ public class ZombieDevourerLogic : ZombieLogic {
         }
     }
 
-    public override void CrawlOntoGround(System.Action<ZombieLogic> onOutOfGround) {
+    public override void CrawlOntoGround(System.Action<ZombieLogic> onOutOfGround = null) {
         Vector3 fxHolePosition = transform.position;
         fxHolePosition.y = 0f;
         // Reuses a hole still open from diving instead of spawning a second one.

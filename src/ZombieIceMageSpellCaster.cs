@@ -95,8 +95,8 @@ public class ZombieIceMageSpellCaster : BasicCharacterSpellCaster
 
         if(active)
         {
-            // A tighter stop distance is used only in campaign and weekly modes.
-            if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.campaign || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
+            // A tighter stop distance is used only in adventure and weekly modes.
+            if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
             {
                 GetComponent<BasicCharacterMove>().reachDestinationDistance = 0.2f;
             }

@@ -310,7 +310,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             // not met yet is reported exactly once per activation.
             isKnownToPlayer = Singleton<GlobalGameController>.Instance.CurrentPlayer.KnowZombie(zombieInstance.Name, Tier);
             if (!isKnownToPlayer) {
-                Singleton<GlobalGameController>.Instance.CurrentPlayer.MeetNewZombie(zombieName, Tier, isBoss: isBoss);
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.MeetNewZombie(zombieName, Tier, isBoss);
             }
             currentStimulationInfo = StimulationInfo.Empty;
 
@@ -480,7 +480,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         transform.position = pos;
     }
 
-    public virtual void CrawlOntoGround(Action<ZombieLogic> onOutOfGround) {
+    public virtual void CrawlOntoGround(Action<ZombieLogic> onOutOfGround = null) {
         isCrawling = true;
 
         Vector3 inGroundPos = transform.position;
@@ -814,7 +814,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         ExecuteEvents.Execute<IEquipmentOwner>(gameObject, null, (ExecuteEvents.EventFunction<IEquipmentOwner>)((x, y) => { x.EquipAll(); }));
     }
 
-    public bool BlowIntoAir(float duration, bool enableCollider, Action<GameObject, CharacterPhysics> delegateOnFallOnGround) {
+    public bool BlowIntoAir(float duration, bool enableCollider = true, Action<GameObject, CharacterPhysics> delegateOnFallOnGround = null) {
         if (!canAffectPhysicalEffect) {
             EnterHitRecovery(2);
             return false;

@@ -24,10 +24,9 @@ namespace UnityEngine
         RigidbodyConstraints m_Constraints;
         Vector3 m_CenterOfMass;
         Vector3 m_Velocity, m_AngularVelocity;
-        bool m_Sleeping;
 
-        public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; m_Sleeping = false; } }
-        public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; m_Sleeping = false; } }
+        public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
+        public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
         public float mass { get { return m_Mass; } set { m_Mass = value; } }
         public float drag { get { return m_Drag; } set { m_Drag = value; } }
         public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
@@ -36,7 +35,6 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get { return m_Constraints; } set { m_Constraints = value; } }
         public Vector3 centerOfMass { get { return m_CenterOfMass; } set { m_CenterOfMass = value; } }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
@@ -47,8 +45,7 @@ namespace UnityEngine
         public void MovePosition(Vector3 position) { transform.position = position; }
         public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 
-        public void Sleep() { m_Sleeping = true; m_Velocity = Vector3.zero; m_AngularVelocity = Vector3.zero; }
-        public void WakeUp() { m_Sleeping = false; }
-        public bool IsSleeping() { return m_Sleeping; }
+        // A body put to sleep stops.
+        public void Sleep() { m_Velocity = Vector3.zero; m_AngularVelocity = Vector3.zero; }
     }
 }

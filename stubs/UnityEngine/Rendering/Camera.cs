@@ -46,7 +46,6 @@ namespace UnityEngine
             get { if (m_Aspect > 0f) return m_Aspect; var r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; }
             set { m_Aspect = value; }
         }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         // Half the view's height and width at distance 1 (perspective) or in all (orthographic).
         Vector2 HalfExtents(float depth)

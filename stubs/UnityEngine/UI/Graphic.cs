@@ -57,8 +57,10 @@ namespace UnityEngine.UI
         [SerializeField] string m_Text = "";
         [SerializeField] int m_MinSize = 10;
         [SerializeField] int m_MaxSize = 40;
+        [SerializeField] Font m_Font;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        public Font font { get { return m_Font; } set { m_Font = value; } }
         public int resizeTextMinSize { get { return m_MinSize; } set { m_MinSize = value; } }
         public int resizeTextMaxSize { get { return m_MaxSize; } set { m_MaxSize = value; } }
     }
