@@ -922,7 +922,7 @@ public class BattleController : SingleInstance<BattleController> {
 		// 1 before the stage is actually changed.
 		currentStageId = FirstStageId;
 
-		Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(Singleton<GlobalDayTimeController>.Instance.currentDayMoment, instant:true);
+		Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(Singleton<GlobalDayTimeController>.Instance.currentDayMoment, true);
 
 		// Set up bar to full, don't make intentional change because it will interfere with the following loading progress.
 		Singleton<UIGlobalCanvas>.Instance.loadingPage.UpdateProgress(0.99f);
@@ -1438,7 +1438,7 @@ public class BattleController : SingleInstance<BattleController> {
 					if (heroLogic == null) {
 						continue;
 					}
-					List<SkillLogic> passives = heroLogic.GetPassiveSKills();
+					IEnumerable<SkillLogic> passives = heroLogic.GetPassiveSKills();
 
 					foreach (SkillLogic passiveSkill in passives) {
 						if (passiveSkill != null) {

@@ -291,7 +291,7 @@ public static class CustomMethods
     /// Shuffles only the slice [start, start + length). start is clamped into the array and length
     /// is cut to fit, e.g. Length 10, start 8, length 5 shuffles indices 8 to 9.
     /// </summary>
-    public static bool ShuffleArray<T>(T[] array, int start, int length)
+    public static bool ShuffleArray<T>(this T[] array, int start, int length)
     {
         if (array == null)
         {
@@ -354,7 +354,7 @@ public static class CustomMethods
         return -1;
     }
 
-    public static bool ContainsString(this string source, string toCheck, StringComparison comp)
+    public static bool ContainsString(this string source, string toCheck, StringComparison comp = StringComparison.Ordinal)
     {
         return source != null && toCheck != null && source.IndexOf(toCheck, comp) >= 0;
     }

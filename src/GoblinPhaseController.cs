@@ -136,7 +136,7 @@ public class GoblinPhaseController : MonoBehaviour {
                         // escape.
                         x.EnterInvulnerable(100000000f);
                     });
-                    goblinGO.GetComponent<GoblinExtraLogic>().dialogBubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(goblinGO.transform.position, dialogBubbleOffset, Singleton<TextDatabase>.Instance.dialogData.goblin_escape.GetRandomItemFromArray(), DialogManager.DialogBubbleStyle.lowerRight_small);
+                    goblinGO.GetComponent<GoblinExtraLogic>().dialogBubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(goblinGO.transform.position, dialogBubbleOffset, Singleton<TextDatabase>.Instance.dialogData.goblin_escape.GetRandomItemFromArray(), DialogManager.DialogBubbleStyle.lowerRight_small, 1f);
                     goblinGO.GetComponent<IMovable>().SetDestination(fleePoints[i % 2].position);
                 }
             }

@@ -111,7 +111,7 @@ public class MoveToAnimation : ITransformAnimation
     /// (0,0,0), end (4,0,0), normal up and height 2 give (2,2,0). The move uses world positions
     /// whatever isLocal is set to.
     /// </summary>
-    public void MoveToAlongCurve(Vector3 position, float midPointHeight, Vector3 normal, float _totalTime, EaseType easeType, AnimationEvent _onAnimStart, AnimationEvent _onAnimComplete)
+    public void MoveToAlongCurve(Vector3 position, float midPointHeight, Vector3 normal, float _totalTime, EaseType easeType = EaseType.none, AnimationEvent _onAnimStart = null, AnimationEvent _onAnimComplete = null)
     {
         if (_onAnimStart != null)
         {

@@ -9,7 +9,7 @@ public class RotateAnimation : ITransformAnimation
     /// The local flag chooses localRotation or rotation for both the start value and every write.
     /// totalTime is not set by this method.
     /// </summary>
-    public void RotateTo(Quaternion rot, float time, EaseType _easeType, bool local = false)
+    public void RotateTo(Quaternion rot, float time, EaseType _easeType = EaseType.none, bool local = false)
     {
         this.easeType = _easeType;
         StartCoroutine(RotateCoroutine(rot, time, local));

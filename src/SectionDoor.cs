@@ -34,7 +34,7 @@ public class SectionDoor : MonoBehaviour
     {
         // Waits until the controller and the current map are both initialised, since save data and
         // level points are read next.
-        yield return new WaitUntil(() => GlobalGameController.initialized && SingleInstance<MapManager>.Instance != null && SingleInstance<MapManager>.Instance.currentMap != null && SingleInstance<MapManager>.Instance.currentMap.initialized);
+        yield return new WaitUntil(() => GlobalGameController.initialized && SingleInstance<MapManager>.Instance != null && SingleInstance<MapManager>.Instance.currentMap != null && SingleInstance<MapManager>.Instance.currentMap.Initialized);
         //Destroy the gate if unlocked already
         if (Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.mapData.unlockedDoorID >= doorID)
         {

@@ -470,7 +470,8 @@ public enum PrefabsGenre
 	Items,
     Particles,
 	UI,
-	Hero
+	Hero,
+	BASE
 };
 
 public enum Language

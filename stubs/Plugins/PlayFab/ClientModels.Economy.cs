@@ -14,7 +14,10 @@ namespace PlayFab.ClientModels
         public string CustomData;
         public List<string> Tags;
         public Dictionary<string, uint> VirtualCurrencyPrices;
+        public Dictionary<string, uint> RealCurrencyPrices;
         public bool IsStackable;
+        public bool IsTradable;
+        public bool CanBecomeCharacter;
         public CatalogItemConsumableInfo Consumable;
         public CatalogItemContainerInfo Container;
         public CatalogItemBundleInfo Bundle;
