@@ -165,7 +165,8 @@ public class AudioManager : Singleton<AudioManager>
     /// <param name="clip">Clip.</param>
     /// <param name="loop">If set to <c>true</c> loop.</param>
     /// <param name="delay">Delay.</param>
-    public static AudioClip PlayAudio(AudioSource source, AudioClip clip, bool loop, float delay)
+    /// <param name="volume">Volume scale of a one-shot played at once.</param>
+    public static AudioClip PlayAudio(AudioSource source, AudioClip clip, bool loop, float delay, float volume = 1f)
     {
         if (source == null) return null;
         if (clip == null) return null;
@@ -207,7 +208,7 @@ public class AudioManager : Singleton<AudioManager>
             // A delayed one-shot goes back through PlayAudio when it fires, so it is checked
             // against the limiter a second time at that moment.
             if (delay > 0) delayedAudio(source, clip, delay);
-            else source.PlayOneShot(clip);
+            else source.PlayOneShot(clip, volume);
         }
         return clip;
     }

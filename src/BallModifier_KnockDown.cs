@@ -123,7 +123,7 @@ public class BallModifier_KnockDown: BallModifier
             // Each qualifying enemy hit uses up one direct shot, even when the bounce check below
             // rejects it.
             if(CustomMethods.HasLayer(1 << target.layer, GlobalSettings.enemyLayer)) {
-                this.pinballGameLogic.ConsumeDirectShoot();
+                this.pinballGameLogic.ConsumeDirectShoot(1);
                 var bounceObstacle = (target.gameObject).GetComponent<NormalBounceLogic>();
                 if (bounceObstacle != null)
                 {

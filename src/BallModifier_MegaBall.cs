@@ -274,7 +274,7 @@ public class BallModifier_MegaBall : BallModifier_KnockDown
             }
         }
         
-        SingleInstance<PinballUtility>.Instance.CameraShakeStopPrevious(magnitude: 0.6f, roughness: 2, fadeOutTime: 120);
+        SingleInstance<PinballUtility>.Instance.CameraShakeStopPrevious(offsetScale: 0.6f, frequency: 2, damperMode: 1);
         
         var vfxPos = this.transform.position;
         vfxPos.y = 0.01f;

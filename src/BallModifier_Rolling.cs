@@ -149,7 +149,7 @@ public class BallModifier_Rolling : BallModifier_KnockDown {
 
     protected override void ChangeMode(Mode _mode) {
         base.ChangeMode(_mode);
-        if (mode == Mode.normal) {
+        if (mode == Mode.notCharged) {
             if (fx_shield != null) {
                 fx_shield.SetActive(false);
             }

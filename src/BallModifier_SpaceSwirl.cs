@@ -29,7 +29,7 @@ public class BallModifier_SpaceSwirl : BallModifier
 	{
 		get
 		{
-			return field.activeInHierarchy;
+			return this.field.activeInHierarchy;
 		}
 	}
 

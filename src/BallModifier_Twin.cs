@@ -282,7 +282,7 @@ public class BallModifier_Twin : BallModifier_Clone
 				// takes the first free slot; if no slot is free it is not tracked.
 				PinballGameLogic component = Singleton<PinballPool>.Instance.Spawn(param).GetComponent<PinballGameLogic>();
 				component.DamageMultiplier = this.SmallCloneBallDamageMultiplier;
-				component.DelayDisappear((float)this.SmallCloneBallLifetime);
+				component.DelayDisappear(this.SmallCloneBallLifetime);
 				PinballPhysicalLogic component2 = component.GetComponent<PinballPhysicalLogic>();
 				if (this.overrideSmallCloneBallRadius)
 				{

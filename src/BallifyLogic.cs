@@ -204,7 +204,7 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 			for(var i = 0; i < bglList.Length; i++) {
 				// Only borders of type BallifyBorder restrict the skill. A zombie outside any one
 				// of them is not changed.
-				if(bglList[i].type == L3PieceTypes.BallifyBorder) {
+				if(bglList[i].type == BorderGroupLogic.Type.BallifyBorder) {
 					if(bglList[i].IsWithinBorder(target.obj) == false) {
 						yield break;
 					}

@@ -1158,13 +1158,13 @@ public class BattleController : SingleInstance<BattleController> {
 		Singleton<Statistics>.Instance.addValue(Statistics.trackedStatistic.S_Gold_Collected, Singleton<GlobalGameController>.Instance.CurrentPlayer.collectedCoins);
 		Singleton<QuestPool>.Instance.advanceLevelCompleteQuests(levelScore, Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence,
             levelCompleteQuest.completeType.score, CurrentDifficulty, currentLevelMode, currentBattleResult, currentHeroDeaths, skillUsesTotal, totalDamageCountReceived, propsDestroyed,
-			ballLossRetrieve, Singleton<GlobalGameController>.Instance.m_DynamicLevelGenerationData.GetRating(CurrentDifficulty));
+			ballLossRetrieve, Singleton<GlobalGameController>.Instance.m_DynamicLevelGenerationData.GetRating(CurrentDifficulty), Singleton<GlobalGameController>.Instance.currentSurvivalModeTier);
 		Singleton<QuestPool>.Instance.advanceLevelCompleteQuests(1, Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence, levelCompleteQuest.completeType.level,
             CurrentDifficulty, currentLevelMode, currentBattleResult, currentHeroDeaths, skillUsesTotal, totalDamageCountReceived, propsDestroyed,
-			ballLossRetrieve, Singleton<GlobalGameController>.Instance.m_DynamicLevelGenerationData.GetRating(CurrentDifficulty));
+			ballLossRetrieve, Singleton<GlobalGameController>.Instance.m_DynamicLevelGenerationData.GetRating(CurrentDifficulty), Singleton<GlobalGameController>.Instance.currentSurvivalModeTier);
 		Singleton<QuestPool>.Instance.advanceLevelCompleteQuests(playerFarthestLevel, Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence,
             levelCompleteQuest.completeType.specificLevels, CurrentDifficulty, currentLevelMode, currentBattleResult, currentHeroDeaths, skillUsesTotal, totalDamageCountReceived, propsDestroyed,
-			ballLossRetrieve, Singleton<GlobalGameController>.Instance.m_DynamicLevelGenerationData.GetRating(CurrentDifficulty));
+			ballLossRetrieve, Singleton<GlobalGameController>.Instance.m_DynamicLevelGenerationData.GetRating(CurrentDifficulty), Singleton<GlobalGameController>.Instance.currentSurvivalModeTier);
 
 		Activity.completeLevel_Add(1, currentBattleResult, Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence, playerFarthestLevel, CurrentLevelMode, CurrentDifficulty, currentHeroDeaths,
 			skillUsesTotal, totalDamageCountReceived, CurrentBattleTime);

@@ -236,7 +236,7 @@ public class BattleEffectCursedFire : BattleEffectBurn
                 {
                     ExecuteEvents.Execute<IFaintable>(gameObject, null, delegate (IFaintable x, BaseEventData y)
                     {
-                        x.FallDown(kicked_aoe_faintDuration, false, wakeOnHit: true, FallDownAnimWay.random);
+                        x.FallDown(kicked_aoe_faintDuration, false, true, FallDownAnimWay.random);
                     });
                     ExecuteEvents.Execute<IOnAppyDamage>(gameObject, null, delegate (IOnAppyDamage x, BaseEventData y)
                     {
@@ -265,7 +265,7 @@ public class BattleEffectCursedFire : BattleEffectBurn
         {
             ExecuteEvents.Execute<IFaintable>(target, null, delegate (IFaintable x, BaseEventData y)
             {
-                x.FallDown(kicked_aoe_faintDuration, false, wakeOnHit: true, FallDownAnimWay.random);
+                x.FallDown(kicked_aoe_faintDuration, false, true, FallDownAnimWay.random);
             });
             isKicked = false;
         }
@@ -316,7 +316,7 @@ public class BattleEffectCursedFire : BattleEffectBurn
         });
         ExecuteEvents.Execute<IFaintable>(doomedTarget, null, delegate (IFaintable x, BaseEventData y)
         {
-            x.FallDown(3, changeTransparence: true);
+            x.FallDown(3);
         });
         if (doom_vfx_prefab == null)
         {

@@ -202,7 +202,7 @@ public class BattleUILogic : SingleInstance<BattleUILogic> {
     /// </summary>
     public IEnumerator ShowFinishStageUI(bool isFinal, BattleController.Result result, Action delegateOnHideStageClearPage = null) {
         if(result == BattleController.Result.win) {
-            if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly) {
+            if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly) {
                 if(isFinal) {
                     int levelid = Singleton<GlobalGameController>.Instance.currentLevelPointData.id;
                     // These levels skip the victory banner and wait only 1 s.

@@ -11,7 +11,8 @@ public class BorderGroupLogic : MonoBehaviour
     public enum Type
     {
         ball,
-        zombie
+        zombie,
+        BallifyBorder
     }
 
     public Type type;

@@ -150,7 +150,7 @@ public class Buff_Bullseye_ContinuousHit : Buff
                 float distanceRatio = Mathf.Clamp01((distanceToShip - rollback_minDistance) / (rollback_maxDistance - rollback_minDistance));
                 float homingDuration = Mathf.Lerp(rollback_duration_min, rollback_duration_max, distanceRatio);
 
-                pinball.GetComponent<PinballPhysicalLogic>().SetHomingTarget(flipper.gameObject, homingDuration, stopHomingOnHit: true);
+                pinball.GetComponent<PinballPhysicalLogic>().SetHomingTarget(flipper.gameObject, homingDuration);
             }
         }
     }

@@ -133,7 +133,7 @@ public class Buff_CoinMaker : Buff
         {
             int difficultyFactor = 1;
 
-            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal)
+            if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure)
             {
                 difficultyFactor = data.vitalityCost;
                 // A vitality cost of 0 or less would zero the caps, so it is floored at 1.

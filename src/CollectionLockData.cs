@@ -54,14 +54,14 @@ public class levelCompleteQuest : Quest
 		this.neededLevels = new List<int>();
 		this.myHeroSequence = new List<int>();
 		this.completedLevels = new List<int>();
-		this.questClassification = Quest.QuestClassification.levelComplete;
+		this.questClassification = QuestClassification.levelComplete;
 	}
 	public levelCompleteQuest(int Amount, levelCompleteQuest.completeType cmpType, levelCompleteQuest.difficultyType dType, LevelMode mType, levelCompleteQuest.heroCombinationType hcType, levelCompleteQuest.resultType rType, List<int> neededQLevels, int MinDeaths, int maxSkill, ElementType HeroElement, ElementType PowerElement, int propsBroken, int damageTaken, int retrievals, int levelRating, int tier)
 	{
 		this.neededLevels = new List<int>();
 		this.myHeroSequence = new List<int>();
 		this.completedLevels = new List<int>();
-		this.questClassification = Quest.QuestClassification.levelComplete;
+		this.questClassification = QuestClassification.levelComplete;
 		this.myCompleteType = cmpType;
 		this.myDifficultyType = dType;
 		this.myModeType = mType;
@@ -273,7 +273,7 @@ public class levelCompleteQuest : Quest
 		{
 			return levelCompleteQuest.resultType.lose;
 		}
-		if (result == BattleController.Result.unfinished)
+		if (result == BattleController.Result.none)
 		{
 			return levelCompleteQuest.resultType.none;
 		}
@@ -614,7 +614,7 @@ public class levelCompleteQuest : Quest
 	}
 	public override QuestMetaData createMetaData()
 	{
-		return new levelCompleteQuestMetaData(this.questID, Quest.QuestClassification.levelComplete, this.getQuestState(), this.currentAmount, this.completedLevels);
+		return new levelCompleteQuestMetaData(this.questID, QuestClassification.levelComplete, this.getQuestState(), this.currentAmount, this.completedLevels);
 	}
 	/// <summary>
 	/// The third field is the count, or for specificLevels the IDs each prefixed by an underscore,
@@ -731,7 +731,7 @@ public class questCompleteQuest : Quest
 	public questCompleteQuest()
 	{
 		this.requiredCompletionList = new List<string>();
-		this.questClassification = Quest.QuestClassification.questComplete;
+		this.questClassification = QuestClassification.questComplete;
 	}
 	/// <summary>
 	/// questList is a copy that gets consumed, while requiredCompletionList keeps the caller's list
@@ -739,7 +739,7 @@ public class questCompleteQuest : Quest
 	/// </summary>
 	public questCompleteQuest(List<string> quests)
 	{
-		this.questClassification = Quest.QuestClassification.questComplete;
+		this.questClassification = QuestClassification.questComplete;
 		this.questList = (quests != null) ? new List<string>(quests) : null;
 		this.requiredCompletionList = quests;
 	}
@@ -787,7 +787,7 @@ public class questCompleteQuest : Quest
 	}
 	public override QuestMetaData createMetaData()
 	{
-		return new questCompleteQuestMetaData(this.questID, Quest.QuestClassification.questComplete, this.getQuestState(), this.questList);
+		return new questCompleteQuestMetaData(this.questID, QuestClassification.questComplete, this.getQuestState(), this.questList);
 	}
 	/// <summary>
 	/// The remaining IDs are written with a leading underscore each. IDs that contain an underscore
@@ -903,11 +903,11 @@ public class collectQuest : Quest
 	public collectQuest.countType myCountType;
 	public collectQuest()
 	{
-		this.questClassification = Quest.QuestClassification.collect;
+		this.questClassification = QuestClassification.collect;
 	}
 	public collectQuest(collectQuest.collectType cType, collectQuest.countType ctType, int Amount)
 	{
-		this.questClassification = Quest.QuestClassification.collect;
+		this.questClassification = QuestClassification.collect;
 		this.myCollectType = cType;
 		this.myCountType = ctType;
 		this.currentAmount = 0;
@@ -954,7 +954,7 @@ public class collectQuest : Quest
 	}
 	public override QuestMetaData createMetaData()
 	{
-		return new collectQuestMetaData(this.questID, Quest.QuestClassification.collect, this.getQuestState(), this.currentAmount);
+		return new collectQuestMetaData(this.questID, QuestClassification.collect, this.getQuestState(), this.currentAmount);
 	}
 	public override object[] getNumNeeded()
 	{

@@ -141,7 +141,7 @@ public static class CustomMethods
     }
 
     /// <param name="height">for compare convenient</param>
-    public static Vector3 RandomHorizontalPointInsideUnit(this Vector3 center, float radius, float height = 0f)
+    public static Vector3 RandomHorizontalPointInsideUnit(this Vector3 center, float radius = 1f, float height = 0f)
     {
         // Y is set to height, not taken from center.y, so the result lies on a fixed plane.
         Vector2 randomVec = UnityEngine.Random.insideUnitCircle;
@@ -161,7 +161,7 @@ public static class CustomMethods
     /// temp is only scratch space; callers get nothing back through it. Indices are checked only
     /// against Count, so a negative index throws.
     /// </summary>
-    public static bool SwapListIndex<T>(List<T> list, int a, int b, T temp)
+    public static bool SwapListIndex<T>(List<T> list, int a, int b, T temp = default(T))
     {
         if (list == null || a >= list.Count || b >= list.Count)
         {

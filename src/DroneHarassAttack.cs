@@ -65,7 +65,7 @@ public class DroneHarassAttack : Drone {
 		        // not stack messages.
 		        if (zq != null && zq.queue.Count == 0)
 		        {
-		            zq.Enqueue(new BattleInfo(string.Format(Singleton<TextDatabase>.Instance.uielementData.reduceDefense, 1), UIStatic.UI_color_positive));
+		            zq.Enqueue(new BattleInfo(string.Format(Singleton<TextDatabase>.Instance.uielementData.reduceDefense, 1), UIStatic.UI_color_positive, 55f));
 		        }
 		    }
 		}

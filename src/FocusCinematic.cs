@@ -30,7 +30,7 @@ public class FocusCinematic : MonoBehaviour, ILevelID, IEventSystemHandler
 	public virtual void ResetCameraInstantly()
 	{
 		// Pulls the camera back over 1 second and leaves cinematic mode.
-		SingleInstance<BattleController>.Instance.CameraLogic.OnDefocusTarget(1f, rotateCamera: false);
+		SingleInstance<BattleController>.Instance.CameraLogic.OnDefocusTarget(1f, doRotate: false);
 		SingleInstance<BattleController>.Instance.ExitCinematic();
 	}
 }

@@ -34,7 +34,7 @@ public class FocusHeroDummyCinematic : FocusCinematic
 		gameController = SingleInstance<BattleController>.Instance;
 		gameController.EnterCinematic(MovieMaskStyle.large, true);
 		yield return new WaitForSeconds(0.1f);
-		gameController.CameraLogic.OnFocusTarget(base.gameObject, offset, time, rotateCamera: false, Vector3.zero);
+		gameController.CameraLogic.OnFocusTarget(base.gameObject, offset, time, doRotate: false, Vector3.zero);
 		yield return new WaitForSeconds(time);
 		if (cinematicUI != null)
 		{

@@ -255,7 +255,7 @@ public class GenericAmmo : MonoBehaviour, IAmmo
             return;
         // Direct shots react only to their own target, while keepDirection and bezier shots hit
         // anything damagable they pass through.
-        if (other.gameObject == attackTarget && mode == AmmoMode.direct)
+        if (other.gameObject == attackTarget && mode == AmmoMode.towardTarget)
         {
             OnHitTarget(attackTarget);
             return;

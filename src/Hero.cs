@@ -94,7 +94,7 @@ public class Hero: Character , ILevelable
         }
 
         // Normalize the index first
-        if (genre == SkillMetaData.Genre.ball_modifier)
+        if (genre == SkillMetaData.Genre.ballModifier)
         {
             index = 0;
         }

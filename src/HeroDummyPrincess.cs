@@ -194,7 +194,7 @@ public class HeroDummyPrincess : MonoBehaviour, ILevelID {
             dialog.FinishDialog();
         }
 
-        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d4", countryNameForTranslation: 2);
+        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d4", position: 2);
 
         cameraFocus.Defocus(true);
 
@@ -222,7 +222,7 @@ public class HeroDummyPrincess : MonoBehaviour, ILevelID {
     void OnCartDamaged(DamagableLogic target, CalculatedDamageData data) {
         
         if (!showedZombieHitCartWarning) {
-            Singleton<DialogEventManager>.Instance.StartChat("c1_d5", countryNameForTranslation: 2);
+            Singleton<DialogEventManager>.Instance.StartChat("c1_d5", position: 2);
             showedZombieHitCartWarning = true;
         }
 
@@ -261,7 +261,7 @@ public class HeroDummyPrincess : MonoBehaviour, ILevelID {
         // Uses realtime because slow motion may still be settling after StopSlowMotion.
         yield return new WaitForSecondsRealtime(1.0f);
 
-        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d6a", countryNameForTranslation: 1);
+        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d6a", position: 1);
         Singleton<GlobalGameController>.Instance.CurrentPlayer.PickRewardInBattle(new Reward(ItemType.gems, gemCount));
 
         GameObject gift = Instantiate(giftPrefab, SingleInstance<BattleUILogic>.Instance.transform) as GameObject;
@@ -308,7 +308,7 @@ public class HeroDummyPrincess : MonoBehaviour, ILevelID {
         SingleInstance<UI_SingleSkillRewardPanel>.Instance.setSkillHero(md, firehero);
         SingleInstance<UI_SingleSkillRewardPanel>.Instance.showPanel();
 
-        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d6b", countryNameForTranslation: 6);
+        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d6b", position: 6);
 
         GameObject finger;
 
@@ -335,7 +335,7 @@ public class HeroDummyPrincess : MonoBehaviour, ILevelID {
         SingleInstance<UI_SingleSkillRewardPanel>.Instance.hidePanel();
         Destroy(finger);
 
-        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d6f", countryNameForTranslation: 6, hasNextDialog:true);
+        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d6f", position: 6);
 
         // The tutorial reports a win before fading to the map scene.
         Singleton<CommunicationController>.Instance.InitPos(BattleController.Result.win);

@@ -221,7 +221,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
 
         if (playSwitchingSounds)
         {
-            AudioManager.PlayAudio(m_Audio, switchInSound, volume:0.1f);
+            AudioManager.PlayAudio(m_Audio, switchInSound, false, 0, volume:0.1f);
         }
     }
 

@@ -82,7 +82,7 @@ public class HeroPolarBearTutorial : TutorialComponent {
 		// play dialogue
 		BattleController.OnEnterCinematic -= BattleController_OnEnterCinematic;
 
-		Singleton<DialogEventManager>.Instance.StartChat("c0_d50",startImmedietly: false,canCloseByTouch: false,showNextTime: 0);
+		Singleton<DialogEventManager>.Instance.StartChat("c0_d50",pauseGame: false,showMask: false,position: 0);
 	}
 
 	/// <summary>
@@ -130,7 +130,7 @@ public class HeroPolarBearTutorial : TutorialComponent {
 		fingerInstance2.GetComponent<RectTransform> ().anchoredPosition += new Vector2 (-fingerInstance2.GetComponent<RectTransform> ().sizeDelta.x * 0.3f, skillRect.sizeDelta.y * 1.2f);
 		fingerInstance2.GetComponentInChildren<Animator> ().Play ("Finger_FloatUpDown_2");
 
-		Singleton<DialogEventManager>.Instance.StartChat("c1_d29a",startImmedietly: false,canCloseByTouch: false,showNextTime: 2);
+		Singleton<DialogEventManager>.Instance.StartChat("c1_d29a",pauseGame: false,showMask: false,position: 2);
 
 		isWaitingForInput = true;
 		// Switching to the bear before locking hero switching keeps the player on the hero whose
@@ -158,7 +158,7 @@ public class HeroPolarBearTutorial : TutorialComponent {
 
 
 		// play dialogue
-		Singleton<DialogEventManager>.Instance.StartChat("c1_d29b",startImmedietly: false,canCloseByTouch: false,showNextTime: 5);
+		Singleton<DialogEventManager>.Instance.StartChat("c1_d29b",pauseGame: false,showMask: false,position: 5);
 		yield return new WaitUntil(() => {
 			return !SingleInstance<BattleController>.Instance.InCinematic;
 		});
@@ -224,7 +224,7 @@ public class HeroPolarBearTutorial : TutorialComponent {
 		fingerInstance2.GetComponent<RectTransform> ().anchoredPosition += new Vector2 (-fingerInstance2.GetComponent<RectTransform> ().sizeDelta.x * 0.3f, reloadRect.sizeDelta.y * 1.2f);
 		fingerInstance2.GetComponentInChildren<Animator> ().Play ("Finger_FloatUpDown_2");
 
-		Singleton<DialogEventManager>.Instance.StartChat("c1_d29d",startImmedietly: false,canCloseByTouch: false,showNextTime: 1);
+		Singleton<DialogEventManager>.Instance.StartChat("c1_d29d",pauseGame: false,showMask: false,position: 1);
 		isWaitingForInput = true;
 		// Also exits if the cannon already holds the ball, so the step cannot hang when the ball
 		// returns another way.
@@ -249,14 +249,14 @@ public class HeroPolarBearTutorial : TutorialComponent {
 			if (CustomMethods.ContainsPointXZ (skillIceWall.GetSpawnPositions(), ballTrans.position)) {
 				ballOutside = false;
 			} else {
-				Singleton<DialogEventManager>.Instance.StartChat("c1_d29c",startImmedietly: false,canCloseByTouch: false,showNextTime: 1);
+				Singleton<DialogEventManager>.Instance.StartChat("c1_d29c",pauseGame: false,showMask: false,position: 1);
 				SingleInstance<BattleController>.Instance.RetrieveBall (SingleInstance<BattleController>.Instance.MainBall, true, true);
 			}
 		}
 		SingleInstance<BattleController>.Instance.canSwitchHero = true;
 
 		yield return new WaitForSeconds(2.0f);
-		Singleton<DialogEventManager>.Instance.StartChat("c1_d29e",startImmedietly: false,canCloseByTouch: false,showNextTime: 1);
+		Singleton<DialogEventManager>.Instance.StartChat("c1_d29e",pauseGame: false,showMask: false,position: 1);
 		// Completion is recorded only if the stage has already reached phase 2 by this point.
 		if (SingleInstance<BattleController>.Instance.CurrentStage.CurrentPhase == 2) {
 			CompleteTutorial ();
@@ -486,7 +486,7 @@ public class HeroPolarBearTutorial : TutorialComponent {
 		
 	void ClearMarkOnIcewallRedraw () {
 		// play dialogue
-		Singleton<DialogEventManager>.Instance.StartChat("c0_d51",startImmedietly: false,canCloseByTouch: false,showNextTime: 5);
+		Singleton<DialogEventManager>.Instance.StartChat("c0_d51",pauseGame: false,showMask: false,position: 5);
 
 		fingerInstance.SetActive (true);
 		fingerInstance.GetComponentInChildren<Animator> ().Play ("UI_Hint_IcewallCircle2D",-1,0);

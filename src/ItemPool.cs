@@ -16,14 +16,6 @@ public class ItemPool : Singleton<ItemPool>
 
     protected ItemPool() {}
 
-    /// <summary>
-    /// An item that is nothing more than its catalog entry, such as a currency.
-    /// </summary>
-    [Serializable]
-    private class PlainItem : Item
-    {
-    }
-
     public IEnumerator Init()
     {
         initialized = false;
@@ -93,7 +85,7 @@ public class ItemPool : Singleton<ItemPool>
             case ItemType.SuperDust: return new SuperDust();
             case ItemType.HeroCharacter: return new HeroItem();
             case ItemType.Powerup: return new PowerupItem();
-            default: return new PlainItem();
+            default: return new Currency();
         }
     }
 

@@ -351,7 +351,7 @@ public class MapCanvas : SingleInstance<MapCanvas>
                     Singleton<CommunicationController>.Instance.SubtractVCPrebattle("ST", 1);
                 }
             }
-            else if (levelPoint.DynamicLevelData.levelMode == LevelMode.normal)
+            else if (levelPoint.DynamicLevelData.levelMode == LevelMode.adventure)
             {
                 // The check uses the panel's displayed cost, but the charge uses
                 // FinalVitalityCost; both must agree or the check and charge diverge.

@@ -72,7 +72,7 @@ public class PassiveSkill_ComboExplosiveCrate : PassiveSkill_BoostAttribute
             // dropped from 20 units above.
             position = current.alivedZombies[Random.Range(0, current.alivedZombies.Count)].transform.position + Random.onUnitSphere;
         }
-        else position = current.MainZone.GetRandomLocation(4);
+        else position = Rect2D.GetRandomLocation(current.MainZone, 4);
 
         GameObject spawned = BattleController.Instance.gameObjectPool.Spawn(item_bomb_prefab,
             position + Vector3.up * 20,

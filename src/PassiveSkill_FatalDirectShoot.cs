@@ -147,7 +147,7 @@ public class PassiveSkill_FatalDirectShoot : PassiveSkill
 			if (health.IsDead)
 			{
 				var effectMainFlipperIsBlowZombie = false;
-				ExecuteEvents.Execute<IFaintable> (target, null, (x, y) => effectMainFlipperIsBlowZombie = x.BlowIntoAir ());
+				ExecuteEvents.Execute<IFaintable> (target, null, (x, y) => effectMainFlipperIsBlowZombie = x.BlowIntoAir (9999f));
 
 				if (effectMainFlipperIsBlowZombie)
 				{

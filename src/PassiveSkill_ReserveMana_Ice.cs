@@ -189,7 +189,8 @@ public class PassiveSkill_ReserveMana_Ice : PassiveSkill_ReserveMana
                 var castedProjectile = projectile.GetComponent<IAmmo>();
                 castedProjectile.SetOwner(owner);
 
-                castedProjectile.MoveTo(endPos, flyTime: 1f);
+                // Speed for a one-second flight.
+                castedProjectile.MoveTo(endPos, Vector3.Distance(startPos, endPos));
 
                 ExecuteEvents.Execute<IActive>(projectile, null, (x, y) => x.SetActive(true));
             }

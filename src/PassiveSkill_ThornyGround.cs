@@ -89,7 +89,7 @@ public class PassiveSkill_ThornyGround : PassiveSkill
         BattleController.OnStageStart += BattleController_OnStageStart;
         // MainBall must exist when enabled, and unsubscribe needs it again in OnDisable.
         BattleController.Instance.MainBall.delegateOnBallHitObject += OnBallHitObject;
-        if (BattleController.Instance.CurrentBattleState != BattleController.BattleState.Idle)
+        if (BattleController.Instance.CurrentBattleState != BattleController.State.initializing)
         {
             StartCoroutine(createThorns());
         }

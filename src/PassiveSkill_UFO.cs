@@ -125,7 +125,7 @@ public class PassiveSkill_UFO : PassiveSkill {
         yield return waitForNextTick;
         // Ends early if the battle stops; the coroutine field is then cleared so a later trigger
         // can start a new run.
-        while (endlessMeteor_currentAmount > 0 && battleController != null && battleController.CurrentBattleResult == BattleController.BattleResult.inProgress) {
+        while (endlessMeteor_currentAmount > 0 && battleController != null && battleController.CurrentBattleResult == BattleController.Result.none) {
             bool spawnedMeteor = false;
             if (battleController.CurrentBattleState == BattleController.State.inStage) {
                 GameObject randomTarget = CustomMethods.GetRandomItemFromList<GameObject>(battleController.CurrentStage.alivedZombies);

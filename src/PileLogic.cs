@@ -136,7 +136,7 @@ public class PileLogic : MonoBehaviour
             // With no random target and no boss, target keeps its earlier value, which may be
             // null.
             ExecuteEvents.Execute<IOnAppyDamage>(target, null, (x, y) => x.OnApplyDamage(projectileDamage));
-            ExecuteEvents.Execute<IFaintable>(target, null, (x, y) => x.EnterHitRecovery());
+            ExecuteEvents.Execute<IFaintable>(target, null, (x, y) => x.EnterHitRecovery(1));
             SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(myProj);
             //透過 ExecuteEvents 來呼叫所有Component的function
             //ex 假如生成的target身上有7個script都有IOnAppyDamage 的interface，那ExecuteEvents.Execute<IOnAppyDamage>(target........)

@@ -709,7 +709,7 @@ public class PinballGameLogic : MonoBehaviour, IHasOwner<Character>, IPinballOnR
 
             PrebattleItemAttackBuff.spawnFX(_target);
 
-            PinballUtility.Instance.CameraShake(0.1f, 0.2f, 30, priority: 0);
+            PinballUtility.Instance.CameraShake(0.1f, 0.2f, 30);
         }
 
         // A multiplier other than 1 never takes a hit below 1 damage, even at a multiplier of 0; a
@@ -998,7 +998,7 @@ public class PinballGameLogic : MonoBehaviour, IHasOwner<Character>, IPinballOnR
                     // 0.5 * 2 = 1.0, and a speed of 6.5 gives 0.5 * 0.2 = 0.1.
                     float ampMultiplier = 0.5f * Mathf.Max(pinballPhysics.LastVelocity.magnitude / 65f, 0.2f);
 
-                    PinballUtility.Instance.CameraShake(ampMultiplier, 0.5f, 30, priority: 0);
+                    PinballUtility.Instance.CameraShake(ampMultiplier, 0.5f, 30);
 
                     BattleController.Instance.directShoot += 1;
                 }
@@ -1014,7 +1014,7 @@ public class PinballGameLogic : MonoBehaviour, IHasOwner<Character>, IPinballOnR
 
                     float ampMultiplier = 0.5f * Mathf.Max(pinballPhysics.LastVelocity.magnitude / 65f, 0.2f);
 
-                    PinballUtility.Instance.CameraShake(ampMultiplier, 0.5f, 30, priority: 0);
+                    PinballUtility.Instance.CameraShake(ampMultiplier, 0.5f, 30);
 
                     BattleController.Instance.directShoot += 1;
                 }

@@ -965,8 +965,10 @@ public class PinballPhysicalLogic : MonoBehaviour, IPinballOnRetrieved, IElement
     #endregion
 
     #region Homing Code
-    public void SetHomingTarget(GameObject _target, float duration, bool _homingProtected = false)
+    public void SetHomingTarget(GameObject _target, float duration, bool _homingProtected = false, bool overrideExistingHoming = true)
     {
+        if (!overrideExistingHoming && homing_target != null)
+            return;
         homing_target = _target;
 
         // A null target fully clears homing: timer, protection and the effect.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -30,6 +31,23 @@ public class PowerUp : MonoBehaviour, IPowerUp
         /// </summary>
         public int investmentNeeded = 10;
         public bool isAvailableToPlayer = true;
+        /// <summary>
+        /// The parameters of each tier, tier 1 first.
+        /// </summary>
+        public List<TierAttribute> tierAttributes = new List<TierAttribute>();
+    }
+
+    /// <summary>
+    /// The parameters of one tier as the power-up table writes them; each drone reads them in its
+    /// own way.
+    /// </summary>
+    [Serializable]
+    public class TierAttribute
+    {
+        public string param1;
+        public string param2;
+        public string param3;
+        public string param4;
     }
 
     [SerializeField]
@@ -58,12 +76,29 @@ public class PowerUp : MonoBehaviour, IPowerUp
         set { maxTier = value; }
     }
 
+    /// <summary>
+    /// Also hands the tier to the power-up's active drones, which read its parameters.
+    /// </summary>
     public void SetTier(int _tier)
     {
         tier = Mathf.Clamp(_tier, 1, maxTier);
+        foreach (Drone drone in GetComponentsInChildren<Drone>())
+            drone.SetTier(tier);
     }
 
     public bool IsActivated => isActivated;
+
+    public TierAttribute GetCurrentTierAttribute => attributes.tierAttributes[tier - 1];
+
+    /// <summary>
+    /// Parameter index + 1 of the current tier (0 gives param1), as the table writes it; isDecimal
+    /// tells that the caller reads a decimal number from it, the text is the same.
+    /// </summary>
+    public string getParamAttributeBetween(int index, bool isDecimal)
+    {
+        TierAttribute t = GetCurrentTierAttribute;
+        return new string[] { t.param1, t.param2, t.param3, t.param4 }[index];
+    }
 
     public void SetActive(bool active)
     {

@@ -75,7 +75,7 @@ public class ShootingTutorial : TutorialComponent
         Singleton<UIGlobalCanvas>.Instance.uiMentor.rightAvatar.color = new Color(1, 1, 1, 1);
         yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d2j", true, true, 2);
 
-        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d2i", forceWaitTime: 3);
+        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c1_d2i", position: 3);
         // Input stays locked from Init until both chats have finished.
         SingleInstance<InputController>.Instance.canInput = true;
 

@@ -17,6 +17,10 @@ public struct StarRatingDynamicParameters
     public int maxChallengeStar;
     public int normalXp;
     public int eliteXp;
+    /// <summary>
+    /// The battle time, in seconds, the level is meant to take.
+    /// </summary>
+    public float standardDuration;
 
     /// <summary>
     /// Back to a level of three normal stars, one elite and one challenge star, each with an empty

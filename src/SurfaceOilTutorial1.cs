@@ -116,7 +116,7 @@ public class SurfaceOilTutorial1 : TutorialComponent
         // Input comes back while time is still frozen so the chat can be advanced.
         SingleInstance<InputController>.Instance.canInput = true;
 
-        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c0_d27", forceWaitTime: 5);
+        yield return Singleton<DialogEventManager>.Instance.ChatCoroutine("c0_d27", position: 5);
 
         // Unfreeze, hide the mask and focus, then complete, in that order.
         SingleInstance<PinballUtility>.Instance.StopSlowMotion();

@@ -292,7 +292,7 @@ public class TitleDataKeyQueue {
         PlayFabManager.dicType dic = PlayFabManager.dicType.none;
         // Only a batch that holds the hero key alone is tagged, so the hero transfer callback
         // fires just for a lone hero upload.
-        if (data.Count == 1 && data.ContainsKey(nameof(PlayerData.hero)))
+        if (data.Count == 1 && data.ContainsKey(PlayFabManager.UserData.Key.HERO))
         {
             dic = PlayFabManager.dicType.heroData;
         }

@@ -165,7 +165,7 @@ public class UIBattleResultPage : MonoBehaviour {
 			returnValue += collectedSuperdust.Count;
 		}
 
-		if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal) {
+		if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure) {
 			if(SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.normal) {
 				returnValue += precalculateNormalRewardsAmount();
 			}
@@ -827,7 +827,7 @@ public class UIBattleResultPage : MonoBehaviour {
 
 		StarRatingCollectiveData scores = SingleInstance<BattleController>.Instance.starRatingLogic.scores;
 
-		if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal) {
+		if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure) {
 			// In normal mode a thresholds list or rewards list shorter than the star counts skips
 			// all rating rows and balls.
 			if(param.thresholds.Count < param.maxNormalStar || param.rewards.Count < param.maxNormalStar + param.maxEliteStar + param.maxChallengeStar)
@@ -1143,7 +1143,7 @@ public class UIBattleResultPage : MonoBehaviour {
 		Player player = GlobalGameController.Instance.CurrentPlayer;
 		DynamicLevelGenerationData levelGenerateData = SingleInstance<BattleController>.Instance.CurrentDynamicLevelGenerationData;
 
-		if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal) {
+		if(SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure) {
 			if(SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.normal) {
 				normalPanel.SetActive(true);
 			}else {
@@ -1522,7 +1522,7 @@ public class UIBattleResultPage : MonoBehaviour {
 		
 
 		// Outside normal mode no star badge is shown, so the result label is centred horizontally.
-		if(SingleInstance<BattleController>.Instance.CurrentLevelMode != LevelMode.normal) {
+		if(SingleInstance<BattleController>.Instance.CurrentLevelMode != LevelMode.adventure) {
 			Vector2 texTransform = result_Label.rectTransform.anchoredPosition;
 			texTransform.x = 0f;
 			result_Label.rectTransform.anchoredPosition = texTransform;

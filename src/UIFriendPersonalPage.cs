@@ -222,7 +222,7 @@ public class UIFriendPersonalPage : UI_Panel {
                 case Statistics.trackedStatistic.S_Highest_Survival_Score:
                     survivalScore.text = statistic.value.ToString();
                     break;
-                case Statistics.trackedStatistic.Zombies_Killed:
+                case Statistics.trackedStatistic.S_Zombies_Killed:
                     zombieCount.text = statistic.value.ToString();
                     break;                                                         
             }

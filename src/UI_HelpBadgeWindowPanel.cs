@@ -82,7 +82,7 @@ public class UI_HelpBadgeWindowPanel : UI_Panel
                     continue;
                 }
 
-                if (level.DynamicLevelData.levelMode == LevelMode.big)
+                if (level.DynamicLevelData.levelMode == LevelMode.adventure)
                 {
                     if (level.lockedBySectionDoor)
                     {

@@ -116,7 +116,7 @@ public class UI_HelpWindowPanel : UI_Panel
                 continue;
             }
 
-			if(level.DynamicLevelData.levelMode == LevelMode.big)
+			if(level.DynamicLevelData.levelMode == LevelMode.adventure)
 			{
 				if(level.lockedBySectionDoor)
 				{

@@ -1645,7 +1645,7 @@ public class UI_HeroInformationPanel : UI_Panel
             {
                 continue;
             }
-            else if (lp.DynamicLevelData.levelMode == LevelMode.solo)
+            else if (lp.DynamicLevelData.levelMode == LevelMode.adventure)
             {
                 if (lp.DynamicLevelData.supportSoloDifficulty)
                 {

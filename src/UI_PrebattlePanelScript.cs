@@ -409,7 +409,7 @@ public class UI_PrebattlePanelScript : UI_Panel
             survivalModeAvailable = false;
             int delay;
             var checkCode = levelHelper.CheckAvailablity(out delay);
-            if (checkCode == SurvivalLevelManager.Availablity_Code.available_initNewWeek)
+            if (checkCode == SurvivalLevelManager.Availablity_Code.available)
             {
                 survivalModeAvailable = true;
             }
@@ -1827,7 +1827,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 
         int delay;
         var availabilityCode = Singleton<GlobalGameController>.Instance.CurrentSurvivalLevelManager.CheckAvailablity(out delay);
-        if (availabilityCode != SurvivalLevelManager.Availablity_Code.available_initNewWeek)
+        if (availabilityCode != SurvivalLevelManager.Availablity_Code.available)
         {
             if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.UI, DebugLogUtility.Degree.HIGH))
                 Debug.LogErrorFormat("Failed player current survival mode, code: {0}", availabilityCode);

@@ -504,7 +504,7 @@ public class UI_PurchaseableBundle : MonoBehaviour
 										// skill unequipped.
 										if( skillMetaData.IsValidForHero(hr) && player.GetHeroIdWhoEquippedSkill( skillMetaData.ID ) <= 0)
 										{
-											if( skillMetaData.SkillGenre == SkillMetaData.Genre.Ball_Modifier )
+											if( skillMetaData.SkillGenre == SkillMetaData.Genre.ballModifier )
 											{
 												//bmodifier  slot
 												HeroSkilData ball_mod_skill = hr.GetBallModifierSkill();

@@ -51,7 +51,7 @@ public class UI_QuestItem : MonoBehaviour
         if(myQuest != null) {
             // These two kinds of daily quest are redrawn every time the row is enabled. Other
             // quests redraw only on an onQuestUpdated event.
-            if(myQuest.questType == Quest.QuestType.daily) {
+            if(myQuest.questType == Quest.QuestType.dailyQuest) {
                 if (myQuest is researchQuest && (myQuest as researchQuest).myResearchType == researchQuest.researchType.xppotion) {
                     this.questUpdated(myQuest.questID);
                 }

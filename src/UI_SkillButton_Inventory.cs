@@ -197,7 +197,7 @@ public class UI_SkillButton_Inventory : MonoBehaviour
     /// </summary>
     public void setGenre(SkillMetaData.Genre genre)
     {
-        if (genre == SkillMetaData.Genre.ballMod)
+        if (genre == SkillMetaData.Genre.ballModifier)
         {
             skillGenre.sprite = ballModG;
         }

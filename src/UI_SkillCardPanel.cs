@@ -366,7 +366,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
         Hero h = null;
         // Ball mod and ultimate skills belong to one hero. Passives use whichever hero the overlay
         // skill panel currently has, which may be null.
-        if (mySkillMetaData.SkillGenre == SkillMetaData.Genre.ballmod ||
+        if (mySkillMetaData.SkillGenre == SkillMetaData.Genre.ballModifier ||
             mySkillMetaData.SkillGenre == SkillMetaData.Genre.ultimate) {
             h = mySkillMetaData.getAssociatedHero();
         } else {
@@ -416,7 +416,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     /// </summary>
     public void OnPressEquip() {
         if (SingleInstance<BattleController>.Instance != null){
-            if (mySkillMetaData.SkillGenre == SkillMetaData.Genre.ballmod) {
+            if (mySkillMetaData.SkillGenre == SkillMetaData.Genre.ballModifier) {
                 battleHero.EquipSkill(mySkillMetaData, 0, currentSkillLevel);
                 AnalyticsManager.equipSkillTutorial(mySkillMetaData);
                 skillChange();
@@ -428,7 +428,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
             }
             return;
         }
-        if (mySkillMetaData.SkillGenre == SkillMetaData.Genre.ballmod) {
+        if (mySkillMetaData.SkillGenre == SkillMetaData.Genre.ballModifier) {
             SingleInstance<UI_CanvasOverlay>.Instance.SkillPanel.CurrentHero.EquipSkill(mySkillMetaData, 0, currentSkillLevel);
             AnalyticsManager.equipSkillTutorial(mySkillMetaData);
             skillChange();
@@ -544,7 +544,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     /// Any rarity other than common or epic uses the legendary frame and label.
     /// </summary>
     public void setRarity (SkillMetaData.Rarity rarity) {
-        if (rarity == SkillMetaData.Rarity.common) {
+        if (rarity == SkillMetaData.Rarity.normal) {
             cardFrame.sprite = frame_common;
             rarityText.text = Singleton<TextDatabase>.Instance.uielementData.normal;
         } else if (rarity == SkillMetaData.Rarity.epic) {
@@ -657,7 +657,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
             bgUpper.color = nature_bgTop;
             bgLower.color = nature_bgBot;
         }
-        if (mySkillMetaData.SkillRarity == SkillMetaData.Rarity.common) {
+        if (mySkillMetaData.SkillRarity == SkillMetaData.Rarity.normal) {
             bgUpper.color = rarity_common_top;
             bgLower.color = rarity_common_bot;
         }
@@ -705,7 +705,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     }
 
     public void setGenre (SkillMetaData.Genre genre) {
-        if (genre == SkillMetaData.Genre.ballmod) {
+        if (genre == SkillMetaData.Genre.ballModifier) {
             skillGenre.sprite = ballModG;
         }
         if (genre == SkillMetaData.Genre.ultimate){

@@ -383,8 +383,8 @@ public class UltimateSkill_CannonMaster : UltimateSkill
             yield return null;
         }
         skillHint.ShowUIHint();
-        SingleInstance<BattleController>.Instance.Ship.leftFlipper.SetActive(value: false);
-        SingleInstance<BattleController>.Instance.Ship.rightFlipper.SetActive(value: false);
+        SingleInstance<BattleController>.Instance.Ship.leftFlipper.SetActive(active: false);
+        SingleInstance<BattleController>.Instance.Ship.rightFlipper.SetActive(active: false);
         SingleInstance<PinballUtility>.Instance.SlowMotionInstant();
         SingleInstance<PinballUtility>.Instance.CameraShake(99999f, 0.3f, 30f, 0);
         // Keeps the step found on the first cast only; a cast made while the override is still set
@@ -428,8 +428,8 @@ public class UltimateSkill_CannonMaster : UltimateSkill
         if (isActive)
         {
             base.CastSkillOver();
-            SingleInstance<BattleController>.Instance.Ship.leftFlipper.SetActive(value: true);
-            SingleInstance<BattleController>.Instance.Ship.rightFlipper.SetActive(value: true);
+            SingleInstance<BattleController>.Instance.Ship.leftFlipper.SetActive(active: true);
+            SingleInstance<BattleController>.Instance.Ship.rightFlipper.SetActive(active: true);
             Time.fixedDeltaTime = previousFixedTimeStep;
             SingleInstance<PinballUtility>.Instance.CameraShakeStopPrevious();
             SingleInstance<PinballUtility>.Instance.StopSlowMotion();
@@ -479,7 +479,7 @@ public class UltimateSkill_CannonMaster : UltimateSkill
             }
             // Aimed 35 units ahead along the cannon's facing, with a last argument of 10.
             component.MoveTo(parent.transform.position + parent.transform.forward * 35f, ammoSpeed, 10f);
-            ExecuteEvents.Execute(gameObject, null, (IActive x, BaseEventData y) => x.SetActive(value: true));
+            ExecuteEvents.Execute(gameObject, null, (IActive x, BaseEventData y) => x.SetActive(active: true));
         }
     }
 }

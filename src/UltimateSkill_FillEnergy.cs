@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -127,7 +128,7 @@ public class UltimateSkill_FillEnergy : UltimateSkill
             // The shared modifier grows 0.1 per cast and stops at 2; it is added to every hero on
             // each cast.
             magicModifier.SetValue(Mathf.Min(2f, magicModifier.value + 0.1f));
-            Hero[] heros = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros;
+            List<Hero> heros = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros;
             foreach (Hero obj in heros)
             {
                 obj.Attribute_HighLevelMagic.AddModifier(magicModifier);

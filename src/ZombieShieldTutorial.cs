@@ -132,8 +132,8 @@ public class ZombieShieldTutorial : TutorialComponent {
 
 		// A blocked shot with no knock-down returns the ball and spawns a new one for another try.
 		SingleInstance<BattleController>.Instance.RetrieveBall(SingleInstance<BattleController>.Instance.MainBall,
-		                                                       forceRetrieve: true,
-		                                                       spawnBall: true);
+		                                                       activeCannon: true,
+		                                                       enterStrategy: true);
 	}
 	
 	void HandleKnockDownZombie (PinballPhysicalLogic physicalLogic, GameObject zombie, ref bool keepDefaultLogic)
