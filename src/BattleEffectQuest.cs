@@ -7,6 +7,7 @@ using UnityEngine;
 /// </summary>
 public class BattleEffectQuest : Quest {
 
+    [System.Xml.Serialization.XmlType("BattleEffectQuest.countType")]
     public enum countType
     {
         kill = 0,

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Counts the battle's combo. Hits add to it; a missed shot, or a retrieved ball while
-/// resetComboOnBallRetrieved is set, stops it unless DoPreventComboStop holds it.
+/// resetComboOnBallRetrieved is set, stops it unless DoPreventComboStop holds it. The combo adds to
+/// the ball's damage, and a stopped combo counts towards the combo quests.
 /// </summary>
 public class ComboManager : MonoBehaviour
 {
@@ -21,6 +22,11 @@ public class ComboManager : MonoBehaviour
 
     [SerializeField]
     private float goldRateMultiplier = 1f;
+    /// <summary>
+    /// Share of a ball's damage each combo adds: 30 combos at 0.01 add 30%.
+    /// </summary>
+    [SerializeField]
+    private float extraAttackPerCombo = 0.01f;
 
     private int currentCombo;
     private int highestCombo;
@@ -39,7 +45,8 @@ public class ComboManager : MonoBehaviour
     public bool DoPreventComboStop { get; set; }
 
     /// <summary>
-    /// Share of a ball's damage added on top of it.
+    /// Share of a ball's damage added on top of it; it grows with the combo, and challenges
+    /// multiply it.
     /// </summary>
     public CustomAttribute ExtraAttackMultiplier
     {
@@ -65,6 +72,7 @@ public class ComboManager : MonoBehaviour
     {
         currentCombo += amount;
         highestCombo = Mathf.Max(highestCombo, currentCombo);
+        extraAttackMultiplier.BaseValue = currentCombo * extraAttackPerCombo;
         if (OnComboAdded != null)
         {
             OnComboAdded(currentCombo);
@@ -79,6 +87,8 @@ public class ComboManager : MonoBehaviour
         }
         int reached = currentCombo;
         currentCombo = 0;
+        extraAttackMultiplier.BaseValue = 0f;
+        Singleton<QuestPool>.Instance.advanceComboQuests(reached);
         if (OnComboStop != null)
         {
             OnComboStop(reached);

@@ -7,6 +7,7 @@ using UnityEngine;
 /// </summary>
 public class ComboQuest : Quest
 {
+    [System.Xml.Serialization.XmlType("ComboQuest.countType")]
     public enum countType
     {
         singleSitting,

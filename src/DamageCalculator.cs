@@ -20,7 +20,8 @@ public static class DamageCalculator
         public float critChanceMultiplier;
         public float critDamageMultiplier;
         /// <summary>
-        /// Added to the physical share; with damageMode fixedValue it is the whole damage.
+        /// Added to the physical share; with damageMode fixedValue it is the whole damage before the
+        /// hit's multiplier.
         /// </summary>
         public float baseDamage;
         public DamageMode damageMode;
@@ -86,7 +87,7 @@ public static class DamageCalculator
         float element;
         if (param.damageMode == DamageMode.fixedValue)
         {
-            physical = param.baseDamage;
+            physical = param.baseDamage * multiplier;
             element = 0f;
         }
         else

@@ -768,9 +768,9 @@ public class EffectableObject : MonoBehaviour, IEffectable, IEffectImmune, IChan
                     // else if its a weaker effect, launch the old effect, and add the new one
                     else if (relation == Relation.weak)
                     {
-                        // Weaker existing effects die but stay in the list during this loop;
-                        // removing them from the list is left to Die.
+                        // Die takes the weaker effect out of the list, so the next one now sits at i.
                         e.Die();
+                        if (i < list.Count && list[i] != e) i--;
                     }
 
                     // directly add the new effect if the relationship is neutral

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 public class FeverQuest : Quest
 {
+    [System.Xml.Serialization.XmlType("FeverQuest.countType")]
     public enum countType
     {
         singleSitting, 

@@ -21,6 +21,7 @@ public class KillQuest : Quest
         bossZombie,
         anyProp
     }
+    [System.Xml.Serialization.XmlType("KillQuest.countType")]
     public enum countType
     {
         singleSitting,

@@ -229,7 +229,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			}
 			foreach (PlayerLeaderboardEntry item in result.Leaderboard)
 			{
-				if (item.DisplayName.Length <= 0)
+				if (string.IsNullOrEmpty(item.DisplayName))
 				{
 					continue;
 				}

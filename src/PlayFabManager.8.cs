@@ -123,7 +123,12 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 		AnalyticsManager.sendLoginFunnelEvent (AnalyticsManager.loginFunnelEvent.Login_Start);
 
         PlayFabClientAPI.LoginWithCustomID(request,
-            result => GenericOnLoginSuccess(result),
+            result => {
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.metaInfo.loginMethod = PlayerMetaInfo.LoginMethod.deviceId;
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.metaInfo.useDeviceId = true;
+                Singleton<GlobalGameController>.Instance.CurrentPlayer.metaInfo.savedDeviceId = deviceUniqueIdentifier;
+                GenericOnLoginSuccess(result);
+            },
             GenericOnLoginFailed);
     }
 	

@@ -8,10 +8,18 @@ using UnityEngine;
 
 /// <summary>
 /// Packs the sections of the current player's save for upload as user data: each section's JSON,
-/// gzip-compressed and Base64-encoded, under the same keys PlayerSave.ConvertToJson uses.
+/// gzip-compressed and Base64-encoded in a small JSON object, under the same keys
+/// PlayerSave.ConvertToJson uses. Being JSON, a zipped section read as a plain one (as
+/// PlayFabManager.GetPlayerDataFromJson first does) gives a default section instead of an error.
 /// </summary>
 public class PlayerSaveZipper
 {
+    [Serializable]
+    private class ZippedSection
+    {
+        public string zip;
+    }
+
     private PlayerSave Save => Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave;
 
     public string ZipBasicData() { return Zip(Save.basicData); }
@@ -44,9 +52,9 @@ public class PlayerSaveZipper
     }
 
     /// <summary>
-    /// Writes every zipped section found in data over the matching section of the current save.
-    /// Values that are not zipped (plain JSON) are left to the caller. Returns false when a zipped
-    /// section cannot be read.
+    /// Writes every section found in data, zipped or plain JSON, over the matching section of the
+    /// current save: the caller reads only some sections as plain JSON and leaves the rest to this.
+    /// Returns false when a section cannot be read.
     /// </summary>
     public bool UnZip(Dictionary<string, UserDataRecord> data)
     {
@@ -70,7 +78,7 @@ public class PlayerSaveZipper
                 continue;
             string json;
             if (!TryUnzip(record.Value, out json))
-                continue;
+                json = record.Value;
             try
             {
                 JsonUtility.FromJsonOverwrite(json, section.Value);
@@ -91,23 +99,30 @@ public class PlayerSaveZipper
         {
             using (var gzip = new GZipStream(output, CompressionMode.Compress))
                 gzip.Write(raw, 0, raw.Length);
-            return Convert.ToBase64String(output.ToArray());
+            return JsonUtility.ToJson(new ZippedSection { zip = Convert.ToBase64String(output.ToArray()) });
         }
     }
 
     /// <summary>
-    /// False when value is not Base64 of gzip data, as for plain JSON.
+    /// False when value is not a zipped section, as for plain JSON.
     /// </summary>
     public static bool TryUnzip(string value, out string json)
     {
         json = null;
         try
         {
-            byte[] zipped = Convert.FromBase64String(value);
+            ZippedSection section = JsonUtility.FromJson<ZippedSection>(value);
+            if (section == null || string.IsNullOrEmpty(section.zip))
+                return false;
+            byte[] zipped = Convert.FromBase64String(section.zip);
             using (var input = new GZipStream(new MemoryStream(zipped), CompressionMode.Decompress))
             using (var reader = new StreamReader(input, Encoding.UTF8))
                 json = reader.ReadToEnd();
             return true;
+        }
+        catch (ArgumentException)
+        {
+            return false;
         }
         catch (FormatException)
         {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 public class SimpleCounterQuest : Quest
 {
+    [System.Xml.Serialization.XmlType("SimpleCounterQuest.countType")]
     public enum countType
     {
         KickerCounter,

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 public class SpecialUniqueQuest : Quest
 {
+    [System.Xml.Serialization.XmlType("SpecialUniqueQuest.countType")]
     public enum countType
     {
         LuckyDigitOneCurrency,

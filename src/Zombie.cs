@@ -222,6 +222,11 @@ public class Zombie : Character {
 		SetAttribute((int)CharacterAttributeName.RemainPoison, 0f);
 		SetAttribute((int)CharacterAttributeName.RemainBleed, 0f);
 		SetAttribute((int)CharacterAttributeName.RemainMark, 0f);
+		SetAttribute((int)CharacterAttributeName.LifeRegeneration, 0f);
+		SetAttribute((int)CharacterAttributeName.ElementResistance_Fire, 0f);
+		SetAttribute((int)CharacterAttributeName.ElementResistance_Water, 0f);
+		SetAttribute((int)CharacterAttributeName.ElementResistance_Electricity, 0f);
+		SetAttribute((int)CharacterAttributeName.ElementResistance_Nature, 0f);
 
 		// Upgrade data is initialised after the attributes exist, ready for SetTier.
 		for (int i = 0; i < baseData.upgradeDataList.Count; i++) {

@@ -8,22 +8,24 @@ using Xunit;
 
 /// <summary>
 /// Base of every test: an empty world (one loaded scene, the clock at zero), an empty backend and
-/// a save folder of its own.
+/// an empty save folder. The folder is the same for the whole run, because the save code keeps
+/// the paths it made on first use.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
-    protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+    protected static readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
 
     protected GameTest(string scene = GlobalGameController.menuScene)
     {
         EngineLoop.Reset(scene);
         PlayFab.PlayFabBackend.Reset();
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        Directory.CreateDirectory(dataPath);
         Application.persistentDataPath = dataPath;
     }
 
     public virtual void Dispose()
     {
         EngineLoop.Reset();
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
     }
 }

@@ -35,7 +35,9 @@ namespace UnityEngine
                 }
                 var contract = base.CreateContract(objectType);
                 if (contract is JsonObjectContract oc && oc.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
-                    oc.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+                    // Like the engine's serializer, a class without a parameterless constructor is made without running one.
+                    oc.DefaultCreator = () => objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        ? Activator.CreateInstance(objectType, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 return contract;
             }
 

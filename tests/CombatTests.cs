@@ -1,0 +1,670 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A battle as the combat rules need it: the battle controller with its combo manager and object
+/// pool, one stage, the camera shake the hero's damage uses, and a player whose current hero is
+/// built from hero data. Zombies are built from zombie data with the components a zombie prefab
+/// carries for taking hits (collider, rigidbody, damage logic, battle effects). Damage numbers
+/// are UI and stay off. Ball-hit tests keep a second zombie on the stage, since a ball hit on the
+/// last zombie may triple at random.
+/// </summary>
+public abstract class CombatTest : GameTest
+{
+    protected readonly BattleController battle;
+    protected readonly LevelLogic stage;
+    protected readonly Hero hero;
+
+    readonly bool wasInitialized = GlobalGameController.initialized;
+
+    protected CombatTest()
+    {
+        // In battle the game is initialized; the battle's object pool waits for that.
+        GlobalGameController.initialized = true;
+        var battleGo = new GameObject("Battle");
+        battleGo.SetActive(false);
+        battle = battleGo.AddComponent<BattleController>();
+        battle.comboManager = battleGo.AddComponent<ComboManager>();
+        battle.gameObjectPool = battleGo.AddComponent<GameObjectPool>();
+        battleGo.SetActive(true);
+        var stageGo = new GameObject("Stage");
+        stageGo.SetActive(false);
+        stage = stageGo.AddComponent<LevelLogic>();
+        stage.data = ScriptableObject.CreateInstance<LevelLogicData>();
+        stageGo.SetActive(true);
+        // The battle takes its stages from the loaded scenes in Initalize; here the one stage is given.
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(battle, new List<LevelLogic> { stage });
+        battle.CurrentBattleState = BattleController.State.inStage;
+
+        var utility = new GameObject("PinballUtility");
+        utility.AddComponent<CameraShakeLanvirel>();
+        utility.AddComponent<PinballUtility>();
+
+        // The game makes its player in the start-up coroutine's first step.
+        Singleton<GlobalGameController>.Instance.Reinitialize().MoveNext();
+        hero = MakeHero(ElementType.Fire);
+        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(hero);
+        EngineLoop.RunFrame();
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        GlobalGameController.initialized = wasInitialized;
+    }
+
+    /// <summary>
+    /// A hero of the given element with attack and element attack of 40 each and, so that the hits
+    /// are the same every run, no crit chance.
+    /// </summary>
+    protected static Hero MakeHero(ElementType element)
+    {
+        var data = new HeroData
+        {
+            id = 10001, name = "Starter", star = 1, element = element,
+            BaseHighLvlHealth = 20, BaseHighLvlAttack = 20, BaseHighLvlMagic = 20,
+            HealthGrowth = 2, AttackGrowth = 2, MagicGrowth = 2,
+        };
+        var h = new Hero(data.name);
+        h.LoadData(data);
+        h.GetAttribute(CharacterAttributeName.CritChance).AddModifier(new AttributeModifier(0f, AttributeModifierAlgorithmType.Equal));
+        return h;
+    }
+
+    protected static Zombie MakeZombieCharacter(float health = 500f, float defense = 0f, ElementType element = ElementType.None)
+    {
+        var data = new ZombieData
+        {
+            name = "Walker", star = 1, element = element, score = 10,
+            Health = health, Attack = 10f, Defense = defense, CritChance = 0f, CritDamageMultiplier = 1.5f,
+            ElementAttack = 10f, MovementSpeed = 1f, AttackInterval = 2f, AttackRange = 1f,
+        };
+        var z = new Zombie(data.name);
+        z.LoadData(data);
+        return z;
+    }
+
+    /// <summary>
+    /// A zombie on the enemy layer, set up the way the zombie pool does it (class instance, then a
+    /// revive to full health) and activated by its stage.
+    /// </summary>
+    protected DamagableZombieLogic MakeZombie(float health = 500f, float defense = 0f, ElementType element = ElementType.None)
+    {
+        var go = new GameObject("Walker");
+        go.SetActive(false);
+        go.layer = LayerMask.NameToLayer("Enemy");
+        go.AddComponent<CapsuleCollider>();
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<EffectableObject>();
+        var logic = go.AddComponent<DamagableZombieLogic>();
+        logic.doShowDamage = false;
+        logic.showHPBar = false;
+        go.SetActive(true);
+        logic.SetClassInstance(MakeZombieCharacter(health, defense, element));
+        logic.Revive(1f);
+        logic.SetActive(true);
+        go.GetComponent<EffectableObject>().SetActive(true);
+        stage.AddZombie(go);
+        return logic;
+    }
+
+    /// <summary>
+    /// A main ball on the ground owned by the hero, as the pinball pool hands it out.
+    /// </summary>
+    protected PinballGameLogic MakeBall()
+    {
+        var go = new GameObject("Pinball");
+        go.SetActive(false);
+        go.layer = LayerMask.NameToLayer("Pinball");
+        go.AddComponent<SphereCollider>();
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<PinballPhysicalLogic>();
+        var ball = go.AddComponent<PinballGameLogic>();
+        // What a ball prefab sets in the inspector: a plain hit of attack and element attack.
+        ball.damageParam = DamageCalculator.Param.None;
+        go.SetActive(true);
+        ball.Init(new SpawnPinballParam { name = "default", owner = hero });
+        return ball;
+    }
+
+    /// <summary>
+    /// The engine's report of the ball passing through the target's collider.
+    /// </summary>
+    protected static void Hit(PinballGameLogic ball, Component target)
+    {
+        ball.SendMessage("OnTriggerEnter", target.GetComponent<Collider>(), SendMessageOptions.RequireReceiver);
+    }
+}
+
+
+public class CombatBallHitTests : CombatTest
+{
+    [Fact]
+    public void BallHitOnZombieTakesTheCalculatedDamageAndCountsACombo()
+    {
+        var zombie = MakeZombie(health: 500f);
+        MakeZombie();
+        var ball = MakeBall();
+        int expected = DamageCalculator.Calculate(hero, zombie.GetClassInstance(), 1f, ball.gameObject, ball.damageParam).damage;
+
+        Hit(ball, zombie);
+
+        Assert.True(expected > 0);
+        Assert.Equal(500 - expected, zombie.CurrentHP);
+        Assert.Equal(1, battle.comboManager.CurrentCombo);
+    }
+
+    [Fact]
+    public void HitThatEmptiesHealthKillsTheZombieOnceAndItDisappears()
+    {
+        var zombie = MakeZombie(health: 60f);
+        MakeZombie();
+        var ball = MakeBall();
+        var died = new List<DamagableLogic>();
+        System.Action<DamagableLogic> onDie = d => died.Add(d);
+        DamagableLogic.OnDamagableObjectDie += onDie;
+        try
+        {
+            Hit(ball, zombie);
+            Hit(ball, zombie);
+            Assert.Equal(new DamagableLogic[] { zombie }, died);
+        }
+        finally
+        {
+            DamagableLogic.OnDamagableObjectDie -= onDie;
+        }
+
+        Assert.True(zombie.IsDead);
+        Assert.Equal(0, zombie.CurrentHP);
+        Assert.Equal(1, hero.kills);
+        Assert.Equal(1, battle.ZombiesKilledAmount);
+        Assert.Equal(1, battle.comboManager.CurrentCombo);
+        EngineLoop.Run(90);
+        Assert.True(zombie == null);
+    }
+}
+
+public class CombatDamageTests : CombatTest
+{
+    static int Damage(Character attacker, Character defender, DamageCalculator.Param param, float multiplier = 1f)
+    {
+        return DamageCalculator.Calculate(attacker, defender, multiplier, null, param).damage;
+    }
+
+    [Fact]
+    public void MoreDefenseNeverRaisesDamageAndTheBattlesDefenseReductionRaisesIt()
+    {
+        var zombie = MakeZombieCharacter();
+        var defense = new AttributeModifier(0f, AttributeModifierAlgorithmType.Addition);
+        zombie.GetAttribute(CharacterAttributeName.Defense).AddModifier(defense);
+        int previous = int.MaxValue;
+        int undefended = Damage(hero, zombie, DamageCalculator.Param.Physic);
+        for (int d = -40; d <= 100; d += 5)
+        {
+            defense.SetValue(d);
+            int damage = Damage(hero, zombie, DamageCalculator.Param.Physic);
+            Assert.True(damage <= previous, "defense " + d);
+            Assert.True(damage >= 0);
+            if (d > 0) Assert.True(damage < undefended, "defense " + d);
+            previous = damage;
+        }
+
+        defense.SetValue(20f);
+        int before = Damage(hero, zombie, DamageCalculator.Param.Physic);
+        battle.zombieDefenseReduction = 10;
+        Assert.True(Damage(hero, zombie, DamageCalculator.Param.Physic) > before);
+        // Defense holds back the physical share only.
+        Assert.Equal(Damage(hero, MakeZombieCharacter(), DamageCalculator.Param.Elemental), Damage(hero, zombie, DamageCalculator.Param.Elemental));
+    }
+
+    [Theory]
+    [InlineData(ElementType.Water, ElementType.Fire, Relation.strong)]
+    [InlineData(ElementType.Fire, ElementType.Water, Relation.weak)]
+    [InlineData(ElementType.Fire, ElementType.Fire, Relation.none)]
+    public void ElementRelationScalesOnlyTheElementShare(ElementType attackerElement, ElementType zombieElement, Relation relation)
+    {
+        var attacker = MakeHero(attackerElement);
+        var zombie = MakeZombieCharacter(element: zombieElement);
+        var neutralZombie = MakeZombieCharacter(element: ElementType.None);
+
+        var data = DamageCalculator.Calculate(attacker, zombie, 1f, null, DamageCalculator.Param.None);
+        int element = Damage(attacker, zombie, DamageCalculator.Param.Elemental);
+        int neutralElement = Damage(attacker, neutralZombie, DamageCalculator.Param.Elemental);
+
+        Assert.Equal(relation, data.elementEffect);
+        Assert.Equal(Damage(attacker, neutralZombie, DamageCalculator.Param.Physic), data.physicalDamage);
+        Assert.Equal(relation == Relation.strong ? 1 : relation == Relation.weak ? -1 : 0, element.CompareTo(neutralElement));
+
+        // A level challenge that augments the relation widens the gap, and never turns damage negative.
+        battle.extraElementalRelationEffect = 1f;
+        int augmented = Damage(attacker, zombie, DamageCalculator.Param.Elemental);
+        Assert.True(augmented >= 0);
+        Assert.Equal(relation == Relation.none ? 0 : element.CompareTo(neutralElement), augmented.CompareTo(element));
+    }
+
+    [Fact]
+    public void CritMultipliesTheHitByCritDamageAndMoreBelowTheFatalThreshold()
+    {
+        var zombie = MakeZombie(health: 1000f);
+        var plain = DamageCalculator.Calculate(hero, zombie.GetClassInstance(), 1f, null, DamageCalculator.Param.None);
+        // Level 1 comes after the hero's no-crit modifier.
+        hero.GetAttribute(CharacterAttributeName.CritChance).AddModifier(new AttributeModifier(1f, AttributeModifierAlgorithmType.Equal) { level = 1 });
+        hero.GetAttribute(CharacterAttributeName.CritDamage).AddModifier(new AttributeModifier(2f, AttributeModifierAlgorithmType.Equal));
+
+        var crit = DamageCalculator.Calculate(hero, zombie.GetClassInstance(), 1f, null, DamageCalculator.Param.None);
+        Assert.False(plain.isCritical);
+        Assert.True(crit.isCritical);
+        Assert.Equal(plain.damage * 2, crit.damage);
+        Assert.Equal(plain.damage, crit.baseDamage);
+
+        // A talent makes crits on badly hurt zombies hit harder still.
+        battle.fatalHealthThreshold = 0.3f;
+        battle.fatalDamageMultiplier = 2.5f;
+        Assert.Equal(crit.damage, DamageCalculator.Calculate(hero, zombie.GetClassInstance(), 1f, null, DamageCalculator.Param.None).damage);
+        zombie.CurrentHP = 200;
+        Assert.Equal(plain.damage * 5, DamageCalculator.Calculate(hero, zombie.GetClassInstance(), 1f, null, DamageCalculator.Param.None).damage);
+    }
+
+    [Fact]
+    public void FixedDamageIgnoresTheAttackersStatsButTakesTheHitsMultiplier()
+    {
+        // The fire totem's charges: a fixed amount, with the last charges multiplied.
+        var param = new DamageCalculator.Param { damageMode = DamageMode.fixedValue, baseDamage = 120f, ignoreDefense = true };
+        var strong = MakeHero(ElementType.Fire);
+        strong.GetAttribute(CharacterAttributeName.Attack).AddModifier(new AttributeModifier(10f, AttributeModifierAlgorithmType.LinearMultiplication));
+
+        Assert.Equal(120, Damage(hero, null, param));
+        Assert.Equal(120, Damage(strong, null, param));
+        Assert.Equal(240, Damage(hero, null, param, 2f));
+    }
+}
+
+public class CombatHealthTests : CombatTest
+{
+    [Fact]
+    public void HealingRaisesHealthUpToItsMaximumUnlessDeadOrBlockedByTheBattle()
+    {
+        var zombie = MakeZombie(health: 500f);
+        zombie.OnApplyDamage(new CalculatedDamageData(300, Relation.none, false));
+        Assert.Equal(200, zombie.CurrentHP);
+
+        zombie.OnHealed(100);
+        Assert.Equal(300, zombie.CurrentHP);
+        zombie.OnHealed(1000);
+        Assert.Equal(500, zombie.CurrentHP);
+
+        zombie.OnApplyDamage(new CalculatedDamageData(300, Relation.none, false));
+        battle.preventEnemyHealingLevel = HealingLevel.Medium;
+        zombie.OnHealed(50, HealingLevel.Medium);
+        Assert.Equal(200, zombie.CurrentHP);
+        zombie.OnHealed(50, HealingLevel.High);
+        Assert.Equal(250, zombie.CurrentHP);
+
+        zombie.OnApplyDamage(new CalculatedDamageData(1000, Relation.none, false));
+        zombie.OnHealed(50, HealingLevel.High);
+        Assert.True(zombie.IsDead);
+        Assert.Equal(0, zombie.CurrentHP);
+    }
+
+    [Fact]
+    public void BattleDamageMultiplierScalesWhatZombiesTakeAndNothingIsTakenWhileInactive()
+    {
+        var zombie = MakeZombie(health: 500f);
+        // A challenge that weakens non-bullseye hits lowers the battle's zombie damage multiplier.
+        battle.zombieDamageMultiplier.AddModifier(new AttributeModifier(0.5f, AttributeModifierAlgorithmType.LinearMultiplication));
+        zombie.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+        Assert.Equal(450, zombie.CurrentHP);
+
+        zombie.SetActive(false);
+        zombie.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+        Assert.Equal(450, zombie.CurrentHP);
+    }
+}
+
+public class CombatAttributeTests : CombatTest
+{
+    [Fact]
+    public void ModifiersApplyByLevelThenOrderAddedAndRemoveToTheFormerValue()
+    {
+        var zombie = MakeZombieCharacter();
+        var attack = zombie.GetAttribute(CharacterAttributeName.Attack);
+        // A charm's attack bonus is added at level 2, after the battle's level 1 multipliers.
+        var charm = new AttributeModifier(5f, AttributeModifierAlgorithmType.Addition) { level = 2 };
+        var global = new AttributeModifier(3f, AttributeModifierAlgorithmType.LinearMultiplication) { level = 1 };
+        var rage = new AttributeModifier(2f, AttributeModifierAlgorithmType.LinearMultiplication);
+
+        attack.AddModifier(charm);
+        attack.AddModifier(global);
+        Assert.Equal(10f * 3f + 5f, attack.CurrentValue);
+        attack.AddModifier(rage);
+        attack.AddModifier(rage);
+        Assert.Equal(10f * 2f * 3f + 5f, attack.CurrentValue);
+
+        // A shared modifier whose value changes changes every attribute holding it.
+        global.SetValue(1f);
+        Assert.Equal(10f * 2f + 5f, attack.CurrentValue);
+        attack.RemoveModifier(rage);
+        attack.RemoveModifier(charm);
+        Assert.Equal(10f, attack.CurrentValue);
+
+        var hp = zombie.GetAttribute(CharacterAttributeName.Health);
+        hp.AddModifier(new AttributeModifier(30f, AttributeModifierAlgorithmType.Equal));
+        Assert.Equal(30, hp.CurrentIntValue);
+
+        // A zombie's defense never goes below -30, however much it is lowered.
+        var defense = zombie.GetAttribute(CharacterAttributeName.Defense);
+        defense.AddModifier(new AttributeModifier(-100f, AttributeModifierAlgorithmType.Addition));
+        Assert.Equal(-30f, defense.CurrentValue);
+    }
+
+    [Fact]
+    public void HeroAttributesFollowTheirHighLevelAttributeAndItsModifiers()
+    {
+        float attack = hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue;
+        float health = hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
+        // A card or item that raises the high level attack raises attack, crit damage with it,
+        // and leaves health alone.
+        float critDamage = hero.GetAttribute(CharacterAttributeName.CritDamage).CurrentValue;
+        hero.GetAttribute(CharacterAttributeName.HighLevelAttack).AddModifier(new AttributeModifier(30f, AttributeModifierAlgorithmType.Addition));
+
+        Assert.Equal(attack + 30f, hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue);
+        Assert.True(hero.GetAttribute(CharacterAttributeName.CritDamage).CurrentValue > critDamage);
+        Assert.Equal(health, hero.GetAttribute(CharacterAttributeName.Health).CurrentValue);
+    }
+}
+
+public class CombatEffectTests : CombatTest
+{
+    static BattleEffect Get(BattleEffectName name, float duration, float degree, Character sender = null)
+    {
+        return Singleton<BattleEffectPool>.Instance.Get(name, new BattleEffect.BasicParam(duration, degree), sender);
+    }
+
+    static void Apply(Component target, BattleEffect effect)
+    {
+        UnityEngine.EventSystems.ExecuteEvents.Execute<IEffectable>(target.gameObject, null, (x, y) => x.Add(effect, false));
+    }
+
+    /// <summary>
+    /// The frozen effect's start burst is a particle prefab; the placeholder gets its particle system.
+    /// </summary>
+    static void GiveFrozenItsParticles()
+    {
+        BattleEffect.GetEffect(BattleEffectName.frozen).ClearReference();
+        Resources.Load<GameObject>(GlobalGameAssetManager.GetResourcePath("ZombieFroze_start", PrefabsGenre.Particles)).AddComponent<ParticleSystem>();
+    }
+
+    [Fact]
+    public void ChillSlowsAZombieForItsDurationThenLetsGo()
+    {
+        var zombie = MakeZombie();
+        var speed = zombie.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed);
+        var interval = zombie.GetClassInstance().GetAttribute(CharacterAttributeName.AttackInterval);
+        var effectable = zombie.GetComponent<EffectableObject>();
+
+        Apply(zombie, Get(BattleEffectName.chill, 2f, 0.4f, hero));
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.Equal(0.4f, speed.CurrentValue, 3);
+        Assert.True(interval.CurrentValue > 2f);
+
+        EngineLoop.Run(100);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+        EngineLoop.Run(30);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.Equal(1f, speed.CurrentValue);
+        Assert.Equal(2f, interval.CurrentValue);
+    }
+
+    [Fact]
+    public void FrozenOutranksChillAndABurnSitsBesideEither()
+    {
+        GiveFrozenItsParticles();
+        var zombie = MakeZombie();
+        var speed = zombie.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed);
+        var effectable = zombie.GetComponent<EffectableObject>();
+
+        Apply(zombie, Get(BattleEffectName.chill, 10f, 0.4f, hero));
+        Apply(zombie, Get(BattleEffectName.oil, 10f, 0.5f, hero));
+        Apply(zombie, Get(BattleEffectName.frozen, 5f, 1f, hero));
+        Assert.True(effectable.ContainsEffect(BattleEffectName.frozen));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.oil));
+        Assert.Equal(1f, speed.CurrentValue);
+
+        Apply(zombie, Get(BattleEffectName.chill, 10f, 0.4f, hero));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.Equal(1f, speed.CurrentValue);
+
+        var burn = (BattleEffectBurn)Get(BattleEffectName.burn, 4f, 1f, hero);
+        burn.override_fx_burn_prefab = BurnParticles();
+        Apply(zombie, burn);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.burn));
+        Assert.True(effectable.ContainsEffect(BattleEffectName.frozen));
+    }
+
+    static GameObject BurnParticles()
+    {
+        var prefab = new GameObject("ParticleZombieOnFire");
+        prefab.AddComponent<ScaleParticles>();
+        return prefab;
+    }
+
+    [Fact]
+    public void BurnHurtsEverySecondWhileItLastsAndMoreWithStacks()
+    {
+        var zombie = MakeZombie(health: 5000f);
+        var effectable = zombie.GetComponent<EffectableObject>();
+        var burn = (BattleEffectBurn)Get(BattleEffectName.burn, 3f, 1f, hero);
+        burn.override_fx_burn_prefab = BurnParticles();
+        Apply(zombie, burn);
+
+        EngineLoop.Run(70);
+        int firstTick = 5000 - zombie.CurrentHP;
+        Assert.True(firstTick > 0);
+        EngineLoop.Run(60);
+        Assert.Equal(2 * firstTick, 5000 - zombie.CurrentHP);
+
+        // Another burn on a burning zombie adds a stack to the one already there.
+        var second = (BattleEffectBurn)Get(BattleEffectName.burn, 3f, 1f, hero);
+        Apply(zombie, second);
+        Assert.Equal(2, burn.StackLevel);
+        int before = zombie.CurrentHP;
+        EngineLoop.Run(60);
+        Assert.True(before - zombie.CurrentHP > firstTick);
+
+        EngineLoop.Run(300);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.burn));
+        int after = zombie.CurrentHP;
+        EngineLoop.Run(120);
+        Assert.Equal(after, zombie.CurrentHP);
+    }
+
+    [Fact]
+    public void OilSlowsAndLetsMoreFireThroughUntilItIsWashedOff()
+    {
+        var oiled = MakeZombie(health: 5000f);
+        var plain = MakeZombie(health: 5000f);
+        var ball = MakeBall();
+        var oil = Get(BattleEffectName.oil, 999f, 0.5f, hero);
+        Apply(oiled, oil);
+        Assert.Equal(0.5f, oiled.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue);
+
+        Hit(ball, plain);
+        Hit(ball, oiled);
+        Assert.True(5000 - oiled.CurrentHP > 5000 - plain.CurrentHP);
+
+        oil.Die();
+        Assert.False(oiled.GetComponent<EffectableObject>().ContainsEffect(BattleEffectName.oil));
+        Assert.Equal(1f, oiled.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue);
+    }
+}
+
+public class CombatShieldTests : CombatTest
+{
+    [Fact]
+    public void HeroShieldAbsorbsHitsWhileStacksRemainAndTheLastStackLetsTheHitThrough()
+    {
+        var go = new GameObject("Hero");
+        var heroLogic = go.AddComponent<DamagableHeroLogic>();
+        heroLogic.SetClassInstance(hero);
+        var shield = new GameObject("Shield").AddComponent<Shield>();
+        shield.transform.SetParent(go.transform);
+        shield.AddStack(2);
+        heroLogic.shield = shield;
+        EngineLoop.RunFrame();
+        int full = heroLogic.CurrentHP;
+        var attacker = MakeZombieCharacter();
+        var hit = DamageCalculator.Calculate(attacker, hero, 1f, null);
+
+        UnityEngine.EventSystems.ExecuteEvents.Execute<IOnAppyDamage>(go, null, (x, y) => x.OnApplyDamage(hit, true));
+        Assert.Equal(full, heroLogic.CurrentHP);
+        Assert.Equal(1, shield.StackLevel);
+
+        UnityEngine.EventSystems.ExecuteEvents.Execute<IOnAppyDamage>(go, null, (x, y) => x.OnApplyDamage(hit, true));
+        Assert.Equal(full - hit.damage, heroLogic.CurrentHP);
+        Assert.Null(heroLogic.shield);
+    }
+
+    [Fact]
+    public void ZombieMaskTakesOneWholeBallHitPerStackThenBreaks()
+    {
+        var zombie = MakeZombie(health: 5000f);
+        MakeZombie();
+        var mask = new GameObject("Particle_IceMageProtectMask").AddComponent<IceMageProtectMaskLogic>();
+        mask.transform.SetParent(zombie.transform);
+        mask.AddStack(2);
+        Assert.Same(mask, zombie.Shield);
+        var ball = MakeBall();
+
+        Hit(ball, zombie);
+        Hit(ball, zombie);
+        Assert.Equal(5000, zombie.CurrentHP);
+        Assert.Null(zombie.Shield);
+
+        Hit(ball, zombie);
+        Assert.True(zombie.CurrentHP < 5000);
+    }
+}
+
+public class CombatComboTests : CombatTest
+{
+    int HitDamage(PinballGameLogic ball, DamagableZombieLogic zombie)
+    {
+        int before = zombie.CurrentHP;
+        Hit(ball, zombie);
+        return before - zombie.CurrentHP;
+    }
+
+    [Fact]
+    public void ComboRaisesBallDamageUntilARetrievedBallStopsIt()
+    {
+        var zombie = MakeZombie(health: 100000f);
+        MakeZombie();
+        var ball = MakeBall();
+        var stops = new List<int>();
+        System.Action<int> onStop = c => stops.Add(c);
+        ComboManager.OnComboStop += onStop;
+        try
+        {
+            int first = HitDamage(ball, zombie);
+            int last = first;
+            for (int i = 0; i < 40; i++)
+            {
+                int damage = HitDamage(ball, zombie);
+                Assert.True(damage >= last);
+                last = damage;
+            }
+            Assert.Equal(41, battle.comboManager.CurrentCombo);
+            Assert.True(last > first);
+
+            ball.OnRetrieved();
+            Assert.Equal(new[] { 41 }, stops);
+            Assert.Equal(0, battle.comboManager.CurrentCombo);
+            Assert.Equal(41, battle.comboManager.HighestCombo);
+            Assert.Equal(first, HitDamage(ball, zombie));
+        }
+        finally
+        {
+            ComboManager.OnComboStop -= onStop;
+        }
+    }
+
+    [Fact]
+    public void ComboDamageChallengeMultipliesTheComboBonus()
+    {
+        var zombie = MakeZombie(health: 100000f);
+        MakeZombie();
+        var ball = MakeBall();
+        for (int i = 0; i < 49; i++) Hit(ball, zombie);
+        int plainHit = DamageCalculator.Calculate(hero, zombie.GetClassInstance(), 1f, null, ball.damageParam).damage;
+        int bonus = HitDamage(ball, zombie) - plainHit;
+        ball.OnRetrieved();
+
+        ScriptableObject.CreateInstance<LevelChallengeComboDamageAugment>().StartTracking();
+        for (int i = 0; i < 49; i++) Hit(ball, zombie);
+        int augmented = HitDamage(ball, zombie) - plainHit;
+
+        Assert.True(bonus > 0);
+        Assert.InRange(augmented, 2 * bonus, 2 * bonus + 1);
+    }
+
+    [Fact]
+    public void AStoppedComboCountsTowardsComboQuests()
+    {
+        var quest = new ComboQuest(10, ComboQuest.countType.singleSitting);
+        quest.setQuestState(Quest.QuestState.inprogress);
+        // What the quest pool holds once the player's quests are loaded.
+        Singleton<QuestPool>.Instance.quests = new List<Quest> { quest };
+        Singleton<QuestPool>.Instance.questBuckets.Add(new QuestBucket(QuestClassification.combo, quest));
+        var zombie = MakeZombie(health: 100000f);
+        MakeZombie();
+        var ball = MakeBall();
+
+        for (int i = 0; i < 6; i++) Hit(ball, zombie);
+        ball.OnRetrieved();
+        Assert.Equal(6, quest.getProgressInteger());
+        Assert.Equal(Quest.QuestState.inprogress, quest.getQuestState());
+
+        for (int i = 0; i < 12; i++) Hit(ball, zombie);
+        ball.OnRetrieved();
+        Assert.Equal(Quest.QuestState.complete, quest.getQuestState());
+    }
+}
+
+public class CombatSkillValueTests : CombatTest
+{
+    [Fact]
+    public void GrowableValueJoinsASkillsNumbersFromItsLevelOn()
+    {
+        // Bully low hp enemy: hits on zombies under the health threshold are multiplied, and a
+        // growable bonus joins the multiplier from level 3.
+        var go = new GameObject("PassiveSkill_BullyLowHpEnemy");
+        go.SetActive(false);
+        var skill = go.AddComponent<PassiveSkill_BullyLowHpEnemy>();
+        skill.baseDamageMultiplier = 0.5f;
+        skill.damageMultiplierIncrement = 0.25f;
+        skill.damageMultiplier_v2 = new SkillGrowableValue_Float { baseValue = 1f, growth = 0.5f, level = 3 };
+        skill.extraDamage_level = 99;
+        skill.antiFury_level = 99;
+        skill.SetOwner(hero);
+        go.SetActive(true);
+        var zombie = MakeZombie(health: 10000f);
+        zombie.CurrentHP = 2000;
+
+        int Taken(int level)
+        {
+            skill.Level = level;
+            int before = zombie.CurrentHP;
+            zombie.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+            return before - zombie.CurrentHP;
+        }
+
+        Assert.Equal(150, Taken(1));
+        Assert.Equal(175, Taken(2));
+        Assert.Equal(300, Taken(3));
+        Assert.Equal(375, Taken(4));
+    }
+}
