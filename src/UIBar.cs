@@ -38,10 +38,13 @@ public class UIBar : MonoBehaviour
         set { maxValue = value; }
     }
 
+    /// <summary>
+    /// The shown value; setting it also sets where the bar goes, so the bar stays there.
+    /// </summary>
     public float CurrentValue
     {
         get { return currentValue; }
-        set { currentValue = value; }
+        set { currentValue = targetValue = value; }
     }
 
     protected virtual void OnEnable()

@@ -52,8 +52,10 @@ public class UILog : MonoBehaviour
         }
         if (pauseGame && !pausedGame)
         {
+            // A log shown over another pausing log keeps the time scale from before the first pause.
+            UILog other = OtherPausingLog();
+            timeScaleBeforePause = other != null ? other.timeScaleBeforePause : Time.timeScale;
             pausedGame = true;
-            timeScaleBeforePause = Time.timeScale;
             Time.timeScale = 0f;
         }
         gameObject.SetActive(true);
@@ -80,13 +82,22 @@ public class UILog : MonoBehaviour
         }
     }
 
+    private UILog OtherPausingLog()
+    {
+        return Array.Find(FindObjectsOfType<UILog>(), log => log != this && log.pausedGame);
+    }
+
     public void HideLog()
     {
         isShowing = false;
         if (pausedGame)
         {
             pausedGame = false;
-            Time.timeScale = timeScaleBeforePause;
+            // The game goes on only once no pausing log is left, whatever order they close in.
+            if (OtherPausingLog() == null)
+            {
+                Time.timeScale = timeScaleBeforePause;
+            }
         }
         if (isMultipleInstance)
         {

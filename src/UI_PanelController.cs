@@ -34,8 +34,8 @@ public class UI_PanelController : SingleInstance<UI_PanelController>
     }
 
     /// <summary>
-    /// Closes the last opened panel. An entry made with a type only is taken off the stack; its
-    /// screen closes itself.
+    /// Closes the last opened panel; a panel that stays open stays on the stack. An entry made
+    /// with a type only is taken off the stack; its screen closes itself.
     /// </summary>
     public void popPanel()
     {
@@ -44,10 +44,14 @@ public class UI_PanelController : SingleInstance<UI_PanelController>
             return;
         }
         UI_Panel top = panelStack[panelStack.Count - 1];
-        panelStack.Remove(top);
         if (top.foreground != null)
         {
             top.hidePanel();
+            if (top.foreground.activeSelf)
+            {
+                return;
+            }
         }
+        panelStack.Remove(top);
     }
 }

@@ -21,10 +21,6 @@ public abstract class MetaTest : GameTest
 
     protected MetaTest()
     {
-        // PlayerSaveIO fixes its file paths in the first test's save folder, which that test's end removed.
-        string metaPath = (string)typeof(PlayerSaveIO).GetField("path_meta", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(metaPath));
-
         var canvas = new GameObject("GlobalCanvas").AddComponent<UIGlobalCanvas>();
         canvas.loadingPage = new GameObject("LoadingPage").AddComponent<LoadingPage>();
         canvas.waitingPanel = new GameObject("WaitingPanel").AddComponent<UI_LoadingPanel>();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using PlayFab;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,20 +12,6 @@ using Xunit;
 /// </summary>
 public abstract class SystemTest : GameTest
 {
-    protected SystemTest()
-    {
-        // PlayerSaveIO takes its file paths from persistentDataPath once, as the engine's path never
-        // changes during a run; each test has its own folder, so the paths are pointed at it.
-        SetSavePath("path_meta", "{0}/player_meta_{1}.json");
-        SetSavePath("path", "{0}/playersave_{1}.json");
-    }
-
-    static void SetSavePath(string field, string format)
-    {
-        typeof(PlayerSaveIO).GetField(field, BindingFlags.NonPublic | BindingFlags.Static)
-            .SetValue(null, string.Format(format, Application.persistentDataPath, Application.platform));
-    }
-
     protected string MetaFile => string.Format("{0}/player_meta_{1}.json", dataPath, Application.platform);
     protected string SaveFile => string.Format("{0}/playersave_{1}.json", dataPath, Application.platform);
 

@@ -1,0 +1,556 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The menu screens' world: the global canvas as its prefab would hold it (screen fader, loading
+/// page, pop-up log, as the system tests build it) and the player the global controller makes
+/// (its private LoadPlayer, the step start-up takes). Screens and their parts are built with the
+/// game's components, holding what their prefabs would.
+/// </summary>
+public abstract class UiTest : SystemTest
+{
+    protected readonly UIGlobalCanvas canvas;
+    protected readonly GlobalGameController game;
+    protected readonly Player player;
+
+    protected UiTest()
+    {
+        canvas = BuildPrefabContent();
+        game = Singleton<GlobalGameController>.Instance;
+        game.m_initData = new GlobalGameInitData();
+        game.m_Configuration = new ConfigurationDataRaw();
+        typeof(GlobalGameController).GetMethod("LoadPlayer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
+        player = game.CurrentPlayer;
+    }
+
+    public override void Dispose()
+    {
+        // The player's and the chat manager's OnEnable hooked them to the game's static events:
+        // unhook them as the engine would.
+        player.gameObject.SetActive(false);
+        foreach (DialogEventManager chats in UnityEngine.Object.FindObjectsOfType<DialogEventManager>())
+            chats.gameObject.SetActive(false);
+        base.Dispose();
+    }
+
+    protected static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child;
+    }
+
+    protected static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        return Child(parent, name).AddComponent<T>();
+    }
+
+    /// <summary>A panel of the menu with the background and foreground its prefab holds, closed.</summary>
+    protected static T Panel<T>(string name) where T : UI_Panel
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var panel = go.AddComponent<T>();
+        panel.background = Child(go, "Background");
+        panel.foreground = Child(go, "Foreground");
+        panel.background.SetActive(false);
+        panel.foreground.SetActive(false);
+        go.SetActive(true);
+        return panel;
+    }
+
+    protected static bool IsOpen(UI_Panel panel)
+    {
+        return panel.foreground.activeSelf && panel.background.activeSelf;
+    }
+
+    /// <summary>The mentor's dialog panel of the global canvas, as its prefab holds it.</summary>
+    protected UIMentor BuildMentor()
+    {
+        var go = Child(canvas.gameObject, "UIMentor");
+        go.SetActive(false);
+        var mentor = go.AddComponent<UIMentor>();
+        mentor.dialogPanel = Child(go, "DialogPanel");
+        mentor.dialogPanel.AddComponent<RectTransform>();
+        mentor.dialogText = Part<Text>(mentor.dialogPanel, "Text");
+        mentor.leftAvatar = Part<Image>(mentor.dialogPanel, "LeftAvatar");
+        mentor.rightAvatar = Part<Image>(mentor.dialogPanel, "RightAvatar");
+        mentor.fader = Part<Image>(go, "Fader");
+        mentor.positions = new RectTransform[7];
+        for (int i = 0; i < mentor.positions.Length; i++)
+            mentor.positions[i] = Part<RectTransform>(go, "Position " + i);
+        go.SetActive(true);
+        canvas.uiMentor = mentor;
+        return mentor;
+    }
+}
+
+public class UiPanelTests : UiTest
+{
+    static UI_QuestResetPanel QuestResetPanel()
+    {
+        var panel = Panel<UI_QuestResetPanel>("QuestResetPanel");
+        panel.titleText = Part<TextMeshProUGUI>(panel.foreground, "Title");
+        return panel;
+    }
+
+    /// <summary>What the back key does while a panel is open (GlobalGameController.Update on Escape).</summary>
+    static void PressBack()
+    {
+        SingleInstance<UI_PanelController>.Instance.popPanel();
+    }
+
+    [Fact]
+    public void PanelsOpenedOverEachOtherCloseTopFirstWithTheBackKey()
+    {
+        var controller = new GameObject("PanelController").AddComponent<UI_PanelController>();
+        var questReset = QuestResetPanel();
+        var challengeInfo = Panel<UI_ChallengeInfoPanel>("ChallengeInfoPanel");
+
+        questReset.Show();
+        challengeInfo.showPanel();
+        Assert.True(IsOpen(questReset) && IsOpen(challengeInfo));
+        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.missionResetTitle, questReset.titleText.text);
+
+        PressBack();
+        Assert.False(IsOpen(challengeInfo));
+        Assert.True(IsOpen(questReset));
+        Assert.True(controller.hasItems);
+
+        PressBack();
+        Assert.False(IsOpen(questReset));
+        Assert.False(controller.hasItems);
+    }
+
+    /// <summary>
+    /// The energy panel's tutorial: the mentor explains the vitality choice (the chat topic its
+    /// tutorial plays, in the dialog table the text database loads), and until the player has
+    /// chosen, the back key leaves the panel open; it stays the panel the back key closes next.
+    /// The panel shows a full vitality bank, past the free refills.
+    /// </summary>
+    [Fact]
+    public void APanelThatRefusesToCloseStaysOnTheStack()
+    {
+        var controller = new GameObject("PanelController").AddComponent<UI_PanelController>();
+        var mentor = BuildMentor();
+        var line = new SingleDialogData { speaker = CharacterAvatar.Mentor, content = "Pick one!" };
+        Singleton<TextDatabase>.Instance.dialogData.DialogsByID = new List<SingleTimeDialogData> {
+            new SingleTimeDialogData { Topic = "c1_d61a", Dialogs = new List<SingleDialogData> { line } } };
+        Singleton<TextDatabase>.Instance.initialized = true;
+        // What start-up leaves: the chat manager, the global settings, the price colours.
+        Singleton<DialogEventManager>.Instance.GetInstanceID();
+        typeof(GlobalGameController).GetField("globalSetting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, new GlobalSettings());
+        new GameObject("PriceColors").AddComponent<UI_Global_PriceColorImage>();
+        player.bank[ItemType.vitality] = game.CurrentGlobalSetting.MAX_VITALITY;
+        player.currentSave.basicData.energyPurchasesAttempted = game.CurrentGlobalSetting.MAX_FREEENERGY;
+        player.currentSave.tutorialData.hasChooseVT = false;
+        EngineLoop.RunFrame();
+
+        var energy = Panel<UI_EnergyPanel>("EnergyPanel");
+        energy.chooseVTPanelPrefab = new GameObject("ChooseVTPanel");
+        energy.textbox = Part<Text>(energy.foreground, "Text");
+        energy.resetTextbox = Part<Text>(energy.foreground, "ResetText");
+        energy.inactivePriceText = Part<TextMeshProUGUI>(energy.foreground, "InactivePrice");
+        energy.activeVideoButton = Child(energy.foreground, "VideoButton");
+        energy.activeRefillButton = Child(energy.foreground, "RefillButton");
+        energy.deactiveRefillButton = Child(energy.foreground, "RefillButtonOff");
+        energy.showPanel();
+        EngineLoop.Run(3);
+        Assert.True(mentor.isShowing);
+        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.energyisfull, energy.textbox.text);
+
+        PressBack();
+        Assert.True(IsOpen(energy));
+        Assert.True(controller.hasItems);
+
+        // Once the choice is made the back key closes it.
+        player.currentSave.tutorialData.hasChooseVT = true;
+        PressBack();
+        Assert.False(IsOpen(energy));
+        Assert.False(controller.hasItems);
+    }
+}
+
+public class UiLogTests : UiTest
+{
+    /// <summary>The quit confirmation as the back key shows it when no panel is open (GlobalGameController.Update).</summary>
+    UILog ShowQuitConfirmation(Action onConfirm)
+    {
+        return canvas.ShowLog<GlobalGameController>(Singleton<TextDatabase>.Instance.uielementData.quitGameConfirmation, game,
+            false, true, false, false, true, onConfirm, Singleton<TextDatabase>.Instance.uielementData.confirm, null);
+    }
+
+    [Fact]
+    public void ALogShowsItsTextPausesTheGameAndItsButtonsCallTheirHandlersOnce()
+    {
+        int confirmed = 0;
+        UILog log = ShowQuitConfirmation(() => confirmed++);
+
+        Assert.True(log.gameObject.activeSelf);
+        Assert.Same(canvas.commonLogsPanel, log.transform.parent);
+        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.quitGameConfirmation, log.logText.text);
+        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.confirm, log.confirmButtonText.text);
+        Assert.True(log.confirmButton.activeSelf && log.closeButton.activeSelf);
+        Assert.True(canvas.uiLogBackground.activeSelf);
+        Assert.True(canvas.ExistMyLog(game));
+        Assert.Equal(0f, Time.timeScale);
+
+        // Cancelled: nothing is called, the log goes and the game goes on.
+        log.OnCloseButtonClicked();
+        EngineLoop.RunFrame();
+        Assert.Equal(0, confirmed);
+        Assert.True(log == null);
+        Assert.False(canvas.ExistMyLog(game));
+        Assert.False(canvas.uiLogBackground.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+
+        // Confirmed: the handler once.
+        log = ShowQuitConfirmation(() => confirmed++);
+        log.OnConfirmButtonClicked();
+        EngineLoop.RunFrame();
+        Assert.Equal(1, confirmed);
+        Assert.True(log == null);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void StackedLogsKeepTheBackgroundAndThePauseUntilTheLastIsClosedInAnyOrder()
+    {
+        var firstOwner = new object();
+        var secondOwner = new object();
+        UILog first = canvas.ShowLog("first", firstOwner, editorOnly: false);
+        UILog second = canvas.ShowLog("second", secondOwner, editorOnly: false);
+        Assert.Equal(2, canvas.commonLogsPanel.childCount);
+
+        Assert.True(canvas.HideMyLog(firstOwner));
+        Assert.False(first.isShowing);
+        Assert.True(second.isShowing);
+        Assert.True(canvas.uiLogBackground.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+
+        Assert.False(canvas.HideMyLog(firstOwner));
+        Assert.True(canvas.HideMyLog(secondOwner));
+        Assert.False(canvas.uiLogBackground.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+    }
+}
+
+public class UiLoadingPageTests : UiTest
+{
+    UIBar Bar => canvas.loadingPage.GetComponent<UIBar>();
+
+    [Fact]
+    public void TheLoadingPageShowsTheProgressAddedAndClosesWhenFull()
+    {
+        LoadingPage page = canvas.loadingPage;
+        page.StartLoading(new LoadingPage.LoadingParam { state = "Loading", targetScene = GlobalGameController.mapScene });
+        Assert.True(page.isLoading);
+        Assert.True(page.panel.activeSelf);
+        Assert.Equal("Loading", page.loadingState.text);
+
+        // Start-up's steps.
+        page.AddProgress(0.1f);
+        page.AddProgress(0.1f);
+        page.AddProgress(0.1f);
+        EngineLoop.Run(60);
+        Assert.Equal(0.3f, page.currentProgress, 4);
+        Assert.Equal(0.3f, Bar.CurrentValue, 4);
+
+        page.UpdateProgress(1f);
+        Assert.False(page.isLoading);
+        Assert.False(page.panel.activeSelf);
+        Assert.Equal(page.maxValue, Bar.CurrentValue);
+    }
+
+    [Fact]
+    public void ProgressNeverGoesBackAndOnlyAFullUpdateEndsTheLoading()
+    {
+        LoadingPage page = canvas.loadingPage;
+        page.StartLoading(new LoadingPage.LoadingParam { state = "first" });
+        page.UpdateProgress(0.5f);
+        // A second start while loading is ignored.
+        page.StartLoading(new LoadingPage.LoadingParam { state = "second" });
+        page.UpdateProgress(0.2f);
+        Assert.Equal(0.5f, page.currentProgress);
+        Assert.Equal("first", page.loadingState.text);
+
+        for (int i = 0; i < 10; i++)
+            page.AddProgress(0.1f);
+        EngineLoop.Run(60);
+        Assert.Equal(0.99f, page.currentProgress);
+        Assert.Equal(0.99f, Bar.CurrentValue, 4);
+        Assert.True(page.isLoading);
+        Assert.True(page.panel.activeSelf);
+    }
+}
+
+public class UiBattleCounterTests : BattleTest
+{
+    GameObject heroExp;
+
+    public override void Dispose()
+    {
+        // The XP widget's OnEnable hooked it to the heroes' static events.
+        heroExp?.SetActive(false);
+        base.Dispose();
+    }
+
+    [Fact]
+    public void TheCoinCounterCountsUpToTheGoldPickedUpInBattle()
+    {
+        BeginBattle();
+        UIDynamicNumber coins = SingleInstance<BattleUILogic>.Instance.coinsInBattle;
+
+        UIBattleResultPage.giveReward(new Reward(ItemType.gold, 30));
+        UIBattleResultPage.giveReward(new Reward(ItemType.gold, 20));
+        EngineLoop.RunFrame();
+        Assert.InRange(coins.CurrentValue, 1, 49);
+        RunSeconds(1f);
+
+        Assert.Equal(50, battle.LevelBank[ItemType.gold]);
+        Assert.Equal(50, coins.CurrentValue);
+    }
+
+    /// <summary>
+    /// A hero's XP bar on the won battle's result: it shows the hero's XP at once, then climbs with
+    /// the XP the win gives.
+    /// </summary>
+    [Fact]
+    public void TheHerosXpBarShowsItsXpAtOnceThenClimbsWithTheWinsReward()
+    {
+        var data = new HeroData { id = 10001, name = "Starter", star = 1, BaseHighLvlHealth = 20, BaseHighLvlAttack = 20, BaseHighLvlMagic = 20 };
+        var hero = new Hero(data.name);
+        hero.LoadData(data);
+        hero.CurXP = 150;
+        BeginBattle();
+        Kill(SpawnZombie());
+        RunSeconds(2f);
+        Assert.Equal(BattleController.Result.win, battle.CurrentBattleResult);
+
+        var go = heroExp = new GameObject("HeroExp");
+        go.SetActive(false);
+        var exp = go.AddComponent<UIHeroExp>();
+        exp.expBar = new GameObject("ExpBar").AddComponent<UIBar>();
+        exp.text = new GameObject("Text").AddComponent<Text>();
+        go.SetActive(true);
+        // Left at its last value, as a bar reused from another result.
+        exp.expBar.SetValue(300);
+        exp.SetOwner(hero);
+
+        Assert.Equal(150f, exp.expBar.CurrentValue);
+        RunSeconds(1f);
+        Assert.Equal(152, hero.CurXP);
+        Assert.Equal(152f, exp.expBar.CurrentValue);
+        Assert.Equal("+2XP", exp.text.text);
+    }
+}
+
+public class UiNoticeDotTests : UiTest
+{
+    [Fact]
+    public void TheSkillBookDotShowsHowManySkillsAreNewAndHidesWhenNoneAre()
+    {
+        var skills = player.currentSave.skillData.ownedSkills;
+        skills.Add(new SkillMetaData.ProgressData { id = "fireball" });
+        skills.Add(new SkillMetaData.ProgressData { id = "icewall" });
+        skills.Add(new SkillMetaData.ProgressData { id = "thunder", isNew = false });
+        var go = new GameObject("SkillBookButton");
+        go.SetActive(false);
+        var button = go.AddComponent<UI_Ark_SkillBookButton>();
+        button.noticeDot = Part<UI_NoticeDot>(go, "NoticeDot");
+        button.noticeDot.numberText = Part<Text>(button.noticeDot.gameObject, "Number");
+
+        // The book counts as it appears.
+        go.SetActive(true);
+        Assert.True(button.noticeDot.gameObject.activeSelf);
+        Assert.Equal("2", button.noticeDot.numberText.text);
+
+        // Seen in the skill inventory, whose closing recounts.
+        skills.ForEach(s => s.isNew = false);
+        button.updateNoticeDot();
+        Assert.False(button.noticeDot.gameObject.activeSelf);
+    }
+}
+
+public class UiMentorTests : UiTest
+{
+    readonly UIMentor mentor;
+
+    public UiMentorTests()
+    {
+        mentor = BuildMentor();
+    }
+
+    /// <summary>The player's tap on the mentor's panel.</summary>
+    void Tap()
+    {
+        mentor.OnPointerClick(null);
+    }
+
+    /// <summary>
+    /// A chat of the dialog table, as a menu tutorial plays it: each line is typed over frames, a
+    /// tap shows the rest of it, the next tap closes it; the side changes with the speaker, and
+    /// the chat ends recorded as finished.
+    /// </summary>
+    [Fact]
+    public void AChatsLinesAreTypedAndTappedThroughAndTheTopicIsRecordedFinished()
+    {
+        var lines = new List<SingleDialogData> {
+            new SingleDialogData { speaker = CharacterAvatar.Mentor, content = "Welcome, hero!" },
+            new SingleDialogData { speaker = CharacterAvatar.Princess, content = "Hello." } };
+        Singleton<TextDatabase>.Instance.dialogData.DialogsByID = new List<SingleTimeDialogData> {
+            new SingleTimeDialogData { Topic = "c1_d01", Dialogs = lines } };
+        Singleton<TextDatabase>.Instance.initialized = true;
+        var chats = Singleton<DialogEventManager>.Instance;
+        EngineLoop.RunFrame();
+
+        chats.StartChat("c1_d01");
+        EngineLoop.Run(4);
+        Assert.True(chats.inChat);
+        Assert.True(mentor.isShowing);
+        Assert.True(mentor.rightAvatar.enabled);
+        Assert.StartsWith(mentor.dialogText.text, "Welcome, hero!");
+        Assert.NotEqual("Welcome, hero!", mentor.dialogText.text);
+
+        Tap();
+        EngineLoop.RunFrame();
+        Assert.Equal("Welcome, hero!", mentor.dialogText.text);
+        Assert.True(mentor.isShowing);
+        RunSeconds(0.2f);
+        Tap();
+        EngineLoop.Run(2);
+
+        Assert.True(mentor.isShowing);
+        Assert.True(mentor.leftAvatar.enabled && !mentor.rightAvatar.enabled);
+        RunSeconds(1f);
+        Assert.Equal("Hello.", mentor.dialogText.text);
+        Tap();
+        EngineLoop.Run(2);
+
+        Assert.False(mentor.isShowing);
+        Assert.False(mentor.dialogPanel.activeSelf);
+        Assert.False(chats.inChat);
+        Assert.Contains("c1_d01", player.currentSave.tutorialData.finishedDialogTopics);
+    }
+
+    /// <summary>
+    /// A line that asks the player to press something else (a "click here" of a tutorial) is not
+    /// closed by taps on the mentor; the tutorial closes it.
+    /// </summary>
+    [Fact]
+    public void ALineTheTutorialClosesIgnoresTaps()
+    {
+        mentor.Say(new SingleDialogData { speaker = CharacterAvatar.Mentor, content = "Click here", manualSkip = true });
+        RunSeconds(1f);
+        Assert.True(mentor.shownAll);
+
+        Tap();
+        EngineLoop.RunFrame();
+        Assert.True(mentor.isShowing);
+
+        mentor.Hide();
+        Assert.False(mentor.isShowing);
+        Assert.False(mentor.dialogPanel.activeSelf);
+    }
+
+    static void RunSeconds(float seconds)
+    {
+        EngineLoop.Run(Mathf.CeilToInt(seconds * 60f));
+    }
+}
+
+public class UiDialogBubbleTests : UiTest
+{
+    /// <summary>
+    /// A caged human calls for help in a world-space bubble (HumanLogic.Speak: typed, at least 2
+    /// and at most 3 seconds): the text is typed over frames; asked to finish early, the bubble
+    /// stays until its least time and then goes.
+    /// </summary>
+    [Fact]
+    public void AHumansBubbleTypesItsTextAndGoesOnceFinishedAfterItsLeastTime()
+    {
+        var worldUI = new GameObject("WorldUI").AddComponent<WorldUILogic>();
+        worldUI.dialogPanel = Part<RectTransform>(worldUI.gameObject, "DialogPanel");
+        var prefab = new GameObject("DialogBubble_LowRight_Small");
+        prefab.AddComponent<RectTransform>();
+        var bubblePrefab = prefab.AddComponent<UIDialogBubble>();
+        bubblePrefab.dialogText = Part<Text>(prefab, "Text");
+        bubblePrefab.bubbleImage = prefab.AddComponent<Image>();
+        Singleton<DialogManager>.Instance.uiDialogBubble_lowRight_small = bubblePrefab;
+        var humanObject = new GameObject("CagedHuman");
+        humanObject.SetActive(false);
+        HumanLogic human = humanObject.AddComponent<HumanLogic>();
+
+        UIDialogBubble bubble = human.Speak("Help me!");
+        Assert.Same(worldUI.dialogPanel, bubble.transform.parent);
+        EngineLoop.Run(4);
+        Assert.StartsWith(bubble.dialogText.text, "Help me!");
+        Assert.NotEqual("Help me!", bubble.dialogText.text);
+
+        EngineLoop.Run(60);
+        Assert.Equal("Help me!", bubble.dialogText.text);
+        bubble.FinishDialog();
+        EngineLoop.Run(30);
+        Assert.False(bubble == null);
+
+        EngineLoop.Run(32);
+        Assert.True(bubble == null);
+    }
+}
+
+public class UiSettingsTests : UiTest
+{
+    static Dropdown Dropdown(GameObject parent, string name, int options)
+    {
+        var dropdown = Part<Dropdown>(parent, name);
+        typeof(Dropdown).GetField("m_CaptionText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dropdown, Part<Text>(dropdown.gameObject, "Label"));
+        for (int i = 0; i < options; i++)
+            dropdown.options.Add(new Dropdown.OptionData { text = name + " " + i });
+        return dropdown;
+    }
+
+    UI_SettingsPopupPanel SettingsPanel()
+    {
+        var panel = Panel<UI_SettingsPopupPanel>("SettingsPopupPanel");
+        GameObject content = panel.foreground;
+        panel.muteSFXButton = Child(content, "MuteSFX");
+        panel.unmuteSFXButton = Child(content, "UnmuteSFX");
+        panel.muteBGMButton = Child(content, "MuteBGM");
+        panel.unmuteBGMButton = Child(content, "UnmuteBGM");
+        panel.languageDropdown = Dropdown(content, "Language", 10);
+        panel.qualityDropdown = Dropdown(content, "Quality", 3);
+        panel.shadowDropdown = Dropdown(content, "Shadow", 3);
+        panel.linkFullAccountButton = Part<Button>(content, "LinkFullAccount");
+        panel.battleInfoButton = Part<Button>(content, "BattleInfo");
+        panel.battleInfoText = Part<TextMeshProUGUI>(panel.battleInfoButton.gameObject, "Text");
+        panel.buildnumber = Part<Text>(content, "BuildNumber");
+        return panel;
+    }
+
+    [Fact]
+    public void SettingsChangedInThePopupLandInThePlayersInfo()
+    {
+        new GameObject("PanelController").AddComponent<UI_PanelController>();
+        UI_SettingsPopupPanel panel = SettingsPanel();
+        panel.showPanel();
+        Assert.Equal((int)Language.enUS, panel.languageDropdown.value);
+        Assert.Equal(Application.version, panel.buildnumber.text);
+        Assert.True(panel.muteSFXButton.activeSelf && !panel.unmuteSFXButton.activeSelf);
+
+        panel.languageDropdown.value = (int)Language.fr;
+        panel.PressBattleInfoButton();
+        panel.pressSFXButton();
+        EngineLoop.RunFrame();
+
+        Assert.Equal(Language.fr, player.metaInfo.language);
+        Assert.True(player.metaInfo.showDetailedBattleInfo);
+        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.hideBattleInfo, panel.battleInfoText.text);
+        Assert.True(player.currentSave.basicData.muteSFX);
+        Assert.True(panel.unmuteSFXButton.activeSelf && !panel.muteSFXButton.activeSelf);
+    }
+}
