@@ -16,7 +16,7 @@ public abstract class Activity
     /// <summary>
     /// The rules of type T in the events running now; none before the activity pool is ready.
     /// </summary>
-    private static IEnumerable<T> ActiveRules<T>() where T : Activity
+    internal static IEnumerable<T> ActiveRules<T>() where T : Activity
     {
         ActivityPool pool = Singleton<ActivityPool>.Instance;
         if (pool == null || !pool.initialized)

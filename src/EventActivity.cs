@@ -136,28 +136,13 @@ public class EventActivity
         return text != null ? text.text : string.Empty;
     }
 
-    private static IEnumerable<Activity_PassiveBonus> ActiveBonuses()
-    {
-        ActivityPool pool = Singleton<ActivityPool>.Instance;
-        if (pool == null || !pool.initialized)
-            yield break;
-        foreach (EventActivity eventActivity in pool.activities)
-        {
-            if (!eventActivity.isEventActive)
-                continue;
-            foreach (Activity activity in eventActivity.activities)
-                if (activity is Activity_PassiveBonus bonus)
-                    yield return bonus;
-        }
-    }
-
     /// <summary>
     /// The summed bonus share of the multiplier over the running events (0 when none).
     /// </summary>
     public static float totalGlobalMultiplierBonus(globalMultiplier multiplier)
     {
         float total = 0f;
-        foreach (Activity_PassiveBonus bonus in ActiveBonuses())
+        foreach (Activity_PassiveBonus bonus in Activity.ActiveRules<Activity_PassiveBonus>())
             foreach (Activity_PassiveBonus.GlobalMultiplierBonus b in bonus.globalBonuses)
                 if (b.multiplier == multiplier)
                     total += b.bonus;
@@ -178,7 +163,7 @@ public class EventActivity
         applied = new List<KeyValuePair<CustomAttribute, AttributeModifier>>();
         appliedBonuses[hero] = applied;
 
-        foreach (Activity_PassiveBonus bonus in ActiveBonuses())
+        foreach (Activity_PassiveBonus bonus in Activity.ActiveRules<Activity_PassiveBonus>())
         {
             foreach (Activity_PassiveBonus.AttributeBonus b in bonus.attributeBonuses)
             {
