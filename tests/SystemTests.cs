@@ -72,6 +72,18 @@ public abstract class SystemTest : GameTest
         canvas.commonLogsPanel = Child(canvasObject, "Logs").transform;
         canvas.uiLogBackground = Child(canvasObject, "LogBackground");
 
+        // The account panel: its content closed, the full account part inside it.
+        var auth = canvas.uiAuthPanel = Child(canvasObject, "AuthPanel").AddComponent<UIAuthPanel>();
+        auth.panel = Child(auth.gameObject, "Panel");
+        auth.panel.SetActive(false);
+        auth.fullAccountPanel = Child(auth.panel, "FullAccount");
+        auth.fullAccountPanel.SetActive(false);
+        auth.warningText = Child(auth.panel, "Warning").AddComponent<Text>();
+        auth.userNameInput = Child(auth.panel, "UserName").AddComponent<InputField>();
+        auth.passwordInput = Child(auth.panel, "Password").AddComponent<InputField>();
+        auth.displayNameInput = Child(auth.panel, "DisplayName").AddComponent<InputField>();
+        auth.emailInput = Child(auth.panel, "Email").AddComponent<InputField>();
+
         canvasObject.SetActive(true);
         return canvas;
     }
