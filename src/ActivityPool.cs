@@ -155,7 +155,8 @@ public class ActivityPool : Singleton<ActivityPool>
 
     /// <summary>
     /// Asks the server to grant a claimed tier's rewards with the updated quest data. The tier is
-    /// already marked claimed; a refused claim takes the mark back.
+    /// already marked claimed; a refused claim takes the mark back, a granted one refreshes the
+    /// tier rows.
     /// </summary>
     public void serverClaimQuest(string[] i_vcCodes, int[] i_vcAmounts, string[] i_itemIds, int[] i_itemAmounts, string questBasic, Activity_PlayerAction apa, int index, List<combinedReward> combinedRewards)
     {
@@ -197,6 +198,8 @@ public class ActivityPool : Singleton<ActivityPool>
                     SingleInstance<UI_RewardPanel>.Instance.addList(cr.myReward, cr.random);
                 SingleInstance<UI_RewardPanel>.Instance.showPanel();
             }
+            if (res.code != 1)
+                UI_EventPanel_TieredRewardPanel.eventCallback();
             Singleton<PlayFabManager>.Instance.getVirtualCurrency(true);
             Singleton<PlayFabManager>.Instance.getCurrentUserInventory();
             Singleton<PlayFabManager>.Instance.hideLoadingPanel();

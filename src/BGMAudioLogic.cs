@@ -2,12 +2,39 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Plays the background music of a battle on the audio manager's BGM source.
+/// Plays the background music of a battle on the audio manager's BGM source, unless the player
+/// has muted the music; the settings' music toggle stops or plays it again.
 /// </summary>
 public class BGMAudioLogic : MonoBehaviour
 {
     public AudioClip battleBGM;
     public AudioClip bossBattleBGM;
+
+    void OnEnable()
+    {
+        UI_SettingsPopupPanel.onBGMToggled += OnBGMToggled;
+    }
+
+    void OnDisable()
+    {
+        UI_SettingsPopupPanel.onBGMToggled -= OnBGMToggled;
+    }
+
+    static bool IsMuted
+    {
+        get { return Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.muteBGM; }
+    }
+
+    void OnBGMToggled()
+    {
+        AudioSource source = Singleton<AudioManager>.Instance.audioSource_BGM;
+        if (source == null)
+            return;
+        if (IsMuted)
+            source.Stop();
+        else if (source.clip != null)
+            source.Play();
+    }
 
     public IEnumerator BattleBGMCoroutine()
     {
@@ -27,7 +54,8 @@ public class BGMAudioLogic : MonoBehaviour
         {
             source.clip = clip;
             source.loop = true;
-            source.Play();
+            if (!IsMuted)
+                source.Play();
         }
     }
 }

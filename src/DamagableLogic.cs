@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 /// revived. Subclasses decide how damage is taken; this keeps the health, the hp bar, the death
 /// sequence and the events.
 /// </summary>
-public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IActive, IBallHit, IDamagable, IUnitSpaceType
+public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IActive, IBallHit, IDamagable, IUnitSpaceType, IRevive
 {
     /// <summary>
     /// A particle spawned on an event: the prefab, its offset from this object and whether it
@@ -129,11 +129,14 @@ public class DamagableLogic : MonoBehaviour, IHealth, IDeath, IOnAppyDamage, IAc
     }
     #endregion
 
+    /// <summary>
+    /// Revival never lowers hit points: a standing object revived with the others keeps its own.
+    /// </summary>
     public virtual void Revive(float reviveHPMultiplier)
     {
         isDead = false;
         LastFatalDamageSource = null;
-        hitPoint = Mathf.RoundToInt(maxHitPoint * reviveHPMultiplier);
+        hitPoint = Mathf.Max(hitPoint, Mathf.RoundToInt(maxHitPoint * reviveHPMultiplier));
     }
 
     #region IActive

@@ -50,7 +50,7 @@ public class Hero: Character , ILevelable
     {
         name = _name;
         attributeMap = new Dictionary<CharacterAttributeName, CustomAttribute>();
-        equippedSkills = new HeroSkilData[4];
+        equippedSkills = new HeroSkilData[] { HeroSkilData.None, HeroSkilData.None, HeroSkilData.None, HeroSkilData.None };
     }	
 
     public HeroSkilData[] Skills
@@ -167,7 +167,7 @@ public class Hero: Character , ILevelable
     {
 		// Both arrays are replaced. InitFromMetaData reads empty or null meta entries as
 		// HeroSkilData.None.
-		equippedSkills = new HeroSkilData[4];
+		equippedSkills = new HeroSkilData[] { HeroSkilData.None, HeroSkilData.None, HeroSkilData.None, HeroSkilData.None };
 		if (metaData != null)
 		{
 			metaData.skills = new string[4];

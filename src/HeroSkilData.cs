@@ -8,9 +8,9 @@ using System;
 public struct HeroSkilData
 {
     /// <summary>
-    /// The empty slot: no id, level 0.
+    /// The empty slot: an empty id, level 0.
     /// </summary>
-    public static readonly HeroSkilData None = new HeroSkilData();
+    public static readonly HeroSkilData None = new HeroSkilData { id = string.Empty };
 
     public string id;
     public int level;

@@ -411,13 +411,13 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
     #region Android Push Notification
     public void SendAndroidPushNotification_Inactivity (TimeSpan timeSpan, int id = notification_id_inactivity)
     {
-        NotificationBuilder builder = new NotificationBuilder(1, Application.productName, TextDatabase.Instance.uielementData.notification_inactivity);
+        NotificationBuilder builder = new NotificationBuilder(id, Application.productName, TextDatabase.Instance.uielementData.notification_inactivity);
         builder.setTicker(TextDatabase.Instance.uielementData.notification_inactivity).setDelay(timeSpan);
         PushAndroidNotification(builder, id);
     }
     public void SendAndroidPushNotification_InactivitySeconds(int seconds, int id)
     {
-        NotificationBuilder builder = new NotificationBuilder(1, Application.productName, TextDatabase.Instance.uielementData.notification_inactivity);
+        NotificationBuilder builder = new NotificationBuilder(id, Application.productName, TextDatabase.Instance.uielementData.notification_inactivity);
         // Seconds are converted to milliseconds for setDelay. The int product overflows past about
         // 24.8 days of seconds.
         builder.setTicker(TextDatabase.Instance.uielementData.notification_inactivity).setDelay(seconds * 1000);
@@ -438,7 +438,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
         {
 
 
-            NotificationBuilder builder2 = new NotificationBuilder(1, Application.productName, TextDatabase.Instance.uielementData.notification_vitalifyFull);
+            NotificationBuilder builder2 = new NotificationBuilder(2, Application.productName, TextDatabase.Instance.uielementData.notification_vitalifyFull);
             // The builder delay is in milliseconds, so the seconds from the calculation are scaled
             // by 1000 and truncated to a whole value.
             builder2.setTicker(TextDatabase.Instance.uielementData.notification_vitalifyFull).setDelay((long)(timeNeeded * 1000));

@@ -855,14 +855,14 @@ public class UIBattleResultPage : MonoBehaviour {
 		GameObject nextItem = Instantiate(ratingItem);
 		nextItem.transform.SetParent(scoreList);
 		nextItem.transform.localScale = Vector3.one;
-		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_deadtimes));
+		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_deadtimes, SingleInstance<BattleController>.Instance.currentHeroDeaths));
 		nextItem.GetComponent<UIStarRatingItemLogic>().SetScore(scores.rating_deadTimes);
 		yield return new WaitForSeconds(.3f);
 
 		nextItem = Instantiate(ratingItem);
 		nextItem.transform.SetParent(scoreList);
 		nextItem.transform.localScale = Vector3.one;
-		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_damagetaken));
+		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_damagetaken, SingleInstance<BattleController>.Instance.totalDamageCountReceived));
 		nextItem.GetComponent<UIStarRatingItemLogic>().SetScore(scores.rating_damageTaken);
 
 		yield return new WaitForSeconds(.3f);
@@ -870,7 +870,7 @@ public class UIBattleResultPage : MonoBehaviour {
 		nextItem = Instantiate(ratingItem);
 		nextItem.transform.SetParent(scoreList);
 		nextItem.transform.localScale = Vector3.one;
-		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_duration));
+		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_duration, SingleInstance<BattleController>.Instance.CurrentBattleTime));
 
 		nextItem.GetComponent<UIStarRatingItemLogic>().SetScore(scores.rating_duration);
 		yield return new WaitForSeconds(.3f);
@@ -878,7 +878,7 @@ public class UIBattleResultPage : MonoBehaviour {
 		nextItem = Instantiate(ratingItem);
 		nextItem.transform.SetParent(scoreList);
 		nextItem.transform.localScale = Vector3.one;
-		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_balldrop));
+		nextItem.GetComponent<UIStarRatingItemLogic>().SetDescription(string.Format(Singleton<TextDatabase>.Instance.gameplayData.star_rating_balldrop, SingleInstance<BattleController>.Instance.ballLossRetrieve));
 
 		nextItem.GetComponent<UIStarRatingItemLogic>().SetScore(scores.rating_ballDrop);
 		yield return new WaitForSeconds(.3f);

@@ -32,14 +32,14 @@ public class UI_Global_PriceColorImage : SingleInstance<UI_Global_PriceColorImag
 
     /// <summary>
     /// The price's color: tooPoorColor when the player has less of the code's currency than the
-    /// price.
+    /// price. Real money is no balance the player holds, so its price is never too poor.
     /// </summary>
     public Color getColorFromCodePrice(string code, int price)
     {
         ItemType currency = Singleton<PlayFabManager>.Instance.cCodeToCurrency(code);
         int owned;
         Singleton<GlobalGameController>.Instance.CurrentPlayer.bank.TryGetValue(currency, out owned);
-        if (owned < price)
+        if (code != PlayFabManager.realMoneyCode && owned < price)
         {
             return tooPoorColor;
         }
