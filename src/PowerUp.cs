@@ -77,12 +77,13 @@ public class PowerUp : MonoBehaviour, IPowerUp
     }
 
     /// <summary>
-    /// Also hands the tier to the power-up's active drones, which read its parameters.
+    /// Also hands the tier to the power-up's drones, which read its parameters; they are found while
+    /// the ball they follow is still inactive.
     /// </summary>
     public void SetTier(int _tier)
     {
         tier = Mathf.Clamp(_tier, 1, maxTier);
-        foreach (Drone drone in GetComponentsInChildren<Drone>())
+        foreach (Drone drone in GetComponentsInChildren<Drone>(true))
             drone.SetTier(tier);
     }
 

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The laboratory: a card for each available research, props and ship parts in their own
-/// panels, with the card frames of the research levels.
+/// panels, a card for each tier of each zombie, a row for each of the player's power-ups, with
+/// the card frames of the research levels.
 /// </summary>
 public class UI_LaboratoryPanel : MonoBehaviour
 {
@@ -17,6 +18,10 @@ public class UI_LaboratoryPanel : MonoBehaviour
     public GameObject propCardPanel;
     public GameObject shipCardPanel;
     public GameObject propCardButtonPrefab;
+    public GameObject zombieCardPanel;
+    public GameObject zombieCardButtonPrefab;
+    public GameObject powerupPanel;
+    public GameObject powerupItemPrefab;
 
     public List<UI_UnknowndustButton> unknownDustButtonList = new List<UI_UnknowndustButton>();
 
@@ -24,7 +29,9 @@ public class UI_LaboratoryPanel : MonoBehaviour
     {
         clearPanel(propCardPanel);
         clearPanel(shipCardPanel);
-        foreach (ResearchData rd in Singleton<ResearchPool>.Instance.researchs)
+        clearPanel(zombieCardPanel);
+        clearPanel(powerupPanel);
+        foreach (ResearchData rd in Singleton<ResearchPool>.Instance.researchDictionary.Values)
         {
             if (!rd.isAvailable)
             {
@@ -34,6 +41,21 @@ public class UI_LaboratoryPanel : MonoBehaviour
             GameObject card = Instantiate(propCardButtonPrefab, panel.transform);
             card.transform.localScale = Vector3.one;
             card.GetComponent<UI_PropCardButton>().init(rd);
+        }
+        foreach (Zombie z in Singleton<ZombiePool>.Instance.zombies)
+        {
+            foreach (ZombieData.ZombieCardStructure zcs in z.BaseData.tiers)
+            {
+                GameObject card = Instantiate(zombieCardButtonPrefab, zombieCardPanel.transform);
+                card.transform.localScale = Vector3.one;
+                card.GetComponent<UI_ZombieCardButton>().init(z.BaseData, zcs.associatedTier);
+            }
+        }
+        foreach (PowerupMetaData pmd in Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupsSaveData)
+        {
+            GameObject item = Instantiate(powerupItemPrefab, powerupPanel.transform);
+            item.transform.localScale = Vector3.one;
+            item.GetComponent<UI_Laboratory_PowerupItem>().init(pmd);
         }
     }
 
@@ -45,6 +67,14 @@ public class UI_LaboratoryPanel : MonoBehaviour
     public void updateShipPanel()
     {
         updateCards(shipCardPanel);
+    }
+
+    public void updateZombieCardPanel()
+    {
+        foreach (UI_ZombieCardButton card in zombieCardPanel.GetComponentsInChildren<UI_ZombieCardButton>())
+        {
+            card.updateLevelText();
+        }
     }
 
     private void updateCards(GameObject panel)

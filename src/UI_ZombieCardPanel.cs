@@ -21,4 +21,22 @@ public class UI_ZombieCardPanel : UI_Panel
             cardImage.sprite = cardSprite;
         }
     }
+
+    /// <summary>
+    /// Raises the card one level when its kills have reached the next level; whether it can rise
+    /// again is checked against the threshold after that.
+    /// </summary>
+    public void upgrade()
+    {
+        ZombieCardMetaData zcmd = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.getZombieCardMetaData(zombieData.name, tier);
+        if (zcmd == null || !zcmd.canUpgrade)
+        {
+            return;
+        }
+        zcmd.cardLevel++;
+        zcmd.canUpgrade = false;
+        zcmd.increaseKillCount(0, zombieData.getKillsPerUpgrade(tier));
+        SingleInstance<MapCanvas>.Instance.LaboratoryPanel.updateZombieCardPanel();
+        SingleInstance<MapCanvas>.Instance.UIArkPanel.recountLaboratoryDots();
+    }
 }
