@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Game-wide configuration that the scenes share, set up once at start: the lighting presets.
+/// Game-wide configuration that the scenes share, set up once at start: the lighting presets, from
+/// the "lighting" file where the start loaded one.
 /// </summary>
 public class GlobalConfiguration : Singleton<GlobalConfiguration>
 {
@@ -14,6 +15,11 @@ public class GlobalConfiguration : Singleton<GlobalConfiguration>
         if (lightingPresetPool == null)
         {
             lightingPresetPool = new LightingPresetPool();
+        }
+        string file = Singleton<GlobalGameController>.Instance.m_Configuration.GetConfigurationFile("lighting");
+        if (!string.IsNullOrEmpty(file))
+        {
+            JsonIO.DeserializationAndOverride(lightingPresetPool, file);
         }
     }
 }

@@ -61,11 +61,13 @@ public class ItemPool : Singleton<ItemPool>
     }
 
     /// <summary>
-    /// An instance of the item class an item table entry names, or else of the class of its item
-    /// type (custom data "type").
+    /// An instance of the item class an item table entry (or a catalog item's custom data
+    /// "itemClass") names, or else of the class of its item type (custom data "type").
     /// </summary>
     private static Item CreateItem(string itemClass, string itemType, string customData)
     {
+        if (string.IsNullOrEmpty(itemClass) && !string.IsNullOrEmpty(customData))
+            PlayFabManager.deserializeString(customData).TryGetValue("itemClass", out itemClass);
         Type classType = string.IsNullOrEmpty(itemClass) ? null : Type.GetType(itemClass);
         if (classType != null && typeof(Item).IsAssignableFrom(classType) && !classType.IsAbstract)
             return (Item)Activator.CreateInstance(classType);
@@ -73,7 +75,8 @@ public class ItemPool : Singleton<ItemPool>
         if (string.IsNullOrEmpty(itemType) && !string.IsNullOrEmpty(customData))
             PlayFabManager.deserializeString(customData).TryGetValue("type", out itemType);
         ItemType type = ItemType.none;
-        EnumExtensions.TryParseEnum<ItemType>(type, itemType, out type);
+        if (itemType != null)
+            EnumExtensions.TryParseEnum<ItemType>(type, itemType, out type);
         switch (type)
         {
             case ItemType.soulStone: return new SoulStone();

@@ -5,7 +5,8 @@ using UnityEngine;
 /// The lighting of one moment of the day; pointLightData says whether the stage's point lights
 /// (torches, tomb lights) are lit in it.
 /// </summary>
-public class LightingPreset : ScriptableObject
+[Serializable]
+public class LightingPreset
 {
     [Serializable]
     public class PointLightData

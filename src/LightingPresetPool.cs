@@ -18,7 +18,7 @@ public class LightingPresetPool
         LightingPreset preset = presets.Find(x => x != null && x.dayMoment == moment);
         if (preset == null)
         {
-            preset = ScriptableObject.CreateInstance<LightingPreset>();
+            preset = new LightingPreset();
             preset.dayMoment = moment;
             preset.pointLightData.enabled = GlobalDayTimeController.DoesDayMomentSupportLight(moment);
             presets.Add(preset);

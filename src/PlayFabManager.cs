@@ -115,9 +115,20 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 	protected PlayFabManager() {
 	}
 
-	// Accumulates the unscaled seconds that currentServerTime adds to the last pulled server time.
+	private void OnEnable() {
+		MapManager.OnMapLoaded += MapManager_OnMapLoaded;
+	}
+
+	private void OnDisable() {
+		MapManager.OnMapLoaded -= MapManager_OnMapLoaded;
+	}
+
+	// Accumulates the unscaled seconds that currentServerTime adds to the last pulled server time,
+	// and counts the limited store's and the daily reset's timers down by them.
 	private void Update() {
 		ingameUnscaledTime += Time.unscaledDeltaTime;
+		limitedStoreTimer -= Time.unscaledDeltaTime;
+		refreshTimer -= Time.unscaledDeltaTime;
 	}
 
 	[HideInInspector]

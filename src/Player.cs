@@ -356,6 +356,8 @@ public class Player : MonoBehaviour {
 		}
 		if (heroMetaData.isBorrowed) {
 			Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.heroData.borrowedHero = true;
+			// A borrowed hero is kept under the negative of the friend's hero id (Hero.IsBorrowed).
+			heroMetaData.id = -Mathf.Abs(heroMetaData.id);
 		}
 		else if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYER, DebugLogUtility.Degree.LOW))
 			Debug.Log(string.Format("Player adds a new hero: {0}", heroMetaData.id));

@@ -1963,7 +1963,7 @@ public class UI_PrebattlePanelScript : UI_Panel
     {
         // Once the battle has been entered, the chosen multiplier is kept for the fight.
         if (enteredBattle) return;
-        curLevelGenerationData.VitalityMultiplier = 1;
+        curLevelGenerationData.VitalityMultiplier = PrebattleItem.vitalityMultiplier = 1;
     }
 
     private void ShowVitalityMultiplierUI(VitalityMultiplierStatus status)
@@ -1991,7 +1991,7 @@ public class UI_PrebattlePanelScript : UI_Panel
             // The stored multiplier is clamped into [1, maxVM] before it is read, so a value above
             // the player's current maximum is pulled back down.
             curLevelGenerationData.VitalityMultiplier = Mathf.Clamp(curLevelGenerationData.VitalityMultiplier, 1, maxVM);
-            var currentVM = curLevelGenerationData.VitalityMultiplier;
+            var currentVM = PrebattleItem.vitalityMultiplier = curLevelGenerationData.VitalityMultiplier;
             if (status == VitalityMultiplierStatus.notVIP)
             {
                 allowReduce = false;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// One reward marker on the daily score bar: its icon and amount, grey until the score reaches it,
-/// pulsing once it can be claimed.
+/// pulsing once it can be claimed; a press claims it.
 /// </summary>
 public class UI_QuestScoreRewardItem : MonoBehaviour
 {
@@ -30,5 +30,18 @@ public class UI_QuestScoreRewardItem : MonoBehaviour
     public void beginPulse()
     {
         myImage.GetComponent<UI_Pulse>().startPulsing();
+    }
+
+    /// <summary>
+    /// Called by the chest's button: records the claim, grants the reward and uploads the quest
+    /// data.
+    /// </summary>
+    public void onPressed()
+    {
+        Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+        player.currentSave.questBasic.hasClaimedDailies.Add(index);
+        player.PickRewardPermantently(new Reward(currencyType, amount, extraInfo));
+        Singleton<QuestPool>.Instance.updateServerQuestProgress();
+        GetComponent<Button>().interactable = false;
     }
 }

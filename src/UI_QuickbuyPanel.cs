@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Offers to buy the currency missing for a purchase: keeps the currency code and the amount the
-/// purchase needs.
+/// purchase needs, and asks for the quick-buy store, whose shop below this panel picks the offers.
 /// </summary>
 public class UI_QuickbuyPanel : UI_Panel
 {
@@ -14,5 +14,6 @@ public class UI_QuickbuyPanel : UI_Panel
         currentCode = code;
         currentAmount = amount;
         base.showPanel();
+        Singleton<PlayFabManager>.Instance.getQuickBuyStore();
     }
 }
