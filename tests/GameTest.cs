@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +23,9 @@ public abstract class GameTest : IDisposable
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         Directory.CreateDirectory(dataPath);
         Application.persistentDataPath = dataPath;
+        // The controller keeps its start state in statics: a start run by an earlier test is undone.
+        GlobalGameController.initialized = false;
+        typeof(GlobalGameController).GetField("status", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, GlobalGameStatus.initializing);
     }
 
     public virtual void Dispose()

@@ -274,7 +274,19 @@ public class MetaQuestTests : MetaTest
     {
         game.LoadAsset("quest", QuestDatabase.path);
         Singleton<QuestPool>.Instance.Init();
-        Assert.NotNull(Singleton<QuestPool>.Instance.questDatabase);
+        List<Quest> quests = Singleton<QuestPool>.Instance.quests;
+
+        // A quest of each kind the loader builds and of each quest type.
+        IEnumerable<Type> kinds = typeof(Quest).GetCustomAttributes<System.Xml.Serialization.XmlIncludeAttribute>().Select(a => a.Type);
+        Assert.Equal(kinds.OrderBy(t => t.Name), quests.Select(q => q.GetType()).Distinct().OrderBy(t => t.Name));
+        Assert.Equal(Enum.GetValues(typeof(Quest.QuestType)).Cast<Quest.QuestType>(), quests.Select(q => q.questType).Distinct().OrderBy(t => t));
+        // Each id is in a prefix the saved progress shortens, and its progress id finds it again.
+        foreach (Quest quest in quests)
+        {
+            string progressId = Quest.QuestIdToQuestProgressId(quest.questID);
+            Assert.DoesNotContain("quest_", progressId);
+            Assert.Same(quest, Singleton<QuestPool>.Instance.getQuestWithID(Quest.QuestProgressIdToQuestId(progressId)));
+        }
     }
 
     [Fact]

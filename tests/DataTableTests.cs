@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The start run through on the shipped data tables. Beyond what SystemTest builds, the global
+/// canvas holds its mentor, the sprite list prefabs hold their lists, and the map scenes hold the
+/// map manager and the map. The log is kept to find the exceptions logged on the way.
+/// </summary>
+public abstract class DataStartTest : SystemTest
+{
+    readonly TextWriter console = Console.Out;
+    protected readonly StringWriter log = new StringWriter();
+    protected readonly List<string> finishedScenes = new List<string>();
+
+    protected DataStartTest()
+    {
+        Console.SetOut(log);
+        SceneManager.sceneLoaded += BuildSceneContent;
+        GlobalGameController.OnLoadSceneFinished += finishedScenes.Add;
+    }
+
+    public override void Dispose()
+    {
+        Console.SetOut(console);
+        SceneManager.sceneLoaded -= BuildSceneContent;
+        GlobalGameController.OnLoadSceneFinished -= finishedScenes.Add;
+        base.Dispose();
+    }
+
+    static void BuildSceneContent(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name == GlobalGameController.mapScene)
+            new GameObject("MapManager").AddComponent<MapManager>();
+        else if (scene.name == GlobalGameController.mapLevelScene)
+            new GameObject("Map").AddComponent<Map>();
+    }
+
+    /// <summary>One launch: the prefab content, the start object, and frames until the start waits for the login.</summary>
+    protected static void StartGame()
+    {
+        UIGlobalCanvas canvas = BuildPrefabContent();
+        var mentor = new GameObject("UIMentor");
+        mentor.transform.SetParent(canvas.transform);
+        canvas.uiMentor = mentor.AddComponent<UIMentor>();
+        canvas.uiMentor.leftAvatar = new GameObject("LeftAvatar").AddComponent<Image>();
+        canvas.uiMentor.rightAvatar = new GameObject("RightAvatar").AddComponent<Image>();
+        foreach (string list in new[] { "SHARED", "MAP", "BATTLE" })
+            Resources.Load<GameObject>("Sprites/" + list).AddComponent<SpriteReferenceList>().sprites = new List<Sprite>();
+        PlaceStartObject(new GlobalGameInitData());
+        EngineLoop.Run(30);
+    }
+
+    /// <summary>
+    /// The exceptions logged. The backend stand-in does not yet answer the session verification
+    /// and server time cloud scripts, so their exceptions are left out here.
+    /// </summary>
+    protected string[] LoggedExceptions()
+    {
+        return Regex.Matches(log.ToString(), @"^Exception: .*(\r?\n\s+.*)*", RegexOptions.Multiline).Select(m => m.Value)
+            .Where(e => !e.Contains("VerifySession") && !e.Contains("getServerTime")).ToArray();
+    }
+}
+
+public class DataStartTests : DataStartTest
+{
+    /// <summary>
+    /// A new player logs in; the menu scene sends the start on to the map, which sends a player who
+    /// has not finished level 1 into its battle. A returning player goes on to the map.
+    /// </summary>
+    [Theory]
+    [InlineData(false, GlobalGameController.battleScene, GlobalGameStatus.battle)]
+    [InlineData(true, GlobalGameController.mapScene, GlobalGameStatus.map)]
+    public void TheStartGoesThroughTheMenuToTheFirstBattleOrTheMap(bool returning, string scene, GlobalGameStatus status)
+    {
+        PlayFabBackend.SetTitleData("version", Application.version);
+        StartGame();
+        Singleton<PlayFabManager>.Instance.LoginWithDeviceId();
+        EngineLoop.Run(60);
+        if (returning)
+        {
+            Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+            player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.hasFinished).st = LevelStatus.hasFinished;
+            player.currentSave.mapData.currentLevelPointID = 2;
+            Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
+            PlayerSaveIO.Save(player.metaInfo);
+            EngineLoop.Reset(GlobalGameController.menuScene);
+            log.GetStringBuilder().Clear();
+            finishedScenes.Clear();
+            StartGame();
+        }
+        EngineLoop.Run(300);
+
+        Assert.Empty(LoggedExceptions());
+        Assert.True(GlobalGameController.initialized);
+        Assert.Equal(new[] { GlobalGameController.menuScene, scene }, finishedScenes);
+        Assert.Equal(scene, SceneManager.GetActiveScene().name);
+        Assert.Equal(status, GlobalGameController.GetGameStatus);
+        if (returning)
+            Assert.True(SingleInstance<MapManager>.Instance.currentMap.Initialized);
+        else
+            Assert.Equal(1, Singleton<GlobalGameController>.Instance.currentLevelPointData.id);
+    }
+}
+
+public class DataZombieTests : MetaTest
+{
+    [Fact]
+    public void EveryZombieTheCodeNamesIsInTheShippedTableAndSpawnsFromIt()
+    {
+        game.LoadAsset("zombie", ZombieDatabase.path);
+        var pool = Singleton<ZombiePool>.Instance;
+        pool.StartCoroutine(pool.Init());
+        EngineLoop.Run(1);
+        // ZombiePool's names and the villagers the summon skill spawns.
+        IEnumerable<string> names = typeof(ZombiePool).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Where(f => f.IsLiteral).Select(f => (string)f.GetValue(null)).Concat(new[] { "HumanBomber", "HumanMage" });
+
+        foreach (string name in names)
+            Assert.Equal(50f, pool.GetZombie(name).GetAttribute(CharacterAttributeName.Health).CurrentValue);
+
+        // The zombie prefab as it would hold it: a damagable zombie.
+        Zombie male = pool.GetZombie(ZombiePool.zombie_male);
+        GameObject prefab = Resources.Load<GameObject>(GlobalGameAssetManager.GetResourcePath(male.BaseData.prefab, PrefabsGenre.Zombies));
+        prefab.AddComponent<CapsuleCollider>();
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<EffectableObject>();
+        var prefabLogic = prefab.AddComponent<DamagableZombieLogic>();
+        prefabLogic.doShowDamage = false;
+        prefabLogic.showHPBar = false;
+
+        Character spawned = pool.Spawn(ZombiePool.zombie_male).GetComponent<DamagableZombieLogic>().GetClassInstance();
+
+        Assert.NotSame(male, spawned);
+        Assert.Equal(ZombiePool.zombie_male, spawned.Name);
+        Assert.Equal(50f, spawned.GetAttribute(CharacterAttributeName.Health).CurrentValue);
+    }
+}
