@@ -448,8 +448,8 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		}
 		if (combinedPlayerInfo.UserVirtualCurrencyRechargeTimes != null)
 		{
-			combinedPlayerInfo.UserVirtualCurrencyRechargeTimes.TryGetValue(vitalityCode, out VirtualCurrencyRechargeTime value9);
-			vitalityRefreshTimer = value9.SecondsToRecharge;
+			combinedPlayerInfo.UserVirtualCurrencyRechargeTimes.TryGetValue(vitalityCode, out vitalityRechargeTime);
+			vitalityRefreshTimer = vitalityRechargeTime.SecondsToRecharge;
 		}
 		if (combinedPlayerInfo.PlayerProfile != null && combinedPlayerInfo.PlayerProfile.TotalValueToDateInUSD.HasValue)
 		{

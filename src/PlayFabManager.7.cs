@@ -685,6 +685,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			TitleId = TitleID,
 			Password = rPassword,
 			Username = rUsername,
+			DisplayName = displayName,
 			RequireBothUsernameAndEmail = false,
 		};
 

@@ -79,6 +79,7 @@ namespace PlayFab.ClientModels
         public string TitleId;
         public string Username;
         public string Password;
+        public string DisplayName;
         public bool? RequireBothUsernameAndEmail;
     }
 

@@ -154,6 +154,7 @@ namespace PlayFab.ClientModels
 
     public class RedeemCouponResult : PlayFabResultCommon
     {
+        public List<ItemInstance> GrantedItems;
     }
 
     public class ValidateIOSReceiptRequest

@@ -15,7 +15,7 @@ namespace PlayFab
     {
         internal class PlayerAccount
         {
-            public string PlayFabId, CustomId, DeviceId, GameCenterId, Username, Password, Email, DisplayName;
+            public string PlayFabId, CustomId, DeviceId, GameCenterId, Username, Password, Email, DisplayName, SessionTicket;
             public DateTime Created, LastLogin;
             public Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
             public HashSet<string> PublicKeys = new HashSet<string>();
@@ -43,6 +43,11 @@ namespace PlayFab
         internal static readonly List<TitleNewsItem> News = new List<TitleNewsItem>();
         internal static readonly Dictionary<string, List<CatalogItem>> Catalogs = new Dictionary<string, List<CatalogItem>>();
         internal static readonly Dictionary<string, List<StoreItem>> Stores = new Dictionary<string, List<StoreItem>>();
+        /// <summary>Per currency: units recharged per day and the balance the recharge stops at.</summary>
+        internal static readonly Dictionary<string, (int PerDay, int Max)> Recharge = new Dictionary<string, (int, int)>();
+        /// <summary>The coupon codes set, each with the catalog item ids it grants; the redeemed ones are refused.</summary>
+        internal static readonly Dictionary<string, List<string>> Coupons = new Dictionary<string, List<string>>();
+        internal static readonly HashSet<string> RedeemedCoupons = new HashSet<string>();
         static string primaryCatalog;
         static readonly Random random = new Random();
 
@@ -61,6 +66,9 @@ namespace PlayFab
             News.Clear();
             Catalogs.Clear();
             Stores.Clear();
+            Recharge.Clear();
+            Coupons.Clear();
+            RedeemedCoupons.Clear();
             primaryCatalog = null;
         }
 
@@ -106,6 +114,25 @@ namespace PlayFab
             Find(playFabId).VirtualCurrency[currency] = balance;
         }
 
+        /// <summary>The currency recharges by rechargePerDay units a day, up to rechargeMax.</summary>
+        public static void SetVirtualCurrencyRecharge(string currency, int rechargePerDay, int rechargeMax)
+        {
+            Recharge[currency] = (rechargePerDay, rechargeMax);
+        }
+
+        /// <summary>A coupon code that grants these catalog items once.</summary>
+        public static void SetCoupon(string code, List<string> itemIds)
+        {
+            Coupons[code] = itemIds;
+            RedeemedCoupons.Remove(code);
+        }
+
+        /// <summary>The server's clock, in seconds since 1970 (UTC).</summary>
+        internal static long ServerTimeSeconds
+        {
+            get { return (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds; }
+        }
+
         internal static string Required(string value)
         {
             if (string.IsNullOrEmpty(value))
@@ -137,10 +164,11 @@ namespace PlayFab
             }
             player.LastLogin = DateTime.UtcNow;
             Current = player;
+            player.SessionTicket = player.PlayFabId + "-" + NewId();
             return new LoginResult
             {
                 PlayFabId = player.PlayFabId,
-                SessionTicket = player.PlayFabId + "-" + NewId(),
+                SessionTicket = player.SessionTicket,
                 NewlyCreated = created,
                 InfoResultPayload = info == null ? null : Payload(player, info),
             };
@@ -161,7 +189,10 @@ namespace PlayFab
             if (info.GetUserInventory)
                 payload.UserInventory = player.Inventory;
             if (info.GetUserVirtualCurrency)
+            {
                 payload.UserVirtualCurrency = player.VirtualCurrency;
+                payload.UserVirtualCurrencyRechargeTimes = RechargeTimes();
+            }
             if (info.GetUserData)
             {
                 payload.UserData = player.Data;
@@ -176,6 +207,21 @@ namespace PlayFab
             if (info.GetTitleData)
                 payload.TitleData = TitleData;
             return payload;
+        }
+
+        /// <summary>
+        /// The currencies that recharge: their maximum and the seconds until the next unit, the units
+        /// coming at even intervals of the day (UTC). Null when none recharges.
+        /// </summary>
+        static Dictionary<string, VirtualCurrencyRechargeTime> RechargeTimes()
+        {
+            if (Recharge.Count == 0)
+                return null;
+            return Recharge.ToDictionary(r => r.Key, r =>
+            {
+                long interval = 86400 / r.Value.PerDay;
+                return new VirtualCurrencyRechargeTime { RechargeMax = r.Value.Max, SecondsToRecharge = (int)(interval - ServerTimeSeconds % interval) };
+            });
         }
 
         internal static UserAccountInfo AccountInfo(PlayerAccount player)

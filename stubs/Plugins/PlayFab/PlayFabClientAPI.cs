@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using PlayFab.SharedModels;
@@ -52,6 +53,8 @@ namespace PlayFab
                 PlayerAccount player = PlayFabBackend.NewPlayer();
                 player.Username = request.Username;
                 player.Password = request.Password;
+                if (!string.IsNullOrEmpty(request.DisplayName))
+                    player.DisplayName = request.DisplayName;
                 PlayFabBackend.Current = player;
                 return new RegisterPlayFabUserResult { PlayFabId = player.PlayFabId };
             });
@@ -84,6 +87,8 @@ namespace PlayFab
             Answer(resultCallback, errorCallback, true, () =>
             {
                 ClaimUsername(PlayFabBackend.Required(request.Username));
+                if (request.Email == null || !Regex.IsMatch(request.Email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
+                    throw new Refusal(PlayFabErrorCode.InvalidEmailAddress, "Invalid email address: " + request.Email);
                 PlayerAccount player = PlayFabBackend.Current;
                 player.Password = PlayFabBackend.Required(request.Password);
                 player.Username = request.Username;
@@ -200,10 +205,32 @@ namespace PlayFab
             Answer(resultCallback, errorCallback, true, () => new AndroidDevicePushNotificationRegistrationResult());
         }
 
-        /// <summary>The title's server scripts are not here: each function answers an empty FunctionResult.</summary>
+        /// <summary>
+        /// The title's server scripts are not here. The session and clock functions answer from the login's session
+        /// and the server's clock: VerifySessionTicket (code 0 when the ticket is the current login's, else 1, and
+        /// serverTime), UpdateSessionTicket and serverTimeSeconds (time); every other function an empty FunctionResult.
+        /// </summary>
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => new ExecuteCloudScriptResult { FunctionResult = new JsonObject() });
+            Answer(resultCallback, errorCallback, true, () =>
+            {
+                JsonObject result = new JsonObject();
+                JsonObject args = JsonWrapper.DeserializeObject<JsonObject>(JsonWrapper.SerializeObject(request.FunctionParameter)) ?? new JsonObject();
+                object ticket;
+                switch (request.FunctionName)
+                {
+                    case "VerifySessionTicket":
+                        args.TryGetValue("ticket", out ticket);
+                        result["code"] = ticket != null && ticket.Equals(PlayFabBackend.Current.SessionTicket) ? 0 : 1;
+                        result["serverTime"] = PlayFabBackend.ServerTimeSeconds;
+                        break;
+                    case "UpdateSessionTicket":
+                    case "serverTimeSeconds":
+                        result["time"] = PlayFabBackend.ServerTimeSeconds;
+                        break;
+                }
+                return new ExecuteCloudScriptResult { FunctionResult = result };
+            });
         }
 
         // ---- economy ----
@@ -299,10 +326,19 @@ namespace PlayFab
             });
         }
 
-        /// <summary>The title has no coupons.</summary>
+        /// <summary>A coupon set on the backend grants its catalog items into the inventory once; a used or unknown code is refused.</summary>
         public static void RedeemCoupon(RedeemCouponRequest request, Action<RedeemCouponResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer<RedeemCouponResult>(resultCallback, errorCallback, true, () => { throw new Refusal(PlayFabErrorCode.CouponCodeNotFound, "Coupon not found: " + request.CouponCode); });
+            Answer(resultCallback, errorCallback, true, () =>
+            {
+                List<string> itemIds;
+                if (PlayFabBackend.RedeemedCoupons.Contains(PlayFabBackend.Required(request.CouponCode)))
+                    throw new Refusal(PlayFabErrorCode.CouponAlreadyRedeemed, "Coupon already redeemed: " + request.CouponCode);
+                if (!PlayFabBackend.Coupons.TryGetValue(request.CouponCode, out itemIds))
+                    throw new Refusal(PlayFabErrorCode.CouponCodeNotFound, "Coupon not found: " + request.CouponCode);
+                PlayFabBackend.RedeemedCoupons.Add(request.CouponCode);
+                return new RedeemCouponResult { GrantedItems = PlayFabBackend.GrantContents(PlayFabBackend.Current, itemIds, null, request.CatalogVersion) };
+            });
         }
 
         /// <summary>Billing is not here: no receipt is valid.</summary>

@@ -23,6 +23,8 @@ namespace PlayFab
         NoRemainingUses,
         UsersAlreadyFriends,
         CouponCodeNotFound,
+        CouponAlreadyRedeemed,
+        InvalidEmailAddress,
         InvalidReceipt,
         ReceiptAlreadyUsed,
         ContentNotFound,

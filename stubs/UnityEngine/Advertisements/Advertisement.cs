@@ -1,4 +1,4 @@
-// Stand-in for the engine's ads service (UnityEngine.Advertisements): no ad is ever ready, and showing one answers that it did not finish.
+// Stand-in for the engine's ads service (UnityEngine.Advertisements): no ad is ever ready, and showing one answers, on the next frame, that it did not finish.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -19,7 +19,7 @@ namespace UnityEngine.Advertisements
         public static void Show(ShowOptions showOptions) { Show(null, showOptions); }
         public static void Show(string placementId, ShowOptions showOptions)
         {
-            if (showOptions != null && showOptions.resultCallback != null) showOptions.resultCallback(ShowResult.Failed);
+            if (showOptions != null && showOptions.resultCallback != null) EngineLoop.NextFrame(() => showOptions.resultCallback(ShowResult.Failed));
         }
     }
 }

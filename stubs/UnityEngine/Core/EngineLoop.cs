@@ -3,9 +3,11 @@
 //   EngineLoop.RunFrame()     runs one frame; false once Application.Quit has ended the loop.
 //   EngineLoop.Run(frames)    runs frames until Application.Quit or the count runs out; returns how many ran.
 //   EngineLoop.SetPaused(p)   the app going to the background (true) or back (false): OnApplicationFocus and OnApplicationPause.
+//   EngineLoop.NextFrame(a)   for the stand-ins of services that answer later: runs a on the next frame, before Update.
 // A frame: scene loads asked for last frame, Start of new scripts, OnApplicationFocus(true) on the first frame, FixedUpdate steps
-// (with WaitForFixedUpdate), Invoke, Update, coroutines (null, WaitForSeconds, AsyncOperation, nested ones), LateUpdate,
-// WaitForEndOfFrame, Destroy. Each frame advances Time by 1/Application.targetFrameRate seconds (1/60 when unset), not by the wall clock.
+// (with WaitForFixedUpdate), Invoke, the actions given to NextFrame, Update, coroutines (null, WaitForSeconds, AsyncOperation,
+// nested ones), LateUpdate, WaitForEndOfFrame, Destroy.
+// Each frame advances Time by 1/Application.targetFrameRate seconds (1/60 when unset), not by the wall clock.
 namespace UnityEngine
 {
     public static class EngineLoop
@@ -24,6 +26,8 @@ namespace UnityEngine
             while (n < frames && !World.s_Quit) { n++; World.RunFrame(); }
             return n;
         }
+
+        public static void NextFrame(System.Action action) { World.NextFrame(action); }
 
         public static void SetPaused(bool paused)
         {

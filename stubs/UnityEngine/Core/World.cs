@@ -19,6 +19,7 @@ namespace UnityEngine
         static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly List<SceneRequest> s_SceneRequests = new List<SceneRequest>();
+        static readonly List<KeyValuePair<int, Action>> s_NextFrame = new List<KeyValuePair<int, Action>>();
         internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
         static readonly List<string> s_BuildScenes = new List<string>();
         internal static SceneData s_Active, s_DontDestroy;
@@ -34,7 +35,7 @@ namespace UnityEngine
             foreach (var go in s_Objects) { go.m_Destroyed = true; foreach (var c in go.m_Components) c.m_Destroyed = true; }
             foreach (var c in s_Coroutines) c.m_Done = true;
             s_Objects.Clear(); s_Scripts.Clear(); s_PendingStart.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
-            s_PendingDestroy.Clear(); s_SceneRequests.Clear(); s_Scenes.Clear(); s_BuildScenes.Clear();
+            s_PendingDestroy.Clear(); s_SceneRequests.Clear(); s_Scenes.Clear(); s_BuildScenes.Clear(); s_NextFrame.Clear();
             s_QuitRequested = s_Quit = s_FocusSent = false;
             Time.ResetClock();
             s_DontDestroy = new SceneData("DontDestroyOnLoad", -1);
@@ -449,6 +450,20 @@ namespace UnityEngine
 
         // ---- the frame ----
 
+        // An action asked for in this frame (or between frames) runs in the next frame's run of them.
+        internal static void NextFrame(Action action) { s_NextFrame.Add(new KeyValuePair<int, Action>(Time.frameCount, action)); }
+
+        static void RunNextFrameActions()
+        {
+            var due = s_NextFrame.FindAll(a => a.Key < Time.frameCount);
+            s_NextFrame.RemoveAll(a => a.Key < Time.frameCount);
+            foreach (var a in due)
+            {
+                try { a.Value(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
         static void CallAll(Func<Messages.Info, MethodInfo> pick)
         {
             foreach (var mb in s_Scripts.ToArray())
@@ -505,6 +520,7 @@ namespace UnityEngine
                 Time.EndFixed();
                 FlushStarts();
                 ProcessInvokes();
+                RunNextFrameActions();
                 CallAll(i => i.Update);
                 ResumeCoroutines(Coroutine.Wait.NextFrame);
                 CallAll(i => i.LateUpdate);
@@ -521,7 +537,7 @@ namespace UnityEngine
         {
             SendToAll("OnApplicationQuit", false);
             foreach (var go in s_Objects.ToArray()) if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
-            s_Objects.Clear(); s_Scripts.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_PendingDestroy.Clear();
+            s_Objects.Clear(); s_Scripts.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_PendingDestroy.Clear(); s_NextFrame.Clear();
             s_Quit = true;
         }
     }
