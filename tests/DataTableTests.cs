@@ -59,14 +59,12 @@ public abstract class DataStartTest : SystemTest
         EngineLoop.Run(30);
     }
 
-    /// <summary>
-    /// The exceptions logged. The backend stand-in does not yet answer the session verification
-    /// and server time cloud scripts, so their exceptions are left out here.
-    /// </summary>
+    /// <summary>The logged exceptions, but for the daily reset's: it reads what the server script
+    /// "updateDailies" answers, and the server scripts are not rebuilt.</summary>
     protected string[] LoggedExceptions()
     {
         return Regex.Matches(log.ToString(), @"^Exception: .*(\r?\n\s+.*)*", RegexOptions.Multiline).Select(m => m.Value)
-            .Where(e => !e.Contains("VerifySession") && !e.Contains("getServerTime")).ToArray();
+            .Where(e => !e.Contains("updateServerDailies")).ToArray();
     }
 }
 
