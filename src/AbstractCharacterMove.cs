@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Base movement component that holds path, destination and activation state for a character.

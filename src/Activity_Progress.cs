@@ -2,8 +2,7 @@ using System;
 
 /// <summary>
 /// A rule that follows a standing of the player instead of counting actions: a hero's level (hero
-/// id in param0), the farthest level reached, the stars earned, or the place in the event
-/// leaderboard (set from the server).
+/// id in param0) or the place in the event leaderboard (set from the server).
 /// </summary>
 [Serializable]
 public class Activity_Progress : Activity_PlayerAction
@@ -11,8 +10,6 @@ public class Activity_Progress : Activity_PlayerAction
     public enum progressType
     {
         specificHeroLevel,
-        farthestLevel,
-        totalStars,
         eventLeaderboard,
     }
 
@@ -52,12 +49,6 @@ public class Activity_Progress : Activity_PlayerAction
                 int heroId;
                 Hero hero = int.TryParse(param0, out heroId) ? player.heroInventory.GetHero(heroId) : null;
                 currentAmount = hero != null ? hero.Level : 0;
-                break;
-            case progressType.farthestLevel:
-                currentAmount = player.currentSave.mapData.farthestLevelPointId;
-                break;
-            case progressType.totalStars:
-                currentAmount = player.NormalStarsCount + player.EliteStarsCount;
                 break;
         }
     }

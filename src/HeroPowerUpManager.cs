@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Loads power-up prefabs by genre from Resources and tracks the instances created in battle.

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 [CreateAssetMenu(fileName = "New LevelChallengeGiantBall", menuName = "Zombieville/LevelChallenge/LevelChallengeGiantBall")]

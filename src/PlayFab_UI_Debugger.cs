@@ -73,57 +73,57 @@ public class PlayFab_UI_Debugger : MonoBehaviour {
         }
     }
 
-    //Give vitality, gold or diamond, also update bank to sync one to one, since playfab haven't update their server yet
+    //Give vitality, gold or diamond
     public void debugAddVitality() {
-        // The server grant is made only with a PlayFab ID, but the local bank always changes so
-        // offline debugging still shows the amount.
+        // With a PlayFab ID the server grants it and addCurrency adds it to the bank on the answer;
+        // without one only the local bank changes, so offline debugging still shows the amount.
         if (Singleton<PlayFabManager>.Instance.PlayFabId != null) {
             Singleton<PlayFabManager>.Instance.addCurrency("VT", 5);
         }
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.vitality] += 5;
+        else Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.vitality] += 5;
     }
 
     public void debugAddCoin() {
         if (Singleton<PlayFabManager>.Instance.PlayFabId != null) {
             Singleton<PlayFabManager>.Instance.addCurrency("GC", 100000);
         }
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gold] += 100000;
+        else Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gold] += 100000;
     }
 
     public void debugAddDiamond() {
         if (Singleton<PlayFabManager>.Instance.PlayFabId != null) {
             Singleton<PlayFabManager>.Instance.addCurrency("GM", 100000);
         }
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems] += 100000;
+        else Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems] += 100000;
     }
 
     //Subtract 
     public void debugEatVitality() {
         if (Singleton<PlayFabManager>.Instance.PlayFabId != null) {
-            // The server is charged the current local balance before the local value is set to
-            // zero.
+            // The server is charged the current local balance, and subtractCurrency takes it off
+            // the bank on the answer; offline the bank is set to zero.
             Singleton<PlayFabManager>.Instance.subtractCurrency("VT", Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.vitality], true);
         }
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.vitality] = 0;
+        else Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.vitality] = 0;
     }
 
     public void debugEatCoin() {
         if (Singleton<PlayFabManager>.Instance.PlayFabId != null) {
             Singleton<PlayFabManager>.Instance.subtractCurrency("GC", Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gold], true);
         }
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gold] = 0;
+        else Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gold] = 0;
     }
     public void debugEatDiamond() {
         if (Singleton<PlayFabManager>.Instance.PlayFabId != null) {
             Singleton<PlayFabManager>.Instance.subtractCurrency("GM", Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems], true);
         }
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems] = 0;
+        else Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems] = 0;
     }
     public void debugEatTickets() {
         if (Singleton<PlayFabManager>.Instance.PlayFabId != null) {
             Singleton<PlayFabManager>.Instance.subtractCurrency("ST", Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.survivalTicket], true);
         }
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.survivalTicket] = 0;
+        else Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.survivalTicket] = 0;
     }
 
     public void testSerialization() {

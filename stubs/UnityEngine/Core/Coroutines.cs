@@ -62,8 +62,7 @@ namespace UnityEngine
     {
         internal bool m_Done;
         public bool isDone { get { return m_Done; } }
-        public float progress { get { return m_Done ? 1f : (allowSceneActivation ? 0f : 0.9f); } }
-        public bool allowSceneActivation { get; set; } = true;
+        public float progress { get { return m_Done ? 1f : 0f; } }
         public event Action<AsyncOperation> completed;
 
         internal void Complete()

@@ -400,7 +400,6 @@ namespace UnityEngine
         {
             foreach (var r in s_SceneRequests.ToArray())
             {
-                if (!r.op.allowSceneActivation) break;
                 s_SceneRequests.Remove(r);
                 if (r.unload != null) UnloadNow(r.unload);
                 else LoadNow(r.name, r.mode);

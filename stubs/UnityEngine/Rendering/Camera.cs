@@ -1,4 +1,4 @@
-// Stand-in for the engine's Camera: keeps its settings and maps points between world, viewport and screen with the real projection from its transform; draws nothing.
+// Stand-in for the engine's Camera: keeps its settings and maps points between world, viewport and screen with the real perspective projection from its transform; draws nothing.
 namespace UnityEngine
 {
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
@@ -7,11 +7,7 @@ namespace UnityEngine
     {
         float m_FieldOfView = 60f;
         float m_NearClipPlane = 0.3f;
-        float m_FarClipPlane = 1000f;
-        bool m_Orthographic;
-        float m_OrthographicSize = 5f;
         float m_Aspect = -1f;
-        Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
         Color m_BackgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
 
@@ -28,17 +24,11 @@ namespace UnityEngine
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-        public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
-        public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-        public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
-        public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
 
-        // The part of the screen the camera draws to.
-        public Rect pixelRect { get { return new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height); } }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
+        // The camera draws to the whole screen.
+        public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
 
         // Width over height of the view, unless set.
         public float aspect
@@ -47,10 +37,10 @@ namespace UnityEngine
             set { m_Aspect = value; }
         }
 
-        // Half the view's height and width at distance 1 (perspective) or in all (orthographic).
+        // Half the view's height and width at the given distance.
         Vector2 HalfExtents(float depth)
         {
-            float h = m_Orthographic ? m_OrthographicSize : Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * depth;
+            float h = Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * depth;
             return new Vector2(h * aspect, h);
         }
 
@@ -85,12 +75,12 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
         public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
-        // From the near plane, away from the camera's eye (orthographic: straight ahead).
+        // From the near plane, away from the camera's eye.
         public Ray ViewportPointToRay(Vector3 position)
         {
             var t = transform;
             Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, m_NearClipPlane));
-            return new Ray(origin, m_Orthographic ? t.forward : origin - t.position);
+            return new Ray(origin, origin - t.position);
         }
 
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }

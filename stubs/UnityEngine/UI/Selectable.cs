@@ -65,7 +65,7 @@ namespace UnityEngine.UI
         [SerializeField] int m_Value;
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public Text captionText { get { return m_CaptionText; } }
+        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; } }
         public List<OptionData> options { get { return m_Options; } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } }
 

@@ -1,0 +1,548 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Serialization;
+using PlayFab;
+using PlayFab.ClientModels;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The parts a prefab holds, for the tests whose base has no helpers for them.</summary>
+static class Prefab
+{
+    public static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child;
+    }
+
+    public static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        return Child(parent, name).AddComponent<T>();
+    }
+
+    /// <summary>The text database as start-up loads it (the language files the program ships, else its English defaults).</summary>
+    public static void LoadTexts(Language language)
+    {
+        Singleton<GlobalGameController>.Instance.StartCoroutine(Singleton<TextDatabase>.Instance.Init(language));
+    }
+}
+
+public class JobSkillTests : MetaTest
+{
+    const string WaterOfLife = "PassiveSkill_WaterOfLife";
+
+    /// <summary>A slot of the skill panel (UI_SkillPanel.SkillPanel_SkillButton) as the panel's prefab holds it.</summary>
+    static UI_SkillPanel.SkillPanel_SkillButton Slot(GameObject panel, UI_SkillPanel.skillType type)
+    {
+        GameObject slot = Prefab.Child(panel, type.ToString());
+        return new UI_SkillPanel.SkillPanel_SkillButton {
+            mySkillType = type, myBGImage = slot.AddComponent<Image>(), mySkillImage = Prefab.Part<Image>(slot, "Icon"),
+            myName = Prefab.Part<TextMeshProUGUI>(slot, "Name"), myLevelDiamonds = Prefab.Child(slot, "Diamonds").transform,
+            godLevelIcon = Prefab.Part<UISkillGodLevelIcon>(slot, "GodLevel") };
+    }
+
+    /// <summary>The skill card as its prefab holds it.</summary>
+    static UI_SkillCardPanel SkillCard()
+    {
+        var card = new GameObject("SkillCardPanel").AddComponent<UI_SkillCardPanel>();
+        card.background = Prefab.Child(card.gameObject, "Background");
+        GameObject content = card.foreground = Prefab.Child(card.gameObject, "Foreground");
+        card.titleText = Prefab.Part<TextMeshProUGUI>(content, "Title");
+        card.rarityText = Prefab.Part<TextMeshProUGUI>(content, "Rarity");
+        card.cardFrame = Prefab.Part<Image>(content, "Frame");
+        card.skillGenre = Prefab.Part<Image>(content, "Genre");
+        card.skillIcon = Prefab.Part<Image>(content, "Icon");
+        card.bgUpper = Prefab.Part<Image>(content, "BgUpper");
+        card.bgLower = Prefab.Part<Image>(content, "BgLower");
+        card.skillDescription = Prefab.Part<Text>(content, "Description");
+        card.levelDiamondGroup = Prefab.Child(content, "LevelDiamonds").transform;
+        card.godBackground = Prefab.Child(content, "GodBackground");
+        card.godForeground = Prefab.Child(content, "GodForeground");
+        card.godLevelIcon = Prefab.Part<UISkillGodLevelIcon>(content, "GodLevelIcon");
+        card.elementGroup = Prefab.Child(content, "Elements").transform;
+        card.equippableGroup = Prefab.Child(content, "Equippables").transform;
+        card.equipButton = Prefab.Child(content, "Equip");
+        card.passiveIButton = Prefab.Child(content, "PassiveI");
+        card.passiveIIButton = Prefab.Child(content, "PassiveII");
+        card.infoButton = Prefab.Child(content, "Info");
+        card.skillDustButtonImage = Prefab.Part<Image>(content, "SkillDust");
+        return card;
+    }
+
+    /// <summary>
+    /// The skill panel open on the player's starter hero, its card showing a passive skill the
+    /// player owns at level 2; the card's second passive button equips it, and the player's save
+    /// (Player.SaveData, as the game saves on pause and quit) reaches the server.
+    /// </summary>
+    [Fact]
+    public void APassiveEquippedFromTheSkillCardIsInTheSavedHeroData()
+    {
+        // What the login leaves: no hero progress in the user data.
+        playFab.combinedPlayerInfo = new GetPlayerCombinedInfoResultPayload();
+        game.LoadAsset("hero", HeroDatabase.path);
+        Singleton<HeroPool>.Instance.Init().MoveNext();
+        game.LoadAsset("quest", QuestDatabase.path);
+        Singleton<QuestPool>.Instance.Init();
+        Hero hero = player.AddHero(new HeroMetaData { id = 10001 });
+        // No other hero of the pool is listed on the card.
+        Singleton<HeroPool>.Instance.heros = new List<Hero>();
+        game.m_Configuration.files["skill"] = JsonUtility.ToJson(new SkillDatabase { skillData = {
+            new SkillMetaData.SerializedData { id = WaterOfLife, genre = SkillMetaData.Genre.passive } } });
+        Singleton<SkillPool>.Instance.Init();
+        player.AddSkill(WaterOfLife, 2);
+        Singleton<TextDatabase>.Instance.uielementData.skillStrings = new List<SkillMetaData.SkillString> {
+            new SkillMetaData.SkillString { className = WaterOfLife, name = "Water of Life", description_1 = "Heals [1] each wave" } };
+        new GameObject("PanelController").AddComponent<UI_PanelController>();
+        new GameObject("PriceColors").AddComponent<UI_Global_PriceColorImage>();
+
+        var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
+        var panel = overlay.SkillPanel = new GameObject("SkillPanel").AddComponent<UI_SkillPanel>();
+        panel.background = Prefab.Child(panel.gameObject, "Background");
+        panel.foreground = Prefab.Child(panel.gameObject, "Foreground");
+        panel.skill_BallMod = Slot(panel.foreground, UI_SkillPanel.skillType.ballmod);
+        panel.skill_Skill = Slot(panel.foreground, UI_SkillPanel.skillType.skill);
+        panel.skill_PassiveI = Slot(panel.foreground, UI_SkillPanel.skillType.passiveI);
+        panel.skill_PassiveII = Slot(panel.foreground, UI_SkillPanel.skillType.passiveII);
+        panel.showPanel(hero);
+        UI_SkillCardPanel card = SkillCard();
+        card.loadSkill(Singleton<SkillPool>.Instance.GetSkill(WaterOfLife), 2, false);
+
+        card.OnPressPassiveII();
+        player.SaveData();
+        EngineLoop.Run(2);
+
+        string saved = null;
+        PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => saved = r.Data[PlayerSave.heroDataKey].Value, e => { });
+        EngineLoop.Run(2);
+        HeroMetaData meta = JsonUtility.FromJson<PlayerSave.HerosData>(saved).heros.Single();
+        Assert.Equal(new[] { "", "", "", WaterOfLife + "@2" }, meta.skills);
+    }
+}
+
+public class JobResearchTests : MetaTest
+{
+    /// <summary>
+    /// The well's research card, opened from the laboratory: one upgrade at 20 researched, 5 gold
+    /// each, so the first upgrade costs 100 gold.
+    /// </summary>
+    UI_PropCardPanel OpenWellCard(int gold)
+    {
+        var well = new ResearchData { id = "Well", rType = researchType.prop_well, isAvailable = true, goldCostPerUpgrade = 5,
+            upgradeList = new[] { new ConditionUpgrade { needed = 20, paramEnum = upgradeType.well_chill, paramValue = "10", name = "well_chill" } } };
+        var table = new StringWriter();
+        new XmlSerializer(typeof(ResearchDatabase)).Serialize(table, new ResearchDatabase { pool = { well } });
+        game.m_Configuration.files["research"] = table.ToString();
+        Singleton<ResearchPool>.Instance.Init();
+        PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.goldCode, gold);
+        playFab.getVirtualCurrency();
+        EngineLoop.Run(2);
+        Prefab.LoadTexts(Language.enUS);
+        new GameObject("PriceColors").AddComponent<UI_Global_PriceColorImage>();
+
+        var lab = new GameObject("MapCanvas").AddComponent<MapCanvas>().LaboratoryPanel = new GameObject("Laboratory").AddComponent<UI_LaboratoryPanel>();
+        lab.propCardPanel = Prefab.Child(lab.gameObject, "Props");
+        lab.shipCardPanel = Prefab.Child(lab.gameObject, "Ships");
+        var card = new GameObject("PropCardPanel").AddComponent<UI_PropCardPanel>();
+        GameObject content = card.foreground = Prefab.Child(card.gameObject, "Foreground");
+        card.background = Prefab.Child(card.gameObject, "Background");
+        card.propName = Prefab.Part<TextMeshProUGUI>(content, "Name");
+        card.cardLevelText = Prefab.Part<TextMeshProUGUI>(content, "Level");
+        card.descriptionText = Prefab.Part<Text>(content, "Description");
+        card.conditionText = Prefab.Part<Text>(content, "Condition");
+        card.progressBarObject = Prefab.Child(content, "Progress");
+        card.progressBar = Prefab.Part<Image>(card.progressBarObject, "Bar");
+        card.progressText = Prefab.Part<TextMeshProUGUI>(card.progressBarObject, "Text");
+        card.simplePanel = Prefab.Child(content, "Bonus");
+        card.advPanel = Prefab.Child(content, "BonusAdvanced");
+        card.currentBonusText = Prefab.Part<Text>(card.simplePanel, "Current");
+        card.nextBonusText = Prefab.Part<Text>(card.simplePanel, "Next");
+        card.researchButtonEnabled = Prefab.Child(content, "Research");
+        card.researchButtonDisabled = Prefab.Child(content, "ResearchOff");
+        card.researchButtonTextEnabled = Prefab.Part<TextMeshProUGUI>(card.researchButtonEnabled, "Text");
+        card.researchButtonTextDisabled = Prefab.Part<TextMeshProUGUI>(card.researchButtonDisabled, "Text");
+        card.researchCostObject = Prefab.Child(content, "Cost");
+        card.researchCostText = Prefab.Part<TextMeshProUGUI>(card.researchCostObject, "Text");
+        card.initPanel(Singleton<ResearchPool>.Instance.researchDictionary[researchType.prop_well], lab.propCardPanel.transform);
+        return card;
+    }
+
+    [Theory]
+    [InlineData(150, 1, 50)]
+    [InlineData(99, 0, 99)]
+    public void AnUpgradePaidInGoldRaisesTheCardsLevelAndTooLittleGoldIsRefused(int gold, int level, int goldLeft)
+    {
+        UI_PropCardPanel card = OpenWellCard(gold);
+
+        card.research();
+        EngineLoop.Run(2);
+
+        Assert.Equal(level, player.currentSave.getResearchLevel(researchType.prop_well));
+        Assert.Equal(goldLeft, player.getFromBank(ItemType.gold));
+        Assert.Equal(goldLeft, ServerBalance(PlayFabManager.goldCode));
+    }
+}
+
+public class JobSettingsTests : UiTest
+{
+    readonly List<string> shippedFiles = new List<string>();
+
+    /// <summary>The settings pop-up as its prefab holds it; the language dropdown lists the languages in their order.</summary>
+    UI_SettingsPopupPanel SettingsPopup()
+    {
+        new GameObject("PanelController").AddComponent<UI_PanelController>();
+        var panel = Panel<UI_SettingsPopupPanel>("SettingsPopupPanel");
+        GameObject content = panel.foreground;
+        panel.muteSFXButton = Child(content, "MuteSFX");
+        panel.unmuteSFXButton = Child(content, "UnmuteSFX");
+        panel.muteBGMButton = Child(content, "MuteBGM");
+        panel.unmuteBGMButton = Child(content, "UnmuteBGM");
+        panel.languageDropdown = Part<Dropdown>(content, "Language");
+        panel.qualityDropdown = Part<Dropdown>(content, "Quality");
+        panel.shadowDropdown = Part<Dropdown>(content, "Shadow");
+        foreach (Dropdown dropdown in new[] { panel.languageDropdown, panel.qualityDropdown, panel.shadowDropdown })
+            dropdown.captionText = Part<Text>(dropdown.gameObject, "Caption");
+        for (Language language = Language.enUS; language <= Language.es; language++)
+            panel.languageDropdown.options.Add(new Dropdown.OptionData { text = language.ToString() });
+        panel.linkFullAccountButton = Part<Button>(content, "LinkAccount");
+        panel.battleInfoText = Part<TextMeshProUGUI>(content, "BattleInfo");
+        panel.buildnumber = Part<Text>(content, "Build");
+        return panel;
+    }
+
+    /// <summary>A language's text file as the program would ship it, unless it ships one; answers the file.</summary>
+    string Ship(Language language, string part, string json)
+    {
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "Language", language + "_" + part + ".json");
+        if (!File.Exists(file))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, json);
+            shippedFiles.Add(file);
+        }
+        return file;
+    }
+
+    public override void Dispose()
+    {
+        foreach (string file in shippedFiles)
+            File.Delete(file);
+        base.Dispose();
+    }
+
+    /// <summary>
+    /// A label of the menu (a UIMultiLangSwitch over the text "Confirm") shows the English text;
+    /// after the language dropdown switches to German, the label shown again has the German text.
+    /// </summary>
+    [Fact]
+    public void SwitchingTheLanguageChangesWhatALabelShows()
+    {
+        Ship(Language.de, "Dialog", "{}");
+        Ship(Language.de, "Gameplay", "{}");
+        string german = Ship(Language.de, "UIElement", "{\"confirm\":\"Bestätigen\"}");
+        Prefab.LoadTexts(Language.enUS);
+        string english = Singleton<TextDatabase>.Instance.uielementData.confirm;
+        var label = new GameObject("ConfirmLabel");
+        label.SetActive(false);
+        Text text = label.AddComponent<Text>();
+        text.text = "Confirm";
+        var lang = label.AddComponent<UIMultiLangSwitch>();
+        lang.adjuster_enUS = new MultiLangTextAdjuster();
+        lang.adjuster_zhCN = new MultiLangTextAdjuster();
+        label.SetActive(true);
+        UI_SettingsPopupPanel settings = SettingsPopup();
+        settings.showPanel();
+        Assert.Equal(english, text.text);
+
+        settings.languageDropdown.value = (int)Language.de;
+        EngineLoop.Run(2);
+        label.SetActive(false);
+        label.SetActive(true);
+
+        Assert.Equal(Language.de, player.metaInfo.language);
+        Assert.Equal(JsonUtility.FromJson<TextDatabase.UIElementData>(File.ReadAllText(german)).confirm, text.text);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheSoundEffectsMuteStopsPlayAudio(bool muted)
+    {
+        bool wasInitialized = GlobalGameController.initialized;
+        GlobalGameController.initialized = true;
+        UI_SettingsPopupPanel settings = SettingsPopup();
+        var source = new GameObject("Sfx").AddComponent<AudioSource>();
+        if (muted)
+            settings.pressSFXButton();
+
+        AudioManager.PlayAudio(source, new AudioClip(), true);
+        GlobalGameController.initialized = wasInitialized;
+
+        Assert.Equal(!muted, source.isPlaying);
+    }
+}
+
+public class JobDebugTests : MetaTest
+{
+    [Fact]
+    public void TheGoldCheatAddsItsGoldHereAndOnTheServerOnce()
+    {
+        var debugger = new GameObject("Debugger").AddComponent<PlayFab_UI_Debugger>();
+        EngineLoop.Run(2);
+
+        debugger.debugAddCoin();
+        EngineLoop.Run(2);
+
+        Assert.Equal(100000, player.getFromBank(ItemType.gold));
+        Assert.Equal(100000, ServerBalance(PlayFabManager.goldCode));
+    }
+
+    /// <summary>The tutorial's first two steps are sent, then the fourth (the third skipped).</summary>
+    [Fact]
+    public void TheFunnelPanelMarksTheStepsSentInOrderAndFlagsOneOutOfOrder()
+    {
+        List<AnalyticToggle> sent = AnalyticsManager.analyticToggleList;
+        AnalyticsManager.analyticToggleList = new List<AnalyticToggle>();
+        var panel = new GameObject("FunnelDebugPanel").AddComponent<UI_FunnelDebugPanel>();
+        panel.okWrapper = "ok {0}";
+        panel.notOkWrapper = "out {0}";
+        panel.background = Prefab.Child(panel.gameObject, "Background");
+        panel.foreground = Prefab.Child(panel.gameObject, "Foreground");
+        panel.textbox = Prefab.Part<TextMeshProUGUI>(panel.foreground, "Text");
+        panel.myAnimator = panel.gameObject.AddComponent<Animator>();
+        new GameObject("AudioDictionary").AddComponent<AudioDictionary>();
+        try
+        {
+            AnalyticsManager.sendTutorialFunnelEvent(AnalyticsManager.tutorialFunnelEvent.P_LoadStage);
+            AnalyticsManager.sendTutorialFunnelEvent(AnalyticsManager.tutorialFunnelEvent.P_ShootBall);
+            AnalyticsManager.sendTutorialFunnelEvent(AnalyticsManager.tutorialFunnelEvent.P_Wave2);
+
+            panel.showPanel();
+        }
+        finally { AnalyticsManager.analyticToggleList = sent; }
+
+        Assert.Equal(new[] { "ok P_LoadStage", "ok P_ShootBall", "out P_Wave2", "" }, panel.textbox.text.Split("\r\n").Take(4));
+    }
+}
+
+public class JobRankingTests : MetaTest
+{
+    /// <summary>Three players' zombie scores on the server; the ranking tab of that score is pressed.</summary>
+    [Fact]
+    public void TheTopBoardComesBackInScoreOrder()
+    {
+        foreach (var (name, score) in new[] { ("Ann", 5), ("Bob", 30), ("Cid", 12) })
+        {
+            LogIn(name, name);
+            PlayFabClientAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest { Statistics = new List<StatisticUpdate> {
+                new StatisticUpdate { StatisticName = "Zombie_Score", Value = score } } }, r => { }, e => throw new Exception(e.ErrorMessage));
+            EngineLoop.Run(2);
+        }
+        var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
+        overlay.RankingPanel = new GameObject("RankingPanel").AddComponent<UI_RankingPanel>();
+        var tab = Prefab.Part<UI_RankingTab>(overlay.RankingPanel.gameObject, "ZombieScoreTab");
+        tab.myImage = tab.gameObject.AddComponent<Image>();
+        tab.statName = "Zombie_Score";
+        overlay.RankingPanel.tabs = new[] { tab };
+
+        tab.onPressed();
+        EngineLoop.Run(2);
+
+        List<PlayerLeaderboardEntry> board = playFab.TopLeaderboardResult["Zombie_Score"].Leaderboard;
+        Assert.Equal(new[] { "Bob", "Cid", "Ann" }, board.Select(e => e.DisplayName));
+        Assert.Equal(new[] { 30, 12, 5 }, board.Select(e => e.StatValue));
+    }
+}
+
+public class JobAdsTests : MetaTest
+{
+    /// <summary>The energy panel's free-vitality video, pressed by a logged-in player: no ad is ever ready.</summary>
+    [Fact]
+    public void ARewardedVideoThatIsNeverReadyGivesNoRewardAndThrowsNothing()
+    {
+        PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 3);
+        playFab.getVirtualCurrency();
+        var energy = new GameObject("EnergyPanel").AddComponent<UI_EnergyPanel>();
+        energy.background = Prefab.Child(energy.gameObject, "Background");
+        energy.foreground = Prefab.Child(energy.gameObject, "Foreground");
+        EngineLoop.Run(2);
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            energy.OnVideoPressed();
+            EngineLoop.Run(3);
+        }
+        finally { Console.SetOut(console); }
+
+        Assert.Equal(3, player.getFromBank(ItemType.vitality));
+        Assert.Equal(3, ServerBalance(PlayFabManager.vitalityCode));
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+}
+
+public class JobMapTests : MetaTest
+{
+    readonly Map map;
+
+    /// <summary>
+    /// The map scene as the map manager has it once loaded (MapManager.LoadMap: Map.Init): level 5
+    /// open, level 6 locked. The player has the starter hero; the catalog holds gold and gems; the
+    /// login left the title's data (none) and the player's combined info.
+    /// </summary>
+    public JobMapTests()
+    {
+        playFab.combinedPlayerInfo = new GetPlayerCombinedInfoResultPayload();
+        playFab.playfabTitleData = new Dictionary<string, string>();
+        game.LoadAsset("hero", HeroDatabase.path);
+        Singleton<HeroPool>.Instance.Init().MoveNext();
+        player.AddHero(new HeroMetaData { id = 10001 });
+        PlayFabBackend.SetCatalog(playFab.CatalogName, new List<CatalogItem> {
+            new CatalogItem { ItemId = "Gold", CustomData = "{\"type\":\"gold\"}" },
+            new CatalogItem { ItemId = "Gem", CustomData = "{\"type\":\"gems\"}" } });
+        playFab.getCatalogItems(playFab.CatalogName);
+        game.StartCoroutine(Singleton<ItemPool>.Instance.Init());
+        EngineLoop.Run(2);
+        Prefab.LoadTexts(Language.enUS);
+        // The level facts start-up reads (none listed: every level takes the defaults).
+        typeof(GlobalGameController).GetField("levelMetaInfoList", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(game, new LevelMetaInfoList(game.m_Configuration));
+        // The levels' texts, as the interface text file holds them.
+        Singleton<TextDatabase>.Instance.uielementData.levelDataList = new List<TextDatabase.LevelDataWiID> {
+            new TextDatabase.LevelDataWiID { ID = 5, Name = "Old Mill", Desc = "The mill is overrun." } };
+        player.currentSave.mapData.GetOrAddLevelProgressData(5, LevelStatus.unFinished);
+
+        var manager = new GameObject("MapManager").AddComponent<MapManager>();
+        var scene = new GameObject("Map");
+        scene.SetActive(false);
+        map = manager.currentMap = scene.AddComponent<Map>();
+        LevelPoint(5);
+        LevelPoint(6);
+        map.gameObject.SetActive(true);
+        map.Init();
+    }
+
+    /// <summary>A level point as its prefab holds it: the level's generation data and the point's scene child with its collider.</summary>
+    LevelPoint LevelPoint(int id)
+    {
+        GameObject go = Prefab.Child(map.gameObject, "LevelPoint" + id);
+        go.AddComponent<DynamicLevelGenerater>().data = ScriptableObject.CreateInstance<DynamicLevelGenerationData>();
+        var point = go.AddComponent<LevelPoint>();
+        point.id = id;
+        GameObject scene = Prefab.Child(go, "Scene");
+        scene.AddComponent<LevelPointScene>().stars = new GameObject[0];
+        scene.AddComponent<SphereCollider>();
+        return point;
+    }
+
+    /// <summary>The pre-battle panel as its prefab holds it, on the menu's overlay canvas.</summary>
+    UI_PrebattlePanelScript PrebattlePanel()
+    {
+        var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
+        GameObject help = Prefab.Child(overlay.gameObject, "HelpBadgeWindow");
+        help.SetActive(false);
+        overlay.helpBadgeWindowPanel = help.AddComponent<UI_HelpBadgeWindowPanel>();
+        overlay.helpBadgeWindowPanel.titleText = Prefab.Part<TextMeshProUGUI>(help, "Title");
+        help.SetActive(true);
+        var go = Prefab.Child(overlay.gameObject, "PrebattlePanel");
+        go.SetActive(false);
+        var panel = overlay.PrebattlePanelScript = go.AddComponent<UI_PrebattlePanelScript>();
+        panel.background = Prefab.Child(go, "Background");
+        GameObject content = panel.foreground = Prefab.Child(go, "Foreground");
+        panel.background.SetActive(false);
+        content.SetActive(false);
+        panel.BG = Prefab.Part<Image>(content, "BG");
+        panel.topBannerAudio = Prefab.Part<SimpleUIAudioLogic_Button>(content, "TopBanner");
+        panel.EliteShortBanner = Prefab.Child(content, "EliteShortBanner");
+        panel.EliteLongBanner = Prefab.Child(content, "EliteLongBanner");
+        panel.EliteSkull = Prefab.Child(content, "EliteSkull");
+        panel.SoloShortBanner = Prefab.Child(content, "SoloShortBanner");
+        panel.SoloLongBanner = Prefab.Child(content, "SoloLongBanner");
+        panel.SoloHelmet = Prefab.Child(content, "SoloHelmet");
+        panel.soloScrollview = Prefab.Child(content, "SoloScrollview");
+        panel.fightButton = Prefab.Part<Button>(content, "Fight");
+        panel.entryImage = Prefab.Part<Image>(content, "EntryImage");
+        panel.entryNumber = Prefab.Part<TextMeshProUGUI>(content, "EntryNumber");
+        panel.specitalTicketHelpButton = Prefab.Part<Button>(content, "TicketHelp");
+        panel.firstKillImage = Prefab.Part<Image>(content, "FirstKill");
+        panel.LevelName = Prefab.Part<TextMeshProUGUI>(content, "LevelName");
+        panel.LevelDescription = Prefab.Part<RectTransform>(content, "LevelDescription").gameObject.AddComponent<Text>();
+        panel.WeeklyDescription = Prefab.Part<Text>(content, "WeeklyDescription");
+        panel.SurvivalDescription = Prefab.Part<RectTransform>(content, "SurvivalDescription").gameObject.AddComponent<Text>();
+        panel.soloBadgeGroup = Prefab.Child(content, "SoloBadges").transform;
+        panel.lootPanel = Prefab.Child(content, "Loot").transform;
+        panel.imageTemplate = new GameObject("LootTemplate");
+        panel.imageTemplate.SetActive(false);
+        var loot = panel.imageTemplate.AddComponent<UI_LootTemplate>();
+        panel.imageTemplate.AddComponent<UI_TooltipHandler>();
+        loot.lootImage = Prefab.Part<Image>(panel.imageTemplate, "Image");
+        loot.lootAmount = Prefab.Part<Text>(panel.imageTemplate, "Amount");
+        panel.tmrLoot = Prefab.Child(content, "TomorrowLoot");
+        panel.ChallengesPanel = Prefab.Child(content, "Challenges");
+        panel.ChallengeButtonObject = Prefab.Child(content, "ChallengeButton");
+        panel.survivalTierItemGroup = Prefab.Child(content, "SurvivalTiers").transform;
+        panel.survivalRewardMultiplier = Prefab.Part<TextMeshProUGUI>(content, "SurvivalMultiplier");
+        panel.BattleDeckPanel = Prefab.Part<HorizontalLayoutGroup>(content, "BattleDeck").gameObject;
+        panel.BattleDeckImage = Prefab.Child(content, "BattleDeckImage");
+        panel.chooseYourTeamText = Prefab.Part<Text>(content, "ChooseYourTeam");
+        panel.adventureModeBattleDeckSize = 3;
+        panel.BattleDeckPrefab = new GameObject("HeroButton");
+        panel.BattleDeckPrefab.SetActive(false);
+        var heroButton = panel.BattleDeckPrefab.AddComponent<UI_Ark_HeroButton>();
+        heroButton.ButtonImage = panel.BattleDeckPrefab.AddComponent<Image>();
+        heroButton.HeroImage = Prefab.Part<Image>(panel.BattleDeckPrefab, "Hero");
+        heroButton.levelShieldObject = Prefab.Child(panel.BattleDeckPrefab, "LevelShield");
+        heroButton.friendShieldObject = Prefab.Child(panel.BattleDeckPrefab, "FriendShield");
+        panel.ItemPanel = Prefab.Child(content, "Items");
+        Prefab.Part<UIPrebattleAdsButton>(panel.ItemPanel, "AdButton");
+        panel.vitalityMultiplierPanel = Prefab.Child(content, "VitalityMultiplier");
+        panel.vitalityMultiplier_button_left = Prefab.Part<Button>(panel.vitalityMultiplierPanel, "Less");
+        panel.vitalityMultiplier_button_right = Prefab.Part<Button>(panel.vitalityMultiplierPanel, "More");
+        go.SetActive(true);
+        return panel;
+    }
+
+    /// <summary>
+    /// A tap on level 5 as the map camera takes it (MapCamera.Update: HitLevelPoint): the camera
+    /// focuses on the point, then the map opens the point's pre-battle panel.
+    /// </summary>
+    [Fact]
+    public void TappingAnOpenLevelPointOpensItsPreBattlePanel()
+    {
+        new GameObject("PanelController").AddComponent<UI_PanelController>();
+        new GameObject("PriceColors").AddComponent<UI_Global_PriceColorImage>();
+        new GameObject("MapCanvas").AddComponent<MapCanvas>();
+        new GameObject("AudioDictionary").AddComponent<AudioDictionary>();
+        UI_PrebattlePanelScript panel = PrebattlePanel();
+        var camera = new GameObject("MapCamera");
+        camera.AddComponent<Rigidbody>();
+        var mapCamera = camera.AddComponent<MapCamera>();
+        EngineLoop.RunFrame();
+        LevelPoint point = map.levelPoints.Single(p => p.id == 5);
+
+        mapCamera.StartCoroutine(mapCamera.HitLevelPoint(point));
+        EngineLoop.Run(60);
+
+        Assert.True(panel.background.activeSelf && panel.foreground.activeSelf);
+        Assert.Same(point, panel.curLevelPoint);
+        Assert.Equal("Old Mill", panel.LevelName.text);
+    }
+
+    /// <summary>The locked point's scene (with its collider) is hidden, so no tap reaches it, and entering its battle is refused.</summary>
+    [Fact]
+    public void ALockedLevelPointCannotBeEntered()
+    {
+        LevelPoint locked = map.levelPoints.Single(p => p.id == 6);
+
+        locked.EnterBattle();
+
+        Assert.False(locked.LevelPointScene.gameObject.activeSelf);
+        Assert.NotSame(locked.LevelProgressData, game.currentLevelPointData);
+    }
+}
