@@ -716,8 +716,7 @@ public class UI_ArkPanel : MonoBehaviour {
 	public void RefreshAccountAndMsgDots() {
 		Singleton<PlayFabManager>.Instance.GetMessageList ();
 		// The handler is added after the request is sent; it removes itself on the first callback,
-		// so each refresh updates the message and account dots once. If the reply comes before the
-		// handler is added, that refresh does not update them.
+		// so each refresh updates the message and account dots once.
 		PlayFabManager.OnRetrievedMessageList += PlayFabManager_OnRetrievedMessageList;
 	}
 

@@ -33,6 +33,7 @@ public abstract class BackendTest : MetaTest
     {
         PlayFabBackend.SetTitleData("version", Application.version);
         playFab.LoginWithCustomId("meta-player");
+        EngineLoop.Run(2); // the login's answer, then that of the session check it makes
     }
 
     public override void Dispose()
@@ -63,6 +64,7 @@ public class BackendSessionTests : BackendTest
 
         string uploaded = null;
         PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => uploaded = r.Data[PlayerSave.basicDataKey].Value, e => { });
+        EngineLoop.RunFrame();
         Assert.Equal(new PlayerSaveZipper().ZipBasicData(), uploaded);
     }
 
@@ -73,6 +75,7 @@ public class BackendSessionTests : BackendTest
         LogIn("meta-player", null);
 
         playFab.VerifySession();
+        EngineLoop.RunFrame();
 
         Assert.False(playFab.isSessionVerified);
     }
@@ -83,6 +86,7 @@ public class BackendSessionTests : BackendTest
         LogInThroughTheGame();
         long before = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         playFab.updateCurrentUserTitleData();
+        EngineLoop.RunFrame();
         long after = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         Assert.True(playFab.pulledServerTime);
@@ -96,6 +100,7 @@ public class BackendSessionTests : BackendTest
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 10);
         LogInThroughTheGame();
         playFab.updateCurrentUserTitleData();
+        EngineLoop.RunFrame();
         AndroidNotifications.cancelAll();
         GlobalGameController.initialized = true;
 
@@ -120,6 +125,7 @@ public class BackendAccountTests : BackendTest
         PlayFabError error = null;
 
         playFab.AddUserNamePassword("linked1", "secret1", email, (r, e) => error = e);
+        EngineLoop.RunFrame();
 
         Assert.Equal(refusal, error?.Error);
         Assert.Equal(refusal == null ? "linked1" : null, player.metaInfo.savedUsername);
@@ -131,6 +137,7 @@ public class BackendAccountTests : BackendTest
         PlayFabBackend.SetTitleData("version", Application.version);
 
         playFab.registerWithPlayfab("hero1", "secret1", "Hero");
+        EngineLoop.Run(2); // the registration's answer, then that of the login it makes
 
         Assert.True(playFab.isLoggedIn);
         Assert.Equal("Hero", player.metaInfo.savedDisplayName);
@@ -145,6 +152,7 @@ public class BackendCouponTests : BackendTest
     void Redeem(string code)
     {
         playFab.UseCoupon(code, r => granted.AddRange(r.GrantedItems.Select(i => i.ItemId)), e => refusals.Add(e.Error));
+        EngineLoop.RunFrame();
     }
 
     [Fact]
@@ -161,6 +169,7 @@ public class BackendCouponTests : BackendTest
         Assert.Equal(new[] { PlayFabErrorCode.CouponAlreadyRedeemed }, refusals);
         List<ItemInstance> inventory = null;
         PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => inventory = r.Inventory, e => { });
+        EngineLoop.RunFrame();
         Assert.Equal(item, Assert.Single(inventory).ItemId);
     }
 
@@ -173,6 +182,105 @@ public class BackendCouponTests : BackendTest
 
         Assert.Empty(granted);
         Assert.Equal(new[] { refusal }, refusals);
+    }
+}
+
+/// <summary>
+/// The account screen's friend and message tabs as its prefab holds them: the tab buttons and
+/// sub-panels, the friend list (with the catfish-ball row) and the inbox, with their row prefabs.
+/// </summary>
+public class BackendFriendTabTests : BackendTest
+{
+    static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child.AddComponent<T>();
+    }
+
+    static GameObject SubPanel(GameObject parent, string name)
+    {
+        GameObject panel = Part<RectTransform>(parent, name).gameObject;
+        panel.SetActive(false);
+        return panel;
+    }
+
+    UI_SettingsPanel SettingsPanel()
+    {
+        var go = new GameObject("SettingsPanel");
+        go.SetActive(false);
+        var settings = go.AddComponent<UI_SettingsPanel>();
+        settings.playerInfoPanel = Part<UI_PlayerInformationPanel>(go, "PlayerInfo");
+        settings.playerInfoPanel.CurrentNameText = Part<Text>(go, "Name");
+        settings.playerInfoPanel.playerDescText = Part<Text>(go, "Signature");
+        settings.shareButton = SubPanel(go, "Share");
+        settings.redeemCodeButton = SubPanel(go, "RedeemCode");
+        settings.backButton = Part<Button>(go, "Back");
+        settings.myselfButtonImage = Part<Image>(go, "MyselfButton");
+        settings.friendButtonImage = Part<Image>(go, "FriendButton");
+        settings.findButtonImage = Part<Image>(go, "FindButton");
+        settings.messageButtonImage = Part<Image>(go, "MessageButton");
+        settings.myselfPanel = SubPanel(go, "Myself");
+        settings.findPanel = SubPanel(go, "Find");
+        settings.lockPanel = SubPanel(go, "Lock");
+
+        settings.friendPanel = SubPanel(go, "Friends");
+        var friends = settings.friendPanel.AddComponent<UIFriendPanel>();
+        friends.friendListTransform = Part<RectTransform>(settings.friendPanel, "List");
+        var catfish = Part<UIFriendListItemCatfishBalls>(friends.friendListTransform.gameObject, "CatfishBalls");
+        catfish.username = Part<Text>(catfish.gameObject, "Name");
+        friends.catfishBall = catfish.gameObject;
+        var friendRow = new GameObject("FriendListItem").AddComponent<UIFriendListItem>();
+        friendRow.username = Part<Text>(friendRow.gameObject, "Name");
+        friendRow.lastLogin = Part<Text>(friendRow.gameObject, "LastLogin");
+        friends.friendListItemPrefab = friendRow.gameObject;
+        friends.friendCount = Part<Text>(settings.friendPanel, "Count");
+        friends.oncePerDayInfo = Part<Text>(settings.friendPanel, "OncePerDay");
+
+        settings.messagePanel = SubPanel(go, "Messages");
+        var messages = settings.messagePanel.AddComponent<UIFriendMessagesPanel>();
+        messages.listPanel = Part<RectTransform>(settings.messagePanel, "List");
+        messages.msgExpire = Part<Text>(settings.messagePanel, "Expire");
+        var messageRow = new GameObject("MessageItem").AddComponent<UIFriendMessageItem>();
+        messageRow.content = Part<Text>(messageRow.gameObject, "Content");
+        messages.messageListItemPrefab = messageRow.gameObject;
+        go.SetActive(true);
+        return settings;
+    }
+
+    static Delegate Handlers(string staticEvent)
+    {
+        return (Delegate)typeof(PlayFabManager).GetField(staticEvent, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+    }
+
+    /// <summary>
+    /// Each tab subscribes to the list's event after asking for it (UIFriendPanel.RefreshFriendList,
+    /// UIFriendMessagesPanel.RefreshMessageList): the answer on the next frame fills it at the first
+    /// opening, and each handler removes itself.
+    /// </summary>
+    [Fact]
+    public void OpeningTheFriendAndMessageTabsShowsTheirRowsOnTheNextFrameAndLeavesNoHandler()
+    {
+        string ann = LogIn("ann", "Ann");
+        string bob = LogIn("bob", "Bob");
+        LogIn("meta-player", null);
+        foreach (string friend in new[] { ann, bob })
+            PlayFabClientAPI.AddFriend(new AddFriendRequest { FriendPlayFabId = friend }, r => { }, e => throw new Exception(e.ErrorMessage));
+        PlayFabBackend.SetUserReadOnlyData(playFabId, "messageList",
+            "[{\"mid\":1,\"value\":{\"type\":0,\"content\":\"Hello\",\"senderID\":\"" + ann + "\"}},"
+            + "{\"mid\":2,\"value\":{\"type\":0,\"content\":\"Thanks\",\"senderID\":\"" + bob + "\"}}]");
+        player.currentSave.tutorialData.unlocksocial = true;
+        UI_SettingsPanel settings = SettingsPanel();
+
+        settings.pressFriendButton();
+        EngineLoop.RunFrame();
+        Assert.Equal(new[] { "Ann", "Bob" }, settings.friendPanel.GetComponentsInChildren<UIFriendListItem>().Select(r => r.username.text).OrderBy(n => n));
+        settings.pressMessageButton();
+        EngineLoop.RunFrame();
+
+        Assert.Equal(new[] { "Thanks", "Hello" }, settings.messagePanel.GetComponentsInChildren<UIFriendMessageItem>().Select(r => r.content.text));
+        Assert.Null(Handlers("OnRetrievedFriendList"));
+        Assert.Null(Handlers("OnRetrievedMessageList"));
     }
 }
 

@@ -236,6 +236,7 @@ public class JoinMetaTests : MetaTest
         Assert.True(row.claimButton.activeSelf);
 
         row.onPressed();
+        EngineLoop.RunFrame();
 
         Assert.Equal(new[] { 0 }, rule.ClaimedRewards);
         Assert.False(row.claimButton.activeSelf);

@@ -49,6 +49,7 @@ public abstract class MetaTest : GameTest
     {
         int balance = -1;
         PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => r.VirtualCurrency.TryGetValue(code, out balance), e => { });
+        EngineLoop.RunFrame();
         return balance;
     }
 
@@ -75,6 +76,7 @@ public class MetaShopTests : MetaTest
         PlayFabBackend.SetStore(playFab.CatalogName, playFab.MiscellaneousStoreName, new List<StoreItem> {
             new StoreItem { ItemId = ReviveItem, VirtualCurrencyPrices = prices } });
         playFab.getCatalogItems(playFab.CatalogName);
+        EngineLoop.Run(2); // the catalog, then the store it asks for
     }
 
     bool? Buy(StoreItem item)
@@ -82,7 +84,7 @@ public class MetaShopTests : MetaTest
         bool? answer = null;
         PlayFabManager.OnMiscPurchase listener = ok => answer = ok;
         PlayFabManager.onMiscPurchase += listener;
-        try { playFab.purchaseMiscItem(item); }
+        try { playFab.purchaseMiscItem(item); EngineLoop.RunFrame(); }
         finally { PlayFabManager.onMiscPurchase -= listener; }
         return answer;
     }
@@ -91,6 +93,7 @@ public class MetaShopTests : MetaTest
     {
         var items = new List<string>();
         PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => items = r.Inventory.Select(i => i.ItemId).ToList(), e => { });
+        EngineLoop.RunFrame();
         return items;
     }
 
@@ -100,6 +103,7 @@ public class MetaShopTests : MetaTest
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.gemCode, 25);
         OpenStore(10);
         playFab.getVirtualCurrency();
+        EngineLoop.RunFrame();
         Assert.Equal(25, player.getFromBank(ItemType.gems));
 
         Assert.True(Buy(playFab.miscItemData.postBattleReviveItem));
@@ -115,6 +119,7 @@ public class MetaShopTests : MetaTest
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.gemCode, 9);
         OpenStore(10);
         playFab.getVirtualCurrency();
+        EngineLoop.RunFrame();
 
         Assert.False(Buy(playFab.miscItemData.postBattleReviveItem));
 
@@ -213,11 +218,14 @@ public class MetaFriendTests : MetaTest
         LogIn("meta-player", null);
 
         playFab.AddFriendTest();
+        EngineLoop.RunFrame(); // the leaderboard's answer: the friends are added
         playFab.GetFriendsList();
+        EngineLoop.RunFrame();
         Assert.Equal(new[] { ann, bob }.OrderBy(x => x), playFab.friendList.Select(f => f.FriendPlayFabId).OrderBy(x => x));
 
         playFab.RemoveAllFriend();
         playFab.GetFriendsList();
+        EngineLoop.RunFrame();
         Assert.Empty(playFab.friendList);
     }
 }
@@ -302,7 +310,9 @@ public class MetaQuestTests : MetaTest
         Assert.Equal(Quest.QuestState.complete, quest.getQuestState());
 
         pool.claimAllClaimableQuests();
+        EngineLoop.RunFrame();
         pool.claimAllClaimableQuests();
+        EngineLoop.RunFrame();
 
         Assert.Equal(Quest.QuestState.claimed, quest.getQuestState());
         Assert.Equal(new[] { LevelQuest }, claimed);
@@ -430,6 +440,7 @@ public class MetaRewardTests : MetaBattleTest
         UIBattleResultPage.giveRewards(new List<Reward> { new Reward(ItemType.gold, 100), new Reward(ItemType.gems, 5), new Reward(ItemType.gold, 20) });
         Assert.Equal(0, player.getFromBank(ItemType.gold));
         player.playerFinishLevel();
+        EngineLoop.RunFrame();
 
         Assert.Equal(120, player.getFromBank(ItemType.gold));
         Assert.Equal(5, player.getFromBank(ItemType.gems));
@@ -530,10 +541,12 @@ public class MetaEnergyTests : MetaTest
     {
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 5);
         playFab.getVirtualCurrency();
+        EngineLoop.RunFrame();
         var comm = Singleton<CommunicationController>.Instance;
 
         comm.InitPre();
         comm.SubtractVCPrebattle(PlayFabManager.vitalityCode, 3);
+        EngineLoop.RunFrame();
 
         Assert.True(comm.preRequestsAllSuccess);
         Assert.Equal(2, player.getFromBank(ItemType.vitality));
@@ -545,10 +558,12 @@ public class MetaEnergyTests : MetaTest
     {
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 2);
         playFab.getVirtualCurrency();
+        EngineLoop.RunFrame();
         var comm = Singleton<CommunicationController>.Instance;
 
         comm.InitPre();
         comm.SubtractVCPrebattle(PlayFabManager.vitalityCode, 3);
+        EngineLoop.RunFrame();
 
         Assert.False(comm.preRequestsAllSuccess);
         Assert.Equal(2, player.getFromBank(ItemType.vitality));
@@ -650,6 +665,7 @@ public class MetaLoginRewardTests : MetaTest
         PlayFabBackend.SetTitleData("TieredLoginRewards", loginRewards);
         PlayFabClientAPI.RegisterPlayFabUser(new RegisterPlayFabUserRequest { Username = "daily", Password = "secret1" }, r => { }, e => throw new Exception(e.ErrorMessage));
         playFab.LoginWithPlayfab("daily", "secret1");
+        EngineLoop.RunFrame(); // the login's answer, with the title data
         PlayFabManager.onRetrievedLoginRewards += OnRewards;
     }
 

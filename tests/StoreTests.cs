@@ -57,6 +57,7 @@ public abstract class StoreTest : UiTest
     {
         int balance = -1;
         PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => r.VirtualCurrency.TryGetValue(code, out balance), e => { });
+        EngineLoop.RunFrame();
         return balance;
     }
 }
@@ -363,6 +364,7 @@ public class StoreDailyScoreChestTests : StoreTest
         Assert.Equal(new[] { 0 }, player.currentSave.questBasic.hasClaimedDailies);
         string uploaded = null;
         PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => uploaded = r.Data[PlayerSave.questBasicDataKey].Value, e => { });
+        EngineLoop.RunFrame();
         Assert.True(PlayerSaveZipper.TryUnzip(uploaded, out string json));
         Assert.Equal(new[] { 0 }, JsonUtility.FromJson<PlayerSave.QuestBasicData>(json).hasClaimedDailies);
     }

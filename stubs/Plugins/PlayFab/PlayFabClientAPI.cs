@@ -1,4 +1,4 @@
-// Stands in for the PlayFab client API: each call is answered at once by the in-memory PlayFabBackend through the callbacks passed.
+// Stands in for the PlayFab client API: each call is answered by the in-memory PlayFabBackend through the callbacks passed, on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -423,9 +423,11 @@ namespace PlayFab
         // ---- answering ----
 
         /// <summary>
-        /// Works the answer out and hands a copy of it (or the refusal) to the caller's callback at once. A call
-        /// that needs a session, made before any login, is refused as NotAuthenticated. An exception from a
-        /// callback is logged, as the SDK does for callbacks it runs from its update loop, and goes no further.
+        /// Works the answer out when the call is made, as the server does when the request arrives, and hands a copy
+        /// of it (or the refusal) to the caller's callback on the next frame of the engine loop, the answers of one
+        /// frame in the order of the calls. A call that needs a session, made before any login, is refused as
+        /// NotAuthenticated. An exception from a callback is logged by the loop, as the SDK does for callbacks it
+        /// runs from its update loop, and goes no further.
         /// </summary>
         static void Answer<T>(Action<T> resultCallback, Action<PlayFabError> errorCallback, bool needsLogin, Func<T> answer) where T : PlayFabResultCommon
         {
@@ -447,7 +449,7 @@ namespace PlayFab
                     ErrorMessage = refusal.Message,
                 };
             }
-            try
+            UnityEngine.EngineLoop.NextFrame(() =>
             {
                 if (error == null)
                 {
@@ -456,11 +458,7 @@ namespace PlayFab
                 }
                 else if (errorCallback != null)
                     errorCallback(error);
-            }
-            catch (Exception e)
-            {
-                UnityEngine.Debug.LogException(e);
-            }
+            });
         }
 
         static void ClaimUsername(string username)
