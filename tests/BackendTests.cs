@@ -191,12 +191,6 @@ public class BackendCouponTests : BackendTest
 /// </summary>
 public class BackendFriendTabTests : BackendTest
 {
-    static T Part<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child.AddComponent<T>();
-    }
 
     static GameObject SubPanel(GameObject parent, string name)
     {
@@ -290,28 +284,11 @@ public class BackendFriendTabTests : BackendTest
 /// </summary>
 public class BackendAdTests : BattleTest
 {
-    static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
     [Fact]
     public void AfterAFailedAdTheReviveVideoButtonIsShownAgain()
     {
         var canvas = Singleton<UIGlobalCanvas>.Instance;
-        var logPrefab = new GameObject("UILog");
-        logPrefab.SetActive(false);
-        var log = logPrefab.AddComponent<UILog>();
-        log.logText = Child(logPrefab, "Text").AddComponent<Text>();
-        log.confirmButton = Child(logPrefab, "Confirm");
-        log.confirmButtonText = Child(log.confirmButton, "Text").AddComponent<Text>();
-        log.closeButton = Child(logPrefab, "Close");
-        log.closeButtonText = Child(log.closeButton, "Text").AddComponent<Text>();
-        canvas.uiLogPrefab = logPrefab;
-        canvas.commonLogsPanel = Child(canvas.gameObject, "Logs").transform;
-        canvas.uiLogBackground = Child(canvas.gameObject, "LogBackground");
+        SystemTest.AddLogs(canvas);
 
         var page = UnityEngine.Object.FindObjectOfType<UIBattleResultPage>(true);
         page.starRatingPanel = Child(page.gameObject, "StarRating");

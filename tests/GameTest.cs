@@ -32,4 +32,18 @@ public abstract class GameTest : IDisposable
     {
         EngineLoop.Reset();
     }
+
+    /// <summary>A child object of a prefab's tree.</summary>
+    protected static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child;
+    }
+
+    /// <summary>A child object holding one component.</summary>
+    protected static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        return Child(parent, name).AddComponent<T>();
+    }
 }

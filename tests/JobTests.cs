@@ -11,28 +11,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The parts a prefab holds, for the tests whose base has no helpers for them.</summary>
-static class Prefab
-{
-    public static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
-    public static T Part<T>(GameObject parent, string name) where T : Component
-    {
-        return Child(parent, name).AddComponent<T>();
-    }
-
-    /// <summary>The text database as start-up loads it (the language files the program ships, else its English defaults).</summary>
-    public static void LoadTexts(Language language)
-    {
-        Singleton<GlobalGameController>.Instance.StartCoroutine(Singleton<TextDatabase>.Instance.Init(language));
-    }
-}
-
 public class JobSkillTests : MetaTest
 {
     const string WaterOfLife = "PassiveSkill_WaterOfLife";
@@ -40,38 +18,38 @@ public class JobSkillTests : MetaTest
     /// <summary>A slot of the skill panel (UI_SkillPanel.SkillPanel_SkillButton) as the panel's prefab holds it.</summary>
     static UI_SkillPanel.SkillPanel_SkillButton Slot(GameObject panel, UI_SkillPanel.skillType type)
     {
-        GameObject slot = Prefab.Child(panel, type.ToString());
+        GameObject slot = Child(panel, type.ToString());
         return new UI_SkillPanel.SkillPanel_SkillButton {
-            mySkillType = type, myBGImage = slot.AddComponent<Image>(), mySkillImage = Prefab.Part<Image>(slot, "Icon"),
-            myName = Prefab.Part<TextMeshProUGUI>(slot, "Name"), myLevelDiamonds = Prefab.Child(slot, "Diamonds").transform,
-            godLevelIcon = Prefab.Part<UISkillGodLevelIcon>(slot, "GodLevel") };
+            mySkillType = type, myBGImage = slot.AddComponent<Image>(), mySkillImage = Part<Image>(slot, "Icon"),
+            myName = Part<TextMeshProUGUI>(slot, "Name"), myLevelDiamonds = Child(slot, "Diamonds").transform,
+            godLevelIcon = Part<UISkillGodLevelIcon>(slot, "GodLevel") };
     }
 
     /// <summary>The skill card as its prefab holds it.</summary>
     static UI_SkillCardPanel SkillCard()
     {
         var card = new GameObject("SkillCardPanel").AddComponent<UI_SkillCardPanel>();
-        card.background = Prefab.Child(card.gameObject, "Background");
-        GameObject content = card.foreground = Prefab.Child(card.gameObject, "Foreground");
-        card.titleText = Prefab.Part<TextMeshProUGUI>(content, "Title");
-        card.rarityText = Prefab.Part<TextMeshProUGUI>(content, "Rarity");
-        card.cardFrame = Prefab.Part<Image>(content, "Frame");
-        card.skillGenre = Prefab.Part<Image>(content, "Genre");
-        card.skillIcon = Prefab.Part<Image>(content, "Icon");
-        card.bgUpper = Prefab.Part<Image>(content, "BgUpper");
-        card.bgLower = Prefab.Part<Image>(content, "BgLower");
-        card.skillDescription = Prefab.Part<Text>(content, "Description");
-        card.levelDiamondGroup = Prefab.Child(content, "LevelDiamonds").transform;
-        card.godBackground = Prefab.Child(content, "GodBackground");
-        card.godForeground = Prefab.Child(content, "GodForeground");
-        card.godLevelIcon = Prefab.Part<UISkillGodLevelIcon>(content, "GodLevelIcon");
-        card.elementGroup = Prefab.Child(content, "Elements").transform;
-        card.equippableGroup = Prefab.Child(content, "Equippables").transform;
-        card.equipButton = Prefab.Child(content, "Equip");
-        card.passiveIButton = Prefab.Child(content, "PassiveI");
-        card.passiveIIButton = Prefab.Child(content, "PassiveII");
-        card.infoButton = Prefab.Child(content, "Info");
-        card.skillDustButtonImage = Prefab.Part<Image>(content, "SkillDust");
+        card.background = Child(card.gameObject, "Background");
+        GameObject content = card.foreground = Child(card.gameObject, "Foreground");
+        card.titleText = Part<TextMeshProUGUI>(content, "Title");
+        card.rarityText = Part<TextMeshProUGUI>(content, "Rarity");
+        card.cardFrame = Part<Image>(content, "Frame");
+        card.skillGenre = Part<Image>(content, "Genre");
+        card.skillIcon = Part<Image>(content, "Icon");
+        card.bgUpper = Part<Image>(content, "BgUpper");
+        card.bgLower = Part<Image>(content, "BgLower");
+        card.skillDescription = Part<Text>(content, "Description");
+        card.levelDiamondGroup = Child(content, "LevelDiamonds").transform;
+        card.godBackground = Child(content, "GodBackground");
+        card.godForeground = Child(content, "GodForeground");
+        card.godLevelIcon = Part<UISkillGodLevelIcon>(content, "GodLevelIcon");
+        card.elementGroup = Child(content, "Elements").transform;
+        card.equippableGroup = Child(content, "Equippables").transform;
+        card.equipButton = Child(content, "Equip");
+        card.passiveIButton = Child(content, "PassiveI");
+        card.passiveIIButton = Child(content, "PassiveII");
+        card.infoButton = Child(content, "Info");
+        card.skillDustButtonImage = Part<Image>(content, "SkillDust");
         return card;
     }
 
@@ -103,8 +81,8 @@ public class JobSkillTests : MetaTest
 
         var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
         var panel = overlay.SkillPanel = new GameObject("SkillPanel").AddComponent<UI_SkillPanel>();
-        panel.background = Prefab.Child(panel.gameObject, "Background");
-        panel.foreground = Prefab.Child(panel.gameObject, "Foreground");
+        panel.background = Child(panel.gameObject, "Background");
+        panel.foreground = Child(panel.gameObject, "Foreground");
         panel.skill_BallMod = Slot(panel.foreground, UI_SkillPanel.skillType.ballmod);
         panel.skill_Skill = Slot(panel.foreground, UI_SkillPanel.skillType.skill);
         panel.skill_PassiveI = Slot(panel.foreground, UI_SkillPanel.skillType.passiveI);
@@ -142,32 +120,32 @@ public class JobResearchTests : MetaTest
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.goldCode, gold);
         playFab.getVirtualCurrency();
         EngineLoop.Run(2);
-        Prefab.LoadTexts(Language.enUS);
+        Singleton<GlobalGameController>.Instance.StartCoroutine(Singleton<TextDatabase>.Instance.Init(Language.enUS));
         new GameObject("PriceColors").AddComponent<UI_Global_PriceColorImage>();
 
         var lab = new GameObject("MapCanvas").AddComponent<MapCanvas>().LaboratoryPanel = new GameObject("Laboratory").AddComponent<UI_LaboratoryPanel>();
-        lab.propCardPanel = Prefab.Child(lab.gameObject, "Props");
-        lab.shipCardPanel = Prefab.Child(lab.gameObject, "Ships");
+        lab.propCardPanel = Child(lab.gameObject, "Props");
+        lab.shipCardPanel = Child(lab.gameObject, "Ships");
         var card = new GameObject("PropCardPanel").AddComponent<UI_PropCardPanel>();
-        GameObject content = card.foreground = Prefab.Child(card.gameObject, "Foreground");
-        card.background = Prefab.Child(card.gameObject, "Background");
-        card.propName = Prefab.Part<TextMeshProUGUI>(content, "Name");
-        card.cardLevelText = Prefab.Part<TextMeshProUGUI>(content, "Level");
-        card.descriptionText = Prefab.Part<Text>(content, "Description");
-        card.conditionText = Prefab.Part<Text>(content, "Condition");
-        card.progressBarObject = Prefab.Child(content, "Progress");
-        card.progressBar = Prefab.Part<Image>(card.progressBarObject, "Bar");
-        card.progressText = Prefab.Part<TextMeshProUGUI>(card.progressBarObject, "Text");
-        card.simplePanel = Prefab.Child(content, "Bonus");
-        card.advPanel = Prefab.Child(content, "BonusAdvanced");
-        card.currentBonusText = Prefab.Part<Text>(card.simplePanel, "Current");
-        card.nextBonusText = Prefab.Part<Text>(card.simplePanel, "Next");
-        card.researchButtonEnabled = Prefab.Child(content, "Research");
-        card.researchButtonDisabled = Prefab.Child(content, "ResearchOff");
-        card.researchButtonTextEnabled = Prefab.Part<TextMeshProUGUI>(card.researchButtonEnabled, "Text");
-        card.researchButtonTextDisabled = Prefab.Part<TextMeshProUGUI>(card.researchButtonDisabled, "Text");
-        card.researchCostObject = Prefab.Child(content, "Cost");
-        card.researchCostText = Prefab.Part<TextMeshProUGUI>(card.researchCostObject, "Text");
+        GameObject content = card.foreground = Child(card.gameObject, "Foreground");
+        card.background = Child(card.gameObject, "Background");
+        card.propName = Part<TextMeshProUGUI>(content, "Name");
+        card.cardLevelText = Part<TextMeshProUGUI>(content, "Level");
+        card.descriptionText = Part<Text>(content, "Description");
+        card.conditionText = Part<Text>(content, "Condition");
+        card.progressBarObject = Child(content, "Progress");
+        card.progressBar = Part<Image>(card.progressBarObject, "Bar");
+        card.progressText = Part<TextMeshProUGUI>(card.progressBarObject, "Text");
+        card.simplePanel = Child(content, "Bonus");
+        card.advPanel = Child(content, "BonusAdvanced");
+        card.currentBonusText = Part<Text>(card.simplePanel, "Current");
+        card.nextBonusText = Part<Text>(card.simplePanel, "Next");
+        card.researchButtonEnabled = Child(content, "Research");
+        card.researchButtonDisabled = Child(content, "ResearchOff");
+        card.researchButtonTextEnabled = Part<TextMeshProUGUI>(card.researchButtonEnabled, "Text");
+        card.researchButtonTextDisabled = Part<TextMeshProUGUI>(card.researchButtonDisabled, "Text");
+        card.researchCostObject = Child(content, "Cost");
+        card.researchCostText = Part<TextMeshProUGUI>(card.researchCostObject, "Text");
         card.initPanel(Singleton<ResearchPool>.Instance.researchDictionary[researchType.prop_well], lab.propCardPanel.transform);
         return card;
     }
@@ -245,7 +223,7 @@ public class JobSettingsTests : UiTest
         Ship(Language.de, "Dialog", "{}");
         Ship(Language.de, "Gameplay", "{}");
         string german = Ship(Language.de, "UIElement", "{\"confirm\":\"Bestätigen\"}");
-        Prefab.LoadTexts(Language.enUS);
+        Singleton<GlobalGameController>.Instance.StartCoroutine(Singleton<TextDatabase>.Instance.Init(Language.enUS));
         string english = Singleton<TextDatabase>.Instance.uielementData.confirm;
         var label = new GameObject("ConfirmLabel");
         label.SetActive(false);
@@ -311,9 +289,9 @@ public class JobDebugTests : MetaTest
         var panel = new GameObject("FunnelDebugPanel").AddComponent<UI_FunnelDebugPanel>();
         panel.okWrapper = "ok {0}";
         panel.notOkWrapper = "out {0}";
-        panel.background = Prefab.Child(panel.gameObject, "Background");
-        panel.foreground = Prefab.Child(panel.gameObject, "Foreground");
-        panel.textbox = Prefab.Part<TextMeshProUGUI>(panel.foreground, "Text");
+        panel.background = Child(panel.gameObject, "Background");
+        panel.foreground = Child(panel.gameObject, "Foreground");
+        panel.textbox = Part<TextMeshProUGUI>(panel.foreground, "Text");
         panel.myAnimator = panel.gameObject.AddComponent<Animator>();
         new GameObject("AudioDictionary").AddComponent<AudioDictionary>();
         try
@@ -345,7 +323,7 @@ public class JobRankingTests : MetaTest
         }
         var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
         overlay.RankingPanel = new GameObject("RankingPanel").AddComponent<UI_RankingPanel>();
-        var tab = Prefab.Part<UI_RankingTab>(overlay.RankingPanel.gameObject, "ZombieScoreTab");
+        var tab = Part<UI_RankingTab>(overlay.RankingPanel.gameObject, "ZombieScoreTab");
         tab.myImage = tab.gameObject.AddComponent<Image>();
         tab.statName = "Zombie_Score";
         overlay.RankingPanel.tabs = new[] { tab };
@@ -368,8 +346,8 @@ public class JobAdsTests : MetaTest
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 3);
         playFab.getVirtualCurrency();
         var energy = new GameObject("EnergyPanel").AddComponent<UI_EnergyPanel>();
-        energy.background = Prefab.Child(energy.gameObject, "Background");
-        energy.foreground = Prefab.Child(energy.gameObject, "Foreground");
+        energy.background = Child(energy.gameObject, "Background");
+        energy.foreground = Child(energy.gameObject, "Foreground");
         EngineLoop.Run(2);
         var log = new StringWriter();
         TextWriter console = Console.Out;
@@ -409,7 +387,7 @@ public class JobMapTests : MetaTest
         playFab.getCatalogItems(playFab.CatalogName);
         game.StartCoroutine(Singleton<ItemPool>.Instance.Init());
         EngineLoop.Run(2);
-        Prefab.LoadTexts(Language.enUS);
+        Singleton<GlobalGameController>.Instance.StartCoroutine(Singleton<TextDatabase>.Instance.Init(Language.enUS));
         // The level facts start-up reads (none listed: every level takes the defaults).
         typeof(GlobalGameController).GetField("levelMetaInfoList", BindingFlags.NonPublic | BindingFlags.Instance)
             .SetValue(game, new LevelMetaInfoList(game.m_Configuration));
@@ -431,11 +409,11 @@ public class JobMapTests : MetaTest
     /// <summary>A level point as its prefab holds it: the level's generation data and the point's scene child with its collider.</summary>
     LevelPoint LevelPoint(int id)
     {
-        GameObject go = Prefab.Child(map.gameObject, "LevelPoint" + id);
+        GameObject go = Child(map.gameObject, "LevelPoint" + id);
         go.AddComponent<DynamicLevelGenerater>().data = ScriptableObject.CreateInstance<DynamicLevelGenerationData>();
         var point = go.AddComponent<LevelPoint>();
         point.id = id;
-        GameObject scene = Prefab.Child(go, "Scene");
+        GameObject scene = Child(go, "Scene");
         scene.AddComponent<LevelPointScene>().stars = new GameObject[0];
         scene.AddComponent<SphereCollider>();
         return point;
@@ -445,65 +423,65 @@ public class JobMapTests : MetaTest
     UI_PrebattlePanelScript PrebattlePanel()
     {
         var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
-        GameObject help = Prefab.Child(overlay.gameObject, "HelpBadgeWindow");
+        GameObject help = Child(overlay.gameObject, "HelpBadgeWindow");
         help.SetActive(false);
         overlay.helpBadgeWindowPanel = help.AddComponent<UI_HelpBadgeWindowPanel>();
-        overlay.helpBadgeWindowPanel.titleText = Prefab.Part<TextMeshProUGUI>(help, "Title");
+        overlay.helpBadgeWindowPanel.titleText = Part<TextMeshProUGUI>(help, "Title");
         help.SetActive(true);
-        var go = Prefab.Child(overlay.gameObject, "PrebattlePanel");
+        var go = Child(overlay.gameObject, "PrebattlePanel");
         go.SetActive(false);
         var panel = overlay.PrebattlePanelScript = go.AddComponent<UI_PrebattlePanelScript>();
-        panel.background = Prefab.Child(go, "Background");
-        GameObject content = panel.foreground = Prefab.Child(go, "Foreground");
+        panel.background = Child(go, "Background");
+        GameObject content = panel.foreground = Child(go, "Foreground");
         panel.background.SetActive(false);
         content.SetActive(false);
-        panel.BG = Prefab.Part<Image>(content, "BG");
-        panel.topBannerAudio = Prefab.Part<SimpleUIAudioLogic_Button>(content, "TopBanner");
-        panel.EliteShortBanner = Prefab.Child(content, "EliteShortBanner");
-        panel.EliteLongBanner = Prefab.Child(content, "EliteLongBanner");
-        panel.EliteSkull = Prefab.Child(content, "EliteSkull");
-        panel.SoloShortBanner = Prefab.Child(content, "SoloShortBanner");
-        panel.SoloLongBanner = Prefab.Child(content, "SoloLongBanner");
-        panel.SoloHelmet = Prefab.Child(content, "SoloHelmet");
-        panel.soloScrollview = Prefab.Child(content, "SoloScrollview");
-        panel.fightButton = Prefab.Part<Button>(content, "Fight");
-        panel.entryImage = Prefab.Part<Image>(content, "EntryImage");
-        panel.entryNumber = Prefab.Part<TextMeshProUGUI>(content, "EntryNumber");
-        panel.specitalTicketHelpButton = Prefab.Part<Button>(content, "TicketHelp");
-        panel.firstKillImage = Prefab.Part<Image>(content, "FirstKill");
-        panel.LevelName = Prefab.Part<TextMeshProUGUI>(content, "LevelName");
-        panel.LevelDescription = Prefab.Part<RectTransform>(content, "LevelDescription").gameObject.AddComponent<Text>();
-        panel.WeeklyDescription = Prefab.Part<Text>(content, "WeeklyDescription");
-        panel.SurvivalDescription = Prefab.Part<RectTransform>(content, "SurvivalDescription").gameObject.AddComponent<Text>();
-        panel.soloBadgeGroup = Prefab.Child(content, "SoloBadges").transform;
-        panel.lootPanel = Prefab.Child(content, "Loot").transform;
+        panel.BG = Part<Image>(content, "BG");
+        panel.topBannerAudio = Part<SimpleUIAudioLogic_Button>(content, "TopBanner");
+        panel.EliteShortBanner = Child(content, "EliteShortBanner");
+        panel.EliteLongBanner = Child(content, "EliteLongBanner");
+        panel.EliteSkull = Child(content, "EliteSkull");
+        panel.SoloShortBanner = Child(content, "SoloShortBanner");
+        panel.SoloLongBanner = Child(content, "SoloLongBanner");
+        panel.SoloHelmet = Child(content, "SoloHelmet");
+        panel.soloScrollview = Child(content, "SoloScrollview");
+        panel.fightButton = Part<Button>(content, "Fight");
+        panel.entryImage = Part<Image>(content, "EntryImage");
+        panel.entryNumber = Part<TextMeshProUGUI>(content, "EntryNumber");
+        panel.specitalTicketHelpButton = Part<Button>(content, "TicketHelp");
+        panel.firstKillImage = Part<Image>(content, "FirstKill");
+        panel.LevelName = Part<TextMeshProUGUI>(content, "LevelName");
+        panel.LevelDescription = Part<RectTransform>(content, "LevelDescription").gameObject.AddComponent<Text>();
+        panel.WeeklyDescription = Part<Text>(content, "WeeklyDescription");
+        panel.SurvivalDescription = Part<RectTransform>(content, "SurvivalDescription").gameObject.AddComponent<Text>();
+        panel.soloBadgeGroup = Child(content, "SoloBadges").transform;
+        panel.lootPanel = Child(content, "Loot").transform;
         panel.imageTemplate = new GameObject("LootTemplate");
         panel.imageTemplate.SetActive(false);
         var loot = panel.imageTemplate.AddComponent<UI_LootTemplate>();
         panel.imageTemplate.AddComponent<UI_TooltipHandler>();
-        loot.lootImage = Prefab.Part<Image>(panel.imageTemplate, "Image");
-        loot.lootAmount = Prefab.Part<Text>(panel.imageTemplate, "Amount");
-        panel.tmrLoot = Prefab.Child(content, "TomorrowLoot");
-        panel.ChallengesPanel = Prefab.Child(content, "Challenges");
-        panel.ChallengeButtonObject = Prefab.Child(content, "ChallengeButton");
-        panel.survivalTierItemGroup = Prefab.Child(content, "SurvivalTiers").transform;
-        panel.survivalRewardMultiplier = Prefab.Part<TextMeshProUGUI>(content, "SurvivalMultiplier");
-        panel.BattleDeckPanel = Prefab.Part<HorizontalLayoutGroup>(content, "BattleDeck").gameObject;
-        panel.BattleDeckImage = Prefab.Child(content, "BattleDeckImage");
-        panel.chooseYourTeamText = Prefab.Part<Text>(content, "ChooseYourTeam");
+        loot.lootImage = Part<Image>(panel.imageTemplate, "Image");
+        loot.lootAmount = Part<Text>(panel.imageTemplate, "Amount");
+        panel.tmrLoot = Child(content, "TomorrowLoot");
+        panel.ChallengesPanel = Child(content, "Challenges");
+        panel.ChallengeButtonObject = Child(content, "ChallengeButton");
+        panel.survivalTierItemGroup = Child(content, "SurvivalTiers").transform;
+        panel.survivalRewardMultiplier = Part<TextMeshProUGUI>(content, "SurvivalMultiplier");
+        panel.BattleDeckPanel = Part<HorizontalLayoutGroup>(content, "BattleDeck").gameObject;
+        panel.BattleDeckImage = Child(content, "BattleDeckImage");
+        panel.chooseYourTeamText = Part<Text>(content, "ChooseYourTeam");
         panel.adventureModeBattleDeckSize = 3;
         panel.BattleDeckPrefab = new GameObject("HeroButton");
         panel.BattleDeckPrefab.SetActive(false);
         var heroButton = panel.BattleDeckPrefab.AddComponent<UI_Ark_HeroButton>();
         heroButton.ButtonImage = panel.BattleDeckPrefab.AddComponent<Image>();
-        heroButton.HeroImage = Prefab.Part<Image>(panel.BattleDeckPrefab, "Hero");
-        heroButton.levelShieldObject = Prefab.Child(panel.BattleDeckPrefab, "LevelShield");
-        heroButton.friendShieldObject = Prefab.Child(panel.BattleDeckPrefab, "FriendShield");
-        panel.ItemPanel = Prefab.Child(content, "Items");
-        Prefab.Part<UIPrebattleAdsButton>(panel.ItemPanel, "AdButton");
-        panel.vitalityMultiplierPanel = Prefab.Child(content, "VitalityMultiplier");
-        panel.vitalityMultiplier_button_left = Prefab.Part<Button>(panel.vitalityMultiplierPanel, "Less");
-        panel.vitalityMultiplier_button_right = Prefab.Part<Button>(panel.vitalityMultiplierPanel, "More");
+        heroButton.HeroImage = Part<Image>(panel.BattleDeckPrefab, "Hero");
+        heroButton.levelShieldObject = Child(panel.BattleDeckPrefab, "LevelShield");
+        heroButton.friendShieldObject = Child(panel.BattleDeckPrefab, "FriendShield");
+        panel.ItemPanel = Child(content, "Items");
+        Part<UIPrebattleAdsButton>(panel.ItemPanel, "AdButton");
+        panel.vitalityMultiplierPanel = Child(content, "VitalityMultiplier");
+        panel.vitalityMultiplier_button_left = Part<Button>(panel.vitalityMultiplierPanel, "Less");
+        panel.vitalityMultiplier_button_right = Part<Button>(panel.vitalityMultiplierPanel, "More");
         go.SetActive(true);
         return panel;
     }

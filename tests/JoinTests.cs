@@ -297,10 +297,4 @@ public class JoinBattleResultTests : BattleTest
         Assert.Equal(new[] { "Heros died 2 times", "Taken 7 damages", "Spend " + battle.CurrentBattleTime + "s", "Ball droped 3 times" }, rows);
     }
 
-    static T Part<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child.AddComponent<T>();
-    }
 }

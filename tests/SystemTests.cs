@@ -59,18 +59,7 @@ public abstract class SystemTest : GameTest
         page.loadingBarGroup = Child(pageObject, "BarGroup").AddComponent<RectTransform>();
         canvas.loadingPage = page;
 
-        // The pop-up log prefab and the panel the logs stack in.
-        var logPrefab = new GameObject("UILog");
-        logPrefab.SetActive(false);
-        var log = logPrefab.AddComponent<UILog>();
-        log.logText = Child(logPrefab, "Text").AddComponent<Text>();
-        log.confirmButton = Child(logPrefab, "Confirm");
-        log.confirmButtonText = Child(log.confirmButton, "Text").AddComponent<Text>();
-        log.closeButton = Child(logPrefab, "Close");
-        log.closeButtonText = Child(log.closeButton, "Text").AddComponent<Text>();
-        canvas.uiLogPrefab = logPrefab;
-        canvas.commonLogsPanel = Child(canvasObject, "Logs").transform;
-        canvas.uiLogBackground = Child(canvasObject, "LogBackground");
+        AddLogs(canvas);
 
         // The account panel: its content closed, the full account part inside it.
         var auth = canvas.uiAuthPanel = Child(canvasObject, "AuthPanel").AddComponent<UIAuthPanel>();
@@ -88,11 +77,20 @@ public abstract class SystemTest : GameTest
         return canvas;
     }
 
-    static GameObject Child(GameObject parent, string name)
+    /// <summary>The global canvas's pop-up log prefab and the panel the logs stack in.</summary>
+    internal static void AddLogs(UIGlobalCanvas canvas)
     {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
+        var logPrefab = new GameObject("UILog");
+        logPrefab.SetActive(false);
+        var log = logPrefab.AddComponent<UILog>();
+        log.logText = Part<Text>(logPrefab, "Text");
+        log.confirmButton = Child(logPrefab, "Confirm");
+        log.confirmButtonText = Part<Text>(log.confirmButton, "Text");
+        log.closeButton = Child(logPrefab, "Close");
+        log.closeButtonText = Part<Text>(log.closeButton, "Text");
+        canvas.uiLogPrefab = logPrefab;
+        canvas.commonLogsPanel = Child(canvas.gameObject, "Logs").transform;
+        canvas.uiLogBackground = Child(canvas.gameObject, "LogBackground");
     }
 
     /// <summary>One launch of the game: prefab content, the start object, and frames until the start waits for the login.</summary>

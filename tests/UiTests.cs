@@ -38,17 +38,6 @@ public abstract class UiTest : SystemTest
         base.Dispose();
     }
 
-    protected static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
-    protected static T Part<T>(GameObject parent, string name) where T : Component
-    {
-        return Child(parent, name).AddComponent<T>();
-    }
 
     /// <summary>A panel of the menu with the background and foreground its prefab holds, closed.</summary>
     protected static T Panel<T>(string name) where T : UI_Panel

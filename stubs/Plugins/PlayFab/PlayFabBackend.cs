@@ -81,12 +81,6 @@ namespace PlayFab
                 TitleData[key] = value;
         }
 
-        /// <summary>Publishes a news item; the newest comes first.</summary>
-        public static void AddNews(string newsId)
-        {
-            News.Insert(0, new TitleNewsItem { NewsId = newsId });
-        }
-
         /// <summary>Sets a catalog version's items; the first version set is the title's primary catalog.</summary>
         public static void SetCatalog(string catalogVersion, List<CatalogItem> items)
         {
