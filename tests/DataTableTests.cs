@@ -135,10 +135,14 @@ public class DataZombieTests : MetaTest
         prefabLogic.doShowDamage = false;
         prefabLogic.showHPBar = false;
 
-        Character spawned = pool.Spawn(ZombiePool.zombie_male).GetComponent<DamagableZombieLogic>().GetClassInstance();
+        var spawnedLogic = pool.Spawn(ZombiePool.zombie_male).GetComponent<DamagableZombieLogic>();
+        Character spawned = spawnedLogic.GetClassInstance();
 
         Assert.NotSame(male, spawned);
         Assert.Equal(ZombiePool.zombie_male, spawned.Name);
         Assert.Equal(50f, spawned.GetAttribute(CharacterAttributeName.Health).CurrentValue);
+        // The spawn revives it at its table's health.
+        Assert.Equal(50, spawnedLogic.maxHitPoint);
+        Assert.Equal(50, spawnedLogic.hitPoint);
     }
 }
