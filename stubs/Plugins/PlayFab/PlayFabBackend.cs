@@ -40,7 +40,6 @@ namespace PlayFab
         internal static readonly List<PlayerAccount> Players = new List<PlayerAccount>();
         internal static PlayerAccount Current;
         internal static readonly Dictionary<string, string> TitleData = new Dictionary<string, string>();
-        internal static readonly List<TitleNewsItem> News = new List<TitleNewsItem>();
         internal static readonly Dictionary<string, List<CatalogItem>> Catalogs = new Dictionary<string, List<CatalogItem>>();
         internal static readonly Dictionary<string, List<StoreItem>> Stores = new Dictionary<string, List<StoreItem>>();
         /// <summary>Per currency: units recharged per day and the balance the recharge stops at.</summary>
@@ -63,7 +62,6 @@ namespace PlayFab
             Players.Clear();
             Current = null;
             TitleData.Clear();
-            News.Clear();
             Catalogs.Clear();
             Stores.Clear();
             Recharge.Clear();

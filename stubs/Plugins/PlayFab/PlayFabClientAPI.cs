@@ -184,13 +184,10 @@ namespace PlayFab
             });
         }
 
-        /// <summary>The newest news first, at most Count of them.</summary>
+        /// <summary>The title publishes no news.</summary>
         public static void GetTitleNews(GetTitleNewsRequest request, Action<GetTitleNewsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => new GetTitleNewsResult
-            {
-                News = PlayFabBackend.News.Take(request.Count ?? 10).ToList(),
-            });
+            Answer(resultCallback, errorCallback, true, () => new GetTitleNewsResult { News = new List<TitleNewsItem>() });
         }
 
         /// <summary>The stand-in holds no content files.</summary>
