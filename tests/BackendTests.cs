@@ -13,7 +13,7 @@ using Xunit;
 /// The backend stand-in as the game uses it: the meta game's world with the player logged in
 /// through the game's own login (PlayFabManager.LoginWithCustomId), which takes the title's data
 /// for this version. What start-up makes before the login is set here; its end
-/// (GlobalGameController.initialized) where a test needs it.
+/// (GlobalGameController.initialized) where a test needs it (GameTest undoes it).
 /// </summary>
 public abstract class BackendTest : MetaTest
 {
@@ -34,12 +34,6 @@ public abstract class BackendTest : MetaTest
         PlayFabBackend.SetTitleData("version", Application.version);
         playFab.LoginWithCustomId("meta-player");
         EngineLoop.Run(2); // the login's answer, then that of the session check it makes
-    }
-
-    public override void Dispose()
-    {
-        GlobalGameController.initialized = false;
-        base.Dispose();
     }
 }
 

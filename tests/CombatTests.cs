@@ -17,8 +17,6 @@ public abstract class CombatTest : GameTest
     protected readonly LevelLogic stage;
     protected readonly Hero hero;
 
-    readonly bool wasInitialized = GlobalGameController.initialized;
-
     protected CombatTest()
     {
         // In battle the game is initialized; the battle's object pool waits for that.
@@ -48,12 +46,6 @@ public abstract class CombatTest : GameTest
         hero = MakeHero(ElementType.Fire);
         Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(hero);
         EngineLoop.RunFrame();
-    }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        GlobalGameController.initialized = wasInitialized;
     }
 
     /// <summary>

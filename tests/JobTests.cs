@@ -25,34 +25,6 @@ public class JobSkillTests : MetaTest
             godLevelIcon = Part<UISkillGodLevelIcon>(slot, "GodLevel") };
     }
 
-    /// <summary>The skill card as its prefab holds it.</summary>
-    static UI_SkillCardPanel SkillCard()
-    {
-        var card = new GameObject("SkillCardPanel").AddComponent<UI_SkillCardPanel>();
-        card.background = Child(card.gameObject, "Background");
-        GameObject content = card.foreground = Child(card.gameObject, "Foreground");
-        card.titleText = Part<TextMeshProUGUI>(content, "Title");
-        card.rarityText = Part<TextMeshProUGUI>(content, "Rarity");
-        card.cardFrame = Part<Image>(content, "Frame");
-        card.skillGenre = Part<Image>(content, "Genre");
-        card.skillIcon = Part<Image>(content, "Icon");
-        card.bgUpper = Part<Image>(content, "BgUpper");
-        card.bgLower = Part<Image>(content, "BgLower");
-        card.skillDescription = Part<Text>(content, "Description");
-        card.levelDiamondGroup = Child(content, "LevelDiamonds").transform;
-        card.godBackground = Child(content, "GodBackground");
-        card.godForeground = Child(content, "GodForeground");
-        card.godLevelIcon = Part<UISkillGodLevelIcon>(content, "GodLevelIcon");
-        card.elementGroup = Child(content, "Elements").transform;
-        card.equippableGroup = Child(content, "Equippables").transform;
-        card.equipButton = Child(content, "Equip");
-        card.passiveIButton = Child(content, "PassiveI");
-        card.passiveIIButton = Child(content, "PassiveII");
-        card.infoButton = Child(content, "Info");
-        card.skillDustButtonImage = Part<Image>(content, "SkillDust");
-        return card;
-    }
-
     /// <summary>
     /// The skill panel open on the player's starter hero, its card showing a passive skill the
     /// player owns at level 2; the card's second passive button equips it, and the player's save
@@ -88,7 +60,7 @@ public class JobSkillTests : MetaTest
         panel.skill_PassiveI = Slot(panel.foreground, UI_SkillPanel.skillType.passiveI);
         panel.skill_PassiveII = Slot(panel.foreground, UI_SkillPanel.skillType.passiveII);
         panel.showPanel(hero);
-        UI_SkillCardPanel card = SkillCard();
+        UI_SkillCardPanel card = UiTest.SkillCard();
         card.loadSkill(Singleton<SkillPool>.Instance.GetSkill(WaterOfLife), 2, false);
 
         card.OnPressPassiveII();
@@ -170,29 +142,6 @@ public class JobSettingsTests : UiTest
 {
     readonly List<string> shippedFiles = new List<string>();
 
-    /// <summary>The settings pop-up as its prefab holds it; the language dropdown lists the languages in their order.</summary>
-    UI_SettingsPopupPanel SettingsPopup()
-    {
-        new GameObject("PanelController").AddComponent<UI_PanelController>();
-        var panel = Panel<UI_SettingsPopupPanel>("SettingsPopupPanel");
-        GameObject content = panel.foreground;
-        panel.muteSFXButton = Child(content, "MuteSFX");
-        panel.unmuteSFXButton = Child(content, "UnmuteSFX");
-        panel.muteBGMButton = Child(content, "MuteBGM");
-        panel.unmuteBGMButton = Child(content, "UnmuteBGM");
-        panel.languageDropdown = Part<Dropdown>(content, "Language");
-        panel.qualityDropdown = Part<Dropdown>(content, "Quality");
-        panel.shadowDropdown = Part<Dropdown>(content, "Shadow");
-        foreach (Dropdown dropdown in new[] { panel.languageDropdown, panel.qualityDropdown, panel.shadowDropdown })
-            dropdown.captionText = Part<Text>(dropdown.gameObject, "Caption");
-        for (Language language = Language.enUS; language <= Language.es; language++)
-            panel.languageDropdown.options.Add(new Dropdown.OptionData { text = language.ToString() });
-        panel.linkFullAccountButton = Part<Button>(content, "LinkAccount");
-        panel.battleInfoText = Part<TextMeshProUGUI>(content, "BattleInfo");
-        panel.buildnumber = Part<Text>(content, "Build");
-        return panel;
-    }
-
     /// <summary>A language's text file as the program would ship it, unless it ships one; answers the file.</summary>
     string Ship(Language language, string part, string json)
     {
@@ -233,6 +182,7 @@ public class JobSettingsTests : UiTest
         lang.adjuster_enUS = new MultiLangTextAdjuster();
         lang.adjuster_zhCN = new MultiLangTextAdjuster();
         label.SetActive(true);
+        new GameObject("PanelController").AddComponent<UI_PanelController>();
         UI_SettingsPopupPanel settings = SettingsPopup();
         settings.showPanel();
         Assert.Equal(english, text.text);
@@ -251,7 +201,6 @@ public class JobSettingsTests : UiTest
     [InlineData(true)]
     public void TheSoundEffectsMuteStopsPlayAudio(bool muted)
     {
-        bool wasInitialized = GlobalGameController.initialized;
         GlobalGameController.initialized = true;
         UI_SettingsPopupPanel settings = SettingsPopup();
         var source = new GameObject("Sfx").AddComponent<AudioSource>();
@@ -259,7 +208,6 @@ public class JobSettingsTests : UiTest
             settings.pressSFXButton();
 
         AudioManager.PlayAudio(source, new AudioClip(), true);
-        GlobalGameController.initialized = wasInitialized;
 
         Assert.Equal(!muted, source.isPlaying);
     }

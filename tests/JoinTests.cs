@@ -96,33 +96,6 @@ public class JoinReviveTests : CombatTest
 
 public class JoinUiTests : UiTest
 {
-    /// <summary>The skill card as its prefab holds it, for a skill opened from the skill panel (loadSkill).</summary>
-    static UI_SkillCardPanel SkillCard()
-    {
-        var card = new GameObject("SkillCardPanel").AddComponent<UI_SkillCardPanel>();
-        GameObject content = card.foreground = Child(card.gameObject, "Foreground");
-        card.titleText = Part<TextMeshProUGUI>(content, "Title");
-        card.rarityText = Part<TextMeshProUGUI>(content, "Rarity");
-        card.cardFrame = Part<Image>(content, "Frame");
-        card.skillGenre = Part<Image>(content, "Genre");
-        card.skillIcon = Part<Image>(content, "Icon");
-        card.bgUpper = Part<Image>(content, "BgUpper");
-        card.bgLower = Part<Image>(content, "BgLower");
-        card.skillDescription = Part<Text>(content, "Description");
-        card.levelDiamondGroup = Child(content, "LevelDiamonds").transform;
-        card.godBackground = Child(content, "GodBackground");
-        card.godForeground = Child(content, "GodForeground");
-        card.godLevelIcon = Part<UISkillGodLevelIcon>(content, "GodLevelIcon");
-        card.elementGroup = Child(content, "Elements").transform;
-        card.equippableGroup = Child(content, "Equippables").transform;
-        card.equipButton = Child(content, "Equip");
-        card.passiveIButton = Child(content, "PassiveI");
-        card.passiveIIButton = Child(content, "PassiveII");
-        card.infoButton = Child(content, "Info");
-        card.skillDustButtonImage = Part<Image>(content, "SkillDust");
-        return card;
-    }
-
     /// <summary>The card of a passive skill, opened for a hero holding one passive (its other slots empty).</summary>
     [Theory]
     [InlineData("passive_shield", false)]
@@ -198,9 +171,7 @@ public class JoinUiTests : UiTest
         audio.bgmManager = audio.gameObject.AddComponent<BGMAudioLogic>();
         audio.bgmManager.battleBGM = new AudioClip();
         audio.bgmManager.bossBattleBGM = new AudioClip();
-        var panel = Panel<UI_SettingsPopupPanel>("SettingsPopupPanel");
-        panel.muteBGMButton = Child(panel.foreground, "MuteBGM");
-        panel.unmuteBGMButton = Child(panel.foreground, "UnmuteBGM");
+        UI_SettingsPopupPanel panel = SettingsPopup();
         audio.bgmManager.StartCoroutine(audio.bgmManager.BattleBGMCoroutine());
         Assert.True(audio.audioSource_BGM.isPlaying);
 
@@ -247,7 +218,6 @@ public class JoinMetaTests : MetaTest
     [Fact]
     public void GoingToTheBackgroundSchedulesTheInactivityAndTheFullEnergyNotificationsUnderTheirOwnIds()
     {
-        bool wasInitialized = GlobalGameController.initialized;
         GlobalGameController.initialized = true;
         typeof(GlobalGameController).GetField("globalSetting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, new GlobalSettings());
         playFab.vitalityRechargeTime = new VirtualCurrencyRechargeTime { RechargeMax = 10, SecondsToRecharge = 600 };
@@ -256,7 +226,6 @@ public class JoinMetaTests : MetaTest
         AndroidNotifications.cancelAll();
 
         EngineLoop.SetPaused(true);
-        GlobalGameController.initialized = wasInitialized;
 
         var scheduled = AndroidNotifications.Scheduled;
         Assert.Equal(new[] { PlayFabManager.notification_id_inactivity, 2 }, scheduled.Keys.OrderBy(id => id));

@@ -53,6 +53,62 @@ public abstract class UiTest : SystemTest
         return panel;
     }
 
+    /// <summary>The settings pop-up as its prefab holds it; the language dropdown lists the languages in their order.</summary>
+    protected static UI_SettingsPopupPanel SettingsPopup()
+    {
+        var panel = Panel<UI_SettingsPopupPanel>("SettingsPopupPanel");
+        GameObject content = panel.foreground;
+        panel.muteSFXButton = Child(content, "MuteSFX");
+        panel.unmuteSFXButton = Child(content, "UnmuteSFX");
+        panel.muteBGMButton = Child(content, "MuteBGM");
+        panel.unmuteBGMButton = Child(content, "UnmuteBGM");
+        panel.languageDropdown = Part<Dropdown>(content, "Language");
+        panel.qualityDropdown = Part<Dropdown>(content, "Quality");
+        panel.shadowDropdown = Part<Dropdown>(content, "Shadow");
+        foreach (Dropdown dropdown in new[] { panel.languageDropdown, panel.qualityDropdown, panel.shadowDropdown })
+            dropdown.captionText = Part<Text>(dropdown.gameObject, "Caption");
+        for (Language language = Language.enUS; language <= Language.es; language++)
+            panel.languageDropdown.options.Add(new Dropdown.OptionData { text = language.ToString() });
+        for (int i = 0; i < 3; i++)
+        {
+            panel.qualityDropdown.options.Add(new Dropdown.OptionData { text = "Quality " + i });
+            panel.shadowDropdown.options.Add(new Dropdown.OptionData { text = "Shadow " + i });
+        }
+        panel.linkFullAccountButton = Part<Button>(content, "LinkFullAccount");
+        panel.battleInfoButton = Part<Button>(content, "BattleInfo");
+        panel.battleInfoText = Part<TextMeshProUGUI>(panel.battleInfoButton.gameObject, "Text");
+        panel.buildnumber = Part<Text>(content, "BuildNumber");
+        return panel;
+    }
+
+    /// <summary>The skill card as its prefab holds it.</summary>
+    internal static UI_SkillCardPanel SkillCard()
+    {
+        var card = new GameObject("SkillCardPanel").AddComponent<UI_SkillCardPanel>();
+        card.background = Child(card.gameObject, "Background");
+        GameObject content = card.foreground = Child(card.gameObject, "Foreground");
+        card.titleText = Part<TextMeshProUGUI>(content, "Title");
+        card.rarityText = Part<TextMeshProUGUI>(content, "Rarity");
+        card.cardFrame = Part<Image>(content, "Frame");
+        card.skillGenre = Part<Image>(content, "Genre");
+        card.skillIcon = Part<Image>(content, "Icon");
+        card.bgUpper = Part<Image>(content, "BgUpper");
+        card.bgLower = Part<Image>(content, "BgLower");
+        card.skillDescription = Part<Text>(content, "Description");
+        card.levelDiamondGroup = Child(content, "LevelDiamonds").transform;
+        card.godBackground = Child(content, "GodBackground");
+        card.godForeground = Child(content, "GodForeground");
+        card.godLevelIcon = Part<UISkillGodLevelIcon>(content, "GodLevelIcon");
+        card.elementGroup = Child(content, "Elements").transform;
+        card.equippableGroup = Child(content, "Equippables").transform;
+        card.equipButton = Child(content, "Equip");
+        card.passiveIButton = Child(content, "PassiveI");
+        card.passiveIIButton = Child(content, "PassiveII");
+        card.infoButton = Child(content, "Info");
+        card.skillDustButtonImage = Part<Image>(content, "SkillDust");
+        return card;
+    }
+
     protected static bool IsOpen(UI_Panel panel)
     {
         return panel.foreground.activeSelf && panel.background.activeSelf;
@@ -494,38 +550,11 @@ public class UiDialogBubbleTests : UiTest
 
 public class UiSettingsTests : UiTest
 {
-    static Dropdown Dropdown(GameObject parent, string name, int options)
-    {
-        var dropdown = Part<Dropdown>(parent, name);
-        typeof(Dropdown).GetField("m_CaptionText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dropdown, Part<Text>(dropdown.gameObject, "Label"));
-        for (int i = 0; i < options; i++)
-            dropdown.options.Add(new Dropdown.OptionData { text = name + " " + i });
-        return dropdown;
-    }
-
-    UI_SettingsPopupPanel SettingsPanel()
-    {
-        var panel = Panel<UI_SettingsPopupPanel>("SettingsPopupPanel");
-        GameObject content = panel.foreground;
-        panel.muteSFXButton = Child(content, "MuteSFX");
-        panel.unmuteSFXButton = Child(content, "UnmuteSFX");
-        panel.muteBGMButton = Child(content, "MuteBGM");
-        panel.unmuteBGMButton = Child(content, "UnmuteBGM");
-        panel.languageDropdown = Dropdown(content, "Language", 10);
-        panel.qualityDropdown = Dropdown(content, "Quality", 3);
-        panel.shadowDropdown = Dropdown(content, "Shadow", 3);
-        panel.linkFullAccountButton = Part<Button>(content, "LinkFullAccount");
-        panel.battleInfoButton = Part<Button>(content, "BattleInfo");
-        panel.battleInfoText = Part<TextMeshProUGUI>(panel.battleInfoButton.gameObject, "Text");
-        panel.buildnumber = Part<Text>(content, "BuildNumber");
-        return panel;
-    }
-
     [Fact]
     public void SettingsChangedInThePopupLandInThePlayersInfo()
     {
         new GameObject("PanelController").AddComponent<UI_PanelController>();
-        UI_SettingsPopupPanel panel = SettingsPanel();
+        UI_SettingsPopupPanel panel = SettingsPopup();
         panel.showPanel();
         Assert.Equal((int)Language.enUS, panel.languageDropdown.value);
         Assert.Equal(Application.version, panel.buildnumber.text);
