@@ -49,6 +49,7 @@ public class UI_LaboratoryPanel : MonoBehaviour
                 GameObject card = Instantiate(zombieCardButtonPrefab, zombieCardPanel.transform);
                 card.transform.localScale = Vector3.one;
                 card.GetComponent<UI_ZombieCardButton>().init(z.BaseData, zcs.associatedTier);
+                card.GetComponent<UI_ZombieCardButton>().updateLevelText();
             }
         }
         foreach (PowerupMetaData pmd in Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupsSaveData)

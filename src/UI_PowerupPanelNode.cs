@@ -192,7 +192,7 @@ public class UI_PowerupPanelNode : MonoBehaviour
         // uses stone index 2.
         PowerupStone stone = PowerupStone.getStone(myPMD.genre, tier - 1);
         int currentStonesDesired = Singleton<GlobalGameController>.Instance.CurrentPlayer.GetItemAmountByItemId(stone.ItemId);
-        int totalStonesNeeded = PowerupStone.totalStonesNeededToNextLevel(ttier);
+        int totalStonesNeeded = PowerupStone.totalStonesNeededToNextLevel(ttier - 1);
         // Shows stones owned against stones needed, for example 4 owned and 10 needed gives
         // "4/10".
         currentStoneCount.text = string.Format("{0}/{1}", currentStonesDesired, totalStonesNeeded);

@@ -267,3 +267,47 @@ public class JoinBattleResultTests : BattleTest
     }
 
 }
+
+public class JoinLaboratoryTests : LaboratoryTest
+{
+    /// <summary>
+    /// The satellite at tier 1 with the 20 tier-1 stones its next tier costs: the laboratory's dot
+    /// counts it, and the tier-2 node asks those 20 and shows the upgrade button, whose press buys
+    /// the tier.
+    /// </summary>
+    [Fact]
+    public void TheNextTiersNodeAsksTheStonesItsPressTakes()
+    {
+        var text = Singleton<TextDatabase>.Instance.Init(Language.enUS);
+        while (text.MoveNext()) { }
+        var satellite = new PowerupMetaData(PowerUp.Genre.satellite, 1, 1) { isNew = false };
+        player.currentSave.upData.powerupsSaveData.Add(satellite);
+        player.items.Add(new ItemMetaData("stone_satellite_1", "stone-1", 20));
+        var panel = overlay.PowerupCardPanel = Panel<UI_PowerupCardPanel>("PowerupCardPanel");
+        panel.contentPanel = Child(panel.foreground, "Content").transform;
+        panel.nodePrefab = LaboratoryPowerupTests.NodePrefab();
+
+        Assert.Equal(1, arkPanel.recountPowerupDots());
+        lab.loadPanel();
+        Rows<UI_Laboratory_PowerupItem>(lab.powerupPanel)[0].onPressed();
+        var node = Rows<UI_PowerupPanelNode>(panel.gameObject)[1];
+        Assert.Equal("20/20", node.currentStoneCount.text);
+        Assert.False(node.UI_StonePanel.activeSelf);
+        Assert.True(node.upgradeButton.gameObject.activeSelf);
+
+        node.OnNodePressed();
+        Assert.Equal(2, satellite.tier);
+    }
+
+    /// <summary>A known zombie card at level 3 is listed in the laboratory with the elite frame.</summary>
+    [Fact]
+    public void AListedZombieCardHasTheFrameOfItsLevel()
+    {
+        lab.eliteCard = Sprite("elite");
+        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Male", 1, false) { cardLevel = 3 });
+
+        lab.loadPanel();
+
+        Assert.Equal(lab.eliteCard, Rows<UI_ZombieCardButton>(lab.zombieCardPanel)[0].myCardImage.sprite);
+    }
+}

@@ -213,7 +213,7 @@ public class LaboratoryPowerupTests : LaboratoryTest
     }
 
     /// <summary>A tier node as its prefab holds it: the node parts off until the node is set.</summary>
-    static GameObject NodePrefab()
+    internal static GameObject NodePrefab()
     {
         var prefab = Prefab("UI_PowerupPanelNode");
         prefab.AddComponent<LayoutElement>();
@@ -263,7 +263,7 @@ public class LaboratoryPowerupTests : LaboratoryTest
         Assert.Equal(new[] { 1, 2, 3 }, nodes.Select(n => n.tier));
         Assert.True(nodes[0].NodeActiveLarge.activeSelf);
         Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.p_satellite_d, nodes[0].powerupDescription.text);
-        Assert.Equal("30/30", nodes[1].currentStoneCount.text);
+        Assert.Equal("30/20", nodes[1].currentStoneCount.text);
         Assert.True(nodes[1].upgradeButton.gameObject.activeSelf);
         Assert.True(nodes[2].UI_StonePanel.activeSelf);
 
