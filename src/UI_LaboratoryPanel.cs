@@ -41,6 +41,7 @@ public class UI_LaboratoryPanel : MonoBehaviour
             GameObject card = Instantiate(propCardButtonPrefab, panel.transform);
             card.transform.localScale = Vector3.one;
             card.GetComponent<UI_PropCardButton>().init(rd);
+            card.GetComponent<UI_PropCardButton>().updateLevelText();
         }
         foreach (Zombie z in Singleton<ZombiePool>.Instance.zombies)
         {

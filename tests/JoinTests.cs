@@ -299,15 +299,17 @@ public class JoinLaboratoryTests : LaboratoryTest
         Assert.Equal(2, satellite.tier);
     }
 
-    /// <summary>A known zombie card at level 3 is listed in the laboratory with the elite frame.</summary>
+    /// <summary>A known zombie card and a research at level 3 are listed in the laboratory with the elite frame.</summary>
     [Fact]
-    public void AListedZombieCardHasTheFrameOfItsLevel()
+    public void AListedCardHasTheFrameOfItsLevel()
     {
         lab.eliteCard = Sprite("elite");
         player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Male", 1, false) { cardLevel = 3 });
+        player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_well).cardLevel = 3;
 
         lab.loadPanel();
 
         Assert.Equal(lab.eliteCard, Rows<UI_ZombieCardButton>(lab.zombieCardPanel)[0].myCardImage.sprite);
+        Assert.Equal(lab.eliteCard, Rows<UI_PropCardButton>(lab.propCardPanel)[0].myCardImage.sprite);
     }
 }
