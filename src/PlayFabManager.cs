@@ -124,11 +124,12 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 	}
 
 	// Accumulates the unscaled seconds that currentServerTime adds to the last pulled server time,
-	// and counts the limited store's and the daily reset's timers down by them.
+	// and counts the limited store's, the daily reset's and the vitality recharge's timers down by them.
 	private void Update() {
 		ingameUnscaledTime += Time.unscaledDeltaTime;
 		limitedStoreTimer -= Time.unscaledDeltaTime;
 		refreshTimer -= Time.unscaledDeltaTime;
+		vitalityRefreshTimer -= Time.unscaledDeltaTime;
 	}
 
 	[HideInInspector]

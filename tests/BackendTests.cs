@@ -102,8 +102,28 @@ public class BackendSessionTests : BackendTest
 
         // 48 units a day: one every 1800 s. Of the 20 missing, the first comes with the recharge time.
         Assert.InRange(playFab.vitalityRefreshTimer, 1f, 1800f);
-        long expected = (19 * 1800 + (long)playFab.vitalityRefreshTimer) * 1000;
+        long expected = (long)((19 * 1800 + playFab.vitalityRefreshTimer) * 1000);
         Assert.Contains(AndroidNotifications.Scheduled.Values, n => n.delayMilliseconds == expected);
+    }
+
+    /// <summary>The ark panel's news dot (with its number, as its prefab holds it) after the login's news fetch.</summary>
+    [Fact]
+    public void TheNewsDotCountsThePublishedNewsNotYetRead()
+    {
+        PlayFabBackend.AddNews("maintenance");
+        PlayFabBackend.AddNews("new_hero");
+        PlayFabBackend.AddNews("event");
+        LogInThroughTheGame();
+        player.metaInfo.newsHistoryList.Add("maintenance");
+        var go = new GameObject("ArkPanel");
+        go.SetActive(false);
+        var arkPanel = go.AddComponent<UI_ArkPanel>();
+        arkPanel.newsNoticeDot = Part<UI_NoticeDot>(go, "NewsDot");
+        arkPanel.newsNoticeDot.numberText = Part<Text>(arkPanel.newsNoticeDot.gameObject, "Number");
+
+        arkPanel.recountNewsNoticeDots();
+
+        Assert.Equal("2", arkPanel.newsNoticeDot.numberText.text);
     }
 }
 

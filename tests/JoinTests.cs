@@ -267,3 +267,20 @@ public class JoinBattleResultTests : BattleTest
     }
 
 }
+
+public class JoinEnergyTests : BackendTest
+{
+    /// <summary>The vitality recharge's countdown that the login's data starts (the energy panel shows it) runs with the frames.</summary>
+    [Fact]
+    public void TheVitalityRechargeCountdownRunsAfterTheLogin()
+    {
+        PlayFab.PlayFabBackend.SetVirtualCurrencyRecharge(PlayFabManager.vitalityCode, 48, 30);
+        LogInThroughTheGame();
+        playFab.updateCurrentUserTitleData();
+        float timer = playFab.vitalityRefreshTimer;
+
+        EngineLoop.Run(60 * 60);
+
+        Assert.InRange(playFab.vitalityRefreshTimer, timer - 61f, timer - 59f);
+    }
+}

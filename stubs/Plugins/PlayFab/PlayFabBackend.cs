@@ -40,6 +40,7 @@ namespace PlayFab
         internal static readonly List<PlayerAccount> Players = new List<PlayerAccount>();
         internal static PlayerAccount Current;
         internal static readonly Dictionary<string, string> TitleData = new Dictionary<string, string>();
+        internal static readonly List<TitleNewsItem> News = new List<TitleNewsItem>();
         internal static readonly Dictionary<string, List<CatalogItem>> Catalogs = new Dictionary<string, List<CatalogItem>>();
         internal static readonly Dictionary<string, List<StoreItem>> Stores = new Dictionary<string, List<StoreItem>>();
         /// <summary>Per currency: units recharged per day and the balance the recharge stops at.</summary>
@@ -62,6 +63,7 @@ namespace PlayFab
             Players.Clear();
             Current = null;
             TitleData.Clear();
+            News.Clear();
             Catalogs.Clear();
             Stores.Clear();
             Recharge.Clear();
@@ -77,6 +79,12 @@ namespace PlayFab
                 TitleData.Remove(key);
             else
                 TitleData[key] = value;
+        }
+
+        /// <summary>Publishes a news item; the newest comes first.</summary>
+        public static void AddNews(string newsId)
+        {
+            News.Insert(0, new TitleNewsItem { NewsId = newsId });
         }
 
         /// <summary>Sets a catalog version's items; the first version set is the title's primary catalog.</summary>

@@ -184,10 +184,13 @@ namespace PlayFab
             });
         }
 
-        /// <summary>The title publishes no news.</summary>
+        /// <summary>The newest news first, at most Count of them.</summary>
         public static void GetTitleNews(GetTitleNewsRequest request, Action<GetTitleNewsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            Answer(resultCallback, errorCallback, true, () => new GetTitleNewsResult { News = new List<TitleNewsItem>() });
+            Answer(resultCallback, errorCallback, true, () => new GetTitleNewsResult
+            {
+                News = PlayFabBackend.News.Take(request.Count ?? 10).ToList(),
+            });
         }
 
         /// <summary>The stand-in holds no content files.</summary>
