@@ -146,3 +146,45 @@ public class DataZombieTests : MetaTest
         Assert.Equal(50, spawnedLogic.hitPoint);
     }
 }
+
+/// <summary>
+/// The laboratory on the shipped research, zombie and power-up tables, loaded as the start loads
+/// them in place of LaboratoryTest's rows: the well's and the wooden flipper's cards with their
+/// English texts, a card for the male's and the farmer's tier, and a row for each power-up (the
+/// player holding each), the satellite's opening its four tiers.
+/// </summary>
+public class DataLaboratoryTests : LaboratoryTest
+{
+    static string Texts(GameObject panel)
+    {
+        return string.Join("|", Rows<UI_PropCardButton>(panel).Select(c => c.myResearchData)
+            .Select(r => r.getName() + ": " + r.getDescription() + ". " + r.getCondition()));
+    }
+
+    [Fact]
+    public void TheLaboratoryListsTheShippedResearchZombieCardsAndPowerups()
+    {
+        game.LoadAsset("research", ResearchDatabase.path);
+        game.LoadAsset("zombie", ZombieDatabase.path);
+        game.LoadAsset("powerup", PowerupDatabase.path);
+        Singleton<ResearchPool>.Instance.Init();
+        Singleton<ZombiePool>.Instance.Init().MoveNext();
+        Singleton<PowerupPool>.Instance.Init();
+        var text = Singleton<TextDatabase>.Instance.Init(Language.enUS);
+        while (text.MoveNext()) { }
+        foreach (PowerUp.Attributes powerup in Singleton<PowerupPool>.Instance.powerups)
+            player.currentSave.upData.powerupsSaveData.Add(new PowerupMetaData(powerup.genre, 1, 1));
+        Singleton<ItemPool>.Instance.items.Add(new PowerupStone { ItemId = "stone_satellite_3", genre = PowerUp.Genre.satellite, tier = 3 });
+        overlay.PowerupCardPanel = LaboratoryPowerupTests.CardPanel();
+
+        lab.loadPanel();
+
+        Assert.Equal("Well: Shoots balls of water. Activate Well", Texts(lab.propCardPanel));
+        Assert.Equal("Wooden Flipper: A wooden flipper. ", Texts(lab.shipCardPanel));
+        Assert.Equal(new[] { "Male1", "Farmer1" }, Rows<UI_ZombieCardButton>(lab.zombieCardPanel).Select(c => c.myZombieData.name + c.myTier));
+        var rows = Rows<UI_Laboratory_PowerupItem>(lab.powerupPanel);
+        Assert.Equal(new[] { PowerUp.Genre.satellite, PowerUp.Genre.tail, PowerUp.Genre.harass, PowerUp.Genre.vampire }, rows.Select(r => r.myPMD.genre));
+        rows[0].onPressed();
+        Assert.Equal(new[] { 1, 2, 3, 4 }, Rows<UI_PowerupPanelNode>(overlay.PowerupCardPanel.gameObject).Select(n => n.tier));
+    }
+}

@@ -238,6 +238,15 @@ public class LaboratoryPowerupTests : LaboratoryTest
         return prefab;
     }
 
+    /// <summary>The overlay's power-up card panel: its scroll view's content and the tier node prefab.</summary>
+    internal static UI_PowerupCardPanel CardPanel()
+    {
+        var panel = Panel<UI_PowerupCardPanel>("PowerupCardPanel");
+        panel.contentPanel = Child(Part<ScrollRect>(panel.foreground, "ScrollView").gameObject, "Content").transform;
+        panel.nodePrefab = NodePrefab();
+        return panel;
+    }
+
     /// <summary>
     /// The laboratory lists the satellite; its card panel shows the starting tier, the next tier
     /// with the stones it needs (all there) and the tier after it; the next tier's node buys it.
@@ -248,9 +257,7 @@ public class LaboratoryPowerupTests : LaboratoryTest
         var text = Singleton<TextDatabase>.Instance.Init(Language.enUS);
         while (text.MoveNext()) { }
         player.items.Add(new ItemMetaData("stone_satellite_1", "stone-1", 30));
-        var panel = overlay.PowerupCardPanel = Panel<UI_PowerupCardPanel>("PowerupCardPanel");
-        panel.contentPanel = Child(Part<ScrollRect>(panel.foreground, "ScrollView").gameObject, "Content").transform;
-        panel.nodePrefab = NodePrefab();
+        var panel = overlay.PowerupCardPanel = CardPanel();
         lab.loadPanel();
 
         var row = Assert.Single(Rows<UI_Laboratory_PowerupItem>(lab.powerupPanel));
