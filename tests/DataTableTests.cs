@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using PlayFab;
+using PlayFab.ClientModels;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -144,5 +146,67 @@ public class DataZombieTests : MetaTest
         // The spawn revives it at its table's health.
         Assert.Equal(50, spawnedLogic.maxHitPoint);
         Assert.Equal(50, spawnedLogic.hitPoint);
+    }
+}
+
+public class DataSkillTests : UiTest
+{
+    /// <summary>A button of the skill book's list, as its prefab holds it.</summary>
+    static GameObject SkillButton()
+    {
+        GameObject prefab = Resources.Load<GameObject>("Prefabs/UI/SkillButton");
+        var button = prefab.AddComponent<UI_SkillButton_Inventory>();
+        button.skillButton = prefab.AddComponent<Button>();
+        button.bgImage = prefab.AddComponent<Image>();
+        button.debugTextName = Part<TextMeshProUGUI>(prefab, "Name");
+        button.skillGenre = Part<Image>(prefab, "Genre");
+        button.elementIcon = Part<Image>(prefab, "Element");
+        button.frameIcon = Part<Image>(prefab, "Frame");
+        button.skillIcon = Part<Image>(prefab, "Icon");
+        button.skillOutline = button.skillIcon.gameObject.AddComponent<Outline>();
+        button.levelDiamondGroup = Child(prefab, "LevelDiamonds").transform;
+        button.godLevelIcon = Part<UISkillGodLevelIcon>(prefab, "GodLevel");
+        button.heroEquippedObject = Child(prefab, "HeroEquipped");
+        button.heroEquippedIcon = Part<Image>(button.heroEquippedObject, "Icon");
+        return prefab;
+    }
+
+    /// <summary>
+    /// The shipped skill table and English text, as the start loads them: the skill book open on
+    /// the fire knight, all skills shown, lists its ultimate and its passive by name, and each
+    /// one's card draws its name and description.
+    /// </summary>
+    [Fact]
+    public void TheSkillBookListsTheShippedSkillsByNameAndTheirCardsDraw()
+    {
+        // What the login leaves: no hero progress in the user data.
+        Singleton<PlayFabManager>.Instance.combinedPlayerInfo = new GetPlayerCombinedInfoResultPayload();
+        game.LoadAsset("hero", HeroDatabase.path);
+        Singleton<HeroPool>.Instance.Init().MoveNext();
+        game.LoadAsset("skill", SkillDatabase.path);
+        Singleton<SkillPool>.Instance.Init();
+        game.StartCoroutine(Singleton<TextDatabase>.Instance.Init(Language.enUS));
+        Hero knight = player.AddHero(new HeroMetaData { id = 10001 });
+        var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
+        UI_SkillPanel book = overlay.SkillPanel = Panel<UI_SkillPanel>("SkillPanel");
+        book.contentPanel = Child(book.foreground, "Content").transform;
+        book.skillButtonPrefab = SkillButton();
+        EngineLoop.Run(5);
+        // As showPanel and the All tab leave it.
+        book.CurrentHero = knight;
+        book.loadSkillType(UI_SkillPanel.skillType.all);
+        UI_SkillCardPanel card = SkillCard();
+
+        // The book itself is still closed: the list is the buttons left active.
+        UI_SkillButton_Inventory[] listed = book.contentPanel.GetComponentsInChildren<UI_SkillButton_Inventory>(true)
+            .Where(b => b.gameObject.activeSelf).ToArray();
+        Assert.Equal(new[] { "Meteor", "Napalm Ballista" }, listed.Select(b => b.debugTextName.text));
+        foreach (UI_SkillButton_Inventory button in listed)
+        {
+            card.loadSkill(button.MyData, 1, false);
+            Assert.Equal(button.debugTextName.text, card.titleText.text);
+            Assert.Equal(button.MyData.Description(1), card.skillDescription.text);
+            Assert.NotEmpty(card.skillDescription.text);
+        }
     }
 }

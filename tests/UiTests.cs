@@ -100,7 +100,16 @@ public abstract class UiTest : SystemTest
         card.godForeground = Child(content, "GodForeground");
         card.godLevelIcon = Part<UISkillGodLevelIcon>(content, "GodLevelIcon");
         card.elementGroup = Child(content, "Elements").transform;
+        card.fireElement = Child(card.elementGroup.gameObject, "Fire");
+        card.waterElement = Child(card.elementGroup.gameObject, "Water");
+        card.electricElement = Child(card.elementGroup.gameObject, "Electric");
+        card.natureElement = Child(card.elementGroup.gameObject, "Nature");
         card.equippableGroup = Child(content, "Equippables").transform;
+        // A hero's icon in the list of heroes that can equip the skill: child 0 is its notice.
+        card.equippablePrefab = Resources.Load<GameObject>("Prefabs/UI/SkillCardEquippable");
+        card.equippablePrefab.AddComponent<Image>();
+        card.equippablePrefab.AddComponent<UIToggleImageGreyScale>();
+        Part<TextMeshProUGUI>(card.equippablePrefab, "Notice");
         card.equipButton = Child(content, "Equip");
         card.passiveIButton = Child(content, "PassiveI");
         card.passiveIIButton = Child(content, "PassiveII");
