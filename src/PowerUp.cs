@@ -77,11 +77,12 @@ public class PowerUp : MonoBehaviour, IPowerUp
     }
 
     /// <summary>
-    /// Also hands the tier to the power-up's drones, which read its parameters; they are found while
-    /// the ball they follow is still inactive.
+    /// Takes its genre's row of the power-up table and hands the tier to the power-up's drones, which
+    /// read its parameters; they are found while the ball they follow is still inactive.
     /// </summary>
     public void SetTier(int _tier)
     {
+        attributes = Singleton<PowerupPool>.Instance.getPowerup(attributes.genre);
         tier = Mathf.Clamp(_tier, 1, maxTier);
         foreach (Drone drone in GetComponentsInChildren<Drone>(true))
             drone.SetTier(tier);

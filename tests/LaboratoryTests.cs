@@ -373,8 +373,8 @@ public class LaboratorySkinTests : LaboratoryTest
 
 /// <summary>
 /// A hero with the satellite enters battle: its power-up comes from the power-up manager (the
-/// satellite prefab: the power-up with a drone) and joins the hero's ball while the ball is still
-/// inactive. Tier 2 of the satellite adds 30% of the hero's attack to the drone's 10 per tier.
+/// satellite prefab: the power-up with a drone), takes the power-up table's parameters and joins
+/// the hero's ball while the ball is still inactive. Tier 2 of the satellite adds 30% of the hero's attack to the drone's 10 per tier.
 /// </summary>
 public class LaboratoryDroneTests : CombatTest
 {
@@ -382,9 +382,10 @@ public class LaboratoryDroneTests : CombatTest
     public void TheHerosPowerupTierReachesItsDronesOnTheInactiveBall()
     {
         var prefab = Resources.Load<GameObject>("Prefabs/Items/Satellite");
-        prefab.AddComponent<PowerUp>().MyAttributes = new PowerUp.Attributes { genre = PowerUp.Genre.satellite, tierAttributes = {
+        prefab.AddComponent<PowerUp>().MyAttributes = new PowerUp.Attributes { genre = PowerUp.Genre.satellite };
+        Singleton<PowerupPool>.Instance.powerups = new List<PowerUp.Attributes> { new PowerUp.Attributes { genre = PowerUp.Genre.satellite, tierAttributes = {
             new PowerUp.TierAttribute { param1 = "0", param2 = "Small", param4 = "False" },
-            new PowerUp.TierAttribute { param1 = "30", param2 = "Small", param4 = "False" } } };
+            new PowerUp.TierAttribute { param1 = "30", param2 = "Small", param4 = "False" } } } };
         var drone = new GameObject("Drone");
         drone.transform.SetParent(prefab.transform);
         drone.AddComponent<DroneAttack>();
