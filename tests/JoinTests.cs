@@ -283,9 +283,7 @@ public class JoinLaboratoryTests : LaboratoryTest
         var satellite = new PowerupMetaData(PowerUp.Genre.satellite, 1, 1) { isNew = false };
         player.currentSave.upData.powerupsSaveData.Add(satellite);
         player.items.Add(new ItemMetaData("stone_satellite_1", "stone-1", 20));
-        var panel = overlay.PowerupCardPanel = Panel<UI_PowerupCardPanel>("PowerupCardPanel");
-        panel.contentPanel = Child(panel.foreground, "Content").transform;
-        panel.nodePrefab = LaboratoryPowerupTests.NodePrefab();
+        var panel = overlay.PowerupCardPanel = LaboratoryPowerupTests.CardPanel();
 
         Assert.Equal(1, arkPanel.recountPowerupDots());
         lab.loadPanel();

@@ -213,7 +213,7 @@ public class LaboratoryPowerupTests : LaboratoryTest
     }
 
     /// <summary>A tier node as its prefab holds it: the node parts off until the node is set.</summary>
-    internal static GameObject NodePrefab()
+    static GameObject NodePrefab()
     {
         var prefab = Prefab("UI_PowerupPanelNode");
         prefab.AddComponent<LayoutElement>();
@@ -374,7 +374,8 @@ public class LaboratorySkinTests : LaboratoryTest
 /// <summary>
 /// A hero with the satellite enters battle: its power-up comes from the power-up manager (the
 /// satellite prefab: the power-up with a drone), takes the power-up table's parameters and joins
-/// the hero's ball while the ball is still inactive. Tier 2 of the satellite adds 30% of the hero's attack to the drone's 10 per tier.
+/// the hero's ball while the ball is still inactive. Tier 2 of the satellite adds 30% of the
+/// hero's attack to the drone's 10 per tier.
 /// </summary>
 public class LaboratoryDroneTests : CombatTest
 {

@@ -536,10 +536,16 @@ public class MetaEnergyTests : MetaTest
         Assert.Equal(9, player.energyInventory.currentEnergy);
     }
 
-    [Fact]
-    public void EnteringALevelTakesItsVitalityOnTheServerAndHere()
+    /// <summary>
+    /// Entering a level takes its vitality on the server and here; too little fails the pre-battle
+    /// requests and takes nothing.
+    /// </summary>
+    [Theory]
+    [InlineData(5, true, 2)]
+    [InlineData(2, false, 2)]
+    public void EnteringALevelTakesItsVitalityOnTheServerAndHereOrNothing(int balance, bool success, int left)
     {
-        PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 5);
+        PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, balance);
         playFab.getVirtualCurrency();
         EngineLoop.RunFrame();
         var comm = Singleton<CommunicationController>.Instance;
@@ -548,26 +554,9 @@ public class MetaEnergyTests : MetaTest
         comm.SubtractVCPrebattle(PlayFabManager.vitalityCode, 3);
         EngineLoop.RunFrame();
 
-        Assert.True(comm.preRequestsAllSuccess);
-        Assert.Equal(2, player.getFromBank(ItemType.vitality));
-        Assert.Equal(2, ServerBalance(PlayFabManager.vitalityCode));
-    }
-
-    [Fact]
-    public void TooLittleVitalityFailsThePreBattleRequestsAndTakesNothing()
-    {
-        PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 2);
-        playFab.getVirtualCurrency();
-        EngineLoop.RunFrame();
-        var comm = Singleton<CommunicationController>.Instance;
-
-        comm.InitPre();
-        comm.SubtractVCPrebattle(PlayFabManager.vitalityCode, 3);
-        EngineLoop.RunFrame();
-
-        Assert.False(comm.preRequestsAllSuccess);
-        Assert.Equal(2, player.getFromBank(ItemType.vitality));
-        Assert.Equal(2, ServerBalance(PlayFabManager.vitalityCode));
+        Assert.Equal(success, comm.preRequestsAllSuccess);
+        Assert.Equal(left, player.getFromBank(ItemType.vitality));
+        Assert.Equal(left, ServerBalance(PlayFabManager.vitalityCode));
     }
 }
 
