@@ -50,7 +50,14 @@ public class UI_LaboratoryPanel : MonoBehaviour
                 GameObject card = Instantiate(zombieCardButtonPrefab, zombieCardPanel.transform);
                 card.transform.localScale = Vector3.one;
                 card.GetComponent<UI_ZombieCardButton>().init(z.BaseData, zcs.associatedTier);
-                card.GetComponent<UI_ZombieCardButton>().updateLevelText();
+                if (card.GetComponent<UI_ZombieCardButton>().isValidCard)
+                {
+                    card.GetComponent<UI_ZombieCardButton>().updateLevelText();
+                }
+                else
+                {
+                    card.GetComponent<UI_ZombieCardButton>().setEmptySprite(normalCard);
+                }
             }
         }
         foreach (PowerupMetaData pmd in Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupsSaveData)

@@ -123,10 +123,10 @@ public class UI_ZombieCardButton : MonoBehaviour
     
     public void onPressed()
     {
+        if (!isValidCard)
+            return;
         SingleInstance<UI_CanvasOverlay>.Instance.ZombieCardPanel.showPanel();
         SingleInstance<UI_CanvasOverlay>.Instance.ZombieCardPanel.initPanel(myZombieData, myTier);
-        // Assumes a saved entry exists for this card. On a card with no entry, Find returns null
-        // and this line throws.
         Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.zombieData.knownZombies.Find(zcmd => zcmd.zombieName == myZombieData.name && zcmd.zombieTier == myTier).isNew = false;
         noticeObject.SetActive(false);
         SingleInstance<MapCanvas>.Instance.UIArkPanel.recountLaboratoryDots();

@@ -310,6 +310,27 @@ public class JoinLaboratoryTests : LaboratoryTest
         Assert.Equal(lab.eliteCard, Rows<UI_ZombieCardButton>(lab.zombieCardPanel)[0].myCardImage.sprite);
         Assert.Equal(lab.eliteCard, Rows<UI_PropCardButton>(lab.propCardPanel)[0].myCardImage.sprite);
     }
+
+    /// <summary>With the Male met and the Farmer not, the Farmer's card is the normal frame with its picture hidden and opens nothing; the Male's opens.</summary>
+    [Fact]
+    public void ACardNotYetMetIsAnEmptyFrameThatOpensNothing()
+    {
+        lab.normalCard = Sprite("normal");
+        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Male", 1, false));
+        var farmer = new Zombie("Farmer");
+        farmer.LoadData(new ZombieData { name = "Farmer", tiers = { new ZombieData.ZombieCardStructure { associatedTier = 1, iconPath = "male_1" } } });
+        Singleton<ZombiePool>.Instance.zombies.Add(farmer);
+
+        lab.loadPanel();
+        var cards = Rows<UI_ZombieCardButton>(lab.zombieCardPanel);
+        Assert.Equal(lab.normalCard, cards[2].myCardImage.sprite);
+        Assert.Equal(0f, cards[2].myZombieImage.color.a);
+
+        cards[2].onPressed();
+        Assert.False(IsOpen(overlay.ZombieCardPanel));
+        cards[0].onPressed();
+        Assert.True(IsOpen(overlay.ZombieCardPanel));
+    }
 }
 
 public class JoinEnergyTests : BackendTest
