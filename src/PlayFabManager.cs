@@ -328,8 +328,8 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 	}
 
 	/// <summary>
-	/// Pulls the player's virtual currencies into the bank; with notify, the listeners of
-	/// onVirtualCurrencyReceived are told once the balances are in.
+	/// Pulls the player's virtual currencies into the bank and the vitality's recharge time into its
+	/// countdown; with notify, the listeners of onVirtualCurrencyReceived are told once they are in.
 	/// </summary>
 	public void getVirtualCurrency(bool notify = false) {
 		try {
@@ -338,6 +338,10 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 					ItemType type = virtualCurrencyToItemType(currency.Key);
 					if (type != ItemType.none)
 						Singleton<GlobalGameController>.Instance.CurrentPlayer.setBank(type, currency.Value);
+				}
+				if (result.VirtualCurrencyRechargeTimes != null) {
+					result.VirtualCurrencyRechargeTimes.TryGetValue(vitalityCode, out vitalityRechargeTime);
+					vitalityRefreshTimer = vitalityRechargeTime.SecondsToRecharge;
 				}
 				if (notify && onVirtualCurrencyReceived != null)
 					onVirtualCurrencyReceived();

@@ -327,4 +327,37 @@ public class JoinEnergyTests : BackendTest
 
         Assert.InRange(playFab.vitalityRefreshTimer, timer - 61f, timer - 59f);
     }
+
+    /// <summary>
+    /// The energy panel opened with the countdown at 0 (as the video reward and the refill leave it)
+    /// asks the server for the balances; the answer starts the countdown again.
+    /// </summary>
+    [Fact]
+    public void TheEnergyPanelPastTheCountdownStartsItAgainFromTheServersAnswer()
+    {
+        PlayFab.PlayFabBackend.SetVirtualCurrencyRecharge(PlayFabManager.vitalityCode, 48, 10);
+        PlayFab.PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.vitalityCode, 5);
+        LogInThroughTheGame();
+        playFab.updateCurrentUserTitleData();
+        playFab.vitalityRefreshTimer = 0f;
+        player.currentSave.basicData.energyPurchasesAttempted = game.CurrentGlobalSetting.MAX_FREEENERGY;
+        player.currentSave.tutorialData.hasChooseVT = true;
+        new GameObject("PanelController").AddComponent<UI_PanelController>();
+        new GameObject("PriceColors").AddComponent<UI_Global_PriceColorImage>();
+        var energy = new GameObject("EnergyPanel").AddComponent<UI_EnergyPanel>();
+        energy.background = Child(energy.gameObject, "Background");
+        energy.foreground = Child(energy.gameObject, "Foreground");
+        energy.textbox = Part<Text>(energy.foreground, "Text");
+        energy.resetTextbox = Part<Text>(energy.foreground, "ResetText");
+        energy.priceText = Part<TextMeshProUGUI>(energy.foreground, "Price");
+        energy.inactivePriceText = Part<TextMeshProUGUI>(energy.foreground, "InactivePrice");
+        energy.activeRefillButton = Child(energy.foreground, "RefillButton");
+        energy.deactiveRefillButton = Child(energy.foreground, "RefillButtonOff");
+
+        energy.showPanel();
+        EngineLoop.Run(90); // the panel looks each half second: it asks, the answer comes, it shows
+
+        Assert.InRange(playFab.vitalityRefreshTimer, 1f, 1800f);
+        Assert.Matches(@"^\d\d:\d\d:\d\d$", energy.textbox.text);
+    }
 }

@@ -94,6 +94,7 @@ namespace PlayFab.ClientModels
     {
         public List<ItemInstance> Inventory;
         public Dictionary<string, int> VirtualCurrency;
+        public Dictionary<string, VirtualCurrencyRechargeTime> VirtualCurrencyRechargeTimes;
     }
 
     public class PurchaseItemRequest

@@ -213,7 +213,7 @@ namespace PlayFab
         /// The currencies that recharge: their maximum and the seconds until the next unit, the units
         /// coming at even intervals of the day (UTC). Null when none recharges.
         /// </summary>
-        static Dictionary<string, VirtualCurrencyRechargeTime> RechargeTimes()
+        internal static Dictionary<string, VirtualCurrencyRechargeTime> RechargeTimes()
         {
             if (Recharge.Count == 0)
                 return null;

@@ -251,6 +251,7 @@ namespace PlayFab
             {
                 Inventory = PlayFabBackend.Current.Inventory,
                 VirtualCurrency = PlayFabBackend.Current.VirtualCurrency,
+                VirtualCurrencyRechargeTimes = PlayFabBackend.RechargeTimes(),
             });
         }
 
