@@ -214,9 +214,11 @@ public class DataSkillTests : UiTest
     }
 
     /// <summary>
-    /// The shipped skill table and English text, as the start loads them: the skill book open on
-    /// the fire knight, all skills shown, lists its ultimate and its passive by name, and each
-    /// one's card draws its name and description.
+    /// The shipped skill table and English text, as the start loads them: the start after the
+    /// first battle equips the ignite ball modifier in the fire knight's slot 0, the reward panel
+    /// shows it as that battle's tutorial does, and the skill book open on the fire knight, all
+    /// skills shown, lists it, its ultimate and its passive by name; each one's card draws its
+    /// name, and levels 1 to 5 each have their own description.
     /// </summary>
     [Fact]
     public void TheSkillBookListsTheShippedSkillsByNameAndTheirCardsDraw()
@@ -226,14 +228,29 @@ public class DataSkillTests : UiTest
         game.LoadAsset("hero", HeroDatabase.path);
         Singleton<HeroPool>.Instance.Init().MoveNext();
         game.LoadAsset("skill", SkillDatabase.path);
+        game.LoadAsset("quest", QuestDatabase.path);
+        game.LoadAsset("research", ResearchDatabase.path);
         Singleton<SkillPool>.Instance.Init();
         game.StartCoroutine(Singleton<TextDatabase>.Instance.Init(Language.enUS));
-        Hero knight = player.AddHero(new HeroMetaData { id = 10001 });
+        // A start back from the first battle: level 1 finished, the level facts start-up reads.
+        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.hasFinished);
+        typeof(GlobalGameController).GetField("levelMetaInfoList", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(game, new LevelMetaInfoList(game.m_Configuration));
+        player.Init(false);
+        Hero knight = player.heroInventory.GetHero(10001);
         var overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
         UI_SkillPanel book = overlay.SkillPanel = Panel<UI_SkillPanel>("SkillPanel");
         book.contentPanel = Child(book.foreground, "Content").transform;
         book.skillButtonPrefab = SkillButton();
         EngineLoop.Run(5);
+        Assert.Equal("Ignite", Singleton<SkillPool>.Instance.GetSkill(knight.Skills[0].id).DisplayName);
+        // As the first battle's tutorial shows the skill it gives.
+        var reward = new GameObject("SingleSkillRewardPanel").AddComponent<UI_SingleSkillRewardPanel>();
+        reward.skillImage = Part<Image>(reward.gameObject, "Icon");
+        SkillMetaData ignite = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Ignite");
+        ignite.Level = 1;
+        reward.setSkillHero(ignite, knight);
+        Assert.Equal("skill_ignite_icon", reward.skillImage.sprite.name);
         // As showPanel and the All tab leave it.
         book.CurrentHero = knight;
         book.loadSkillType(UI_SkillPanel.skillType.all);
@@ -242,13 +259,15 @@ public class DataSkillTests : UiTest
         // The book itself is still closed: the list is the buttons left active.
         UI_SkillButton_Inventory[] listed = book.contentPanel.GetComponentsInChildren<UI_SkillButton_Inventory>(true)
             .Where(b => b.gameObject.activeSelf).ToArray();
-        Assert.Equal(new[] { "Meteor", "Napalm Ballista" }, listed.Select(b => b.debugTextName.text));
+        Assert.Equal(new[] { "Ignite", "Meteor", "Napalm Ballista" }, listed.Select(b => b.debugTextName.text));
         foreach (UI_SkillButton_Inventory button in listed)
         {
             card.loadSkill(button.MyData, 1, false);
             Assert.Equal(button.debugTextName.text, card.titleText.text);
             Assert.Equal(button.MyData.Description(1), card.skillDescription.text);
-            Assert.NotEmpty(card.skillDescription.text);
+            string[] texts = Enumerable.Range(1, 5).Select(button.MyData.Description).ToArray();
+            Assert.All(texts, Assert.NotEmpty);
+            Assert.Equal(5, texts.Distinct().Count());
         }
     }
 }
