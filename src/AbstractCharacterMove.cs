@@ -158,8 +158,9 @@ public abstract class AbstractCharacterMove : MonoBehaviour, IMovable, IPathMova
     }
     public virtual void ClearDestination()
     {
-        // Only the path is dropped; hasDestination and destination stay as they were.
+        // The path and hasDestination are dropped; destination stays as it was.
         currentPath = null;
+        hasDestination = false;
     }
 
     public virtual void Move(Vector3 direction, float movespeedMultiplier = 1)
