@@ -356,8 +356,9 @@ public class ActivityMaker : MonoBehaviour
                 memoryStream.Position = 0;
                 using (var gZipStream = new GZipStream(memoryStream, CompressionMode.Decompress))
                 {
-                    // A single Read call is relied on to fill the whole buffer.
-                    gZipStream.Read(buffer, 0, buffer.Length);
+                    // Read is repeated until the buffer is full or the stream ends.
+                    int total = 0, read = 0;
+                    while (total < buffer.Length && (read = gZipStream.Read(buffer, total, buffer.Length - total)) > 0) { total += read; }
                 }
 
                 return Encoding.UTF8.GetString(buffer);
