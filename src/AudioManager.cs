@@ -297,10 +297,9 @@ public class AudioManager : Singleton<AudioManager>
     {
         if (source != null)
         {
-            // A source whose clip is null returns null from the inner call, but this method still
-            // returns source.clip, which is null too.
-            PlayAudio(source, source.clip, false, 0);
-            return source.clip;
+            // A source whose clip is null returns null from the inner call, and this method
+            // returns that result.
+            return PlayAudio(source, source.clip, false, 0);
         }
 
         return null;
