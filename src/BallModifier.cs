@@ -44,8 +44,8 @@ public class BallModifier : SkillLogic, IFeverable
 
 	protected virtual void Awake() {
 		pinballGameLogic = GetComponentInParent<PinballGameLogic>();
-		// Subscribes once in Awake but unsubscribes in every OnDisable, so after one disable and
-		// re-enable cycle the landing handler is no longer attached.
+		// Subscribes in Awake, unsubscribes in every OnDisable and resubscribes in OnEnable, so
+		// the landing handler stays attached across disable and re-enable cycles.
 		pinballPhysicLogic = pinballGameLogic.GetComponent<PinballPhysicalLogic>();
 		pinballPhysicLogic.onLandOnGround += OnPinballLandOnGround;
 
@@ -64,7 +64,10 @@ public class BallModifier : SkillLogic, IFeverable
 	}
 
 	protected virtual void OnEnable() {
-		
+		if(pinballPhysicLogic != null) {
+			pinballPhysicLogic.onLandOnGround -= OnPinballLandOnGround;
+			pinballPhysicLogic.onLandOnGround += OnPinballLandOnGround;
+		}
 	}
 
 	protected virtual void OnDisable() {
@@ -116,7 +119,10 @@ public class BallModifier : SkillLogic, IFeverable
 	protected virtual void OnPinballLandOnGround(PinballPhysicalLogic pinballPhysic) {
 		// A ball that lands while fever is already running joins the fever. The inFever guard in
 		// EnterFever makes repeat landings harmless.
-		if(SingleInstance<BattleController>.Instance.feverManager.InFever) {
+		if(inFever) {
+			SetPinballPhysicInFever(true, pinballPhysic);
+		}
+		else if(SingleInstance<BattleController>.Instance.feverManager.InFever) {
 			EnterFever(99f);
 		}
 	}
