@@ -131,7 +131,8 @@ public class BallModifier_Chill : BallModifier
         }
 
         // ShellRadius depends on the level, so the shell is resized on every enable.
-        fx_frozen_Instance.transform.localScale = fx_frozen_initScale * ShellRadius * 1.5f;
+        if (fx_frozen_Instance != null)
+            fx_frozen_Instance.transform.localScale = fx_frozen_initScale * ShellRadius * 1.5f;
         shellCollider.radius = ShellRadius;
 
         // The shell is enabled only from level 3 and never disabled here.
