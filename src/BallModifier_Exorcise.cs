@@ -319,12 +319,12 @@ public class BallModifier_Exorcise : BallModifier
 			
 			if (level >= this.bullseye_level)
 			{
-				// The shared modifier grows by 0.01 per direct hit until it reaches 1; with
+				// The shared modifier grows by 0.01 per direct hit until it has grown by 1; with
 				// defaults that is 100 hits.
-				if (isDirectShoot && this.bullseye_hpModifier.value < this.bullseye_hpBoostMax)
+				if (isDirectShoot && this.bullseye_hpModifier.value < 1f + this.bullseye_hpBoostMax)
 				{
 					this.bullseye_hpModifier.value += this.bullseye_hpBoostPerHit;
-					this.bullseye_hpModifier.value = Mathf.Min(this.bullseye_hpModifier.value, this.bullseye_hpBoostMax);
+					this.bullseye_hpModifier.value = Mathf.Min(this.bullseye_hpModifier.value, 1f + this.bullseye_hpBoostMax);
 
 					foreach (Hero hero in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
                     {
