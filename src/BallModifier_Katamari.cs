@@ -346,7 +346,7 @@ public class BallModifier_Katamari : BallModifier
             SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fx_rolling_prefab, upPos);
         }
 
-        UpdatePhysicAttributes(amount);
+        UpdatePhysicAttributes(AttachedObjectAmount);
 
         // With more than four points damaged in one pass the collider grows from 0.5 to 0.7, so
         // the ball can reach farther; amount counts only the objects hit this pass, not all that
