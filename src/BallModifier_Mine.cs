@@ -138,7 +138,8 @@ public class BallModifier_Mine : BallModifier
 				// left on frame 100 and right on frame 101, checked on frame 101, gives 1 + 0 = 1
 				// and a bomb spawns.
 				if((Time.frameCount - install_lastLeftFlipperFrame)
-				+ (Time.frameCount - install_lastRightFlipperFrame) <= 2)
+				+ (Time.frameCount - install_lastRightFlipperFrame) <= 2
+				&& (install_lastLeftFlipperFrame == Time.frameCount || install_lastRightFlipperFrame == Time.frameCount))
 					SpawnBomb();
 			}
 		}
