@@ -201,7 +201,7 @@ public class BallModifier_Penetrate : BallModifier
                 }
             }
 
-            if (Time.time - lastPenerateTime > penerateTime)
+            if (Time.time - lastPenerateTime > PenetrateTime)
             {
                 ExitPenerateMode();
             }
