@@ -82,10 +82,10 @@ public class BallModifier_Poison : BallModifier
                 var iEffectable = target.GetComponent<IEffectable>();
             
                 // An enemy already carrying the effect gains a stack instead of a second copy.
-                var poisonEffect = iEffectable.GetEffect(BattleEffectName.blind);
+                var poisonEffect = iEffectable.GetEffect(BattleEffectName.poisoned);
                 if (poisonEffect == null)
                 {
-                    var effect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.blind, owner);
+                    var effect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.poisoned, owner);
                     if (effect != null)
                     {
                         ExecuteEvents.Execute<IEffectable>(target, null, 
