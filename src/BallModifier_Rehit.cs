@@ -179,10 +179,10 @@ public class BallModifier_Rehit : BallModifier {
             if (isRehitting) {
                 // attract to target
                 var dir = currentTarget.position - pinballGameLogic.transform.position;
-                // Only a direction shorter than one unit is normalized, so a close target is
-                // pulled with at least unit strength while a far one is pulled harder in
+                // Only a direction longer than one unit is normalized, so a far target is
+                // pulled with unit strength while a close one is pulled more gently in
                 // proportion to distance.
-                if (dir.sqrMagnitude < 1) {
+                if (dir.sqrMagnitude > 1) {
                     dir = dir.normalized;
                 }
                 pinballPhysicLogic.MyRigidBody.AddForce(dir * rehitForce, ForceMode.VelocityChange);
