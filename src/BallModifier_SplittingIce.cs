@@ -119,8 +119,12 @@ public class BallModifier_SplittingIce : BallModifier
 
 			if(level >= 3)
 			{
-				// Never reset to false when the level is lowered.
+				// Reset to false when the level is lowered below 3.
 				sendProjectilesOnKilling = true;
+			}
+			else
+			{
+				sendProjectilesOnKilling = false;
 			}
 		}
 	}
