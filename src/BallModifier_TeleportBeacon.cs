@@ -221,8 +221,8 @@ public class BallModifier_TeleportBeacon : BallModifier
 			{
 				calculatedTeleportCount += baseBonusCount + bonusCountperLevel * (value - 3);
 				// Slow scaling stops at level 5 because the level is clamped; levels above 5 keep
-				// the level 5 slow. Below level 3 attributeModifierData stays unset, and
-				// shrinkAndGrow and restoreAllZombies read its attributeName with no level check.
+				// the level 5 slow. Below level 3 attributeModifierData stays unset, so
+				// shrinkAndGrow and restoreAllZombies check the level before reading it.
 				attributeModifierData = new CharacterAttributeModifier(CharacterAttributeName.MovementSpeed, baseSlow + slowPerLevel * (Mathf.Clamp(value,0,5) - 3), AttributeModifierAlgorithmType.LinearMultiplication);
 			}
 		}
@@ -349,10 +349,10 @@ public class BallModifier_TeleportBeacon : BallModifier
 						playAudio(audio_mark);
 						if (timerIsRunning == false)
 							StartCoroutine(timerCoroutine());
-					}
-					if (Level >= 3)
-					{
-						applyModifier (target.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
+						if (Level >= 3)
+						{
+							applyModifier (target.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
+						}
 					}
 				}
 			}
@@ -601,7 +601,8 @@ public class BallModifier_TeleportBeacon : BallModifier
 			yield return null;
 		}
 		// The slow lasts until the zombie has fully grown back.
-		removeModifier(obj.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
+		if (Level >= 3)
+			removeModifier(obj.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
 		obj.transform.localScale = initScaleValue;
 	}
 	protected IEnumerator restoreRadius(CapsuleCollider cc)
@@ -652,7 +653,10 @@ public class BallModifier_TeleportBeacon : BallModifier
 
 		// Waits for the full shrink, limbo and grow before clearing, so late marks stay blocked
 		// and per-zombie damage still sees the group size.
-		yield return new WaitForSeconds(shrinkTime + limboTime + growTime);
+		yield return new WaitForSeconds(shrinkTime);
+		yield return new WaitForSeconds(limboTime);
+		yield return new WaitForSeconds(growTime);
+		yield return null;
 		currentTeleportCount = 0;
 		beaconList.Clear();
 		zombieTimePairs.Clear();
@@ -665,7 +669,8 @@ public class BallModifier_TeleportBeacon : BallModifier
 		{
 			pair.Key.GetComponent<Collider>().enabled = true;
 			ExecuteEvents.Execute<IChangeColorMod>(pair.Key, null, (x, y) => x.RemoveColorChange(zombieColorModWhenTeleporting.name));
-			removeModifier(pair.Key.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
+			if (Level >= 3)
+				removeModifier(pair.Key.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
 		}
 	}
 	public void OnDamagableDied(DamagableLogic sender)
