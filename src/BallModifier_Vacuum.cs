@@ -97,13 +97,13 @@ public class BallModifier_Vacuum : BallModifier
 	private IEnumerator DelayStart()
 	{
 		yield return new WaitUntil(() => SingleInstance<BattleController>.Instance.IsBattleBegan);
-		// Repeating cycle: 10 s at normal radius, then 5 s at double radius, for as long as the
-		// component stays enabled.
+		// Repeating cycle: 10 s at normal radius, then 5 s at double radius from level 10, for as
+		// long as the component stays enabled.
 		while (base.isActiveAndEnabled)
 		{
 			this.SetRadius(1f);
 			yield return new WaitForSeconds(10f);
-			this.SetRadius(2f);
+			this.SetRadius(this.activeRangeBoost ? 2f : 1f);
 			yield return new WaitForSeconds(5f);
 		}
 		yield break;
