@@ -206,6 +206,7 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 				// of them is not changed.
 				if(bglList[i].type == BorderGroupLogic.Type.BallifyBorder) {
 					if(bglList[i].IsWithinBorder(target.obj) == false) {
+						markedZombies.Remove(target.obj);
 						yield break;
 					}
 				}
@@ -326,6 +327,11 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 
 
 			BattleController.Instance.gameObjectPool.AddObjectToPool(fx_sword);
+		}
+		else {
+			BattleController.Instance.gameObjectPool.AddObjectToPool(fx_sword);
+			markedZombies.Remove(target.obj);
+			Singleton<PinballPool>.Instance.Add(tempBallGo);
 		}
 	}
 	
@@ -494,10 +500,14 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 			yield return null;
 		}
 		if(bh != null) {
-			// If the ball already died by damage, OnDeath has run, so the out-of-time path is
-			// skipped. In timer-only mode it always runs, even at zero HP.
-			if(bh.CurrentHP > 0 || ballsOnlyDisappearOnTimer) {
+			// If the ball already died (by damage or out of bounds), OnDeath has run, so the
+			// out-of-time path is skipped and the ball only leaves the field list. Otherwise in
+			// timer-only mode it always runs, even at zero HP.
+			if(!bh.IsDead && (bh.CurrentHP > 0 || ballsOnlyDisappearOnTimer)) {
 				ballObjOutOfTime(bh);
+			}
+			else {
+				ballsOnField.Remove(bh);
 			}
 		}
 	}
@@ -506,9 +516,10 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 		Instantiate(explosionFX, position, Quaternion.identity);
 
 		// The buffer holds 50 colliders, so at most 50 targets in range are affected.
-		int numcol = Physics.OverlapSphereNonAlloc(position, radius, colliderInRange, damagableLayer);
+		var hits = new Collider[colliderInRange.Length];
+		int numcol = Physics.OverlapSphereNonAlloc(position, radius, hits, damagableLayer);
 		for(int i = 0; i < numcol; i++) {
-			Collider col = colliderInRange[i];
+			Collider col = hits[i];
 
 			Rigidbody tempRigidBody = null;
 			if(col != null) {
