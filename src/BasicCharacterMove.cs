@@ -411,12 +411,13 @@ public class BasicCharacterMove : AbstractCharacterMove {
 		{
 			lookAtPos = Random.insideUnitCircle;
 			lookAtPos += transform.position;
-		} while (Vector3.Angle(lookAtPos, Vector3.forward) < 40f);
+		} while (Vector3.Angle(lookAtPos - transform.position, Vector3.forward) < 40f);
 
 
 
 		// Wandering starts only after the character has turned to the random point.
-		yield return new WaitUntil(()=>RotateTo (lookAtPos, movementSpeed));
+		yield return new WaitUntil(()=>!isMoving || RotateTo (lookAtPos, movementSpeed));
+		if (!isMoving) yield break;
 
 		while (isMoving && !hasDestination) {
 			// Looks 4 units ahead; the character moves only if that point is inside MainZone and
@@ -492,7 +493,7 @@ public class BasicCharacterMove : AbstractCharacterMove {
 		if (m_Rigidbody != null && !m_Rigidbody.isKinematic) {
 			m_Rigidbody.MovePosition (transform.position + direction * CurrentMovementSpeed * Time.deltaTime);
 		} else {
-			transform.Translate (direction * CurrentMovementSpeed * Time.deltaTime);
+			transform.Translate (direction * CurrentMovementSpeed * Time.deltaTime, Space.World);
 		}
 	}
 
