@@ -390,9 +390,9 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 	}
 
 	/// <summary>
-	/// Weighted random pick. Weights {2, 3} give a total of 5 and rand in 0..5; 0..2 picks the
-	/// first entry and 3..5 the second. Because the upper bound is inclusive, index 0 also wins
-	/// when rand is 0.
+	/// Weighted random pick. Weights {2, 3} give a total of 5 and rand in 1..5; 1..2 picks the
+	/// first entry and 3..5 the second. Because rand starts at 1, an entry with weight 0 is
+	/// never picked.
 	/// </summary>
 	protected virtual GameObject DecideBulletPrefab()
 	{
@@ -407,7 +407,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 			}
 
 			// With no ammos entries, the default ammo prefab is used.
-			int rand = UnityEngine.Random.Range(0, totalWeight + 1);
+			int rand = UnityEngine.Random.Range(1, totalWeight + 1);
 
 			int baseWeight = 0;
 			for (int i = 0; i < ammos.Length; i++)
