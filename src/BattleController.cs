@@ -35,6 +35,7 @@ public class BattleController : SingleInstance<BattleController> {
 
 	// Elements controling battle flow
 	private bool gamePaused = false;
+	private bool lossSettled = false;
 
 	// Statistics stuff updated in other places
 	private int startBattleTime = -1;
@@ -1300,14 +1301,19 @@ public class BattleController : SingleInstance<BattleController> {
 	/// Loses the battle because all of heroes never revive again.
 	/// </summary>
 	public void LoseBattle() {
+		if (lossSettled || (currentState == State.battleOver && currentBattleResult == Result.win)) {
+			return;
+		}
+		lossSettled = true;
+
 		if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.HIGH)) {
 			Debug.Log("<color=blue>[BATTLE] </color>Player is defeated in the battle.");
 		}
 
 		Singleton<QuestPool>.Instance.advanceSimpleCounterQuests(1, SimpleCounterQuest.countType.PatientZero);
 
-		// The stage-complete coroutine runs once; the challenge failing, events and analytics
-		// below run on every call.
+		// The stage-complete coroutine runs only if no earlier loss path already ended the
+		// battle; the challenge failing, events and analytics below run once per battle.
 		if (currentState != State.battleOver) {
 			currentState = State.battleOver;
 			currentBattleResult = Result.lose;
