@@ -65,7 +65,7 @@ public class BattleEffectAccelerate : BattleEffect
 			this.timer -= Time.deltaTime;
 			return;
 		}
-		if (this.timer < 0f)
+		if (this.timer <= 0f)
 		{
 			this.timer = 0f;
 			this.Die();
@@ -84,6 +84,7 @@ public class BattleEffectAccelerate : BattleEffect
 		if (this.accelerationBuffInstance != null)
 		{
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(this.accelerationBuffInstance);
+			this.accelerationBuffInstance = null;
 		}
 		base.Die();
 	}
