@@ -110,6 +110,7 @@ public class BattleEffectAntigravity : BattleEffect
             else
             {
                 SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(antigravityParticleInstance);
+                antigravityParticleInstance = null;
             }
         }
 
@@ -273,6 +274,7 @@ public class BattleEffectAntigravity : BattleEffect
 		{
 			AudioManager.PlayAudio (Singleton<AudioManager>.Instance.audioSource_FX, antigravityParticleInstance.GetComponent<SimpleAudioSourceLogic> ().clips, false);
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool (antigravityParticleInstance);
+			antigravityParticleInstance = null;
 		}
     }
 
