@@ -173,10 +173,10 @@ public class BattleEffectCharm : BattleEffect
 
         if (!canBeEffected)
         {
-            // Clearing target first makes Die return at once, so nothing that Start never changed
-            // gets undone.
+            // Only the base teardown runs, and target is cleared after it, so nothing that Start
+            // never changed gets undone.
+            base.Die();
             target = null;
-            Die();
             return;
         }
 		
