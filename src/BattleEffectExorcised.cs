@@ -216,7 +216,7 @@ public class BattleEffectExorcised : BattleEffect
 		{
 			timer -= Time.deltaTime;
 		}
-		else if (timer < 0f)
+		else if (timer <= 0f)
 		{
 			timer = 0f;
 			Die();
@@ -314,7 +314,7 @@ public class BattleEffectExorcised : BattleEffect
     		this.stackLevel--;
 
 			// Update Attribute Modifiers
-			attrMod_def.value = Mathf.RoundToInt(param.initDegree * stackLevel * 1.5f);
+			attrMod_def.value = Mathf.RoundToInt(defModVal * Mathf.Abs(param.initDegree) * stackLevel);
 			if (attr_def != null)
 			{
 				attr_def.AddModifier(attrMod_def);
