@@ -163,25 +163,24 @@ public class BattleEffectFrozen : BattleEffect
     {
         if (!isActive) return;
 
-        // The effect ends on the frame after the timer goes below zero. If the timer lands exactly
-        // on 0 it stays there and Die is never called from here.
+        // The effect ends on the frame after the timer reaches zero or goes below it.
         if (timer > 0)
         {
             timer -= Time.deltaTime;
 
         }
-        else if (timer < 0)
+        else if (timer <= 0)
         {
             timer = 0f;
             Die();
         }
         // After about one second the start burst is returned to the pool and the looping ice
-        // particle takes its place. Like the main timer, an exact 0 never triggers the swap.
+        // particle takes its place, also when the timer lands exactly on 0.
         if (frozenParticleStartTimer > 0f)
         {
             frozenParticleStartTimer -= Time.deltaTime;
         }
-        else if (frozenParticleStartTimer < 0f)
+        else if (frozenParticleIceStartInstance)
         {
             frozenParticleStartTimer = 0f;
             frozenParticleIceKeepInstance = BattleController.Instance.gameObjectPool.Spawn(fx_frozenParticleIceKeep_prefab, target.transform.position);
@@ -198,7 +197,8 @@ public class BattleEffectFrozen : BattleEffect
     }
     public override void Die()
     {
-        // Setting this to 0 stops Update from spawning the looping particle after Die.
+        // Clearing the start burst below stops Update from spawning the looping particle after
+        // Die.
         frozenParticleStartTimer = 0f;
         if (target != null)
         {
