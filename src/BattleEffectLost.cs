@@ -75,11 +75,10 @@ public class BattleEffectLost : BattleEffect {
     public override void Update() {
         base.Update();
         
-        // A timer of exactly zero matches neither branch, so Die runs only after the timer has
-        // passed below zero.
+        // Die runs once the timer reaches zero or goes below it.
         if (timer > 0) {
             timer -= Time.deltaTime;
-        } else if (timer < 0) {
+        } else if (timer <= 0) {
             timer = 0;
             Die();
         }
@@ -141,6 +140,7 @@ public class BattleEffectLost : BattleEffect {
         // Nearby zombies are hit every 0.25 s, so a zombie staying in range is damaged and knocked
         // down again on each tick.
         WaitForSeconds waitForTick = new WaitForSeconds(0.25f);
+        bool wasKicked = isKicked;
         while (isLost && target != null && isActive) {
             for (int i = 0; i < SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies.Count; ++i) {
                 GameObject otherZombie = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies[i];
@@ -170,7 +170,7 @@ public class BattleEffectLost : BattleEffect {
             yield return waitForTick;
         }
         // The kicked target itself falls down only after the AoE loop ends.
-        if (isKicked) {
+        if (wasKicked) {
             ExecuteEvents.Execute<IFaintable>(target, null, (x, y) => {
                 x.FallDown(kicked_aoe_faintDuration, false, true, FallDownAnimWay.random);
             });
