@@ -86,6 +86,7 @@ public class BattleEffectMinimizer : BattleEffect
 		originalScale = target.transform.localScale;
 		target.transform.localScale /= scale;
 		ZombieLogic component = target.GetComponent<ZombieLogic>();
+		initScale = originalScale;
 		if (component != null)
 		{
 			initScale = target.GetComponent<ZombieLogic>().getInitScale();
@@ -125,7 +126,7 @@ public class BattleEffectMinimizer : BattleEffect
 				target.transform.localScale = initScale / scale;
 			}
 		}
-		else if (timer < 0f)
+		else if (timer <= 0f)
 		{
 			timer = 0f;
 			Die();
@@ -159,6 +160,7 @@ public class BattleEffectMinimizer : BattleEffect
 		if (minimizedInstance != null)
 		{
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(minimizedInstance);
+			minimizedInstance = null;
 		}
 		base.Die();
 	}
