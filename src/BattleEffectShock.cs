@@ -53,7 +53,7 @@ public class BattleEffectShock : BattleEffect
     public override void Start(GameObject _target)
     {
         base.Start(_target);
-        // The countdown starts from the full duration; Update ends the effect once it drops below
+        // The countdown starts from the full duration; Update ends the effect once it reaches
         // zero.
         timer = Duration;
 
@@ -100,14 +100,14 @@ public class BattleEffectShock : BattleEffect
             Die();
         }
 
-        // A non-positive duration ends the effect at once, but the append-damage step below still
-        // runs.
+        // A non-positive duration ends the effect at once; Die clears the target, so the
+        // append-damage step below is skipped.
         if(Duration <= 0f)
         {
             Die();
         }
 
-        if(Singleton<KeywordPool>.Instance.IsKeywordTrue(kw_appendDamage) && sender != null)
+        if(target != null && Singleton<KeywordPool>.Instance.IsKeywordTrue(kw_appendDamage) && sender != null)
         {
             // Example: 120 current HP gives 6, plus half of an attack of 8 gives 10, then clamped
             // into 1..10.
@@ -141,7 +141,7 @@ public class BattleEffectShock : BattleEffect
         {
             timer -= Time.deltaTime;
         }
-        else if (timer < 0f)
+        else if (timer <= 0f)
         {
             timer = 0f;
             Die();
