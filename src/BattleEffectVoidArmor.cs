@@ -32,10 +32,9 @@ public class BattleEffectVoidArmor : BattleEffect
 	private static AttributeModifier attrMass_MassMultiplier = new AttributeModifier(5f, AttributeModifierAlgorithmType.LinearMultiplication);
 
 	/// <summary>
-	/// Static, so every live void armor shares one resistance value; the most recently started
-	/// instance sets it for all of them.
+	/// Per instance, so each live void armor scales its own target's damage by its own degree.
 	/// </summary>
-	private static float damageResistance = 1f;
+	private float damageResistance = 1f;
 
 	public GameObject Target => target;
 
@@ -172,7 +171,7 @@ public class BattleEffectVoidArmor : BattleEffect
 			{
 				timer -= Time.deltaTime;
 			}
-			else if (timer < 0f)
+			else if (timer <= 0f)
 			{
 				timer = 0f;
 				Die();
@@ -224,6 +223,13 @@ public class BattleEffectVoidArmor : BattleEffect
 		if (isStackable && timer > 0f)
 		{
 			timer = Duration;
+			if (param.initDegree >= 1f)
+			{
+				ExecuteEvents.Execute<IInvulnerable>(target, null, (ExecuteEvents.EventFunction<IInvulnerable>)delegate(IInvulnerable x, BaseEventData y)
+				{
+					x.EnterInvulnerable(Duration);
+				});
+			}
 		}
 	}
 }
