@@ -302,11 +302,16 @@ public class BlackholeLogic : MonoBehaviour
                     }
                     else if (this.dealDamageToZombiesOutside)
                     {
-                        // This overwrites the shared damage object, so later hits in the same
-                        // tick, inside or outside, use the reduced value; outside hits do not draw
-                        // down damageToDeal.
-                        damage.damage = (int)(this.L10_ZombieOutsideBlackholeMultiplier * damage.damage);
-                        ExecuteEvents.Execute<IOnAppyDamage>(colliList[index].gameObject, null, (x, y) => x.OnApplyDamage(damage, true));
+                        // Outside hits use their own reduced damage object, so the shared value
+                        // stays intact for later hits; outside hits do not draw down damageToDeal.
+                        CalculatedDamageData outsideDamage = new CalculatedDamageData((int)(this.L10_ZombieOutsideBlackholeMultiplier * damage.damage), Relation.none, false, cacheHero.MyGameObject);
+                        outsideDamage.elementType = ElementType.Nature;
+                        if (this.damageMultiplierForPlayerAttack > 0 || this.damageMultiplierForPlayerMagic > 0)
+                        {
+                            outsideDamage.physicalDamage = Mathf.RoundToInt(outsideDamage.damage * this.damageMultiplierForPlayerAttack / (this.damageMultiplierForPlayerAttack + this.damageMultiplierForPlayerMagic));
+                            outsideDamage.elementDamage = outsideDamage.damage - outsideDamage.physicalDamage;
+                        }
+                        ExecuteEvents.Execute<IOnAppyDamage>(colliList[index].gameObject, null, (x, y) => x.OnApplyDamage(outsideDamage, true));
                     }
                 }
                 colliList.RemoveAt(index);
