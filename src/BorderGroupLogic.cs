@@ -215,13 +215,17 @@ public class BorderGroupLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Assumes every point has a border with an AutoDisableMeshRenderer; the last point usually has
-    /// none.
+    /// Skips points without a border; every border is assumed to have an AutoDisableMeshRenderer.
+    /// The last point usually has none.
     /// </summary>
     public void ShowBorder()
     {
         foreach (BorderAnchorPoint b in points)
         {
+            if (b.border == null)
+            {
+                continue;
+            }
             b.border.GetComponent<AutoDisableMeshRenderer>().Show();
         }
     }
@@ -230,6 +234,10 @@ public class BorderGroupLogic : MonoBehaviour
     {
         foreach (BorderAnchorPoint b in points)
         {
+            if (b.border == null)
+            {
+                continue;
+            }
             b.border.GetComponent<AutoDisableMeshRenderer>().Hide();
         }
     }
