@@ -146,8 +146,8 @@ public class CameraLogic : MonoBehaviour {
         postionBeforeFocus = transform.position;
         rotationBeforeFocus = transform.rotation.eulerAngles;
 
-        // The completion callback with no parameter is chosen by overload; the GameObject overload
-        // is the one that restores ignoreTimeScale.
+        // The completion callback with no parameter is chosen by overload; like the GameObject
+        // overload, it restores ignoreTimeScale.
         movetoAnim.MoveTo(target.transform.position + offset, time, EaseType.easeInQuad, null, OnCameraTransitionCompleted);
         if (doRotate) {
             rotateAnim.RotateTo(Quaternion.Euler (rotation), time, EaseType.easeInQuad);
@@ -285,6 +285,8 @@ public class CameraLogic : MonoBehaviour {
             QualitySettings.shadowDistance = SingleInstance<BattleController>.Instance.shadowDistance;
         }
 
+        movetoAnim.ignoreTimeScale = true;
+        rotateAnim.ignoreTimeScale = true;
         currentPriority = PRORITY_NONE;
         inTransition = false;
 
