@@ -88,6 +88,7 @@ public class CameraShake : MonoBehaviour
             this.isShake = true;
             this.shakeDecay = this.setshakeDecay;
             this.shakeIntensity = this.setshakeIntensity;
+            this.randomFlag = true;
             this.SphereShakeGetRandomValue();
         }
     }
