@@ -291,13 +291,6 @@ public class CannonLogic : MonoBehaviour, IActive
         BattleController.OnBattleQuit -= BattleController_OnBattleQuit;
 
         PinballUtility.Instance.StopSlowMotion();
-
-        // Clears every subscriber of these static events, including subscribers from other
-        // objects. OnSwitchedBall is not cleared here.
-        OnCannonActivated = null;
-        OnCannonReleased = null;
-        OnCannonDeactivated = null;
-        OnCannonStartAiming = null;
     }
 
     /// <summary>
