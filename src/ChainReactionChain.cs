@@ -118,6 +118,7 @@ public class ChainReactionChain : MonoBehaviour
     private void AdjustEmissionRateDueToSpeed(Emission emission, float speed)
     {
         emission.mainStartSpeed.constant = speed;
+        emission.mainModule.startSpeed = emission.mainStartSpeed;
         
         emission.emissionRate.constantMax = emissionRateToSpeed * speed;
         emission.emissionModule.rateOverTime = emission.emissionRate;
@@ -129,12 +130,14 @@ public class ChainReactionChain : MonoBehaviour
     public struct Emission
     {
         public ParticleSystem.MinMaxCurve mainStartSpeed;
+        public ParticleSystem.MainModule mainModule;
         public ParticleSystem.EmissionModule emissionModule;
         public ParticleSystem.MinMaxCurve emissionRate;
 
         public Emission(ParticleSystem particle)
         {
-            mainStartSpeed = particle.main.startSpeed;
+            mainModule = particle.main;
+            mainStartSpeed = mainModule.startSpeed;
             emissionModule = particle.emission;
             emissionRate = emissionModule.rateOverTime;
         }
