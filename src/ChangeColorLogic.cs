@@ -270,7 +270,7 @@ public class ChangeColorLogic : MonoBehaviour, IChangeColorMod
 
         for (int i = 0; i < tintMats.Length; i++)
         {
-            if (i < originalMats.Length)
+            if (i < originalMats.Length && tintMats[i] != null)
             {
                 // Each property is copied only when the material has it, because getting a missing
                 // property just returns a default.
