@@ -398,7 +398,7 @@ public class CharacterAnimLogic : MonoBehaviour, CharacterAnim, IActive
         if (health != null && !health.IsDead)
         {
             anim.ResetTrigger(anim_hash_trigFalldown);
-            anim.Play(anim_hash_trigFalldown);
+            anim.Play(anim_hash_fallDown);
         }
     }
 
