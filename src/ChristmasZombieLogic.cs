@@ -28,7 +28,7 @@ public class ChristmasZombieLogic : MonoBehaviour, IDeath
     /// </summary>
     void OnDisable()
     {
-        hat_instance = null;
+        ClearHat();
 
         Destroy(this);
     }
@@ -123,6 +123,7 @@ public class ChristmasZombieLogic : MonoBehaviour, IDeath
             // break and drop.
             hat_instance.transform.SetParent(null);
             hat_instance.GetComponent<IDeath>().OnDeath(0, true);
+            hat_instance = null;
         }
     }
 
