@@ -66,7 +66,8 @@ public class CircusCartLogic : MonoBehaviour, IDoorOwner, IBallHit, IDeath {
         pusherTransform.position = pusherEnd.position;
         if(circusCartContents.Count > 0) {
             foreach (Rigidbody item in circusCartContents) {
-                item.transform.position = pushDirectionAndSpawnLocation.position;
+                if (item != null)
+                    item.transform.position = pushDirectionAndSpawnLocation.position;
             }
         }
         if (pinballObjects.Count > 0) {
