@@ -79,8 +79,16 @@ public class CircusTent : MonoBehaviour, IBallHit
 
     void OnEnable()
     {
-        // Clears a ball left over from a suck cut short by disabling.
-        m_suckedBall = null;
+        // A suck cut short by disabling resumes by spitting the held ball back out; otherwise a
+        // leftover ball is cleared.
+        if (m_suckedBall != null && HeroSequence.OnSwitchedHeroCallbackList.Contains(HeroSequence_OnSwitchedHero))
+        {
+            StartCoroutine(SpitSuckedBallCoroutine());
+        }
+        else
+        {
+            m_suckedBall = null;
+        }
     }
 
     void OnDisable()
