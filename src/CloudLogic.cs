@@ -48,9 +48,10 @@ public class CloudLogic : MonoBehaviour, IEffectable
     public void OnEnable()
     {
         applyRate = applyRate;
-        // The lifetime at enable is stored for resetLifetime and the fade-in; subclasses that
-        // change lifetime after base.OnEnable change only the running value.
-        startLifetime = lifetime;
+        // The lifetime at enable, unless already spent, is stored for resetLifetime and the fade-in;
+        // subclasses that change lifetime after base.OnEnable change only the running value.
+        if (lifetime > 0)
+            startLifetime = lifetime;
         // The tick interval is 1 / applyRate, so an applyRate of 0 gives an infinite interval.
         StartCoroutine(tick(1 / applyRate));
         myProjector = GetComponentInChildren<Projector>();
@@ -192,10 +193,9 @@ public class CloudLogic : MonoBehaviour, IEffectable
                 effectParam,      // 效果的BasicParam
                 Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero //当前玩家的英雄
                 );
-            effect.param = effectParam;
-
             if (effect != null)
             {
+                effect.param = effectParam;
                 if (slowPercentage > 0)
                 {
                     // The poison slow is added as a separate one-second chill; slowPercentage is a
