@@ -44,7 +44,7 @@ public class CoinCounter : MonoBehaviour {
             // Settled, within 0.1 of the bank value: show the whole number and count down to
             // hiding.
             if ( UnityEngine.Mathf.Abs(currentCoins - target) < 0.1f){
-                coins_label.text = Mathf.FloorToInt( currentCoins ).ToString ();
+                coins_label.text = Mathf.RoundToInt( currentCoins ).ToString ();
                 hideLabelTimer -= Time.deltaTime;
                 if(hideLabelTimer < 0.0f ){
                     hideLabelTimer = 0.0f;
