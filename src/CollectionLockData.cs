@@ -721,6 +721,7 @@ public class levelCompleteQuest : Quest
 		quest.setGeneralInfo(this.questID, this.questType, this.isRepeatable, this.questLevel);
 		quest.setPreReqs(this.questPreReqs);
 		quest.questReward = new QuestReward(this.questReward);
+		((levelCompleteQuest)quest).myHeroSequence = new List<int>(this.myHeroSequence);
 		return quest;
 	}
 }
