@@ -533,9 +533,9 @@ public static class CustomMethods
         float b = 0.5f * Physics.gravity.y * gravityMultiplier;
         float c = initHeight;
 
-        float d = Mathf.Sqrt(b * b - 4 * a * c);
-        float x1 = (-b + d) / (2 * a);
-        float x2 = (-b - d) / (2 * a);
+        float d = Mathf.Sqrt(a * a - 4 * b * c);
+        float x1 = (-a + d) / (2 * b);
+        float x2 = (-a - d) / (2 * b);
 
         return Mathf.Max(x1, x2);
     }
