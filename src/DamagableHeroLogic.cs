@@ -65,6 +65,10 @@ public class DamagableHeroLogic : DamagableLogic, IAttributeContainerReference<C
 
     private void Hero_OnHeroLevelup(Hero hero, int level)
     {
+        if (hero != this.hero)
+        {
+            return;
+        }
         // Level-up resets max to the new Health value and heals by that full amount.
         maxHitPoint = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         OnHealed(maxHitPoint);
