@@ -57,12 +57,15 @@ public class DamagableOnTouch_Ext : DamagableOnTouch
     }
 
     /// <summary>
-    /// Disabling drops every tracked target and marks the tick coroutine as stopped, since Unity
+    /// Disabling makes every tracked target leave and marks the tick coroutine as stopped, since Unity
     /// halts coroutines on disable; otherwise the flag would stay set and a re-enabled zone would
     /// never tick again.
     /// </summary>
     void OnDisable()
     {
+        foreach (GameObject target in objectsInTrigger.ToArray())
+            if (target != null)
+                TargetLeaves(target);
         objectsInTrigger.Clear();
         internalTimerActive = false;
     }
@@ -138,15 +141,15 @@ public class DamagableOnTouch_Ext : DamagableOnTouch
 
             // Assumes the pooled effect is a chill effect; any other effect type makes this cast
             // throw.
-            if (freezeIfChilled)
+            if (freezeIfChilled && effect != null)
             {
                 ((BattleEffectChill)effect).currentFrozenEffectDurationMultiplier = 1f;
                 ((BattleEffectChill)effect).canUpgradeToFreeze = true;
             }
 
-            effect.param = effectParam;
             if (effect != null)
             {
+                effect.param = effectParam;
                 ExecuteEvents.Execute<IEffectable>(target, null, (x, y) => x.Add(effect, false));
             }
         }
@@ -161,8 +164,8 @@ public class DamagableOnTouch_Ext : DamagableOnTouch
                 StartCoroutine(tickTargets());
         }
 
-        // Each touch and each tick adds the modifier again; TargetLeaves removes one copy per
-        // exit.
+        // Each touch and each tick adds the modifier again; AddModifier skips it while it is on,
+        // so TargetLeaves removes it with one exit.
         if (appliesModifier)
         {
             ZombieLogic zombieLogic = target.GetComponent<ZombieLogic>();
@@ -188,7 +191,7 @@ public class DamagableOnTouch_Ext : DamagableOnTouch
 
                     // Targets whose HP is at or below the damage value are expected to die, so no
                     // landing callback is passed; survivors receive OnFallOnGround.
-                    if (target.GetComponent<IHealth>().CurrentHP <= damage)
+                    if (targetHealth != null && targetHealth.CurrentHP <= damage)
                     {
                         ExecuteEvents.Execute<IFaintable>(target.gameObject, null, (x, y) => x.BlowIntoAir(knockdownDuration, true));
                         body.AddExplosionForce(forceStrength, this.transform.position, explosionRadius, upMultiplier, ForceMode.Impulse);
