@@ -125,15 +125,15 @@ public class DamagableOnTrigger : MonoBehaviour, IHasOwner<Character>
 
             // Assumes the pooled effect is a chill effect; any other effect type makes this cast
             // throw.
-            if (freezeIfChilled)
+            if (freezeIfChilled && effect != null)
             {
                 ((BattleEffectChill)effect).currentFrozenEffectDurationMultiplier = 1f;
                 ((BattleEffectChill)effect).canUpgradeToFreeze = true;
             }
 
-            effect.param = effectParam;
             if (effect != null)
             {
+                effect.param = effectParam;
                 ExecuteEvents.Execute<IEffectable>(target, null, (x, y) => x.Add(effect, false));
             }
         }
