@@ -57,6 +57,7 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
         base.OnDisable();
 
         ExitInvulnerable();
+        invulnerableTimer = 0f;
 
         BattleController.OnStageStartCallbackList.Remove(HandleOnLevelStart);
         BattleController.OnStageFinishedCallbackList.Remove(HandleOnLevelFinished);
@@ -432,7 +433,7 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
         // タイマー終了後の処理は以下
         invulnerableTimer = 0f;
         // ExitInvulnerable is also called from OnDisable, so disabling ends invulnerability early,
-        // though the timer value is left as it is.
+        // and the timer is reset there as well.
         ExitInvulnerable();
     }
 
