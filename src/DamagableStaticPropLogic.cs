@@ -12,12 +12,17 @@ public class DamagableStaticPropLogic : MonoBehaviour, IOnAppyDamage, IHealth, I
 
     #region MonoBehaviour
     /// <summary>
-    /// This is a plain virtual method rather than Unity's Awake message, so curHP is filled only
-    /// when something calls it.
+    /// This is a plain virtual method rather than Unity's Awake message; Awake calls it so curHP
+    /// is filled when the prop is created.
     /// </summary>
     protected virtual void OnAwake()
     {
         curHP = maxHP;
+    }
+
+    private void Awake()
+    {
+        OnAwake();
     }
     #endregion
 
