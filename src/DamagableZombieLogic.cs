@@ -64,6 +64,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 	private float checkPositionWithinBorder_timer = 1f;
 	private WaitForSeconds waitForDamageTintChange;
 	private IShield m_shield;
+	private Coroutine regenerateCoroutine;
 	protected static string ui_label_crit = "Crit!";
 	protected static string ui_label_bullseye = "Bullseye!";
 	protected static string ui_label_counter = "Counter!";
@@ -392,7 +393,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 			// does not stack coroutines.
 			if (!previousState)
 			{
-				StartCoroutine(RegenerateLife());
+				regenerateCoroutine = StartCoroutine(RegenerateLife());
 			}
 
 			if (showHPBar)
@@ -417,6 +418,12 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 		else
 		{
 			isActivated = false;
+
+			if (regenerateCoroutine != null)
+			{
+				StopCoroutine(regenerateCoroutine);
+				regenerateCoroutine = null;
+			}
 
 			if (showHPBar && (ui_zombie_hpBar != null) && (ui_zombie_hpBar.gameObject != null))
 			{
