@@ -116,6 +116,8 @@ public class DialogEventManager : Singleton<DialogEventManager>
 		{
 			this.heroIDs.Add(hero.ID);
 		}
+		HumanLogic.OnHumanClimbedUp -= new Action(this.HumanLogic_OnHumanClimbedUp);
+		HumanLogic.OnHumanClimbedUp += new Action(this.HumanLogic_OnHumanClimbedUp);
 
 		string topic = string.Empty;
 		switch (curLevel.stageName)
@@ -489,9 +491,6 @@ public class DialogEventManager : Singleton<DialogEventManager>
 	{
 		if (isInterlude)
 		{
-			// Level-point drops on the map are held until the interlude has closed.
-			SingleInstance<MapManager>.Instance.mapCamera.dropLPForceWait = true;
-
 			//Wait until the mapmanager is active
 		    yield return new WaitWhile(() =>
 		    {
@@ -500,6 +499,9 @@ public class DialogEventManager : Singleton<DialogEventManager>
 
 		        return false;
 		    });
+
+			// Level-point drops on the map are held until the interlude has closed.
+			SingleInstance<MapManager>.Instance.mapCamera.dropLPForceWait = true;
 		}
 		else
 		{
@@ -745,7 +747,7 @@ public class DialogEventManager : Singleton<DialogEventManager>
 			break;
 		}
 		// The static event is dropped on the first climb on any level, whether or not a topic
-		// matched. It is subscribed again only when OnEnable runs.
+		// matched. It is subscribed again on each stage start and when OnEnable runs.
 		HumanLogic.OnHumanClimbedUp -= this.HumanLogic_OnHumanClimbedUp;
 		if (HasFinishedTopic(topic)) return;
 		if (topic.Length > 0)
