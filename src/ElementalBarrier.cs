@@ -65,6 +65,7 @@ public class ElementalBarrier : MonoBehaviour
     public ElementType[] patternList;
 
     private int patternIndex;
+    private bool isChanging;
     /// <summary>
     /// Static, so all barriers share one list of every ElementType, filled by the first one
     /// enabled.
@@ -113,12 +114,17 @@ public class ElementalBarrier : MonoBehaviour
                 elementList.Add(element);
             }
         }
+        if (isChanging)
+        {
+            InvokeRepeating("changeElement", timeBetweenChanges, timeBetweenChanges);
+        }
     }
 
     private void OnDisable()
     {
         BattleController.OnStageStart -= onStageStart;
         HeroSequence.OnSwitchedHero -= onHeroChange;
+        CancelInvoke("changeElement");
     }
 
     public void setElement()
@@ -153,6 +159,8 @@ public class ElementalBarrier : MonoBehaviour
         else
         {
             // Changes start immediately and repeat every timeBetweenChanges seconds.
+            CancelInvoke("changeElement");
+            isChanging = true;
             InvokeRepeating("changeElement", 0, timeBetweenChanges);
         }
 
@@ -171,17 +179,18 @@ public class ElementalBarrier : MonoBehaviour
             else
             {
                 // After the last entry the index wraps to the start; the else branch sets entry 0
-                // without advancing, so entry 0 is set twice in a row.
+                // and advances past it.
                 patternIndex = 0;
                 myElementType = patternList[patternIndex];
+                patternIndex++;
             }
         }
         else
         {
             int randomIndex = Random.Range(0, elementList.Count);
-            // Rerolls until a different element is drawn, so this needs at least two element types
-            // or it never ends.
-            while (myElementType == elementList[randomIndex])
+            // Rerolls until a different element other than None or Unknown is drawn, so this needs
+            // at least two such element types or it never ends.
+            while (myElementType == elementList[randomIndex] || elementList[randomIndex] <= ElementType.None)
             {
                 randomIndex = Random.Range(0, elementList.Count);
             }
