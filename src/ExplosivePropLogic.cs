@@ -148,7 +148,7 @@ public class ExplosivePropLogic : MonoBehaviour, IElemental, IDeath {
                 // Plain push is used only when explosion force is off; the two never add up on one
                 // body.
                 if (epl.appliesForce && !epl.appliesExplosionForce) {
-                    Vector3 dir = (col.transform.position - transform.position);
+                    Vector3 dir = (col.transform.position - position);
                     dir.Normalize();
                     // Bodies carrying ZombiePropLogic get no force from either branch.
                     if (tempRigidBody != null && col.GetComponent<ZombiePropLogic>() == null) {
@@ -173,8 +173,8 @@ public class ExplosivePropLogic : MonoBehaviour, IElemental, IDeath {
                     if (epl.additionalEffect != 0) {
                         BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get(epl.additionalEffect);
                         // Research fire duration is added on top of the prefab's effect duration.
-                        effect.param = new BattleEffect.BasicParam(epl.effectParam.duration + bonusDuration, epl.effectParam.initDegree, epl.effectParam.isInfected);
                         if (effect != null) {
+                            effect.param = new BattleEffect.BasicParam(epl.effectParam.duration + bonusDuration, epl.effectParam.initDegree, epl.effectParam.isInfected);
                             ExecuteEvents.Execute<IEffectable>(col.gameObject, null, (x, y) => {
                                 x.Add(effect);
                             });
