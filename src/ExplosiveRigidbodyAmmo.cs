@@ -112,11 +112,12 @@ public class ExplosiveRigidbodyAmmo : RigidbodyAmmo, IElemental
 
                 int currentAttempts = 0;
                 int maxAttempts = 5;
-                // The location is carried over between iterations, so a clear spot may be reused
-                // and several objects can spawn at the same point.
+                // A new candidate point is picked for every object after the first.
                 for (int i = 0; i < amount; i++)
                 {
                     currentAttempts = 0;
+                    if (i > 0)
+                        location = new Vector3(transform.position.x + UnityEngine.Random.Range(-radius, radius), 0, transform.position.z + UnityEngine.Random.Range(-radius, radius));
                     // Retries while a blocker lies on the line to the candidate, with at most 5
                     // retries per object.
                     while (Physics.Raycast(transform.position, location - transform.position, radius,
