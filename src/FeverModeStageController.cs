@@ -110,10 +110,11 @@ public class FeverModeStageController : MonoBehaviour
 				if(zombies[i] != null && zombies[i].activeSelf)
 				{
 					// Kills every spawned zombie that is still active when fever ends; the list
-					// itself is never cleared, so entries accumulate.
+					// is cleared afterwards.
 					ExecuteEvents.Execute<IDeath>(zombies[i], null, (x,y) => x.OnDeath(0, true));
 				}
 			}
+			zombies.Clear();
 		}
 	}
 }
