@@ -78,6 +78,7 @@ public class FlipperBallDirectionIndicator : MonoBehaviour {
 	}
 
 	private void BattleController_OnBattleOver(int arg1, bool arg2) {
+		initialized = false;
 		Pause();
 		ClearIndicator();
 	}
