@@ -91,14 +91,18 @@ public class FlipperHeatLogicUI : MonoBehaviour
 		{
 			return;
 		}
-		currentHeatValue = flipperOverheatLogic.currentFlipperHeat;
+		targetHeatValue = flipperOverheatLogic.currentFlipperHeat;
 		if (targetHeatValue != currentHeatValue)
 		{
 			// Moves the shown value at 10 units a second toward the target, read from the flipper
 			// each frame. Ratio is shown/threshold, so 6 of 12 gives a half-filled bar at the
 			// gradient midpoint.
-			int num = ((!(currentHeatValue > targetHeatValue)) ? (-1) : 1);
+			int num = ((!(targetHeatValue > currentHeatValue)) ? (-1) : 1);
 			currentHeatValue += (float)num * showHeatTextSpeed * Time.deltaTime;
+			if ((float)num * (currentHeatValue - targetHeatValue) > 0f)
+			{
+				currentHeatValue = targetHeatValue;
+			}
 			heatRatio = currentHeatValue / maxHeavValue;
 			heatBarFill.fillAmount = heatRatio;
 			heatBarFill.color = heatColor.Evaluate(heatRatio);
