@@ -52,8 +52,7 @@ public class FlipperPhysicalLogic : MonoBehaviour, IActive
 	public float maximumAngle;
 	public LayerMask targetedLayer;
 	/// <summary>
-	/// Shared by all flippers, so a flipper without auto aim replacing it with an empty array in
-	/// Awake also empties it for one that aims.
+	/// Shared by all flippers; a flipper without auto aim leaves it as it is.
 	/// </summary>
 	static private Collider[] colliderInRange = new Collider[50];
 
@@ -228,12 +227,6 @@ public class FlipperPhysicalLogic : MonoBehaviour, IActive
 		flipperHitterLogic = GetComponentInChildren<FlipperHitterLogic>();
 		if (partnerFlipper == null)
 			enableMidlineKick = false;
-		if (!doesHaveAutoAim)
-		{
-			// Replacing the static buffer makes OverlapSphereNonAlloc return zero hits for every
-			// flipper that reads it later.
-			colliderInRange = new Collider[0];
-		}
 		if (GlobalGameController.initialized)
 		{
 			flipperResearchMetaData = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find (rdata => rdata.rType == researchType.ship_flipper_default);
@@ -341,7 +334,8 @@ public class FlipperPhysicalLogic : MonoBehaviour, IActive
 			ReleaseFlipper(ShipItemSlot.right);
 		}
 		//########################## Use Pool #############################
-		if (isPressing && Time.time - lastPressFlipperTime > 8f)
+		if ((isPressing && Time.time - lastPressFlipperTime > 8f)
+			|| (partnerFlipper != null && partnerFlipper.isPressing && Time.time - partnerFlipper.lastPressFlipperTime > 8f))
 		{
 			if (!Singleton<PinballPool>.Instance.IsUsable)
 				Singleton<PinballPool>.Instance.TogglePool(true);
