@@ -39,8 +39,11 @@ public class FocusHeroDummyCinematic : FocusCinematic
 		if (cinematicUI != null)
 		{
 			cinematicUIInstance = Object.Instantiate(cinematicUI, cinematicUI.transform.position, cinematicUI.transform.rotation);
-			// The hero field is never set in this class, so the name line reads it as it stands.
-			cinematicUIInstance.GetComponent<BossCinematicUI>().ShowBossName("HERO " + hero.Name, 3f);
+			// The hero field is never set in this class, so the name line is shown only when it is set.
+			if (hero != null)
+			{
+				cinematicUIInstance.GetComponent<BossCinematicUI>().ShowBossName("HERO " + hero.Name, 3f);
+			}
 		}
 		// The name overlay is hidden 2 seconds after it appears.
 		yield return new WaitForSeconds(2f);
