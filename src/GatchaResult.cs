@@ -41,8 +41,8 @@ public class GatchaResult
             this.id = _id;
             this.level = _level;
             this.dust = _dust;
-            this.superdustID = string.Empty;
-            this.superdustAmount = 0;
+            this.superdustID = _superdustID;
+            this.superdustAmount = _superdustAmount;
             this.upgraded = _upgraded;
         }
     }
