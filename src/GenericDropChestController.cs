@@ -133,11 +133,12 @@ public class GenericDropChestController : MonoBehaviour {
 
     protected virtual void OnChestOpened(GameObject treasure, GameObject item) {
 
-        // A null item returns without calling Finish, so the stage is left waiting.
+        // A null item still calls Finish, so the stage is not left waiting.
         if (item == null) {
             if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.MEDIUM)) {
                 Debug.LogError("drop item == null");
             }
+            Finish();
             return;
         }
         
