@@ -23,7 +23,7 @@ public class GenericUIAnimation : MonoBehaviour
 
     private MoveToAnimation moveAnim;
     private bool initialized = false;
-    private bool isShown = false;
+    private bool isShown = true;
     public bool IsShown
     {
         get
@@ -101,7 +101,7 @@ public class GenericUIAnimation : MonoBehaviour
 
     /// <summary>
     /// Show and Hide are called every frame from Update, so the isShown guard starts a slide only
-    /// when the state changes. isShown starts false, so the first Show slides to initPosition.
+    /// when the state changes. isShown starts true because the UI begins at initPosition, so the first Hide slides it away.
     /// </summary>
     public void Show()
     {
