@@ -103,7 +103,7 @@ public class GiantBellLogic : NormalBounceLogic {
                 m_Rigidbody.constraints = RigidbodyConstraints.FreezeAll;
                 didLand = true;
                 // Resetting lifetime makes the maxLifetime countdown start over from the landing.
-                lifetime = 0f;
+                lifetime = maxLifetime;
                 SingleInstance<PinballUtility>.Instance.CameraShake(1f, 2f, 30f);
 
                 LandingFX.transform.position = new Vector3(transform.position.x, 0.01f, transform.position.z);
