@@ -47,7 +47,8 @@ public class GlobalGameControllerCreater : MonoBehaviour
         }
 
         Scene activeScene = SceneManager.GetActiveScene();
-        startScene = activeScene.name;
+        if (string.IsNullOrEmpty(startScene))
+            startScene = activeScene.name;
         yield return null;
     }
 }
