@@ -91,7 +91,9 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
     // arrive for it.
     if ((UnityEngine.Object) this.ballInTouch != (UnityEngine.Object) null)
     {
-      this.OnBallExitGroundSurfaceGroup(this.ballInTouch.gameObject);
+      PinballGameLogic component = this.ballInTouch.GetComponent<PinballGameLogic>();
+      if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.RemoveGroundSurfaceObject(this) == 0)
+        this.OnBallExitGroundSurfaceGroup(this.ballInTouch.gameObject);
       this.StopAffectBall(this.ballInTouch.gameObject);
     }
     this.ballInTouch = (PinballPhysicalLogic) null;
