@@ -51,6 +51,20 @@ public class GroundSurfaceWater : GroundSurfaceObject
 	{
 		base.OnEnable();
 
+		// A charge cut short by disabling is cleared here so the surface can be charged again.
+		if (additiveElem != ElementType.None)
+		{
+			AudioManager.Stop(m_Audio);
+			if (additiveElem == ElementType.Water)
+				waterFx.Play();
+			iceFogFx.Stop();
+			iceFogFx.Clear();
+			elecFx.Stop();
+			surfaceRenderer.materials = new Material[] { defaultMat };
+			checkOverlappedColliderCoroutine = null;
+			additiveElem = ElementType.None;
+		}
+
 		SetActive(true);
 	}
 
