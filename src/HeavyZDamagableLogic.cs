@@ -259,7 +259,10 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
             {
                 Vector3 landingPos = transform.position;
                 landingPos.y = 0.1f;
-                UnityEngine.Object.Instantiate(landingFX, landingPos, landingFX.transform.rotation);
+                if (landingFX != null)
+                {
+                    UnityEngine.Object.Instantiate(landingFX, landingPos, landingFX.transform.rotation);
+                }
                 GetComponentInChildren<Animator>().Play("Land");
                 hasDuang = true;
             }
