@@ -20,7 +20,7 @@ public class HeavyZSlugLogic : MonoBehaviour
     /// Player hit: the owner's damage is applied at 1x, an explosion spawns, and the slug is
     /// destroyed.
     /// </summary>
-    private void OnColliderEnter(Collider other)
+    private void OnTriggerEnter(Collider other)
     {
         if (other.CompareTag(GlobalSettings.tag_player))
         {
