@@ -23,11 +23,15 @@ public class HeroAlienAnimCallback : HeroAnimCallback
     /// </summary>
     public void OnStartAiming()
     {
+        if (alienSpellCaster == null)
+            return;
         alienSpellCaster.ExecuteSkill();
     }
 
     public void OnShootingProjectile()
     {
+        if (alienSpellCaster == null)
+            return;
         alienSpellCaster.StartCoroutine(alienSpellCaster.ShootCoroutine());
     }
 }
