@@ -61,6 +61,7 @@ public class HeroDummy : AbstractCharacterLogic, ILevelID, IDeath
     protected Coroutine action_battle_Coroutine;
     protected UIDialogBubble dialog;
     protected bool stopActionInBattle;
+    private bool rescued;
     #endregion
 
     #region behaviour methods
@@ -102,14 +103,18 @@ public class HeroDummy : AbstractCharacterLogic, ILevelID, IDeath
     {
         if (curLevel == LevelID)
         {
+            rescued = true;
             GetRescued();
         }
     }
 
     private void UIReruitButton_OnRecruitButtonClicked()
     {
-        // Nothing here checks that this hero was rescued, so every enabled dummy starts its
-        // recruit sequence on a click.
+        // Only a dummy whose hero was rescued starts its recruit sequence on a click.
+        if (!rescued || hero == null)
+        {
+            return;
+        }
         StartCoroutine(GetRecruitedCouroutine());
     }
 
