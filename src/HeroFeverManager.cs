@@ -153,8 +153,11 @@ public class HeroFeverManager : MonoBehaviour, IFeverable
         {
             if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.adventure || SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly)
             {
-                // Unlike the other accesses, this one has no null check on the bar.
-                feverProgressBarInstance.gameObject.SetActive(false);
+                // Like the other accesses, this one checks the bar for null.
+                if (feverProgressBarInstance != null)
+                {
+                    feverProgressBarInstance.gameObject.SetActive(false);
+                }
             }
         }
     }
