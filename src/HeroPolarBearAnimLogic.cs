@@ -83,11 +83,11 @@ public class HeroPolarBearAnimLogic : HeroAnimLogic
 		if (idle_prop != null)
         	idle_prop.SetActive(false);
 
-        if (fx_evolve != null)
+        if (fx_evolve_halo != null)
         {
-            fx_evolve.Stop();
-            // The evolve effect is hidden at zero scale after it stops.
-            fx_evolve.transform.localScale = Vector3.zero;
+            fx_evolve_halo.Stop();
+            // The evolve halo is hidden at zero scale after it stops.
+            fx_evolve_halo.transform.localScale = Vector3.zero;
         }
 
         if (fx_evolve != null)
