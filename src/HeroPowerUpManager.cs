@@ -59,7 +59,7 @@ public class HeroPowerUpManager : MonoBehaviour
 
     private void Awake()
     {
-        // loadedPrefabList starts with capacity 4 and is set to null when the battle quits;
+        // loadedPrefabList starts with capacity 4 and is emptied when the battle quits;
         // GetPowerupPrefab reads it without a null check.
         existedPowerup = new List<PowerUp>();
         gatheredPowerupInBattle = 0;
@@ -122,7 +122,7 @@ public class HeroPowerUpManager : MonoBehaviour
 
     public void ClearAllPowerup()
     {
-        loadedPrefabList = null;
+        loadedPrefabList.Clear();
     }
 
     //  Whether the powerup is in any one of our current heros loadout
