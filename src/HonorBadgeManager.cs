@@ -115,7 +115,7 @@ public class HonorBadgeManager
 		{
 			// On a parse failure an empty PlayerHonorData is used so the lookups still work and
 			// return nothing.
-			this.playerHonorData = JsonUtility.FromJson<PlayerHonorData>(titleData);
+			this.playerHonorData = JsonUtility.FromJson<PlayerHonorData>(titleData) ?? new PlayerHonorData();
 		}
 		catch (Exception arg)
 		{
@@ -249,12 +249,12 @@ public class HonorBadgeManager
 				int num2;
 				if (!int.TryParse(text, out num2))
 				{
-					num2 = 9999;
+					return 9999;
 				}
 				int num3;
 				if (!int.TryParse(text2, out num3))
 				{
-					num3 = 9999;
+					return 9999;
 				}
 				// Counts months since 1970, for example 2020_3 gives 50*12 + 3 = 603.
 				num = (num2 - 1970) * 12 + num3;
@@ -263,6 +263,10 @@ public class HonorBadgeManager
 			{
 				return 9999;
 			}
+		}
+		else
+		{
+			return 9999;
 		}
 		// Server time is taken as a span since 1970-01-01, so the same month counting applies to
 		// both sides.
