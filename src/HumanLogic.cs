@@ -310,6 +310,8 @@ public partial class HumanLogic : AbstractCharacterLogic,
 		characterMove = GetComponent<IMovable>();
 		characterAttackable = GetComponent<BasicCharacterRangeAttack>();
 		m_RigidboyContraints = m_Rigidbody.constraints;
+		initDrag = m_Rigidbody.drag;
+		initAngularDrag = m_Rigidbody.angularDrag;
 		m_Audio = GetComponent<AudioSource>();
 		characterHealth = GetComponent<IHealth>();
 		invulnerable = GetComponent<IInvulnerable>();
@@ -364,7 +366,9 @@ public partial class HumanLogic : AbstractCharacterLogic,
 			}
 			if (OnFallOnGround != null)
 			{
-				OnFallOnGround(gameObject, this);
+				Action<GameObject, CharacterPhysics> handler = OnFallOnGround;
+				OnFallOnGround = null;
+				handler(gameObject, this);
 			}
 		}
 	}
@@ -628,8 +632,7 @@ public partial class HumanLogic
 		isInTheAir = true;
 		EnterFaint(duration);
 		ToggleCollider(enableCollider);
-		// The callback is added, not replaced, and stays subscribed after landing, so repeated
-		// blows add more handlers.
+		// The callback is added, not replaced, and is removed once the character lands.
 		OnFallOnGround += delegateOnFallOnGround;
 		gameObject.GetComponent<ZombieAnimLogic>().OnAnimExplosion();
 		return true;
