@@ -74,6 +74,7 @@ public class HumanMageSpellCaster : BasicCharacterSpellCaster
 	{
 		// The target may have been destroyed between the cast check and the execution.
 		if (this.spellTarget == null) {
+			this.FinishCastSpell ();
 			yield break;
 		}
 		var org = this.spellFx.transform.localPosition;
