@@ -282,11 +282,12 @@ public class IncomeAutoTest : MonoBehaviour {
 				}
 			}
 		}
-		// Bonuses fire once each, at exactly 2 and then exactly 4 total daily quests claimed.
-		if(claimedDailyQuestID == 0 && totalDailyCount == 2) {
+		// Bonuses fire once each, on reaching 2 and then 4 total daily quests claimed.
+		if(claimedDailyQuestID == 0 && totalDailyCount >= 2) {
 			GlobalGameController.Instance.CurrentPlayer.PickRewardInBattle(new Reward(ItemType.gold, 1000));
 			claimedDailyQuestID = 1;
-		} else if(claimedDailyQuestID == 1 && totalDailyCount == 4) {
+		}
+		if(claimedDailyQuestID == 1 && totalDailyCount >= 4) {
 			GlobalGameController.Instance.CurrentPlayer.PickRewardInBattle(new Reward(ItemType.gems, 5));
 			claimedDailyQuestID = 2;
 		}
