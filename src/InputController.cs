@@ -216,6 +216,10 @@ public class InputController : SingleInstance<InputController>
 			isPressingLeftUp = false;
 			isPressingRightUp = false;
 
+			isHolding = false;
+			isHoldingDown = false;
+			isHoldingUp = false;
+
 			return;
 		}
 		CheckHolding ();
