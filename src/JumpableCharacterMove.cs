@@ -332,7 +332,7 @@ public class JumpableCharacterMove : BasicCharacterMove
 		// The zombie is put back at y = 0 and keeps only its yaw rotation, which removes any tilt
 		// from the jump.
 		this.transform.position -= new Vector3 (0, this.transform.position.y, 0);
-		this.transform.rotation = new Quaternion (Quaternion.identity.x, this.transform.rotation.y, Quaternion.identity.z, Quaternion.identity.w);
+		this.transform.rotation = Quaternion.Euler (0f, this.transform.eulerAngles.y, 0f);
 		this.zombieLogic.ConstraintRigidbody ();
 		// Only one landing effect is spawned per zombie; it is not spawned again while landingFxGO
 		// is still set.
