@@ -105,12 +105,13 @@ public class LevelChallengeCloneWars : LevelChallengeSpecialMode
     void CloneBallsCoroutine(PinballGameLogic pinballGameLogic, PinballPhysicalLogic pinballPhysic)
     {
         // The clone gets radius attribute 0.5 and deals out-of-bound damage as a clone; the
-        // physics reapply and ground adjustment are then run on the original ball.
+        // physics reapply and ground adjustment are then run on the clone.
         PinballGameLogic clonePinball = pinballGameLogic.CloneBall(false, false, false, false);
         clonePinball.dealOutOfBoundDamageAsClone = true;
-        clonePinball.GetComponent<PinballPhysicalLogic>().RadiusAttribute.AddModifier(ballRadiusModifier);
+        PinballPhysicalLogic clonePhysic = clonePinball.GetComponent<PinballPhysicalLogic>();
+        clonePhysic.RadiusAttribute.AddModifier(ballRadiusModifier);
 
-        pinballPhysic.ApplyBallPhysicalAttributes(true);
-        pinballPhysic.AdjustVerticalPositionOnGround(true);
+        clonePhysic.ApplyBallPhysicalAttributes(true);
+        clonePhysic.AdjustVerticalPositionOnGround(true);
     }
 }
