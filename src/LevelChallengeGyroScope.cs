@@ -116,7 +116,7 @@ public class LevelChallengeGyroScope : LevelChallengeSpecialMode
         baseRotation = Quaternion.Euler(0, 0, 0);
 
         // tempvec to average the gyrscope
-        Vector3 tempVec = Vector3.zero;
+        Vector4 tempVec = Vector4.zero;
 
         // count to measure average
         int count = 0;
@@ -141,10 +141,15 @@ public class LevelChallengeGyroScope : LevelChallengeSpecialMode
             }
 
             // once 20 samples are taken, skip samples that differ over 30 degrees from the average
-            if (!(count >= 20 && Vector3.Angle(Input.gyro.attitude.eulerAngles, tempVec / count) > 30))
+            Quaternion sample = Input.gyro.attitude;
+            if (!(count >= 20 && Quaternion.Angle(sample, ToQuaternion(tempVec)) > 30))
             {
                 count++;
-                tempVec += Input.gyro.attitude.eulerAngles;
+                Vector4 q = new Vector4(sample.x, sample.y, sample.z, sample.w);
+                // q and -q are the same rotation; keep samples on the side of the running sum
+                if (Vector4.Dot(q, tempVec) < 0)
+                    q = -q;
+                tempVec += q;
             }
             timer += Time.unscaledDeltaTime;
             return false;
@@ -157,7 +162,13 @@ public class LevelChallengeGyroScope : LevelChallengeSpecialMode
         tempVec /= count;
 
         // set new base rotation
-        baseRotation = Quaternion.Euler(tempVec);
+        baseRotation = ToQuaternion(tempVec);
+    }
+
+    static Quaternion ToQuaternion(Vector4 v)
+    {
+        Vector4 n = v.normalized;
+        return new Quaternion(n.x, n.y, n.z, n.w);
     }
 
     public override void StopTracking()
