@@ -78,9 +78,9 @@ public class LevelChallengeHeroPowerNum: LevelChallenge
 
         // Querying the progress text can itself switch the state to success once the skill total
         // reaches the goal.
-        if (CheckResult())
+        if (state == State.running && CheckResult())
         {
-            state = State.success;
+            Succeed();
         }
 
         if (state == LevelChallenge.State.completedOnce)
