@@ -64,7 +64,7 @@ public class LevelChallengeLowCrit : LevelChallengeMod {
         }
 
         attributeChangeRecords.Clear();
-        critChanceModifier.value = -0.01f;
+        critChanceModifier = new AttributeModifier(-0.01f, AttributeModifierAlgorithmType.Addition);
 
         // The interval is read once per run.
         var waitForNextTick = new WaitForSeconds(interval);
@@ -87,14 +87,15 @@ public class LevelChallengeLowCrit : LevelChallengeMod {
                     current = -0.01f;
                     attributeChangeRecords.Add(hero.ID, current);
                 }
-                // One shared modifier instance is reused with a per-hero value before it is added.
-                critChanceModifier.value = current;
+                // A fresh modifier instance is added each tick, lowering crit chance by one 0.01 step.
+                critChanceModifier = new AttributeModifier(-0.01f, AttributeModifierAlgorithmType.Addition);
 
                 CustomAttribute attribute = hero.GetAttribute(5);
 
                 // Stops once crit chance reaches 0, so the value never goes below 0 from this
                 // step.
                 if (attribute.CurrentValue > 0) {
+                    critChanceModifier.value = Mathf.Max(-0.01f, -attribute.CurrentValue);
                     attribute.AddModifier(critChanceModifier);
 
                     // Next tick for this hero subtracts 0.01 more: -0.01, -0.02, -0.03, ...
