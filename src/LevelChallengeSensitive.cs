@@ -59,6 +59,8 @@ public class LevelChallengeSensitive : LevelChallengeMod {
     /// Every flipper hit on a ball or a zombie accelerates all living zombies except bombs.
     /// </summary>
     private void AddEffectToAllZombie() {
+        effect_param.initDegree = effect_degree;
+        effect_param.duration = effecct_duration;
         var zombies = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies;
         for (int i = 0; i < zombies.Count; i++) {
             var zombieLogic = zombies[i].GetComponent<ZombieLogic>();
