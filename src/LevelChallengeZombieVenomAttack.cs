@@ -11,11 +11,11 @@ public class LevelChallengeZombieVenomAttack : LevelChallengeMod
     public LevelChallengeZombieVenomAttack()
     {
         type = Type.zombieVenomAttack;
-        // Built in the constructor from the level at that time. Level 0 gives 0.3 and level 1
-        // gives 0.6, so a lower value here means less attack. From level 3 on, the multiplier is
-        // above 1.
+        // Built here from the level at that time and built again in StartTracking, once the level
+        // is set. Level 0 gives 0.3 and level 1 gives 0.6, so a lower value here means less
+        // attack. From level 3 on, the multiplier is above 1.
         attackModifier = new AttributeModifier(1 - attackModValue, AttributeModifierAlgorithmType.LinearMultiplication);
-        // The duration is fixed when the challenge is built, for example 7 seconds at level 1.
+        // The duration is fixed when tracking starts, for example 7 seconds at level 1.
         effectParam = new BattleEffect.BasicParam(effect_duration, 1, false);
     }
 
@@ -56,6 +56,8 @@ public class LevelChallengeZombieVenomAttack : LevelChallengeMod
     public override void StartTracking()
     {
         base.StartTracking();
+        attackModifier = new AttributeModifier(1 - attackModValue, AttributeModifierAlgorithmType.LinearMultiplication);
+        effectParam = new BattleEffect.BasicParam(effect_duration, 1, false);
         DamagableHeroLogic.OnHeroDamaged += DamagableHeroLogic_OnHeroDamaged;
         ZombieLogic.OnZombieActivated += ZombieLogic_OnZombieActivated;
     }
