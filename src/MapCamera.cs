@@ -253,7 +253,7 @@ public class MapCamera : MonoBehaviour
 
         yield return null;
 
-        while (Vector3.Distance(m_Camera.transform.position, vector) > 0.01 &&
+        while (Vector3.Distance(m_Camera.transform.position, vector) > 0.01 ||
             Quaternion.Angle(m_Camera.transform.rotation, rotation) > 0.01) {
             m_Camera.transform.position = Vector3.MoveTowards(m_Camera.transform.position, vector, stepPosition);
             m_Camera.transform.rotation = Quaternion.RotateTowards(m_Camera.transform.rotation, rotation, stepRotation);
