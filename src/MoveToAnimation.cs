@@ -57,7 +57,7 @@ public class MoveToAnimation : ITransformAnimation
             }
             return false;
         });
-        if (isLocal)
+        if (isLocal && currentMoveStyle == MoveStyle.linear)
         {
             transform.localPosition = endPosition;
         }
@@ -103,7 +103,11 @@ public class MoveToAnimation : ITransformAnimation
         currentMoveStyle = MoveStyle.linear;
         easeType = _easeType;
 
-        StartCoroutine(MoveToCoroutine());
+        if (mainCoroutine != null)
+        {
+            StopCoroutine(mainCoroutine);
+        }
+        mainCoroutine = StartCoroutine(MoveToCoroutine());
     }
 
     /// <summary>
@@ -126,7 +130,11 @@ public class MoveToAnimation : ITransformAnimation
         this.easeType = easeType;
         curveMidPosition = (endPosition + startPosition) / 2 + normal * midPointHeight;
 
-        StartCoroutine(MoveToCoroutine());
+        if (mainCoroutine != null)
+        {
+            StopCoroutine(mainCoroutine);
+        }
+        mainCoroutine = StartCoroutine(MoveToCoroutine());
     }
 
     /// <summary>
