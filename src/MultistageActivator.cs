@@ -21,6 +21,7 @@ public class MultistageActivator : MonoBehaviour
     private int sequenceIndex = 0;
 
     private List<MultistageObject> objectList;
+    private bool completedAndLocked = false;
 
     public static event AllObjectsAreActivated allObjectsAreActivated;
 
@@ -46,13 +47,14 @@ public class MultistageActivator : MonoBehaviour
     /// </summary>
     private void MultiStageObjectWasHit(MultistageObject mO, bool isActive)
     {
-        if (objectList.Contains(mO))
+        if (objectList.Contains(mO) && !completedAndLocked)
         {
             if (checkForCompletion())
             {
                 if (lockStateOfObjectsWhenCompleted)
                 {
                     setAllObjectsLockedStateTo(true);
+                    completedAndLocked = !resetAllStatesWhenCompleted;
                 }
                 for (int i = 0; i < targetsToActivate.Length; i++)
                 {
