@@ -74,8 +74,8 @@ public class ObstacleDetector : MonoBehaviour {
             movable.UnwalkableLayer
         );
 
-        // obstacleAhead is cleared only when nothing overlaps; if only triggers or self were
-        // found, the previous value stays.
+        // obstacleAhead is cleared on every probe and set only when a solid obstacle is found.
+        obstacleAhead = null;
         if ( colliderCount > 0 ) 
         {
             for ( int i=0; i<colliderCount; i++ ) 
@@ -99,9 +99,8 @@ public class ObstacleDetector : MonoBehaviour {
             obstacleAhead = null;
         }
 
-        // TransformPoint treats the argument as local, so this adds a rotated forward vector, not
-        // simply two units ahead.
-        estimatedNextPosition = transform.TransformPoint(transform.forward * 2f);
+        // Estimated position two units ahead along the unit's forward direction.
+        estimatedNextPosition = transform.position + transform.forward * 2f;
 
 
         // ('If this position is outside the main zone')
