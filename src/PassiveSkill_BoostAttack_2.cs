@@ -277,7 +277,14 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
         if (this.StackLevel > 0 && this.level >= this.arcaneExplosion_level) {
             this.SpawnExplosion();
         }
-        // The extra-buff modifiers are left as set here; only the magic modifier is removed.
+        // The extra-buff modifiers drop to zero and the magic modifier is removed.
+        if (this.StackLevel > 0 && this.level >= this.extraBuff_level) {
+            BattleController bc = SingleInstance<BattleController>.Instance;
+            extraBuff_reloadModifier.value = 0f;
+            extraBuff_bullseyeModifier.value = 0f;
+            bc.reloadingCooldownAttribute.AddModifier(extraBuff_reloadModifier);
+            bc.BullsEyeDamageMultiplier.AddModifier(this.extraBuff_bullseyeModifier);
+        }
         this.StackLevel = 0;
         HeroSequence heroSeq = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence;
         foreach (Hero Hero in heroSeq.heros)
