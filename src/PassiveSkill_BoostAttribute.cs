@@ -12,13 +12,14 @@ public class PassiveSkill_BoostAttribute : PassiveSkill
     public GameObject fx_buff;
 
     protected AttributeModifier attributeModifier;
+    private Coroutine delayActivateRoutine;
 
     protected virtual float ModifierValue { get { return attributeModifierData.attributeModValue; } }
 
     protected virtual void OnEnable()
     {
         HeroSequence.OnHeroAddedInBattle += HeroSequence_OnHeroAddedInBattle;
-        StartCoroutine(DelayActivate());
+        delayActivateRoutine = StartCoroutine(DelayActivate());
     }
 
     protected virtual IEnumerator DelayActivate()
@@ -60,6 +61,11 @@ public class PassiveSkill_BoostAttribute : PassiveSkill
         // If disabled before the battle began, attributeModifier may not have been set yet when it
         // is removed here.
         HeroSequence.OnHeroAddedInBattle -= HeroSequence_OnHeroAddedInBattle;
+        if (delayActivateRoutine != null)
+        {
+            StopCoroutine(delayActivateRoutine);
+            delayActivateRoutine = null;
+        }
         HeroSequence heroSeq = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence;
         for (int i = 0; i < heroSeq.heros.Count; i++)
         {
