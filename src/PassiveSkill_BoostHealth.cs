@@ -79,18 +79,25 @@ public class PassiveSkill_BoostHealth : PassiveSkill_BoostAttribute
         }
     }
 
+    Coroutine regenCoroutine;
+
     protected override void OnEnable()
     {
         base.OnEnable();
         // The coroutine is started on every enable and stops when the component is disabled, so
         // each enable gets exactly one loop.
-        StartCoroutine(RegenerateHpCoroutine());
+        regenCoroutine = StartCoroutine(RegenerateHpCoroutine());
         DamagableShip.beforeSufferDamage += DamagableShip_beforeSufferDamage;
     }
 
     protected override void OnDisable()
     {
         base.OnDisable();
+        if (regenCoroutine != null)
+        {
+            StopCoroutine(regenCoroutine);
+            regenCoroutine = null;
+        }
         DamagableShip.beforeSufferDamage -= DamagableShip_beforeSufferDamage;
     }
     const int cancelFatalCD = 120;
@@ -145,7 +152,7 @@ public class PassiveSkill_BoostHealth : PassiveSkill_BoostAttribute
             yield return waitForRegen;
 
             var battleControler = SingleInstance<BattleController>.Instance;
-            if (doRegenerateHp && battleControler.CurrentBattleState == BattleController.State.inStage)
+            if (doRegenerateHp && battleControler != null && battleControler.CurrentBattleState == BattleController.State.inStage)
             {
                 // find hero with lowest hp
                 var minHp = 99999;
