@@ -97,13 +97,20 @@ public class PassiveSkill_BoostHealth_2 : PassiveSkill_BoostAttribute
         base.OnEnable();
         DamagableShip.beforeApplyDamageToHero += DamagableShip_beforeApplyDamageToHero;
         DamagableHeroLogic.OnHeroHealed += DamagableHeroLogic_OnHeroHealed;
-        StartCoroutine(RegenerateHpCoroutine());
+        regenCoroutine = StartCoroutine(RegenerateHpCoroutine());
     }
+
+    Coroutine regenCoroutine;
 
     protected override void OnDisable()
     {
         DamagableShip.beforeApplyDamageToHero -= DamagableShip_beforeApplyDamageToHero;
         DamagableHeroLogic.OnHeroHealed -= DamagableHeroLogic_OnHeroHealed;
+        if (regenCoroutine != null)
+        {
+            StopCoroutine(regenCoroutine);
+            regenCoroutine = null;
+        }
         base.OnDisable();
     }
 
@@ -146,7 +153,7 @@ public class PassiveSkill_BoostHealth_2 : PassiveSkill_BoostAttribute
             yield return waitForRegen;
 
             var battleControler = SingleInstance<BattleController>.Instance;
-            if (doRegenerateHp && battleControler.CurrentBattleState == BattleController.State.inStage)
+            if (doRegenerateHp && battleControler != null && battleControler.CurrentBattleState == BattleController.State.inStage)
             {
                 // find hero with lowest hp
                 var minHp = 99999;
