@@ -135,6 +135,8 @@ public class PassiveSkill_BurningHeart : PassiveSkill
         HeroSequence.OnHeroAddedInBattle += HeroSequence_OnHeroAddedInBattle;
         BattleEffectBurn.onBeginBurn += OnBurnBegin;
         BattleEffectBurn.onBurnTick += OnBurnTick;
+        if (registered)
+            DamagableShip.beforeSufferDamage += beforeShipSufferDamage;
 
         // Health reduction waits for the battle and its challenges to be ready; onePunchMan stages
         // skip it.
@@ -149,8 +151,8 @@ public class PassiveSkill_BurningHeart : PassiveSkill
     private void OnDisable()
     {
         BattleController.OnBattleBegan -= onBattleBegan;
-        // Only removed here; it is added once per component life in onBattleBegan, guarded by
-        // registered.
+        // Removed here; it is added first in onBattleBegan, guarded by registered, and again on
+        // each later enable.
         DamagableShip.beforeSufferDamage -= beforeShipSufferDamage;
         ComboManager.OnComboAdded -= ComboManager_OnComboAdded;
         HeroSequence.OnHeroAddedInBattle -= HeroSequence_OnHeroAddedInBattle;
