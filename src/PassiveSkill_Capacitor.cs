@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class PassiveSkill_Capacitor : PassiveSkill
@@ -23,6 +24,7 @@ public class PassiveSkill_Capacitor : PassiveSkill
     private const float poisonShockRatio = 5f;
     public GameObject fx_buff;
     private GameObject fx_buff_instance;
+    private List<GameObject> fx_buff_instances = new List<GameObject>();
 
     AttributeModifier atkModifier;
     AttributeModifier mgcModifier;
@@ -46,7 +48,9 @@ public class PassiveSkill_Capacitor : PassiveSkill
         }
         EffectableObject.OnBattleEffectAdded -= EffectableObject_OnBattleEffectAdded;
 
-        Destroy(fx_buff_instance);
+        foreach (var fx in fx_buff_instances)
+            Destroy(fx);
+        fx_buff_instances.Clear();
     }
 
     /// <summary>
@@ -64,9 +68,10 @@ public class PassiveSkill_Capacitor : PassiveSkill
         // The buff goes to all heroes, but only when at least one hero is Nature element.
         if (GlobalGameController.Instance.CurrentPlayer.heroSequence.heros.FindIndex(x => x.Element == ElementType.Nature) >= 0) {
             foreach (var hero in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros) {
-                // Each hero gets its own effect instance, but only the last one is kept for
+                // Each hero gets its own effect instance, and each one is kept for
                 // destroying on disable.
                 fx_buff_instance = Instantiate(fx_buff);
+                fx_buff_instances.Add(fx_buff_instance);
                 hero.MyGameObject.GetComponent<HeroLogic>().AddBuffFx(fx_buff_instance);
                 hero.Attribute_HighLevelAttack.AddModifier(atkModifier);
                 if (activeMagicBoost)
