@@ -348,6 +348,7 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
     public void exitDesperateStruggle() {
         if (dieingHero != null) {
             StopAllCoroutines();
+            DamagableLogic.OnDamagableObjectDie -= DamagableZombieLogic_OnDamagableObjectDie;
             dieingHIcon.icon.transform.localPosition = dieingHeroIconPosition;
             dieingHIcon.icon.GetComponent<UIToggleImageGreyScale>().SetGreyScale(0f);
             SingleInstance<BattleController>.Instance.canSwitchHero = true;
