@@ -88,7 +88,7 @@ public class PassiveSkill_EnergyPump : PassiveSkill
 	{
 		// Counts only hits from a mage's elemental ammo on the ignore-ball-zombie layer. Each hit
 		// refills 40% of max energy, truncated, for example 24 out of 60.
-		if (data.source != null 
+		if (activeDamageToEnergy && data.source != null 
 			&& CustomMethods.HasLayer(data.source, GlobalSettings.ignoreBallZombieLayer)
 			&& data.source.GetComponent<MageEementalAmmo>() != null)
 		{
@@ -115,7 +115,8 @@ public class PassiveSkill_EnergyPump : PassiveSkill
 			}
 		}
         // ep is set only once the delayed start has finished.
-        ep.StopVfx();
+        if (ep != null)
+            ep.StopVfx();
 	}
 
 	IEnumerator DelayStart ()
