@@ -216,10 +216,13 @@ public class PassiveSkill_FrozenFlippers : PassiveSkill {
 
   void updateFlipperFX ()
   {
+    if (leftFlipperFXInstance == null || rightFlipperFXInstance == null) {
+      return;
+    }
     if (currentCharges <= 0) {
       // Plays the loss effect only when the last charge breaks while the ice is still visible, not
       // on every refresh.
-      if (leftFlipperFXInstance.activeSelf || rightFlipperFXInstance.activeSelf) {
+      if ((leftFlipperFXInstance.activeSelf || rightFlipperFXInstance.activeSelf) && SingleInstance<BattleController>.Instance != null) {
         SingleInstance<BattleController>.Instance.gameObjectPool.
           Spawn (flipperLosesFX, SingleInstance<BattleController>.Instance.Ship.transform.position + flipperFXLossOffset, Quaternion.identity);
       }
@@ -299,6 +302,9 @@ public class PassiveSkill_FrozenFlippers : PassiveSkill {
       updateFlipperFX ();
     }
 
+    if (savedRechargeRoutine != null) {
+      StopCoroutine (savedRechargeRoutine);
+    }
     savedRechargeRoutine = StartCoroutine (rechargeCoroutine ());
     initialized = true;
   }
