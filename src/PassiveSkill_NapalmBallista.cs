@@ -291,9 +291,9 @@ public class PassiveSkill_NapalmBallista : PassiveSkill
 	private void onBallistaImpact(PinballPhysicalLogic ppl, GameObject impactedObject, ref bool keepDefaultLogic)
 	{
         ballistaImpact = true; //Trigger to remove fx
-		// This assumes a cannon activation has already created ballistaFXInstance. An impact
-		// before any shot would find it null.
-		ballistaFXInstance.SetActive(false); //Remove FX region
+		// ballistaFXInstance is created on the first cannon activation, so it may still be null
+		// here.
+		if (ballistaFXInstance != null) { ballistaFXInstance.SetActive(false); } //Remove FX region
 		//Create a trail for the first apparition only
 		if (!createdFireTrail)
         {
