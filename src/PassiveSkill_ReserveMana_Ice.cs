@@ -64,8 +64,8 @@ public class PassiveSkill_ReserveMana_Ice : PassiveSkill_ReserveMana
     {
         get
         {
-            // The bonus steps up by 0.3 per level from 6 to 9, and levels 9 and 10 share 1.2. Any
-            // other level gives no bonus.
+            // The bonus steps up by 0.3 per level from 6 to 9, and levels 9 and above share 1.2.
+            // Levels below 6 give no bonus.
             switch(level)
             {
                 case 6: return 0.3f;
@@ -74,7 +74,7 @@ public class PassiveSkill_ReserveMana_Ice : PassiveSkill_ReserveMana
                 case 9: return 1.2f;
                 case 10: return 1.2f;
                 default:
-                    return 0f;
+                    return level > 10 ? 1.2f : 0f;
             }
         }
     }
