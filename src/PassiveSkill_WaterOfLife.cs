@@ -78,9 +78,10 @@ public class PassiveSkill_WaterOfLife : PassiveSkill
     private void OnDisable()
     {
         BattleController.OnBattleBegan -= onBattleBegan;
-        // Unsubscribing here while subscription happens on battle start; registered stays true, so
-        // after a disable and re-enable the handler is not added again.
+        // Unsubscribing here while subscription happens on battle start; registered is cleared, so
+        // after a disable and re-enable the handler is added again on the next battle.
         DamagableShip.beforeSufferDamage -= beforeShipSufferDamage;
+        registered = false;
     }
 
     bool registered;
@@ -110,9 +111,9 @@ public class PassiveSkill_WaterOfLife : PassiveSkill
                     {
                         Debug.Log("Heal the player due to water source");
                     }
-                    // The water hit is not cancelled here; the heal is added on top of the damage
-                    // still taken.
+                    // The water hit is cancelled here; its damage is turned into the heal.
                     healPlayer(damageData);
+                    damageData.damage = 0;
                 }
                 if (zombieSource.ZombieInstance.Element == ElementType.Electricity)
                 {
