@@ -5,17 +5,19 @@ using UnityEngine.EventSystems;
 public class PinballBallChain : MonoBehaviour, IHasOwner<Character>
 {
     /// <summary>
-    /// Snapshot of a particle system's speed and emission settings. The module and curve are
-    /// structs, so edits take effect only when rateOverTime is assigned back through the module.
+    /// Snapshot of a particle system's speed and emission settings. The modules and curves are
+    /// structs, so edits take effect only when they are assigned back through their module.
     /// </summary>
     public struct Emission
     {
         public ParticleSystem.MinMaxCurve mainStartSpeed;
+        public ParticleSystem.MainModule mainModule;
         public ParticleSystem.EmissionModule emissionModule;
         public ParticleSystem.MinMaxCurve emissionRate;
         public Emission(ParticleSystem particle)
         {
             mainStartSpeed = particle.main.startSpeed;
+            mainModule = particle.main;
             emissionModule = particle.emission;
             emissionRate = emissionModule.rateOverTime;
         }
@@ -276,6 +278,7 @@ public class PinballBallChain : MonoBehaviour, IHasOwner<Character>
     private void AdjustEmissionRateDueToSpeed(Emission emission, float speed)
     {
         emission.mainStartSpeed.constant = speed;
+        emission.mainModule.startSpeed = emission.mainStartSpeed;
         // Emission scales with travel speed, so longer chains stay equally dense.
         emission.emissionRate.constantMax = emissionRateToSpeed * speed;
         emission.emissionModule.rateOverTime = emission.emissionRate;
