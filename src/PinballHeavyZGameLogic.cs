@@ -29,6 +29,7 @@ public class PinballHeavyZGameLogic : PinballGameLogic
 
     // private
     bool isInExplosionCountdown = false;
+    Vector3 countdownBaseScale = Vector3.one;
 
     public override bool IsBallOutOfBound {
         get {
@@ -70,6 +71,10 @@ public class PinballHeavyZGameLogic : PinballGameLogic
     protected override void OnDisable() {
         base.OnDisable();
 
+        if (isInExplosionCountdown) {
+            GetComponent<IChangeColorMod>().RemoveColorChange(explosionTintColorMod.name);
+            transform.localScale = countdownBaseScale;
+        }
         isInExplosionCountdown = false;
         SurvivalModeStageController.OnEnterBonusLevel -= SurvivalModeStageController_OnEnterBonusLevel;
     }
@@ -145,6 +150,7 @@ public class PinballHeavyZGameLogic : PinballGameLogic
         IChangeColorMod changeColorMod = GetComponent<IChangeColorMod>();
         float shineInterval = explosionShineInterval;
         float initSize = transform.localScale.x;
+        countdownBaseScale = transform.localScale;
         Vector3 targetSize = Vector3.one;
 
         BattleController battleController = SingleInstance<BattleController>.Instance;
@@ -199,7 +205,7 @@ public class PinballHeavyZGameLogic : PinballGameLogic
                 ApplyDamageToTarget(Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject);
                 isHurtedHero = true;
             }
-            else 
+            else if (!colliders[i].gameObject.HasLayer(GlobalSettings.flipperLayer) || colliders[i].gameObject.CompareTag(GlobalSettings.tag_zombie))
             {
                 ApplyDamageToTarget(colliders[i].gameObject);
             }
