@@ -958,8 +958,8 @@ public class PinballPhysicalLogic : MonoBehaviour, IPinballOnRetrieved, IElement
         isClone = clone;
         if (isClone && fx_beamLight_instance != null)
         {
-            // Only the PinballBeamLight component is destroyed here; its GameObject stays.
-            Destroy(fx_beamLight_instance);
+            // The PinballBeamLight GameObject is destroyed here together with its component.
+            Destroy(fx_beamLight_instance.gameObject);
         }
     }
     #endregion
