@@ -117,9 +117,10 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
         /// </summary>
         public void setItems(List<StoreItem> items)
         {
-            // Only the pre-battle list is cleared, and duplicates are skipped there. The costume
-            // list keeps growing on each call and can hold repeated entries.
+            // The pre-battle and costume lists are cleared, and duplicates are skipped in the
+            // pre-battle list.
             preBattleItemList.Clear();
+            costumeItemList.Clear();
             for (int i = 0; i < items.Count; i++)
             {
                 // The catalog lookup runs once per tag test, and each test assumes every store
