@@ -337,10 +337,10 @@ public class Player : MonoBehaviour {
 					appNeedSkills = true;
 				}
 			}
-			// Every skill granted above is sent to the server in a single AddSkills call.
-			if (appNeedSkills)
-				Singleton<PlayFabManager>.Instance.AddSkills (skillsToAdd, true);
 		}
+		// Every skill granted above is sent to the server in a single AddSkills call.
+		if (appNeedSkills)
+			Singleton<PlayFabManager>.Instance.AddSkills (skillsToAdd, true);
 		return true;
 	}
 
@@ -681,6 +681,11 @@ public class Player : MonoBehaviour {
 		else if (reward.myRewardType == ItemType.randomHeroStone) {
 			for (int i = 0; i < reward.amount; i++) {
 				ZombieRollerz.Item item = Singleton<ItemPool>.Instance.RandomHeroStone(reward.param_1);
+				if (item == null) {
+					Singleton<GlobalGameController>.Instance.CurrentPlayer.PickRewardPermantently(new Reward(ItemType.gems, Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.GEMREWARDFORMAXHEROSTONE));
+					AddItem(Singleton<ItemPool>.Instance.CurrencyItem(ItemType.gems).ItemId, Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.GEMREWARDFORMAXHEROSTONE);
+					continue;
+				}
 
 				if (SingleInstance<UI_RewardPanel>.Instance != null) {
 					SingleInstance<UI_RewardPanel>.Instance.addList(new UI_RewardPanel.IconName(item.GetIconSprite(), Singleton<TextDatabase>.Instance.uielementDict[item.ItemId + "_n"]));
@@ -717,6 +722,11 @@ public class Player : MonoBehaviour {
 		else if (reward.myRewardType.ToString().Contains("randomPUStone")) {
 			for (int i = 0; i < reward.amount; i++) {
 				ZombieRollerz.Item item = getRandomPUStone(reward);
+				if (item == null) {
+					Singleton<GlobalGameController>.Instance.CurrentPlayer.PickRewardPermantently(new Reward(ItemType.gems, Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.GEMREWARDFORMAXHEROSTONE));
+					AddItem(Singleton<ItemPool>.Instance.CurrencyItem(ItemType.gems).ItemId, Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.GEMREWARDFORMAXHEROSTONE);
+					continue;
+				}
 				if (SingleInstance<UI_RewardPanel>.Instance != null) {
 					SingleInstance<UI_RewardPanel>.Instance.addList(new UI_RewardPanel.IconName(item.GetIconSprite(), Singleton<TextDatabase>.Instance.uielementDict[item.ItemId + "_n"]));
 				}
@@ -1166,7 +1176,7 @@ public class Player : MonoBehaviour {
 				}
 				else {
 					Singleton<UIGlobalCanvas>.Instance.ShowLog(Singleton<TextDatabase>.Instance.uielementData.error_resetCurrency, this, false, true);
-					return false;
+					return true;
 				}
 			});
 			Singleton<PlayFabManager>.Instance.ResetInventory ();
@@ -1183,7 +1193,7 @@ public class Player : MonoBehaviour {
 				}
 				else {
 					Singleton<UIGlobalCanvas>.Instance.ShowLog(Singleton<TextDatabase>.Instance.uielementData.error_resetInventory, this, false, true);
-					return false;
+					return true;
 				}
 			});
 		}
@@ -2105,7 +2115,8 @@ public class Player : MonoBehaviour {
 					/// Activity count kills
 					Activity.KillZombie_Add (zombPropLogic.zombieName, zombPropLogic.Tier);
 					ZombieCardMetaData zcmData = currentSave .zombieData .knownZombies .Find (zcmdf => zcmdf.zombieName == zombPropLogic.zombieName);
-					zcmData .increaseKillCount (1, zombPropLogic.ZombieInstance .BaseData .getKillsPerUpgrade (1));
+					if (null != zcmData)
+						zcmData .increaseKillCount (1, zombPropLogic.ZombieInstance .BaseData .getKillsPerUpgrade (1));
 				}
 			}
 		}
