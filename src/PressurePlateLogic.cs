@@ -50,6 +50,7 @@ public class PressurePlateLogic : MonoBehaviour {
 	}
 	void OnDisable() {
 		coroutineRunning = false;
+		objCoroutineRunning = false;
 		objectsOnPlate = 0;
 		setPlateToUntriggered ();
 	}
@@ -88,7 +89,9 @@ public class PressurePlateLogic : MonoBehaviour {
 			return;
 		}
 
-		objectsOnPlate--;
+		if (objectsOnPlate > 0) {
+			objectsOnPlate--;
+		}
 	}
 
 	IEnumerator animationCoroutine() {
