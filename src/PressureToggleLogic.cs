@@ -41,6 +41,7 @@ public class PressureToggleLogic : MonoBehaviour {
 	public float activation_duration = 2.0f;
 
 	void OnEnable() {
+		disabled = false;
 		if (startTriggered) {
 			setPlateToTriggered ();
 		} else {
