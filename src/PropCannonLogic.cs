@@ -62,6 +62,7 @@ public class PropCannonLogic : MonoBehaviour
     {
         anim = GetComponentInChildren<Animator>();
         propColorLogic = GetComponentInChildren<PropChangeColorLogic>();
+        m_Audio = GetComponent<AudioSource>();
         originalTargetPosition = shootTarget.position;
     }
 
