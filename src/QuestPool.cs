@@ -126,6 +126,7 @@ public class QuestPool : Singleton<QuestPool>
 		quests = new List<Quest> ( questDatabase.pool );
 
 		initQuestData ();
+		questBuckets.Clear ();
 		initBuckets ();
 		savePlayerQuestData ();
 	}
