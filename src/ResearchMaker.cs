@@ -81,12 +81,12 @@ public class ResearchMaker : SingleInstance<ResearchMaker>
 
     private void LoadAsset(string name, string url, string localPath)
     {
-        // The text is read right after the request is built, with no wait for it to finish.
-        WWW www = new WWW(localPath);
+        // The text is read in full from the local file before it is stored.
+        string text = System.IO.File.Exists(localPath) ? System.IO.File.ReadAllText(localPath) : string.Empty;
 
         // Dictionary.Add throws if "research" is already a key, so each configuration may load it
         // only once.
-        m_Configuration.files.Add(name, www.text);
+        m_Configuration.files.Add(name, text);
     }
 
 }
