@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -155,7 +156,7 @@ public class ResearchPool: Singleton<ResearchPool>
     }
 
     /// <summary>
-    /// Same fallbacks as getInteger, with 0f. Parsing follows the current culture.
+    /// Same fallbacks as getInteger, with 0f. Parsing uses the invariant culture.
     /// </summary>
     public float getFloat(researchType rType, upgradeType uType)
     {
@@ -169,7 +170,7 @@ public class ResearchPool: Singleton<ResearchPool>
         var upgrade = getConditionUpgrade(rType, uType);
         if (upgrade != null)
         {
-            if (float.TryParse(upgrade.paramValue, out result))
+            if (float.TryParse(upgrade.paramValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 return result;
             }
