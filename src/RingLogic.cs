@@ -139,8 +139,9 @@ public class RingLogic : MonoBehaviour, IBallHit, IDeath, IHasOwner<Character>
             var stimulator = GetComponent<StimulatorLogic>();
             if (stimulator != null)
             {
-                // Each call with a non-null owner adds the handler again, so repeated calls make
-                // one stimulation strike several times.
+                // The handler is removed before being added, so repeated calls keep it registered
+                // once.
+                stimulator.delegteOnStimulating -= OnStimulating;
                 stimulator.delegteOnStimulating += OnStimulating;
             }
         }
