@@ -166,6 +166,7 @@ public class RotateBetweenPoints : MonoBehaviour {
     setVFX(EndToStartVFX, false);
     transform.rotation = startPos.rotation;
     isMoving = false;
+    isTriggered = false;
   }
 
   void setVFX(ParticleSystem vfx, bool state)
