@@ -27,7 +27,7 @@ public class ScreenFaderLogic : SingleInstance<ScreenFaderLogic>
 	{
 		anim.ResetTrigger("trigFadeIn");
 		// If the screen is already black, the scene loads at once with no fade.
-		if (anim.GetCurrentAnimatorStateInfo(0).fullPathHash == hash_black) 
+		if (anim.GetCurrentAnimatorStateInfo(0).shortNameHash == hash_black) 
 		{
 			Singleton<GlobalGameController>.Instance.GoToScene(sceneName);
 		}

@@ -10,6 +10,7 @@ namespace UnityEngine
         internal int m_FullPath, m_ShortName;
 
         public int fullPathHash { get { return m_FullPath; } }
+        public int shortNameHash { get { return m_ShortName; } }
         // No clip is loaded, so a state lasts no time.
         public float length { get { return 0f; } }
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_ShortName; }
