@@ -40,6 +40,12 @@ public class SetupPowerupTutorial : MonoBehaviour
 
     protected virtual void OnDisable()
     {
+        if (ui_puSelection_panel != null && isPuReplaced == false)
+        {
+            ui_puSelection_panel.delegateOnPowerupReplaced -= OnPowerupReplaced;
+            ui_puSelection_panel.canHidePanel = true;
+        }
+
         Singleton<UIGlobalCanvas>.Instance.uiMentor.Hide();
     }
 
