@@ -62,8 +62,8 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         get
         {
-            // Once any T instance is destroyed, Instance returns null for that T for the rest of
-            // the run, so callers during shutdown don't create a fresh object.
+            // Once a T object is destroyed during the quit, Instance returns null for that T for the
+            // rest of the run, so callers during shutdown don't create a fresh object.
             if (applicationIsQuitting)
             {
                 return null;
@@ -112,7 +112,17 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         if (_instance == this)
             _instance = null;
-        // Set on any destroy, not just on application quit.
-        applicationIsQuitting = true;
+        // Set on a destroy once the application quits, not on a scene change or explicit destroy.
+        if (SingletonQuit.started)
+            applicationIsQuitting = true;
+    }
+
+    private void OnApplicationQuit()
+    {
+        // Shared by every T, so a singleton with its own OnApplicationQuit is covered too, and no
+        // Instance turns null while the quit handlers still run.
+        SingletonQuit.started = true;
     }
 }
+
+static class SingletonQuit { internal static bool started; }
