@@ -133,7 +133,7 @@ public class SlowMotion : MonoBehaviour {
 		{
 			// Goes back from the minimum to 1 over the last slowTime2 seconds and is 1 at full
 			// length.
-			slowTimeValue = (slowTimeValueMin - 1)/(slowTime2-slowTimeLength) * slowTimer+1-(slowTimeValueMin - 1)*slowTimeLength/(slowTime2-slowTimeLength);
+			slowTimeValue = (slowTimeValueMin - 1)/(-slowTime2) * slowTimer+1-(slowTimeValueMin - 1)*slowTimeLength/(-slowTime2);
             Time.timeScale = slowTimeValue * baseTimeScaleMultiplier * additionTimeScaleMultiplier;
         }
 		else
