@@ -29,6 +29,8 @@ public class SnowMan : IceWall, IBallHit
 
 	private int currentFreezeway;
 
+	private Coroutine shootSnowballRoutine;
+
 	/// <summary>
 	/// Replaces the base OnEnable entirely: the freeze check is re-armed from the moment of
 	/// enabling.
@@ -37,6 +39,11 @@ public class SnowMan : IceWall, IBallHit
 	{
 		canFreezeZombie = true;
 		lastCheckFreezeZombieTime = Time.time;
+		if (shootSnowballRoutine != null)
+		{
+			StopCoroutine(shootSnowballRoutine);
+		}
+		shootSnowballRoutine = StartCoroutine(ShootSnowballCoroutine());
 	}
 
 	protected override void Awake()
@@ -52,7 +59,10 @@ public class SnowMan : IceWall, IBallHit
 
 	private void Start()
 	{
-		StartCoroutine(ShootSnowballCoroutine());
+		if (shootSnowballRoutine == null)
+		{
+			shootSnowballRoutine = StartCoroutine(ShootSnowballCoroutine());
+		}
 	}
 
 	private IEnumerator ShootSnowballCoroutine()
