@@ -37,12 +37,14 @@ public class SpawnItemLogic : MonoBehaviour, IDeath
     public void SpawnItem()
     {
         SpawnedItem _spawnedItem = new SpawnedItem();
+        targetPrefab = null;
         if (spawnRandomly == false)
         {
             float randomRatio = UnityEngine.Random.Range(0, 1.0f);
             if (randomRatio <= specifiedItem.ratio)
             {
                 targetPrefab = specifiedItem.prefab;
+                _spawnedItem = specifiedItem;
             }
         }
         else
@@ -61,8 +63,7 @@ public class SpawnItemLogic : MonoBehaviour, IDeath
                 }
             }
         }
-        // targetPrefab persists across calls, so a failed roll after an earlier success spawns the
-        // previous prefab again.
+        // targetPrefab is cleared at the start of each call, so a failed roll spawns nothing.
         if (targetPrefab != null)
         {
             Vector3 spawnPos = transform.position + spawnOffset;
