@@ -125,7 +125,11 @@ public static class SpecialWeeks
     {
         bool result = false;
 
-        // Throws if Init never produced a list, since activatedWeeks is not null-checked here.
+        // Returns false if Init never produced a list.
+        if (activatedWeeks == null || activatedWeeks.list == null)
+        {
+            return result;
+        }
         for (int i = 0; i < activatedWeeks.list.Count; i++)
         {
             if (activatedWeeks.list[i] == id)
