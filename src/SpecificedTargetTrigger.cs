@@ -46,6 +46,13 @@ public class SpecificedTargetTrigger : MonoBehaviour
                 OnTargetExit.Invoke();
             }
         }
+        else if (!String.IsNullOrEmpty(withMonobehavior))
+        {
+            if (other.gameObject.GetComponent(withMonobehavior) != null)
+            {
+                OnTargetExit.Invoke();
+            }
+        }
         else if (other.gameObject.HasLayer(layer))
         {
             OnTargetExit.Invoke();
