@@ -42,7 +42,7 @@ public class StageCoordinatePoint
             // area, cell (0, 0) sits at the area origin plus (4, 0, 0). width / 2 is integer
             // division, so width 7 gives 3.
             positionOffset.Set(
-                (float)(-coordinate.x + m_Area.width / 2),
+                (float)(-coordinate.x + (m_Area != null ? m_Area.width / 2 : 0)),
                 0,
                 (float)(-coordinate.z));
             if (m_Area == null)
