@@ -719,7 +719,7 @@ public class StageSpecifiedScript_PrologueV2 : MonoBehaviour, ILevelID, IEventSy
 
         AnalyticsManager.sendTutorialFunnelEvent(AnalyticsManager.tutorialFunnelEvent.P_Blackscreen);
 
-        yield return new WaitForSeconds(2f);
+        yield return new WaitForSecondsRealtime(2f);
 
         spellCaster.controlCinematic = true;
 
