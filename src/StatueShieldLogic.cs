@@ -91,9 +91,9 @@ public class StatueShieldLogic: MonoBehaviour, IBallHit, IElemental
     {
         colliderInRange = new Collider[50];
         // With 0 hits this is the low point; the last charging hit (hitsNeededToTrigger - 1)
-        // reaches the high point. A value of 1 divides by zero here and in every rotation target
-        // below.
-        shieldTransform.rotation = Quaternion.Lerp(shieldAnimationLowPoint.rotation, shieldAnimationHighPoint.rotation, (float)currentHits / (hitsNeededToTrigger - 1));
+        // reaches the high point. With a value of 1 the divisor is kept at 1 here; the rotation
+        // targets below are only reached when more than one hit is needed.
+        shieldTransform.rotation = Quaternion.Lerp(shieldAnimationLowPoint.rotation, shieldAnimationHighPoint.rotation, (float)currentHits / Mathf.Max(1, hitsNeededToTrigger - 1));
     }
 
     void OnEnable()
@@ -202,12 +202,14 @@ public class StatueShieldLogic: MonoBehaviour, IBallHit, IElemental
                 if (additionalEffect != BattleEffectName.none || (counter == 1 && freezeDuration > 0))
                 {
                     BattleEffect effect;
+                    var savedDuration = effectParam.duration;
+                    var savedDegree = effectParam.initDegree;
 
                     if (freezeDuration > 0 && counter == 1)
                     {
                         effect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.frozen, null);
-                        // This writes into the shared effectParam, so any later tick that applies
-                        // additionalEffect also gets the freeze duration and degree.
+                        // This writes into the shared effectParam; the previous values are put
+                        // back once the effect has been added.
                         effectParam.duration = freezeDuration;
                         effectParam.initDegree = 100;
                     }
@@ -216,9 +218,13 @@ public class StatueShieldLogic: MonoBehaviour, IBallHit, IElemental
                         effect = Singleton<BattleEffectPool>.Instance.Get(additionalEffect, null);
                     }
 
-                    effect.param = effectParam;
                     if (effect != null)
+                    {
+                        effect.param = effectParam;
                         ExecuteEvents.Execute<IEffectable>(col.gameObject, null, (x, y) => x.Add(effect, false));
+                    }
+                    effectParam.duration = savedDuration;
+                    effectParam.initDegree = savedDegree;
                 }
             }
 
