@@ -111,7 +111,7 @@ public class StatueSwordLogic : MonoBehaviour, IBallHit
         
         // This uses Slerp on positions, while charging moves in OnTriggered use Lerp, so the two
         // paths can follow different curves.
-        swordTransform.position = Vector3.Slerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / (hitsNeededToTrigger - 1));
+        swordTransform.position = Vector3.Slerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / Mathf.Max(1, hitsNeededToTrigger - 1));
     }
 
 
@@ -174,11 +174,12 @@ public class StatueSwordLogic : MonoBehaviour, IBallHit
         Vector3 myPosition = new Vector3(swordSpawnPoint.transform.position.x, 0, swordSpawnPoint.transform.position.z);
         Vector3 currentPosition = myPosition + direction * initialDistOffset;
 
-        // currentDuration is shared by all lines, so each new line resets the time budget of the
-        // lines already running.
+        // Each line keeps its own time budget; currentDuration only marks that lines are running,
+        // until the first of them ends.
+        float lineDuration = maxDuration;
         currentDuration = maxDuration;
         // The line ends at maxDistance or when its time budget runs out, whichever comes first.
-        while ((currentPosition - myPosition).magnitude < maxDistance && currentDuration > 0)
+        while ((currentPosition - myPosition).magnitude < maxDistance && lineDuration > 0)
         {
             // steer toward the target closest to the current direction
             int numberOfObjectInRange = Physics.OverlapSphereNonAlloc(currentPosition, radius / 2, colliderInRange, damagableLayer);
@@ -206,7 +207,7 @@ public class StatueSwordLogic : MonoBehaviour, IBallHit
             createSword(currentPosition, direction);
             currentPosition += direction * swordDistInterval;
 
-            currentDuration -= (swordDelay);
+            lineDuration -= (swordDelay);
             yield return new WaitForSeconds(swordDelay);
         }
         // Resetting to zero lets OnTriggered count hits again.
@@ -248,7 +249,7 @@ public class StatueSwordLogic : MonoBehaviour, IBallHit
         curTimer = 0;
         timeDest = changeSpeed;
         tempStartPosition = swordTransform.position;
-        destinationPosition = Vector3.Slerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / (hitsNeededToTrigger - 1));
+        destinationPosition = Vector3.Slerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / Mathf.Max(1, hitsNeededToTrigger - 1));
 
         while (curTimer < timeDest)
         {
@@ -344,7 +345,7 @@ public class StatueSwordLogic : MonoBehaviour, IBallHit
                         curTimer += changeSpeed;
                         timeDest += changeSpeed;
                     }
-                    destinationPosition = Vector3.Lerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / (hitsNeededToTrigger - 1));
+                    destinationPosition = Vector3.Lerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / Mathf.Max(1, hitsNeededToTrigger - 1));
                 }
                 else
                 {
@@ -352,7 +353,7 @@ public class StatueSwordLogic : MonoBehaviour, IBallHit
                     // take effect.
                     curTimer = changeSpeed;
                     tempStartPosition = swordTransform.position;
-                    destinationPosition = Vector3.Lerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / (hitsNeededToTrigger - 1));
+                    destinationPosition = Vector3.Lerp(swordAnimationLowPoint.position, swordAnimationHighPoint.position, (float)currentHits / Mathf.Max(1, hitsNeededToTrigger - 1));
                     StartCoroutine(moveSword());
                 }
             }
