@@ -76,8 +76,8 @@ public class SuperDust : Item
         }
         else if (this.element == ElementType.Unknown && this.rarity == SkillMetaData.Rarity.Unknown)
         {
-            // Element None is not excluded in this branch, unlike the Unknown-element branch.
-            result.AddRange(Singleton<ItemPool>.Instance.items.FindAll(x => x is SuperDust && (x as SuperDust).Element != ElementType.Unknown && (x as SuperDust).Rarity != SkillMetaData.Rarity.Unknown));
+            // Element None is excluded in this branch, as in the Unknown-element branch.
+            result.AddRange(Singleton<ItemPool>.Instance.items.FindAll(x => x is SuperDust && (x as SuperDust).Element != ElementType.Unknown && (x as SuperDust).Element != ElementType.None && (x as SuperDust).Rarity != SkillMetaData.Rarity.Unknown));
         }
 
         return result;
