@@ -48,6 +48,7 @@ public class SurfaceOilTutorial1 : TutorialComponent
         {
             enabled = false;
             Destroy(this);
+            return;
         }
         
         Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.surfaceOil1 = true;
