@@ -680,8 +680,9 @@ public class SurvivalModeZombieSpawner : MonoBehaviour, ILevelID, IZombieSpawner
     {
         // The slot check uses currentSpawnZombieSlotID, not summonPosition. In formation mode this
         // ID is only changed by the sequential path, so it just requires at least one slot to
-        // exist.
-        bool canSpawnZombie = IsSpawnZombieSlotValid(currentSpawnZombieSlotID);
+        // exist. In sequential mode the ID has already advanced past the slot handed out, so the
+        // check uses the one before it.
+        bool canSpawnZombie = IsSpawnZombieSlotValid(mode == Mode.sequential ? currentSpawnZombieSlotID - 1 : currentSpawnZombieSlotID);
         if (!canSpawnZombie)
         {
             return null;
