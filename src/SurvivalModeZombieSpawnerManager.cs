@@ -158,8 +158,10 @@ public class SurvivalModeZombieSpawnerManager : MonoBehaviour {
 			}
 		} else if (CurrentStageController.IsBossPhase) {
 			spawnerParam = spawenrParamAtBossLevel;
+			spawnerParam.list.Sort((x, y) => x.priority.CompareTo(y.priority));
 		} else if (CurrentStageController.IsMiniBossPhase) {
 			spawnerParam = spawnerParamAtMiniBossLevel;
+			spawnerParam.list.Sort((x, y) => x.priority.CompareTo(y.priority));
 		}
 
 		// Phase 1 switches on every non-side spawner once; side spawners open one at a time above.
