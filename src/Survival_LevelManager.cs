@@ -209,7 +209,7 @@ public class SurvivalLevelManager
         serverDataUpdated = false;
 
         //default settings
-        challengeData.challenges.Clear();
+        if (challengeData != null) challengeData.challenges.Clear();
 
         this.theme = LevelChallengeTheme.none;
 
