@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class TalentBallMod_Freeze : TalentBallMod {
@@ -18,7 +19,7 @@ public class TalentBallMod_Freeze_LargerSizeNoFreeze : TalentBallMod_Freeze {
         data = _data;
         damageParam = DamageCalculator.Param.Physic;
         damageParam.considerElementRelation = false;
-        if (!float.TryParse(data.param_1, out fx_frozen_scaleMultiplier)) {
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fx_frozen_scaleMultiplier)) {
             fx_frozen_scaleMultiplier = 3.0f;
         }
 	}
@@ -63,8 +64,10 @@ public class TalentBallMod_Freeze_OozeKiller : TalentBallMod_Freeze {
     private float durationMultiplier = 1.5f;
 	public TalentBallMod_Freeze_OozeKiller(SerializedData _data) {
         data = _data;
-        // If parsing fails, the multiplier becomes 0, not 1.5.
-        float.TryParse(data.param_1, out durationMultiplier);
+        // If parsing fails, the multiplier falls back to 1.5.
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out durationMultiplier)) {
+            durationMultiplier = 1.5f;
+        }
 	}
 
     public override string GetDescription() {
