@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -30,11 +31,11 @@ public class TalentBallMod_Ignite_AugmentedBurn : TalentBallMod_Ignite {
             additionalStackLevel = 1;
         }
 
-        if (!float.TryParse(data.param_2, out passedFireInitDegreeMultiplier)) {
+        if (!float.TryParse(data.param_2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out passedFireInitDegreeMultiplier)) {
             passedFireInitDegreeMultiplier = 1.3f;
         }
 
-        if (!float.TryParse(data.param_3, out fireDamageTimerIntervalMultiplier)) {
+        if (!float.TryParse(data.param_3, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fireDamageTimerIntervalMultiplier)) {
             fireDamageTimerIntervalMultiplier = 0.75f;
         }
 
@@ -61,7 +62,7 @@ public class TalentBallMod_Ignite_Blind : TalentBallMod_Ignite
 	public TalentBallMod_Ignite_Blind(SerializedData _data) {
         data = _data;
         // A blind multiplier that fails to parse becomes 3.
-        if (!float.TryParse(data.param_1, out blindEffectMoveSpeedMultiplier)) {
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out blindEffectMoveSpeedMultiplier)) {
             blindEffectMoveSpeedMultiplier = 3.0f;
         }
 
@@ -87,8 +88,10 @@ public class TalentBallMod_Ignite_Curse : TalentBallMod_Ignite
 	public TalentBallMod_Ignite_Curse(SerializedData _data) {
         data = _data;
         fx_fire_overrideStartColor = new UnityEngine.Color(0.2f, 0.2f, 0.9f);
-        // If parsing fails, durationMod becomes 0, not 5.
-        float.TryParse(data.param_1, out durationMod);
+        // If parsing fails, durationMod falls back to 5.
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out durationMod)) {
+            durationMod = 5.0f;
+        }
 	}
 
 	public override string GetDescription() {
