@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class TalentBallMod_Rehit : TalentBallMod
@@ -26,22 +27,25 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
             additionalMaxHitNum = 1;
         }
 
-        if (!float.TryParse(data.param_2, out fatalHealthThreshold)) {
+        if (!float.TryParse(data.param_2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fatalHealthThreshold)) {
             // When param_2 fails to parse, the threshold falls back to 1.0, not the 0.2 field
             // default.
             fatalHealthThreshold = 1.0f;
         }
 
-        if (!float.TryParse(data.param_3, out fatalDamageMultiplier)) {
+        if (!float.TryParse(data.param_3, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fatalDamageMultiplier)) {
             fatalDamageMultiplier = 2.0f;
         }
 	}
 
     public override string GetDescription() {
         string description = data.descriptionRaw;
-        // TryGetValue sets description to null when the key is missing, so this path can lose the
-        // raw text.
+        // TryGetValue sets description to null when the key is missing, so the raw text is
+        // restored in that case.
         Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(data.className + "_d", out description);
+        if (description == null) {
+            description = data.descriptionRaw;
+        }
 		try {
 			return string.Format(description
 								, additionalMaxHitNum + 2);
@@ -154,10 +158,13 @@ public class TalentBallMod_Rehit_Penetrate : TalentBallMod_Rehit {
 
        ballLayer = LayerMask.NameToLayer("Pinball");
        ingoreZombieBallLayer = LayerMask.NameToLayer("IgnoreZombiePinball");
-       // If parsing fails, these become 0; a hit count of 0 is never reached, since the counter is
-       // checked only after it is incremented.
-       int.TryParse(_data.param_1, out penerateHitNum);
-       float.TryParse(_data.param_2, out penerateTime);
+       // If parsing fails, these fall back to 4 hits and 2 seconds.
+       if (!int.TryParse(_data.param_1, out penerateHitNum)) {
+           penerateHitNum = 4;
+       }
+       if (!float.TryParse(_data.param_2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out penerateTime)) {
+           penerateTime = 2.0f;
+       }
 	}
 
 	public override string GetDescription() {
