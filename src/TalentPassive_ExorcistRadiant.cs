@@ -26,8 +26,8 @@ public class TalentPassive_ExorcistRadiant : TalentPassive
             return;
         }
         base.Start(hero);
-        // Writes 1 regardless of the parsed amount.
-        SingleInstance<BattleController>.Instance.zombieDefenseReduction = 1;
+        // Writes the parsed amount.
+        SingleInstance<BattleController>.Instance.zombieDefenseReduction = defenseReductionAmount;
 
     }
     public override void End(Hero hero)
