@@ -8,7 +8,7 @@ public class TalentPassive_RewardRateMultiplier : TalentPassive
     public TalentPassive_RewardRateMultiplier(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out additionalRewardRateMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out additionalRewardRateMultiplier))
         {
             additionalRewardRateMultiplier = 2;
         }
@@ -47,7 +47,7 @@ public class TalentPassive_RewardRateMultiplier : TalentPassive
         }
 
         base.End(hero);
-        // Reset to 1, not divided, so End also drops other sources' factors.
-        SingleInstance<BattleController>.Instance.additionalRewardRateMultiplier = 1;
+        // Divided out, so End removes only this source's factor.
+        SingleInstance<BattleController>.Instance.additionalRewardRateMultiplier /= additionalRewardRateMultiplier;
     }
 }
