@@ -322,9 +322,12 @@ public class TeleportPortal : MonoBehaviour
             yield break;
         }
 
-        pinballPhysic.transform.localScale = suckedBallScale;
         isSucking = false;
-        pinballPhysic.gameObject.SetActive(false);
+        if (pinballPhysic == currentBall)
+        {
+            pinballPhysic.transform.localScale = suckedBallScale;
+            pinballPhysic.gameObject.SetActive(false);
+        }
 
         // Only a one-way link resets this portal now; a mutual pair waits for the spit side to
         // deactivate both.
