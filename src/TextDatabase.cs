@@ -291,7 +291,7 @@ public class TextDatabase : Singleton<TextDatabase>
         else
         {
             Material res = null;
-            for (int i = 0; i < GlobalGameController.Instance.multiLanguageFonts.fonts.Count; ++i)
+            for (int i = 0; GlobalGameController.Instance.multiLanguageFonts != null && i < GlobalGameController.Instance.multiLanguageFonts.fonts.Count; ++i)
             {
                 // Only font sets for the current language are searched. Every entry of that
                 // language is visited, so when several entries match, the last match wins.
@@ -504,7 +504,7 @@ public class TextDatabase : Singleton<TextDatabase>
 
         /// <summary>
         /// There is no default. Without a hintData entry in the gameplay file this stays null, and
-        /// GetCurrentLoadinghingHintArray reads it without a check.
+        /// GetCurrentLoadinghingHintArray then adds no hints.
         /// </summary>
         public List<HintData> hintData;
 
@@ -521,6 +521,11 @@ public class TextDatabase : Singleton<TextDatabase>
             if (targetScene != null && targetScene.Equals("BattleScene"))
             {
                 type = HintType.battle;
+            }
+
+            if (hintData == null)
+            {
+                return;
             }
 
             // Above level 7, every hint of the chosen type is added, whatever its level. At level
