@@ -16,7 +16,7 @@ public class TimeScaleIndependentParticleSystem : MonoBehaviour {
 	protected virtual void Update () 
 	{
 		for(int i = 0; i < ps.Length; i++) {
-			ps[i].Simulate(Time.unscaledDeltaTime, true, false);
+			ps[i].Simulate(Time.unscaledDeltaTime, false, false);
 		}
 	}
 
