@@ -39,8 +39,8 @@ public class ToggleBallHitReviewerUI : MonoBehaviour, ILevelID
         if (levelID == LevelID)
         {
             if (comboGroup != null) comboGroup.gameObject.SetActive(true);
-            // Destroy gets the component reference, not its GameObject.
-            if (instance != null) Destroy(instance);
+            // Destroy gets the component's GameObject so the whole UI is removed.
+            if (instance != null) Destroy(instance.gameObject);
         }
     }
 
