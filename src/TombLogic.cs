@@ -30,6 +30,7 @@ public class TombLogic : ZombiePropLogic, IDeath
 
     TombSpawnLogic spawner;
     float lastReduceHPTime;
+    AttributeModifier ownHpMod;
 
     #endregion
 
@@ -178,16 +179,22 @@ public class TombLogic : ZombiePropLogic, IDeath
         }
         try
         {
-            if (isActivated)
+            if (isActivated && !needUpdate)
             {
                 var globalBattleController = SingleInstance<BattleController>.Instance;
-                AttributeModifier m = globalBattleController.GlobalZombieHpMod;
+                AttributeModifier global = globalBattleController.GlobalZombieHpMod;
+                if (ownHpMod == null)
+                {
+                    ownHpMod = new AttributeModifier(global.value, global.algorithmType) { level = global.level };
+                }
+                ownHpMod.value = global.value;
+                AttributeModifier m = ownHpMod;
                 // The global HP bonus is scaled by the tier's buff percentage, with a floor of
                 // 10%. A global value of 1.5 at a 40% tier gives 1 + 0.5 × 0.4 = 1.2.
                 float oriMod = zombieInstance.GetGlobalBuffMultiplierAtTier(Tier, CharacterAttributeName.Health) / 100f;
                 oriMod = Mathf.Max(0.1f, oriMod);
-                // This writes into the shared GlobalZombieHpMod object itself before adding it as
-                // a modifier.
+                // This writes into the tomb's own copy of GlobalZombieHpMod before adding it as a
+                // modifier; the same copy is reused, so a reactivated tomb does not stack it.
                 m.value = 1 + (m.value - 1) * oriMod;
                 zombieInstance.GetAttribute(CharacterAttributeName.Health).AddModifier(m);
 
