@@ -14,7 +14,8 @@ public class TutorialComponent : MonoBehaviour, ILevelID, IEventSystemHandler {
     public static System.Action<TutorialComponent> OnTutorialStarted;
 
     /// <summary>
-    /// Backed by BattleController, so every tutorial reads and writes the same flag.
+    /// Backed by BattleController, so every tutorial reads and writes the same flag; the tutorial
+    /// that writes it is marked as the running one.
     /// </summary>
     protected bool inTutorial
     {
@@ -25,6 +26,7 @@ public class TutorialComponent : MonoBehaviour, ILevelID, IEventSystemHandler {
         set
         {
             SingleInstance<BattleController>.Instance.inTutorial = value;
+            isRunningTutorial = value;
         }
     }
 
@@ -36,6 +38,7 @@ public class TutorialComponent : MonoBehaviour, ILevelID, IEventSystemHandler {
 
     protected bool inAnotherTutorial = false;
     protected bool inCinematic = false;
+    protected bool isRunningTutorial = false;
 
     protected float minTutorialDuration = 1;
 
@@ -82,7 +85,7 @@ public class TutorialComponent : MonoBehaviour, ILevelID, IEventSystemHandler {
     {
         // If the stage ends mid-tutorial it is completed, which clears the shared flag and raises
         // OnTutorialCompleted.
-        if (curLevel == LevelID && inTutorial)
+        if (curLevel == LevelID && inTutorial && isRunningTutorial)
         {
             CompleteTutorial();
         }
