@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.Advertisements;
+using UnityEngine.Events;
 
 
 /// <summary>
@@ -251,7 +252,19 @@ public class UIBattleResultPage : MonoBehaviour {
                     tooltipHandler = videoButton.AddComponent<UI_TooltipHandler>();
                 }
                 tooltipHandler.tooltipText = Singleton<TextDatabase>.Instance.uielementData.error_video_notReady;
-            }
+            } else {
+				doubleLootButton.GetComponent<Button>().interactable = true;
+				videoButton.GetComponent<Button>().interactable = true;
+				foreach(var img in doubleLootButton.GetComponentsInChildren<UIToggleImageGreyScale>()) {
+					img.SetGreyScale(0f);
+				}
+				foreach(var img in videoButton.GetComponentsInChildren<UIToggleImageGreyScale>()) {
+					img.SetGreyScale(0f);
+				}
+				foreach(var tip in new[] { doubleLootButton.GetComponent<UI_TooltipHandler>(), videoButton.GetComponent<UI_TooltipHandler>() }) {
+					if(tip != null && tip.tooltipText == Singleton<TextDatabase>.Instance.uielementData.error_video_notReady) tip.tooltipText = string.Empty;
+				}
+			}
 		} else {
 			videoButton.SetActive(false);
 			doubleLootButton.SetActive(false);
@@ -1339,12 +1352,19 @@ public class UIBattleResultPage : MonoBehaviour {
 		// The free revive tutorial uses the tutorial handler in place of the handler set up in the
 		// Inspector.
 		freeReviveButton.GetComponent<Button>().onClick.RemoveAllListeners();
+		for(int i = 0; i < freeReviveButton.GetComponent<Button>().onClick.GetPersistentEventCount(); i++) {
+			freeReviveButton.GetComponent<Button>().onClick.SetPersistentListenerState(i, UnityEventCallState.Off);
+		}
 		freeReviveButton.GetComponent<Button>().onClick.AddListener(OnTutorialFreeReviveClicked);
     }
 
 	private void OnTutorialFreeReviveClicked() {
 		// The flag is set on click, so the free revive tutorial runs only once.
 		Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.revive = true;
+		freeReviveButton.GetComponent<Button>().onClick.RemoveListener(OnTutorialFreeReviveClicked);
+		for(int i = 0; i < freeReviveButton.GetComponent<Button>().onClick.GetPersistentEventCount(); i++) {
+			freeReviveButton.GetComponent<Button>().onClick.SetPersistentListenerState(i, UnityEventCallState.RuntimeOnly);
+		}
 
 		Singleton<UIGlobalCanvas>.Instance.uiMentor.Hide();
 		SingleInstance<UITutorialScreenMask>.Instance.ResetToOriginalSiblingIndex();

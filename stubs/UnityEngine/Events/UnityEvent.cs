@@ -7,6 +7,8 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
+
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -18,6 +20,10 @@ namespace UnityEngine.Events
         protected Delegate[] Calls() { return listeners.ToArray(); }
 
         public void RemoveAllListeners() { listeners.Clear(); }
+
+        // Persistent listeners are set in scenes, which the stand-in doesn't load: there are none.
+        public int GetPersistentEventCount() { return 0; }
+        public void SetPersistentListenerState(int index, UnityEventCallState state) { throw new ArgumentOutOfRangeException(nameof(index)); }
     }
 
     [Serializable]
