@@ -130,12 +130,18 @@ public class UIFriendFindPanel : MonoBehaviour {
             System.Collections.IEnumerable fr;
             try
             {
-                // An "as" cast returns null instead of throwing, so a non-list result reaches the
-                // loop as null.
+                // An "as" cast returns null instead of throwing, so a non-list result is caught by
+                // the null check below.
                 fr = result.FunctionResult as System.Collections.IEnumerable;
             }
             catch (System.Exception e)
             {
+                return;
+            }
+            if (fr == null)
+            {
+                resultPanel.GetComponentInChildren<UIPendingIconPanel>(true).gameObject.SetActive(false);
+                findButton.interactable = true;
                 return;
             }
 
