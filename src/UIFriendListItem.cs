@@ -91,6 +91,11 @@ public class UIFriendListItem : MonoBehaviour {
             // entry.
             PlayFabManager.FriendInfoResult friendInfo = new PlayFabManager.FriendInfoResult();
             System.Collections.IEnumerable fr = result.FunctionResult as System.Collections.IEnumerable;
+            if (fr == null)
+            {
+                btn.interactable = true;
+                return;
+            }
             int ix = 0;
             foreach (object ob in fr)
             {
