@@ -202,6 +202,10 @@ public class UIFriendMessageItem : MonoBehaviour
                 });
                 break;
             default:
+                Singleton<PlayFabManager>.Instance.messageList.Add(mInfo);
+                acceptButton.interactable = true;
+                ignoreButton.interactable = true;
+                Singleton<PlayFabManager>.Instance.hideLoadingPanel();
                 break;
         }
     }    
