@@ -150,9 +150,9 @@ public class HumanRangerRangeAttack : BasicCharacterRangeAttack
 				}
 				totalWeight += this.ammos [i].finalWeight;
 			}
-			// The roll covers 0..totalWeight inclusive, and each entry covers up to its running
-			// total, so a roll of 0 always goes to the first entry.
-			int randomNum = UnityEngine.Random.Range (0, totalWeight + 1);
+			// The roll covers 1..totalWeight inclusive, and each entry covers up to its running
+			// total, so each entry's share follows its weight.
+			int randomNum = UnityEngine.Random.Range (1, totalWeight + 1);
 			int sum = 0;
 			for (int i = 0; i < this.ammos.Length; i++) {
 				sum += i <= 0 ? 0 : this.ammos [i - 1].finalWeight;
