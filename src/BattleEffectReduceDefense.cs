@@ -83,7 +83,7 @@ public class BattleEffectReduceDefense : BattleEffect
         if (!isActive)
             return;
 
-        // When timer is exactly 0 neither branch runs, so the effect stays alive.
+        // The effect dies once the timer reaches 0 or goes below it.
         if (timer > 0f)
         {
             timer -= Time.deltaTime;
@@ -92,7 +92,7 @@ public class BattleEffectReduceDefense : BattleEffect
                 fxInstance.transform.position = FxPosition(fxInstance.transform.position, target.transform.position);
             }
         }
-        else if (timer < 0f)
+        else if (timer <= 0f)
         {
             timer = 0f;
             Die();
