@@ -84,7 +84,7 @@ public class BattleEffectReduceDefensePercent : BattleEffect
         if (!isActive)
             return;
 
-        // When timer is exactly 0 neither branch runs, so the effect stays alive.
+        // Die runs once the timer reaches zero or goes below it.
         if (timer > 0f)
         {
             timer -= Time.deltaTime;
@@ -93,7 +93,7 @@ public class BattleEffectReduceDefensePercent : BattleEffect
                 fxInstance.transform.position = FxPosition(fxInstance.transform.position, target.transform.position);
             }
         }
-        else if (timer < 0f)
+        else if (timer <= 0f)
         {
             timer = 0f;
             Die();
