@@ -100,7 +100,7 @@ public class BattleEffectReduceElementalResistance : BattleEffect
 				fxInstance.transform.position = FxPosition(fxInstance.transform.position, target.transform.position);
 			}
 		}
-		else if (timer < 0)
+		else if (timer <= 0)
 		{
 			timer = 0;
 			Die();
