@@ -157,7 +157,7 @@ public class BattleEffectTimestop : BattleEffect {
                 }
             }
         }
-        else if (timer < 0f)
+        else if (timer <= 0f)
         {
             timer = 0f;
             Die();
