@@ -116,7 +116,7 @@ public class BattleEffectVoided : BattleEffect
 		{
 			timer -= Time.deltaTime;
 		}
-		else if (timer < 0f)
+		else if (timer <= 0f)
 		{
 			timer = 0f;
 			Die();
@@ -149,6 +149,7 @@ public class BattleEffectVoided : BattleEffect
 		if (voidedInstance != null)
 		{
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(voidedInstance);
+			voidedInstance = null;
 		}
 		base.Die();
 	}
