@@ -115,13 +115,12 @@ public class BattleEffectEnergySucker : BattleEffect
 			fxInstance.transform.position = FxPosition(target.transform.position);
 		}
 		
-		// Death is triggered only when the timer goes below zero; a timer that lands on exactly 0
-		// stays alive.
+		// Death is triggered once the timer reaches zero or goes below it.
 		if (timer > 0)
 		{
 			timer -= Time.deltaTime;
 		}
-		else if (timer < 0)
+		else if (timer <= 0)
 		{
 			timer = 0;
 			Die();
@@ -185,6 +184,7 @@ public class BattleEffectEnergySucker : BattleEffect
 		if (energyInstance != null)
 		{
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(energyInstance);
+			energyInstance = null;
 		}
 	}
 }
