@@ -127,7 +127,7 @@ public class BattleEffectChill : BattleEffect
 
 		if (timer > 0f) {
 			timer -= Time.deltaTime;
-		} else if (timer < 0f) {
+		} else if (timer <= 0f) {
 			timer = 0f;
 			Die();
 		}
