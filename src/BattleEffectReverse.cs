@@ -128,7 +128,7 @@ public class BattleEffectReverse : BattleEffect
 				fxInstance.transform.position = FxPosition(fxInstance.transform.position, target.transform.position);
 			}
 		}
-		else if (timer < 0)
+		else if (timer <= 0)
 		{
 			timer = 0;
 			Die();
