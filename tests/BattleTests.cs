@@ -231,6 +231,31 @@ public class BattleResultTests : BattleTest
         Assert.Equal(LevelStatus.locked, Level(nextLevelId).st);
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ALossReportedAfterTheBattleIsSettledCountsNothingMore(bool won)
+    {
+        BeginBattle();
+        LevelChallenge challenge = TrackChallenge(LevelChallenge.Type.noHumanDie);
+        if (won)
+            Kill(SpawnZombie());
+        else
+            battle.LoseBattle();
+        RunSeconds(2f);
+        BattleController.Result result = battle.CurrentBattleResult;
+        LevelChallenge.State state = challenge.state;
+        int losses = player.metaInfo.promotion_playerLoseAmount;
+
+        battle.LoseBattle();
+        RunSeconds(1f);
+
+        Assert.Equal(won ? BattleController.Result.win : BattleController.Result.lose, result);
+        Assert.Equal(result, battle.CurrentBattleResult);
+        Assert.Equal(state, challenge.state);
+        Assert.Equal(losses, player.metaInfo.promotion_playerLoseAmount);
+    }
+
     [Fact]
     public void AnOfflineWinFinishesTheLevelButSettlesNoStars()
     {
