@@ -492,6 +492,24 @@ public class CombatEffectTests : CombatTest
         Assert.False(oiled.GetComponent<EffectableObject>().ContainsEffect(BattleEffectName.oil));
         Assert.Equal(1f, oiled.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue);
     }
+
+    [Fact]
+    public void ExorcisedLowersDefenseByThreePerStackAndGivesItBackStackByStack()
+    {
+        var zombie = MakeZombie(health: 5000f);
+        var defense = zombie.GetClassInstance().GetAttribute(CharacterAttributeName.Defense);
+        var exorcised = Get(BattleEffectName.exorcised, 10f, -1f, hero);
+        Apply(zombie, exorcised);
+        Assert.Equal(-3f, defense.CurrentValue);
+
+        exorcised.AddStack(2);
+        Assert.Equal(-9f, defense.CurrentValue);
+        exorcised.RemoveStack(1);
+        Assert.Equal(-6f, defense.CurrentValue);
+        exorcised.RemoveStack(2);
+        Assert.False(zombie.GetComponent<EffectableObject>().ContainsEffect(BattleEffectName.exorcised));
+        Assert.Equal(0f, defense.CurrentValue);
+    }
 }
 
 public class CombatShieldTests : CombatTest
