@@ -510,6 +510,25 @@ public class CombatEffectTests : CombatTest
         Assert.False(zombie.GetComponent<EffectableObject>().ContainsEffect(BattleEffectName.exorcised));
         Assert.Equal(0f, defense.CurrentValue);
     }
+
+    [Fact]
+    public void APoisonBallPoisonsTheZombieItHitsAndStacksTheSamePoison()
+    {
+        var zombie = MakeZombie(health: 5000f);
+        var ball = MakeBall();
+        var poisonBall = Part<BallModifier_Poison>(ball.gameObject, "PoisonModifier");
+        poisonBall.SetOwner(hero);
+        var effectable = zombie.GetComponent<EffectableObject>();
+
+        poisonBall.HitTarget(zombie.gameObject);
+        var poison = effectable.GetEffect(BattleEffectName.poisoned);
+        Assert.NotNull(poison);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.blind));
+
+        poisonBall.HitTarget(zombie.gameObject);
+        Assert.Same(poison, effectable.GetEffect(BattleEffectName.poisoned));
+        Assert.Equal(2, poison.StackLevel);
+    }
 }
 
 public class CombatShieldTests : CombatTest
