@@ -437,6 +437,32 @@ public class CombatEffectTests : CombatTest
         Assert.True(effectable.ContainsEffect(BattleEffectName.frozen));
     }
 
+    [Theory]
+    [InlineData(BattleEffectName.frozen)]
+    [InlineData(BattleEffectName.accelerate)]
+    [InlineData(BattleEffectName.chill)]
+    public void AnEffectEndsWhenItsTimerRunsDownToExactlyZero(BattleEffectName name)
+    {
+        GiveFrozenItsParticles();
+        var zombie = MakeZombie();
+        var speed = zombie.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed);
+        var effectable = zombie.GetComponent<EffectableObject>();
+        // Quarter-second frames take a one-second timer to exactly 0.
+        Application.targetFrameRate = 4;
+        try
+        {
+            Apply(zombie, Get(name, 1f, 0.5f, hero));
+            Assert.True(effectable.ContainsEffect(name));
+            EngineLoop.Run(8);
+        }
+        finally
+        {
+            Application.targetFrameRate = -1;
+        }
+        Assert.False(effectable.ContainsEffect(name));
+        Assert.Equal(1f, speed.CurrentValue);
+    }
+
     static GameObject BurnParticles()
     {
         var prefab = new GameObject("ParticleZombieOnFire");
