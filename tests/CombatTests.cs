@@ -177,6 +177,32 @@ public class CombatBallHitTests : CombatTest
         EngineLoop.Run(90);
         Assert.True(zombie == null);
     }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ABallInFeverTakesTheFeverSizeWhenItLands(bool modifierReenabled)
+    {
+        // The fever trigger is a prefab; the placeholder gets its component.
+        Resources.Load<GameObject>("Prefabs/Items/FeverModBallTrigger").AddComponent<BallModifierFeverModeTrigger>();
+        battle.feverManager = battle.gameObject.AddComponent<HeroFeverManager>();
+        var ball = MakeBall();
+        var modifier = Part<BallModifier>(ball.gameObject, "Modifier");
+        if (modifierReenabled)
+        {
+            modifier.gameObject.SetActive(false);
+            modifier.gameObject.SetActive(true);
+        }
+        var physic = ball.GetComponent<PinballPhysicalLogic>();
+        ball.transform.position = Vector3.up * 5f;
+
+        modifier.EnterFever();
+        ball.transform.position = Vector3.up * 0.5f;
+        physic.LandOnGround();
+        EngineLoop.Run(60);
+
+        Assert.Equal(Vector3.one * 1.5f, ball.transform.localScale);
+    }
 }
 
 public class CombatDamageTests : CombatTest
