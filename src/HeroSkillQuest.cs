@@ -8,7 +8,7 @@ public class HeroSkillQuest : Quest
     //parameters
     public string skillName;
     /// <summary>
-    /// A negative heroID accepts any hero; clone never copies it, so clones always accept any hero.
+    /// A negative heroID accepts any hero; clone copies it.
     /// </summary>
     public int heroID = -1;
 
@@ -113,11 +113,12 @@ public class HeroSkillQuest : Quest
     }
 
     /// <summary>
-    /// Copies skillName, but heroID resets to -1 on the clone.
+    /// Copies skillName and heroID.
     /// </summary>
     public override Quest clone()
     {
         Quest clone = new HeroSkillQuest(neededAmount, skillName);
+        ((HeroSkillQuest)clone).heroID = heroID;
         clone.setGeneralInfo(questID, questType, isRepeatable, questLevel);
         clone.setPreReqs(questPreReqs);
         clone.questReward = new QuestReward(questReward);
