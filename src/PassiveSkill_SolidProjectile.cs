@@ -228,12 +228,11 @@ public class PassiveSkill_SolidProjectile : PassiveSkill
                         }
                     }
 
-                    effect.param = effectParam;
-                    effect.param.duration = calculatedChillFreezeDuration;
-                    effect.Sender = owner;
-
                     if (effect != null)
                     {
+                        effect.param = effectParam;
+                        effect.param.duration = calculatedChillFreezeDuration;
+                        effect.Sender = owner;
                         ExecuteEvents.Execute<IEffectable>(col.gameObject, null, (x, y) => x.Add(effect));
                     }
                 }
