@@ -92,6 +92,28 @@ public class JoinReviveTests : CombatTest
         Assert.False(logic.IsDead);
         Assert.Equal(hitPoints, logic.CurrentHP);
     }
+
+    /// <summary>
+    /// The level-up event is shared by every hero: only the hero that levelled has its hit points
+    /// reset and healed; a teammate keeps its own.
+    /// </summary>
+    [Fact]
+    public void AHeroLevellingUpLeavesATeammatesHitPointsAlone()
+    {
+        var teammate = new GameObject("Hero");
+        teammate.SetActive(false);
+        var logic = teammate.AddComponent<DamagableHeroLogic>();
+        teammate.AddComponent<HeroLogic>();
+        teammate.SetActive(true);
+        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(teammate, null, (x, y) => x.SetClassInstance(hero));
+        logic.CurrentHP = 100;
+
+        Hero other = MakeHero(ElementType.Water);
+        other.Level = 2;
+
+        Assert.Equal(160, logic.MaxHP);
+        Assert.Equal(100, logic.CurrentHP);
+    }
 }
 
 public class JoinUiTests : UiTest
