@@ -581,6 +581,43 @@ public class CombatEffectTests : CombatTest
         Assert.Same(poison, effectable.GetEffect(BattleEffectName.poisoned));
         Assert.Equal(2, poison.StackLevel);
     }
+
+    [Fact]
+    public void EachVoidArmorCutsItsOwnTargetsDamageAndARefreshedWholeOneKeepsItInvulnerable()
+    {
+        var halfArmored = MakeZombie(health: 5000f);
+        var lightlyArmored = MakeZombie(health: 5000f);
+        var wholeArmored = MakeZombie(health: 5000f);
+        foreach (var z in new[] { halfArmored, lightlyArmored, wholeArmored })
+            z.gameObject.AddComponent<ZombieLogic>();
+        Apply(halfArmored, Get(BattleEffectName.voidArmor, 10f, 0.5f));
+        Apply(lightlyArmored, Get(BattleEffectName.voidArmor, 10f, 0.2f));
+        var whole = Get(BattleEffectName.voidArmor, 2f, 1f);
+        Apply(wholeArmored, whole);
+
+        halfArmored.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+        lightlyArmored.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+        Assert.Equal(4950, halfArmored.CurrentHP);
+        Assert.Equal(4920, lightlyArmored.CurrentHP);
+
+        // Refreshed after 1.5 s of its 2, the whole armor runs to 3.5 s and keeps the hits out.
+        EngineLoop.Run(90);
+        whole.AddStack();
+        EngineLoop.Run(60);
+        wholeArmored.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+        Assert.Equal(5000, wholeArmored.CurrentHP);
+    }
+
+    [Fact]
+    public void AMinimizerHalvesATargetWithoutZombieLogicForItsDuration()
+    {
+        var zombie = MakeZombie();
+        zombie.transform.localScale = Vector3.one * 2f;
+        Apply(zombie, Get(BattleEffectName.minimizer, 2f, 2f));
+
+        EngineLoop.Run(30);
+        Assert.Equal(Vector3.one, zombie.transform.localScale);
+    }
 }
 
 public class CombatShieldTests : CombatTest
