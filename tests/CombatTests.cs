@@ -340,6 +340,21 @@ public class CombatHealthTests : CombatTest
         zombie.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
         Assert.Equal(450, zombie.CurrentHP);
     }
+
+    [Fact]
+    public void AStaticPropStartsWithItsMaximumAndOutlastsAHitBelowIt()
+    {
+        var go = new GameObject("IceWall");
+        go.SetActive(false);
+        var prop = go.AddComponent<DamagableStaticPropLogic>();
+        prop.maxHP = 100;
+        go.SetActive(true);
+
+        prop.OnApplyDamage(new CalculatedDamageData(30, Relation.none, false));
+
+        Assert.Equal(70, prop.CurrentHP);
+        Assert.False(prop.IsDead);
+    }
 }
 
 public class CombatAttributeTests : CombatTest
