@@ -370,6 +370,29 @@ public class UiBattleCounterTests : BattleTest
         Assert.Equal(50, coins.CurrentValue);
     }
 
+    [Fact]
+    public void TheBankCoinCounterSettlesOnTheBanksGold()
+    {
+        var go = new GameObject("CoinCounter");
+        go.SetActive(false);
+        go.AddComponent<RectTransform>();
+        var counter = go.AddComponent<CoinCounter>();
+        counter.coins_icon = new GameObject("Icon").AddComponent<Image>();
+        counter.coins_label = new GameObject("Label").AddComponent<Text>();
+        counter.panel = new GameObject("Panel");
+        go.SetActive(true);
+        player.bank[ItemType.gold] = 100;
+        // The battle begins: the counter's handler of OnBattleBegan takes the bank's gold.
+        var began = (Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Array.Find(began.GetInvocationList(), d => d.Target == counter).DynamicInvoke();
+
+        player.bank[ItemType.gold] = 137;
+        RunSeconds(5f);
+
+        Assert.Equal("137", counter.coins_label.text);
+        go.SetActive(false);
+    }
+
     /// <summary>
     /// A hero's XP bar on the won battle's result: it shows the hero's XP at once, then climbs with
     /// the XP the win gives.
