@@ -28,8 +28,8 @@ public class HeroPolarBearAnimCallback : HeroAnimCallback
 
     public void OnJumpStart()
     {
-        // This call has no null check, unlike the bottle events.
-        polarBear.OnJumpStart();
+        if (polarBear != null)
+            polarBear.OnJumpStart();
     }
 
 }
