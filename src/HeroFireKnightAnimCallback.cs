@@ -19,8 +19,9 @@ public class HeroFireKnightAnimCallback : HeroAnimCallback {
     public void OnPunchFinished() {
     }
     public void OnJumpStart() {
-        // There is no null check here, unlike in OnPunch.
-        fire.OnJumpStart();
+        if (fire != null) {
+            fire.OnJumpStart();
+        }
     }
 
 }
