@@ -75,6 +75,17 @@ public class BackendSessionTests : BackendTest
     }
 
     [Fact]
+    public void AnEmptyHonorBadgeListLetsTheLoginGoOnToTheSessionCheck()
+    {
+        PlayFabBackend.SetTitleData(HonorBadgeManager.KEY, "");
+
+        LogInThroughTheGame();
+
+        Assert.True(playFab.isSessionVerified);
+        Assert.Equal(0, game.CurrentHonorBadgeManager.GetBadgeAmountOfPlayer(playFabId));
+    }
+
+    [Fact]
     public void TheLoadedPlayerTakesTheServerTimeFromTheBackend()
     {
         LogInThroughTheGame();
