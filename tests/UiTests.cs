@@ -425,6 +425,35 @@ public class UiBattleCounterTests : BattleTest
         Assert.Equal(152f, exp.expBar.CurrentValue);
         Assert.Equal("+2XP", exp.text.text);
     }
+
+    /// <summary>A flipper's heat bar (the fill image its child, as its prefab holds it) following the flipper's heat.</summary>
+    [Fact]
+    public void TheFlipperHeatBarGlidesToTheFlippersHeatAndBackToEmpty()
+    {
+        var flipper = new GameObject("Flipper").AddComponent<FlipperOverheatLogic>();
+        flipper.enabled = false; // its heat is set here
+        flipper.flipperOverheatThreshold = 12f;
+        var go = new GameObject("HeatBar");
+        go.SetActive(false);
+        go.AddComponent<Image>();
+        Image fill = Part<Image>(go, "Fill");
+        var bar = go.AddComponent<FlipperHeatLogicUI>();
+        bar.flipperOverheatLogic = flipper;
+        bar.heatColor = new Gradient();
+        go.SetActive(true);
+        EngineLoop.RunFrame();
+
+        flipper.currentFlipperHeat = 6f;
+        EngineLoop.RunFrame();
+        // 10 units a second: one frame shows 1/6 of a unit.
+        Assert.Equal(1f / 6f / 12f, fill.fillAmount, 4);
+        RunSeconds(1f);
+        Assert.Equal(0.5f, fill.fillAmount);
+
+        flipper.currentFlipperHeat = 0f;
+        RunSeconds(1f);
+        Assert.Equal(0f, fill.fillAmount);
+    }
 }
 
 public class UiNoticeDotTests : UiTest
