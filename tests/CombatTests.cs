@@ -633,6 +633,24 @@ public class CombatEffectTests : CombatTest
         EngineLoop.Run(30);
         Assert.Equal(Vector3.one, zombie.transform.localScale);
     }
+
+    /// <summary>A human whose body has drag set on its prefab, taken off the stage (disabled, as the pool does).</summary>
+    [Fact]
+    public void AHumanPutAwayKeepsItsBodysDrag()
+    {
+        var go = new GameObject("Villager");
+        go.SetActive(false);
+        var body = go.AddComponent<Rigidbody>();
+        body.drag = 2f;
+        body.angularDrag = 0.5f;
+        go.AddComponent<HumanLogic>();
+        go.SetActive(true);
+
+        go.SetActive(false);
+
+        Assert.Equal(2f, body.drag);
+        Assert.Equal(0.5f, body.angularDrag);
+    }
 }
 
 public class CombatShieldTests : CombatTest
