@@ -407,6 +407,29 @@ public class CombatAttributeTests : CombatTest
         Assert.True(hero.GetAttribute(CharacterAttributeName.CritDamage).CurrentValue > critDamage);
         Assert.Equal(health, hero.GetAttribute(CharacterAttributeName.Health).CurrentValue);
     }
+
+    [Fact]
+    public void LowCritChallengeLowersTheCurrentHerosOwnCritChanceEachTickDownToZero()
+    {
+        var second = new Hero("Second");
+        second.LoadData(new HeroData { id = 10002, name = "Second", star = 1, element = ElementType.Water });
+        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(second);
+        var firstCrit = hero.GetAttribute(CharacterAttributeName.CritChance);
+        var secondCrit = second.GetAttribute(CharacterAttributeName.CritChance);
+        firstCrit.AddModifier(new AttributeModifier(0.015f, AttributeModifierAlgorithmType.Equal));
+        secondCrit.AddModifier(new AttributeModifier(0.05f, AttributeModifierAlgorithmType.Equal));
+        // Level 2 in any mode: one tick every 3 seconds.
+        LevelChallenge mod = LevelChallenge.GetChallengeInstance(new LevelChallengeData(LevelChallenge.Type.lowCrit) { level = 2 });
+        mod.StartTracking();
+
+        EngineLoop.Run(60 * 6 + 30);
+        Assert.Equal(0f, firstCrit.CurrentValue, 4);
+
+        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.CurrentOrder = 1;
+        EngineLoop.Run(60 * 3);
+        Assert.Equal(0.04f, secondCrit.CurrentValue, 4);
+        Assert.Equal(0f, firstCrit.CurrentValue, 4);
+    }
 }
 
 public class CombatEffectTests : CombatTest
@@ -817,5 +840,35 @@ public class CombatSkillValueTests : CombatTest
         Assert.Equal(175, Taken(2));
         Assert.Equal(300, Taken(3));
         Assert.Equal(375, Taken(4));
+    }
+
+    [Fact]
+    public void BoostAttackStacksLostWhenItsHeroFallsTakeTheExtraBuffWithThem()
+    {
+        // Arcane charge from level 6: each stack raises bullseye damage and cuts the reload time;
+        // a fallen hero's passive skills are switched off, which clears the stacks.
+        hero.MyGameObject = new GameObject("Hero");
+        var go = new GameObject("PassiveSkill_BoostAttack_2");
+        go.SetActive(false);
+        var skill = go.AddComponent<PassiveSkill_BoostAttack_2>();
+        skill.magicModValue_v2 = new SkillGrowableValue_Int();
+        skill.extraBuff_reloadingReduction = new SkillGrowableValue_Float { baseValue = 1f, level = 6 };
+        skill.extraBuff_bullseyeDamage = new SkillGrowableValue_Float { baseValue = 0.5f, level = 6 };
+        skill.arcaneExplosion_level = 99;
+        skill.SkillMeta = new SkillMetaData(new SkillMetaData.SerializedData { id = "PassiveSkill_BoostAttack_2", maxLevel = 10 });
+        skill.Level = 6;
+        skill.SetOwner(hero);
+        go.SetActive(true);
+        float bullseye = battle.BullsEyeDamageMultiplier.CurrentValue;
+        float reload = battle.reloadingCooldownAttribute.CurrentValue;
+
+        skill.AddStack();
+        skill.AddStack();
+        Assert.Equal(bullseye + 1f, battle.BullsEyeDamageMultiplier.CurrentValue, 4);
+
+        go.SetActive(false);
+        Assert.Equal(0, skill.StackLevel);
+        Assert.Equal(bullseye, battle.BullsEyeDamageMultiplier.CurrentValue, 4);
+        Assert.Equal(reload, battle.reloadingCooldownAttribute.CurrentValue, 4);
     }
 }
