@@ -441,7 +441,7 @@ public class AimingTutorial : TutorialComponent
 
     protected override void Handle_GameController_OnLevelFinished(int stageid)
     {
-        if(inTutorial == true && stageid == LevelID)
+        if(inTutorial == true && isRunningTutorial && stageid == LevelID)
         {
             Destroy(fingerInstanceLeft);
             Destroy(fingerInstanceRight);
