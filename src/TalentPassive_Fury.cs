@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 /// <summary>
 /// Grants the fury effect while the hero's HP is at or below a fraction of max, and removes it once
 /// healed above.
@@ -12,9 +13,11 @@ public class TalentPassive_Fury : TalentPassive
     public TalentPassive_Fury(Talent.SerializedData _data)
     {
         data = _data;
-        // Parse result ignored; a failed parse leaves the threshold at 0, so fury only applies at
-        // 0 HP or less.
-        float.TryParse(data.param_1, out healthThreshold);
+        // A failed parse falls back to the 0.3 threshold.
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out healthThreshold))
+        {
+            healthThreshold = 0.3f;
+        }
     }
 
     public override string GetDescription()
