@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// Periodically chills every alive zombie, and zombies activated during a blizzard, for
@@ -31,11 +32,19 @@ public class TalentPassive_Blizzard : TalentPassive
     public TalentPassive_Blizzard(Talent.SerializedData _data)
     {
         data = _data;
-        // Parse results are ignored; on failure TryParse writes 0, so a blank param gives a 0 s
-        // interval or duration.
-        float.TryParse(data.param_1, out blizzardInterval);
-        float.TryParse(data.param_2, out blizzardDuration);
-        float.TryParse(data.param_3, out blizzardMovementSpeedMultiplier);
+        // A param that fails to parse falls back to the field default (20 s, 6 s, 0.3).
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out blizzardInterval))
+        {
+            blizzardInterval = 20f;
+        }
+        if (!float.TryParse(data.param_2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out blizzardDuration))
+        {
+            blizzardDuration = 6f;
+        }
+        if (!float.TryParse(data.param_3, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out blizzardMovementSpeedMultiplier))
+        {
+            blizzardMovementSpeedMultiplier = 0.3f;
+        }
 
 
         // Copied once here; the chill strength and length never change after construction.
