@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// When an enemy damages the hero, strikes it back with lightning for a multiple of that damage and
@@ -25,9 +26,15 @@ public class TalentPassive_RevengeLightning : TalentPassive
     public TalentPassive_RevengeLightning(Talent.SerializedData _data)
     {
         data = _data;
-        // Parse results ignored; a failed parse writes 0, giving no revenge damage or a 0 s shock.
-        float.TryParse(data.param_1, out damageMultiplier);
-        float.TryParse(data.param_2, out shockTime);
+        // A param that fails to parse falls back to the field default (2, 5 s).
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out damageMultiplier))
+        {
+            damageMultiplier = 2f;
+        }
+        if (!float.TryParse(data.param_2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out shockTime))
+        {
+            shockTime = 5f;
+        }
 
         shockParam.initDegree = 1;
         shockParam.duration = shockTime;
