@@ -4,8 +4,10 @@ public class TalentSkill_Blackhole_Wormhole: TalentSkill
 	public TalentSkill_Blackhole_Wormhole(Talent.SerializedData _data)
 	{
 		data =_data;
-		// If param_1 does not parse, TryParse sets swapZombieRatio to 0, not the 0.3 default.
-		float.TryParse(data.param_1, out swapZombieRatio);
+		// If param_1 does not parse, swapZombieRatio falls back to the 0.3 default.
+		if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out swapZombieRatio)) {
+			swapZombieRatio = 0.3f;
+		}
 	}
 	public override string GetDescription(){
 		try{
