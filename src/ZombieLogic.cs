@@ -301,6 +301,20 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
     #endregion
 
     #region AbstractCharacterLogic Interface
+    AttributeModifier ownHpMod, ownAttackMod, ownElemAttackMod;
+
+    /// <summary>
+    /// This zombie's own modifier with the global one's current value, made once so a pooled
+    /// zombie that is activated again keeps a single copy.
+    /// </summary>
+    static AttributeModifier OwnCopy(ref AttributeModifier own, AttributeModifier global) {
+        if (own == null) {
+            own = new AttributeModifier(global.value, global.algorithmType) { level = global.level };
+        }
+        own.value = global.value;
+        return own;
+    }
+
     public override void SetActive(bool active) {
         isActivated = active;
 
@@ -316,9 +330,10 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
 
             BattleController bc = SingleInstance<BattleController>.Instance;
 
-            AttributeModifier hpMod = bc.GlobalZombieHpMod;
-            AttributeModifier attackMod = bc.GlobalZombieAttackMod;
-            AttributeModifier elemAttackMod = bc.GlobalZombieElemAttackMod;
+            // Each zombie scales its own copies, so the shared global modifiers stay as they are.
+            AttributeModifier hpMod = OwnCopy(ref ownHpMod, bc.GlobalZombieHpMod);
+            AttributeModifier attackMod = OwnCopy(ref ownAttackMod, bc.GlobalZombieAttackMod);
+            AttributeModifier elemAttackMod = OwnCopy(ref ownElemAttackMod, bc.GlobalZombieElemAttackMod);
             AttributeModifier moveSpeedMod = bc.GlobalZombieMovespeedMod;
             AttributeModifier attackIntervalMod = bc.GlobalZombieAttackIntervalMod;
 
