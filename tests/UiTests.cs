@@ -321,6 +321,17 @@ public class UiLoadingPageTests : UiTest
         Assert.Equal(page.maxValue, Bar.CurrentValue);
     }
 
+    /// <summary>A scene change shows hints; the shipped gameplay text has none.</summary>
+    [Fact]
+    public void ALoadingWithHintsOpensWhenTheGameplayTextHasNoHints()
+    {
+        LoadingPage page = canvas.loadingPage;
+        page.StartLoading(new LoadingPage.LoadingParam { state = "Loading", showHint = true, targetScene = "BattleScene", levelId = 3 });
+        Assert.True(page.isLoading);
+        Assert.True(page.panel.activeSelf);
+        Assert.Equal(string.Empty, page.loadingState.text);
+    }
+
     [Fact]
     public void ProgressNeverGoesBackAndOnlyAFullUpdateEndsTheLoading()
     {
