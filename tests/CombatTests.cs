@@ -238,6 +238,16 @@ public class CombatDamageTests : CombatTest
         Assert.Equal(Damage(hero, MakeZombieCharacter(), DamageCalculator.Param.Elemental), Damage(hero, zombie, DamageCalculator.Param.Elemental));
     }
 
+    [Fact]
+    public void TheExorcistsTalentLowersZombieDefenseByItsAmountWhileActive()
+    {
+        var radiant = new TalentPassive_ExorcistRadiant(new Talent.SerializedData("Radiant") { param_1 = "10" });
+        radiant.Start(hero);
+        Assert.Equal(10, battle.zombieDefenseReduction);
+        radiant.End(hero);
+        Assert.Equal(0, battle.zombieDefenseReduction);
+    }
+
     [Theory]
     [InlineData(ElementType.Water, ElementType.Fire, Relation.strong)]
     [InlineData(ElementType.Fire, ElementType.Water, Relation.weak)]
