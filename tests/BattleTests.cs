@@ -268,6 +268,31 @@ public class BattleResultTests : BattleTest
         Assert.Equal(LevelStatus.hasFinished, Level(levelId).st);
         Assert.Equal(0, Level(levelId).n);
     }
+
+    /// <summary>Two tutorials of one stage: one runs, the other waits, and the stage ends.</summary>
+    [Fact]
+    public void AStageEndingMidTutorialCompletesTheRunningTutorialOnly()
+    {
+        BeginBattle();
+        var idle = new GameObject("Idle").AddComponent<TutorialComponent>();
+        var running = new GameObject("Running").AddComponent<TutorialComponent>();
+        running.EnterTutorial();
+        var completed = new List<TutorialComponent>();
+        Action<TutorialComponent> record = t => completed.Add(t);
+        TutorialComponent.OnTutorialCompleted += record;
+        try
+        {
+            ((Action<int>)typeof(BattleController).GetField("OnStageFinished", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))(0);
+        }
+        finally
+        {
+            TutorialComponent.OnTutorialCompleted -= record;
+        }
+
+        Assert.Equal(new[] { running }, completed);
+        Assert.True(idle.enabled);
+        Assert.False(battle.inTutorial);
+    }
 }
 
 public class BattleStarRatingTests : BattleTest
@@ -596,6 +621,16 @@ public class BattleSurvivalTests : GameTest
 
         Assert.Equal(new[] { LevelChallenge.Type.killZombieWithinTime, LevelChallenge.Type.propBroke }, challenges.Select(x => x.type));
         Assert.All(challenges, x => Assert.NotNull(LevelChallenge.GetChallengeInstance(x)));
+    }
+
+    [Fact]
+    public void AScheduleThatFailedToReadIsReadAgainByTheNextPull()
+    {
+        survival.Init("not a schedule", null);
+        survival.Init(Schedule(today, "propBroke"), null);
+
+        Assert.True(survival.serverDataUpdated);
+        Assert.Equal(new[] { LevelChallenge.Type.propBroke }, survival.GetChallenges().Select(x => x.type));
     }
 
     [Fact]
