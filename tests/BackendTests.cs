@@ -301,6 +301,29 @@ public class BackendFriendTabTests : BackendTest
         Assert.Null(Handlers("OnRetrievedFriendList"));
         Assert.Null(Handlers("OnRetrievedMessageList"));
     }
+
+    /// <summary>A plain text message has nothing to accept on the server.</summary>
+    [Fact]
+    public void AcceptingAPlainTextMessageKeepsItAndGivesTheButtonsBack()
+    {
+        string ann = LogIn("ann", "Ann");
+        LogIn("meta-player", null);
+        PlayFabBackend.SetUserReadOnlyData(playFabId, "messageList", "[{\"mid\":1,\"value\":{\"type\":0,\"content\":\"Hello\",\"senderID\":\"" + ann + "\"}}]");
+        player.currentSave.tutorialData.unlocksocial = true;
+        UI_SettingsPanel settings = SettingsPanel();
+        settings.pressMessageButton();
+        EngineLoop.RunFrame();
+        var row = settings.messagePanel.GetComponentInChildren<UIFriendMessageItem>();
+        row.acceptButton = Part<Button>(row.gameObject, "Accept");
+        row.ignoreButton = Part<Button>(row.gameObject, "Ignore");
+
+        row.OnAcceptClicked();
+
+        Assert.True(row.acceptButton.interactable);
+        Assert.True(row.ignoreButton.interactable);
+        Assert.False(Singleton<UIGlobalCanvas>.Instance.waitingPanel.gameObject.activeSelf);
+        Assert.Single(playFab.messageList);
+    }
 }
 
 /// <summary>
