@@ -403,6 +403,36 @@ public class CombatAttributeTests : CombatTest
         Assert.Equal(-30f, defense.CurrentValue);
     }
 
+    /// <summary>
+    /// The battle's global zombie bonus (here HP x3), scaled by each zombie's tier buff: 150% gives
+    /// x4, 50% gives x2, however many zombies come and whichever order.
+    /// </summary>
+    [Fact]
+    public void EachZombieTakesTheGlobalBonusScaledByItsOwnTierBuffOnce()
+    {
+        foreach (string field in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod", "globalZombieAttackIntervalMod" })
+            typeof(BattleController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(battle, new AttributeModifier(field == "globalZombieHpMod" ? 3f : 1f, AttributeModifierAlgorithmType.LinearMultiplication) { level = 1 });
+        ZombieLogic Activate(int buff)
+        {
+            DamagableZombieLogic damagable = MakeZombie(health: 100f);
+            ((Zombie)damagable.GetClassInstance()).BaseData.globalBuffMultiplierArrays = new[] { buff };
+            var logic = damagable.gameObject.AddComponent<ZombieLogic>();
+            logic.tier_2_objects = logic.tier_3_objects = new GameObject[0];
+            logic.SetClassInstance(damagable.GetClassInstance());
+            logic.SetActive(true);
+            return logic;
+        }
+
+        var strong = Activate(150);
+        var weak = Activate(50);
+        strong.SetActive(true);
+
+        Assert.Equal(400f, strong.GetClassInstance().GetAttribute(CharacterAttributeName.Health).CurrentValue, 3);
+        Assert.Equal(200f, weak.GetClassInstance().GetAttribute(CharacterAttributeName.Health).CurrentValue, 3);
+        Assert.Equal(3f, battle.GlobalZombieHpMod.value);
+    }
+
     [Fact]
     public void HeroAttributesFollowTheirHighLevelAttributeAndItsModifiers()
     {
