@@ -8,7 +8,7 @@ public class TalentPassive_AugumentedExplosion : TalentPassive
     public TalentPassive_AugumentedExplosion(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out additionalExplosionRadiusMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out additionalExplosionRadiusMultiplier))
         {
             additionalExplosionRadiusMultiplier = 1.5f;
         }
@@ -35,7 +35,7 @@ public class TalentPassive_AugumentedExplosion : TalentPassive
         }
 
         base.Start(hero);
-        // Compounds with other multipliers; End resets to 1 outright, discarding them.
+        // Compounds with other multipliers; End divides only this one back out.
         SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier *= additionalExplosionRadiusMultiplier;
     }
 
@@ -47,6 +47,6 @@ public class TalentPassive_AugumentedExplosion : TalentPassive
         }
 
         base.End(hero);
-        SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier = 1;
+        SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier /= additionalExplosionRadiusMultiplier;
     }
 }
