@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PlayFab.Json;
+using System.Globalization;
 
 /// <summary>
 /// Drops gold and gems on enemy deaths, capped per run. Config comes from a JSON string map, and
@@ -51,7 +52,7 @@ public class Buff_CoinMaker : Buff
                         Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
 
-                if (kvp.Key == "gold_chance" && !float.TryParse(kvp.Value, out gold_chance))
+                if (kvp.Key == "gold_chance" && !float.TryParse(kvp.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gold_chance))
                 {
                     gold_chance = 10;
                     if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.HIGH))
@@ -67,21 +68,21 @@ public class Buff_CoinMaker : Buff
                         Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
 
-                if (kvp.Key == "gem_chance" && !float.TryParse(kvp.Value, out gem_chance_base))
+                if (kvp.Key == "gem_chance" && !float.TryParse(kvp.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gem_chance_base))
                 {
                     gem_chance_base = 0.1f;
                     if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.HIGH))
                         Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
 
-                if (kvp.Key == "gem_chance_max" && !float.TryParse(kvp.Value, out gem_chance_max))
+                if (kvp.Key == "gem_chance_max" && !float.TryParse(kvp.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gem_chance_max))
                 {
                     gem_chance_max = 10;
                     if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.HIGH))
                         Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
 
-                if (kvp.Key == "gem_chance_growth" && !float.TryParse(kvp.Value, out gem_chance_growthPerKill))
+                if (kvp.Key == "gem_chance_growth" && !float.TryParse(kvp.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out gem_chance_growthPerKill))
                 {
                     gem_chance_growthPerKill = 0.02f;
                     if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.HIGH))
