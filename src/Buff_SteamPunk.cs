@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using PlayFab.Json;
+using System.Globalization;
 
 /// <summary>
 /// Moves a share of each hero's elemental attack into physical attack. It also spawns a giant gear
@@ -30,7 +31,7 @@ public class Buff_SteamPunk : Buff
         var dictionary = JsonWrapper.DeserializeObject<Dictionary<string, string>>(data);
         foreach(var kvp in dictionary)
         {
-            if(kvp.Key == "conversion" && !float.TryParse(kvp.Value, out conversionMul))
+            if(kvp.Key == "conversion" && !float.TryParse(kvp.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out conversionMul))
             {
                 conversionMul = 0.4f;
             }
