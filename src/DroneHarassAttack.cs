@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// Drone that follows one target for a limited time, dealing electric damage every secondsPerTick
@@ -241,8 +242,8 @@ public class DroneHarassAttack : Drone {
 
         // If parsing fails, TryParse leaves secondsPerTick and maxAttackTime at zero, which makes
         // damage fire every frame and the chase end at once.
-        float.TryParse(powerup.getParamAttributeBetween(1, true), out secondsPerTick);
-        float.TryParse(powerup.getParamAttributeBetween(2, true), out maxAttackTime);
+        float.TryParse(powerup.getParamAttributeBetween(1, true), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out secondsPerTick);
+        float.TryParse(powerup.getParamAttributeBetween(2, true), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out maxAttackTime);
 	    defenseReduction = powerup.GetCurrentTierAttribute.param4 == "True";
 	    // Lowers DEF by 1 in an additive step.
 	    defModifier = new AttributeModifier(-1f, AttributeModifierAlgorithmType.Addition);
