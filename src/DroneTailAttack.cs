@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// Contact drone that deals water damage, staggers what it touches and applies its normal effect
@@ -50,7 +51,7 @@ public class DroneTailAttack : Drone {
 		float intensity = 0.5f;
 		// The effect is changed only when both duration and intensity parse; otherwise the earlier
 		// values stay.
-		if (float.TryParse (powerup.getParamAttributeBetween(1,true), out duration) && float.TryParse (powerup.getParamAttributeBetween(2,true), out intensity)) {
+		if (float.TryParse (powerup.getParamAttributeBetween(1,true), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out duration) && float.TryParse (powerup.getParamAttributeBetween(2,true), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out intensity)) {
 		// BasicParam is copied, changed, then written back, so edits to the copy alone would be
 		// lost.
 		BattleEffect.BasicParam param = normalEffect.attributeOptions;
