@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// Companion that locks onto one target, drains it until healThreshold is reached, then flies to a
@@ -243,8 +244,8 @@ public class DroneVampire : Drone
         base.SetTier(_tier);
 
         int.TryParse(powerup.getParamAttributeBetween(0, false), out healthAmount);
-        float.TryParse(powerup.getParamAttributeBetween(1, true), out drainHealthSpeed);
-        float.TryParse(powerup.getParamAttributeBetween(2, true), out poisonDuration);
+        float.TryParse(powerup.getParamAttributeBetween(1, true), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out drainHealthSpeed);
+        float.TryParse(powerup.getParamAttributeBetween(2, true), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out poisonDuration);
 
         healAll = powerup.GetCurrentTierAttribute.param4 == "True";
     }
