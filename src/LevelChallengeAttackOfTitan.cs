@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections;
+using System.Globalization;
 
 /// <summary>
 /// Special mode where zombies grow large and split into three smaller clones when they die or after
@@ -28,7 +29,7 @@ public class LevelChallengeAttackOfTitan : LevelChallengeSpecialMode
         base.SetCondition(data);
         // A missing, unparsable or non-positive param1 falls back to 2, and the result is clamped
         // to 1..3, so 0.5 becomes 1 and 5 becomes 3.
-        if (!float.TryParse(data.param1, out scaleMultiplier) || scaleMultiplier <= 0f)
+        if (!float.TryParse(data.param1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out scaleMultiplier) || scaleMultiplier <= 0f)
         {
             scaleMultiplier = 2f;
         }
