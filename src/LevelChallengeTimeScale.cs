@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 /// <summary>
 /// Challenge that changes base game speed and succeeds if the battle is not lost.
 /// </summary>
@@ -30,7 +31,7 @@ public class LevelChallengeTimeScale : LevelChallenge
     {
         base.SetCondition(data);
         // Only a parse failure falls back to 2; zero or negative values are passed on unchanged.
-        if (!float.TryParse(data.param1, out baseTimeScale))
+        if (!float.TryParse(data.param1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out baseTimeScale))
         {
             baseTimeScale = 2f;
         }
