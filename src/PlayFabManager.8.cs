@@ -10,6 +10,7 @@ using Action = System.Action;
 using PlayFab.Json;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;
+using System.Globalization;
 
 public partial class PlayFabManager : Singleton<PlayFabManager> {
     public void LoginWithCustomId(string _id) {
@@ -505,7 +506,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
         PlayFabClientAPI.ExecuteCloudScript(request, result => {
             var response = JsonUtility.FromJson<GenericResponse>(result.FunctionResult.ToString());
             double chance;
-            if (double.TryParse(response.msg, out chance) && chance > 0) SuperdustLogic.currentBurstChance = chance;
+            if (double.TryParse(response.msg, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out chance) && chance > 0) SuperdustLogic.currentBurstChance = chance;
         }, error => {
             Debug.LogError("Cannot get burst chance");
         });
