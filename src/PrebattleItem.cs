@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
+using System.Globalization;
 
 [System.Serializable]
 public class PrebattleItem : ConsumableItem {
@@ -177,7 +178,7 @@ public class PrebattleItemRevive : PrebattleItem
         string key = string.Empty;
         if (customDataDictionary.TryGetValue("HealthPercentage", out key))
         {
-            float.TryParse(key, out revivePercentage);
+            float.TryParse(key, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out revivePercentage);
             revivePercentage /= 100.0f;
         }
 
