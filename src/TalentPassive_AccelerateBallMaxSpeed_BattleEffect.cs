@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// Parses a battle effect name and a speed change; falls back to none and 1 on bad data.
@@ -17,7 +18,7 @@ public class TalentPassive_AccelerateBallMaxSpeed_BattleEffect : TalentPassive
         {
             battleEffectName = BattleEffectName.none;
         }
-        if (!float.TryParse(data.param_2, out speedChangeAmount))
+        if (!float.TryParse(data.param_2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out speedChangeAmount))
         {
             speedChangeAmount = 1f;
         }
