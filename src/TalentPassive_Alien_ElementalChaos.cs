@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Enables the elemental chaos flag read by the antigravity effect.
@@ -13,7 +14,7 @@ public class TalentPassive_Alien_ElementalChaos : TalentPassive
     public TalentPassive_Alien_ElementalChaos(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out duration))
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out duration))
         {
             duration = 5f;
         }
