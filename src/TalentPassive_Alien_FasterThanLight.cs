@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 /// <summary>
 /// Every comboThreshold combos, speeds up ball bounce and max velocity for a duration.
 /// </summary>
@@ -24,11 +25,11 @@ public class TalentPassive_Alien_FasterThanLight : TalentPassive
         {
             comboThreshold = 20;
         }
-        if (!float.TryParse(data.param_2, out ballVelocityMultiplier))
+        if (!float.TryParse(data.param_2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ballVelocityMultiplier))
         {
             ballVelocityMultiplier = 2;
         }
-        if (!float.TryParse(data.param_3, out duration))
+        if (!float.TryParse(data.param_3, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out duration))
         {
             duration = 8f;
         }
