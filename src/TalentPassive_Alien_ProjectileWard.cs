@@ -12,12 +12,12 @@ public class TalentPassive_Alien_ProjectileWard : TalentPassive
     public TalentPassive_Alien_ProjectileWard(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out throwSpeedMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out throwSpeedMultiplier))
         {
             throwSpeedMultiplier = 0.5f;
         }
 
-        if (!float.TryParse(data.param_2, out chargingTimeMultiplier))
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out chargingTimeMultiplier))
         {
             chargingTimeMultiplier = 2;
         }
