@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// Gives the ship a chance to dodge damage and freeze the attacking enemy in time.
@@ -14,7 +15,7 @@ public class TalentPassive_Alien_TimeFreeze : TalentPassive
     public TalentPassive_Alien_TimeFreeze(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(_data.param_1, out dodgeChance))
+        if (!float.TryParse(_data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dodgeChance))
         {
             dodgeChance = 0.2f;
         }
