@@ -8,7 +8,7 @@ public class TalentPassive_AugumentedFalldown : TalentPassive
     public TalentPassive_AugumentedFalldown(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out additionalFalldownTimMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out additionalFalldownTimMultiplier))
         {
             additionalFalldownTimMultiplier = 2f;
         }
