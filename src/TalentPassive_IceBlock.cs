@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 /// <summary>
 /// Passive talent that, on a fatal hit, makes the hero invulnerable and slows time, then waits out
@@ -34,7 +35,7 @@ public class TalentPassive_IceBlock : TalentPassive
     public TalentPassive_IceBlock(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out invulnerableTime))
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out invulnerableTime))
         {
             invulnerableTime = 8f;
         }
