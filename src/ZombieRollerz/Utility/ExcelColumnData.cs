@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.IO;
 using System;
+using System.Globalization;
 
 namespace ZombieRollerz.Utility
 {
@@ -87,7 +88,7 @@ public class ExcelColumnData
                                 }
 
                                 float tmp = 0;
-                                if(float.TryParse(reader.Value, out tmp))
+                                if(float.TryParse(reader.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp))
                                 {
                                     int primaryValue = Mathf.RoundToInt(tmp);
 
