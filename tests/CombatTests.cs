@@ -743,6 +743,35 @@ public class CombatShieldTests : CombatTest
     }
 
     [Fact]
+    public void WaterOfLifeTurnsAWaterZombiesHitOnTheShipIntoAHealAndStillDoesAfterTheSkillIsReenabled()
+    {
+        var heroGo = new GameObject("Hero");
+        var heroLogic = heroGo.AddComponent<DamagableHeroLogic>();
+        heroLogic.SetClassInstance(hero);
+        var ship = new GameObject("Ship").AddComponent<DamagableShip>();
+        var skill = new GameObject("WaterOfLife").AddComponent<PassiveSkill_WaterOfLife>();
+        skill.baseHealPercent = 0.5f;
+        skill.Level = 1;
+        var water = new GameObject("WaterZombie").AddComponent<ZombieLogic>();
+        water.SetClassInstance(MakeZombieCharacter(element: ElementType.Water));
+        EngineLoop.RunFrame();
+        heroLogic.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+        var battleBegan = typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static);
+
+        for (int battleNo = 0; battleNo < 2; battleNo++)
+        {
+            // The battle's start, as the skill hears it.
+            foreach (var handler in ((System.Action)battleBegan.GetValue(null)).GetInvocationList())
+                if (handler.Target == skill) handler.DynamicInvoke();
+            int before = heroLogic.CurrentHP;
+            ship.OnApplyDamage(new CalculatedDamageData(40, Relation.none, false) { source = water.gameObject });
+            Assert.Equal(before + 20, heroLogic.CurrentHP);
+            skill.enabled = false;
+            skill.enabled = true;
+        }
+    }
+
+    [Fact]
     public void ZombieMaskTakesOneWholeBallHitPerStackThenBreaks()
     {
         var zombie = MakeZombie(health: 5000f);
