@@ -203,6 +203,30 @@ public class CombatBallHitTests : CombatTest
 
         Assert.Equal(Vector3.one * 1.5f, ball.transform.localScale);
     }
+
+    [Fact]
+    public void AKilledZombiesSpecifiedDropCarriesItsAmountAndAFailedRollWhenItIsReusedDropsNothing()
+    {
+        var coin = new GameObject("Coin");
+        coin.AddComponent<CollectiveItem>();
+        var drops = new List<GameObject>();
+        var zombie = MakeZombie(health: 60f);
+        var loot = zombie.gameObject.AddComponent<SpawnItemLogic>();
+        loot.spawnRandomly = false;
+        loot.collectSpawnedItemInstantly = false;
+        loot.OnItemActivated = (l, go) => drops.Add(go);
+        loot.specifiedItem = new SpawnedItem { ratio = 1f, prefab = coin, amount = 5 };
+        zombie.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+
+        // The pool hands the zombie out again, and this time the roll fails.
+        loot.specifiedItem.ratio = -1f;
+        zombie.Revive(1f);
+        zombie.SetActive(true);
+        zombie.OnApplyDamage(new CalculatedDamageData(100, Relation.none, false));
+        Assert.True(zombie.IsDead);
+
+        Assert.Equal(5, Assert.Single(drops).GetComponent<CollectiveItem>().amount);
+    }
 }
 
 public class CombatDamageTests : CombatTest
