@@ -136,6 +136,29 @@ public class JobResearchTests : MetaTest
         Assert.Equal(goldLeft, player.getFromBank(ItemType.gold));
         Assert.Equal(goldLeft, ServerBalance(PlayFabManager.goldCode));
     }
+
+    /// <summary>The table writes decimals with a point; a device whose locale writes them with a comma reads the same bonus.</summary>
+    [Fact]
+    public void AResearchedDecimalBonusReadsTheSameOnADeviceWhoseLocaleWritesACommaDecimal()
+    {
+        var well = new ResearchData { id = "Well", rType = researchType.prop_well, isAvailable = true, goldCostPerUpgrade = 5,
+            upgradeList = new[] { new ConditionUpgrade { needed = 20, paramEnum = upgradeType.well_chill, paramValue = "1.5", name = "well_chill" } } };
+        var table = new StringWriter();
+        new XmlSerializer(typeof(ResearchDatabase)).Serialize(table, new ResearchDatabase { pool = { well } });
+        game.m_Configuration.files["research"] = table.ToString();
+        Singleton<ResearchPool>.Instance.Init();
+        player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_well).cardLevel = 1;
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(1.5f, Singleton<ResearchPool>.Instance.getFloat(researchType.prop_well, upgradeType.well_chill));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
 }
 
 public class JobSettingsTests : UiTest
