@@ -445,6 +445,21 @@ public class MetaRewardTests : MetaBattleTest
         Assert.Equal(120, player.getFromBank(ItemType.gold));
         Assert.Equal(5, player.getFromBank(ItemType.gems));
     }
+
+    /// <summary>A random hero stone or power-up stone with none to draw pays the gems instead, as the other random stones do.</summary>
+    [Theory]
+    [InlineData(ItemType.randomHeroStone)]
+    [InlineData(ItemType.randomPUStone_1_3)]
+    public void ARandomStoneRewardWithNoStoneToDrawPaysGemsInstead(ItemType stone)
+    {
+        typeof(GlobalGameController).GetField("globalSetting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, new GlobalSettings());
+        Singleton<ItemPool>.Instance.items.Add(new Currency { ItemId = "gems", Type = ItemType.gems });
+
+        player.PickRewardPermantently(new Reward(stone, 2));
+        EngineLoop.RunFrame();
+
+        Assert.Equal(2 * game.CurrentGlobalSetting.GEMREWARDFORMAXHEROSTONE, player.getFromBank(ItemType.gems));
+    }
 }
 
 public class MetaHeroTests : MetaTest
