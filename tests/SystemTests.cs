@@ -151,6 +151,18 @@ public class SystemStartTests : SystemTest
     }
 
     [Fact]
+    public void ASingletonDestroyedDuringPlayIsMadeAgainOnItsNextUse()
+    {
+        var first = Singleton<GameObjectManager>.Instance;
+        UnityEngine.Object.Destroy(first.gameObject);
+        EngineLoop.RunFrame();
+
+        var again = Singleton<GameObjectManager>.Instance;
+        Assert.True(again != null);
+        Assert.NotSame(first, again);
+    }
+
+    [Fact]
     public void WithTheGlobalCanvasTheStartLoadsThePlayerAndWaitsForALogin()
     {
         var failures = new List<PlayFabErrorCode>();
