@@ -786,7 +786,7 @@ public class CombatShieldTests : CombatTest
         {
             // The battle's start, as the skill hears it.
             foreach (var handler in ((System.Action)battleBegan.GetValue(null)).GetInvocationList())
-                if (handler.Target == skill) handler.DynamicInvoke();
+                if (ReferenceEquals(handler.Target, skill)) handler.DynamicInvoke();
             int before = heroLogic.CurrentHP;
             ship.OnApplyDamage(new CalculatedDamageData(40, Relation.none, false) { source = water.gameObject });
             Assert.Equal(before + 20, heroLogic.CurrentHP);

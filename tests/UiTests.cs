@@ -395,7 +395,7 @@ public class UiBattleCounterTests : BattleTest
         player.bank[ItemType.gold] = 100;
         // The battle begins: the counter's handler of OnBattleBegan takes the bank's gold.
         var began = (Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        Array.Find(began.GetInvocationList(), d => d.Target == counter).DynamicInvoke();
+        Array.Find(began.GetInvocationList(), d => ReferenceEquals(d.Target, counter)).DynamicInvoke();
 
         player.bank[ItemType.gold] = 137;
         RunSeconds(5f);
