@@ -6,15 +6,13 @@ using UnityEngine.UI;
 [CreateAssetMenu(fileName = "New LevelChallengeLowCrit", menuName = "Zombieville/LevelChallenge/LevelChallengeLowCrit")]
 public class LevelChallengeLowCrit : LevelChallengeMod {
     private AttributeModifier critChanceModifier;
-    private Dictionary<int, float> attributeChangeRecords;
 
     private BattleInfo battleInfo;
 
     public LevelChallengeLowCrit()
         : base() {
         type = LevelChallenge.Type.lowCrit;
-        // Each tick lowers crit chance by a further 0.01 per hero; the value is tracked per hero
-        // ID.
+        // Each tick lowers the current hero's crit chance by a further 0.01.
         critChanceModifier = new AttributeModifier(-0.01f, AttributeModifierAlgorithmType.Addition);
         battleInfo = new BattleInfo("CRIT-", Color.red, 55);
     }
@@ -59,13 +57,6 @@ public class LevelChallengeLowCrit : LevelChallengeMod {
 
     IEnumerator MainCoroutine() {
 
-        if (attributeChangeRecords == null) {
-            attributeChangeRecords = new Dictionary<int, float>(3);
-        }
-
-        attributeChangeRecords.Clear();
-        critChanceModifier = new AttributeModifier(-0.01f, AttributeModifierAlgorithmType.Addition);
-
         // The interval is read once per run.
         var waitForNextTick = new WaitForSeconds(interval);
 
@@ -79,27 +70,16 @@ public class LevelChallengeLowCrit : LevelChallengeMod {
 
                 Hero hero = Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero;
 
-                float current = 0;
-
-                // Each hero has its own running total, so switching heroes resumes that hero's
-                // penalty.
-                if (!attributeChangeRecords.TryGetValue(hero.ID, out current)) {
-                    current = -0.01f;
-                    attributeChangeRecords.Add(hero.ID, current);
-                }
-                // A fresh modifier instance is added each tick, lowering crit chance by one 0.01 step.
-                critChanceModifier = new AttributeModifier(-0.01f, AttributeModifierAlgorithmType.Addition);
-
                 CustomAttribute attribute = hero.GetAttribute(5);
 
                 // Stops once crit chance reaches 0, so the value never goes below 0 from this
                 // step.
                 if (attribute.CurrentValue > 0) {
-                    critChanceModifier.value = Mathf.Max(-0.01f, -attribute.CurrentValue);
+                    // A fresh modifier is added to the current hero's own attribute each tick,
+                    // lowering crit chance by one 0.01 step, so switching heroes resumes that
+                    // hero's penalty.
+                    critChanceModifier = new AttributeModifier(Mathf.Max(-0.01f, -attribute.CurrentValue), AttributeModifierAlgorithmType.Addition);
                     attribute.AddModifier(critChanceModifier);
-
-                    // Next tick for this hero subtracts 0.01 more: -0.01, -0.02, -0.03, ...
-                    attributeChangeRecords[hero.ID] = attributeChangeRecords[hero.ID] - 0.01f;
 
                     heroSequence.CurrentHero.MyGameObject.GetComponent<InfoQueue>().Enqueue(battleInfo);
                 }
