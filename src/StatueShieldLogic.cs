@@ -202,16 +202,15 @@ public class StatueShieldLogic: MonoBehaviour, IBallHit, IElemental
                 if (additionalEffect != BattleEffectName.none || (counter == 1 && freezeDuration > 0))
                 {
                     BattleEffect effect;
-                    var savedDuration = effectParam.duration;
-                    var savedDegree = effectParam.initDegree;
+                    BattleEffect.BasicParam param = effectParam;
 
                     if (freezeDuration > 0 && counter == 1)
                     {
                         effect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.frozen, null);
-                        // This writes into the shared effectParam; the previous values are put
-                        // back once the effect has been added.
-                        effectParam.duration = freezeDuration;
-                        effectParam.initDegree = 100;
+                        // This writes into a copy of effectParam, so later ticks keep its own
+                        // duration and degree.
+                        param.duration = freezeDuration;
+                        param.initDegree = 100;
                     }
                     else
                     {
@@ -220,11 +219,9 @@ public class StatueShieldLogic: MonoBehaviour, IBallHit, IElemental
 
                     if (effect != null)
                     {
-                        effect.param = effectParam;
+                        effect.param = param;
                         ExecuteEvents.Execute<IEffectable>(col.gameObject, null, (x, y) => x.Add(effect, false));
                     }
-                    effectParam.duration = savedDuration;
-                    effectParam.initDegree = savedDegree;
                 }
             }
 
