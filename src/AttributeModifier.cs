@@ -20,6 +20,20 @@ public class AttributeModifier
     }
 
     /// <summary>
+    /// The owner's own modifier with global's current value, made once so an owner that applies
+    /// it again (a pooled zombie activated again) keeps a single copy and global stays as it is.
+    /// </summary>
+    public static AttributeModifier OwnCopy(ref AttributeModifier own, AttributeModifier global)
+    {
+        if (own == null)
+        {
+            own = new AttributeModifier(global.value, global.algorithmType) { level = global.level };
+        }
+        own.value = global.value;
+        return own;
+    }
+
+    /// <summary>
     /// Applies this modifier to source through StaticAttributeModifier; None leaves it unchanged.
     /// </summary>
     public float Apply(float source)

@@ -182,13 +182,7 @@ public class TombLogic : ZombiePropLogic, IDeath
             if (isActivated && !needUpdate)
             {
                 var globalBattleController = SingleInstance<BattleController>.Instance;
-                AttributeModifier global = globalBattleController.GlobalZombieHpMod;
-                if (ownHpMod == null)
-                {
-                    ownHpMod = new AttributeModifier(global.value, global.algorithmType) { level = global.level };
-                }
-                ownHpMod.value = global.value;
-                AttributeModifier m = ownHpMod;
+                AttributeModifier m = AttributeModifier.OwnCopy(ref ownHpMod, globalBattleController.GlobalZombieHpMod);
                 // The global HP bonus is scaled by the tier's buff percentage, with a floor of
                 // 10%. A global value of 1.5 at a 40% tier gives 1 + 0.5 × 0.4 = 1.2.
                 float oriMod = zombieInstance.GetGlobalBuffMultiplierAtTier(Tier, CharacterAttributeName.Health) / 100f;

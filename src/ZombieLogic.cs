@@ -303,18 +303,6 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
     #region AbstractCharacterLogic Interface
     AttributeModifier ownHpMod, ownAttackMod, ownElemAttackMod;
 
-    /// <summary>
-    /// This zombie's own modifier with the global one's current value, made once so a pooled
-    /// zombie that is activated again keeps a single copy.
-    /// </summary>
-    static AttributeModifier OwnCopy(ref AttributeModifier own, AttributeModifier global) {
-        if (own == null) {
-            own = new AttributeModifier(global.value, global.algorithmType) { level = global.level };
-        }
-        own.value = global.value;
-        return own;
-    }
-
     public override void SetActive(bool active) {
         isActivated = active;
 
@@ -331,9 +319,9 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             BattleController bc = SingleInstance<BattleController>.Instance;
 
             // Each zombie scales its own copies, so the shared global modifiers stay as they are.
-            AttributeModifier hpMod = OwnCopy(ref ownHpMod, bc.GlobalZombieHpMod);
-            AttributeModifier attackMod = OwnCopy(ref ownAttackMod, bc.GlobalZombieAttackMod);
-            AttributeModifier elemAttackMod = OwnCopy(ref ownElemAttackMod, bc.GlobalZombieElemAttackMod);
+            AttributeModifier hpMod = AttributeModifier.OwnCopy(ref ownHpMod, bc.GlobalZombieHpMod);
+            AttributeModifier attackMod = AttributeModifier.OwnCopy(ref ownAttackMod, bc.GlobalZombieAttackMod);
+            AttributeModifier elemAttackMod = AttributeModifier.OwnCopy(ref ownElemAttackMod, bc.GlobalZombieElemAttackMod);
             AttributeModifier moveSpeedMod = bc.GlobalZombieMovespeedMod;
             AttributeModifier attackIntervalMod = bc.GlobalZombieAttackIntervalMod;
 
