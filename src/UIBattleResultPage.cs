@@ -253,15 +253,12 @@ public class UIBattleResultPage : MonoBehaviour {
                 }
                 tooltipHandler.tooltipText = Singleton<TextDatabase>.Instance.uielementData.error_video_notReady;
             } else {
-				doubleLootButton.GetComponent<Button>().interactable = true;
-				videoButton.GetComponent<Button>().interactable = true;
-				foreach(var img in doubleLootButton.GetComponentsInChildren<UIToggleImageGreyScale>()) {
-					img.SetGreyScale(0f);
-				}
-				foreach(var img in videoButton.GetComponentsInChildren<UIToggleImageGreyScale>()) {
-					img.SetGreyScale(0f);
-				}
-				foreach(var tip in new[] { doubleLootButton.GetComponent<UI_TooltipHandler>(), videoButton.GetComponent<UI_TooltipHandler>() }) {
+				foreach(var button in new[] { doubleLootButton, videoButton }) {
+					button.GetComponent<Button>().interactable = true;
+					foreach(var img in button.GetComponentsInChildren<UIToggleImageGreyScale>()) {
+						img.SetGreyScale(0f);
+					}
+					var tip = button.GetComponent<UI_TooltipHandler>();
 					if(tip != null && tip.tooltipText == Singleton<TextDatabase>.Instance.uielementData.error_video_notReady) tip.tooltipText = string.Empty;
 				}
 			}
