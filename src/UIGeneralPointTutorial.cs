@@ -96,6 +96,9 @@ public class UIGeneralPointTutorial : MonoBehaviour
         avoidTouchMask.SetActive(true);
         // For these four types, the camera's drop wait is not forced. Instead the coroutine waits
         // below for the current map to finish initializing before the camera is used.
+        // The MapManager singleton may not exist yet when this object wakes, so the coroutine
+        // waits until it does before using it.
+        yield return new WaitUntil(() => SingleInstance<MapManager>.Instance != null);
         if (tutorialType != TutorialType.UnlockChapter
             && tutorialType != TutorialType.EliteMode
             && tutorialType != TutorialType.HeroUpgrade1
@@ -103,9 +106,6 @@ public class UIGeneralPointTutorial : MonoBehaviour
         {
             SingleInstance<MapManager>.Instance.mapCamera.dropLPForceWait = true;
         }
-        // The MapManager singleton may not exist yet when this object wakes, so the coroutine
-        // waits until it does before using it.
-        yield return new WaitUntil(() => SingleInstance<MapManager>.Instance != null);
         if (tutorialType == TutorialType.UnlockChapter
             || tutorialType == TutorialType.EliteMode
             || tutorialType == TutorialType.HeroUpgrade1
@@ -548,15 +548,15 @@ public class UIGeneralPointTutorial : MonoBehaviour
             }
 
 
-            // A missing target ends the coroutine without calling CompleteTutorial. No progress is
-            // uploaded, and AfterCloseMenu does not run to clear inMapTutorial. Only the masks are
-            // removed here.
+            // A missing target ends the coroutine through CompleteTutorial, so progress is
+            // uploaded and AfterCloseMenu clears inMapTutorial. The masks are removed here too.
             if (target == null)
             {
                 if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.TUTORIAL, DebugLogUtility.Degree.HIGH)) Debug.LogError("No handler for null reference in tutorial " + tutorialType);
                 SingleInstance<MapCanvas>.Instance.ScreenFocusMask(false, new Vector2(), 512);
                 SingleInstance<UITutorialScreenMask>.Instance.Hide();
                 avoidTouchMask.SetActive(false);
+                CompleteTutorial();
                 yield break;
             }
             // Targets such as panel entries may not be shown yet, so the step blocks until the
@@ -1622,7 +1622,7 @@ public class UIGeneralPointTutorial : MonoBehaviour
                 break;
         }
 
-        finger.SetActive(false);
+        if (finger != null) finger.SetActive(false);
         replaceButton.HideReplaceButton();
         SingleInstance<MapCanvas>.Instance.ScreenFocusMask(false, new Vector2(), 512);
         SingleInstance<UITutorialScreenMask>.Instance.Hide();
