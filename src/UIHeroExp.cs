@@ -51,6 +51,7 @@ public class UIHeroExp : MonoBehaviour, IHasOwner<Hero>
     {
         if (hero == owner)
         {
+            expBar.MaxValue = Hero.NextLevelXP(hero.Level + 1);
             UpdateXp(hero.CurXP);
         }
     }
