@@ -10,6 +10,7 @@ public class UIHeroHPIndicator : MonoBehaviour
     private Image image;
     public float lowHealthWarningThreshold = 0.2f;
     private bool inLowHealth;
+    private float defaultLowHealthWarningThreshold;
     private Color tempColor;
 
     private void OnEnable()
@@ -28,6 +29,7 @@ public class UIHeroHPIndicator : MonoBehaviour
     {
         image = GetComponent<Image>();
         image.enabled = false;
+        defaultLowHealthWarningThreshold = lowHealthWarningThreshold;
     }
 
 	private void Update()
@@ -77,11 +79,12 @@ public class UIHeroHPIndicator : MonoBehaviour
         if (hero == null)
         {   
             currentHealth = null;
-            // With no hero, the threshold is raised so high that any later source would count as
-            // low health until it is reset.
+            // With no hero, the threshold is raised to 99999 (any health would count as low); the
+            // next hero's source puts the default back.
             lowHealthWarningThreshold = 99999f;
             return;
         }
+        lowHealthWarningThreshold = defaultLowHealthWarningThreshold;
         currentHealth = hero.MyGameObject.GetComponent<IHealth>();
     }
 
