@@ -123,8 +123,11 @@ public class UIHeroIconInBattle : UIHeroIcon
             hpGroup.sizeDelta = hpText.sizeDelta;
         }
 
-		// This reads ownerHealth before SetOwner without a null check, and a MaxHP of 0 gives a
-		// ratio that is not a number.
+		// The HP ratio is only computed once SetOwner has found a health component with a MaxHP
+		// above 0.
+		if (ownerHealth == null || ownerHealth.MaxHP <= 0)
+			return;
+
 		float hpRatio = (float)ownerHealth.CurrentHP / (float)ownerHealth.MaxHP;
 		
         if (hpFill != null)
