@@ -43,8 +43,8 @@ public class UIHitpointBar : MonoBehaviour, IHasOwner<Character>
 
 		for (int i = 0; i < toggleGreyScales.Length; ++i)
 		{
-			// This reads target even when it is null; a hero already at 0 HP starts greyed out.
-			if (target.CurrentHP == 0)
+			// A hero already at 0 HP starts greyed out.
+			if (target != null && target.CurrentHP == 0)
 			{
 				toggleGreyScales[i].SetGreyScale(1f);
 			}
