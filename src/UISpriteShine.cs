@@ -65,6 +65,8 @@ public class UISpriteShine : MonoBehaviour
     private void OnDisable()
     {
         Reset();
+        image.material.SetColor(additiveColorID, Color.black);
+        isShining = false;
     }
 
     #endregion
