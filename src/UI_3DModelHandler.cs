@@ -513,6 +513,13 @@ public class UI_3DModelHandler : MonoBehaviour
         // when hero's level up animation is finished
         animLogic.onHeroAnimFinished = delegate (HeroAnimLogic _animLogic, string animStateName)
         {
+            if (!animStateName.Equals("Celebrate"))
+            {
+                return;
+            }
+            // The handler unhooks itself so later animation ends do not fire it again.
+            _animLogic.onHeroAnimFinished = null;
+
             // set text to be displayed later
             string heroName = "fireknight";
             // These fallback values are used when the character is not a Hero.
@@ -815,7 +822,7 @@ public class UI_3DModelHandler : MonoBehaviour
             mainModelCameraObject.SetActive(false);
             propModelCameraObject.SetActive(false);
             modelGroup.SetActive(false);
-            otherDirectionalLight.SetActive(false);
+            if (otherDirectionalLight != null) otherDirectionalLight.SetActive(false);
 
             SingleInstance<MapManager>.Instance.currentMap.mapZoneHandler.is3dModelHandlerActive = false;
 
