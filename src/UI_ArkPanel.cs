@@ -215,11 +215,11 @@ public class UI_ArkPanel : MonoBehaviour {
 					bgUIReference.SetActive(true);
 				}
 				
-				// Cull values are captured and zeroed only when they differ from the stored copy;
+				// Cull values are captured and zeroed only while extraCullheight is non-zero;
 				// once zeroed, later ticks see a change only if something else rewrites
 				// extraCullheight, so the values restored by closeArk are the last non-zero pair
 				// seen.
-				if(storedCullheight != SingleInstance<MapCanvas>.Instance.mapCamera.GetComponent<FustrumHandler>().extraCullheight)
+				if(SingleInstance<MapCanvas>.Instance.mapCamera.GetComponent<FustrumHandler>().extraCullheight != 0)
 				{
 					storedCullheight = SingleInstance<MapCanvas>.Instance.mapCamera.GetComponent<FustrumHandler>().extraCullheight;
 					SingleInstance<MapCanvas>.Instance.mapCamera.GetComponent<FustrumHandler>().extraCullheight = 0;
