@@ -356,6 +356,7 @@ public class UI_ArkPanelsHandler : MonoBehaviour
         if (_isDragging)
         {
             StopAllCoroutines();
+            isMoving = false;
         }
         else
         {
