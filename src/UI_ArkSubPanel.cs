@@ -207,7 +207,8 @@ public class UI_ArkSubPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs every load method on this one panel, each checking its own tutorial flag.
+    /// Runs every load method on this one panel, each checking its own tutorial flag, then sets
+    /// the lock state from this panel's own flag.
     /// </summary>
     public void updateAllPanels()
     {
@@ -216,6 +217,7 @@ public class UI_ArkSubPanel : MonoBehaviour
         loadHeroes();
         loadLaboratory();
         loadSettings();
+        initPanel(panelType);
     }
 
     public void loadPanelOneTime(typeOfPanel panel)
