@@ -36,8 +36,8 @@ public class UI_ButtonHold : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     public void OnPointerDown(PointerEventData eventData)
     {
         isDown = true;
-        // The unscaled clock keeps the hold delay working while timeScale is 0, but the countdown
-        // below uses Time.deltaTime, which scales.
+        // The unscaled clock keeps the hold delay working while timeScale is 0, and the countdown
+        // below uses Time.unscaledDeltaTime as well.
         downTime = Time.realtimeSinceStartup;
         tickerTime = startTickTime;
         ticker = startTickTime;
@@ -87,7 +87,7 @@ public class UI_ButtonHold : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
                 }
                 else
                 {
-                    ticker -= Time.deltaTime;
+                    ticker -= Time.unscaledDeltaTime;
                 }
             }
         }
