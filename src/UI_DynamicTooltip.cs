@@ -8,6 +8,10 @@ public class UI_DynamicTooltip : MonoBehaviour
 {
 	public void OnTooltipPressed()
 	{
+		if (this.isOpening)
+		{
+			return;
+		}
 		this.bubbleButton.interactable = false;
 		this.animateClose();
 	}
