@@ -118,6 +118,7 @@ public class UI_EventPanel : UI_Panel
         {
             Destroy(child.gameObject);
         }
+        upperHorizontalContent.DetachChildren();
 
         // Only events that are active and not complete get a button. A finished event is dropped
         // even while its time window is still open.
@@ -142,8 +143,7 @@ public class UI_EventPanel : UI_Panel
             setSelected();
         }
 
-        // childCount still includes buttons destroyed above this frame. The all-complete message
-        // therefore shows only when there were no old buttons and no new ones were made.
+        // The old buttons were detached above, so childCount counts only the buttons made here.
         if (upperHorizontalContent.childCount <= 0)
         {
             singleTextBox.text = String.Format("<color=white>{0}</color>", Singleton<TextDatabase>.Instance.uielementData.ea_allComplete);
@@ -259,6 +259,7 @@ public class UI_EventPanel : UI_Panel
         {
             Destroy(child.gameObject);
         }
+        lowerVerticalContent.DetachChildren();
 
         // Each passive bonus adds one row per bonus text. Player-action activities add one row per
         // reward tier, refreshing their progress first.

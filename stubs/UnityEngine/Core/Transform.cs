@@ -17,6 +17,7 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { return new List<Transform>(m_Children).GetEnumerator(); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
+        public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == m_Parent || m_Destroyed) return;
