@@ -385,8 +385,8 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             // sequence in revealPrimaryLoot then lights the new level diamond.
             if (gResult.skillInfo.upgraded)
             {
-                // The metadata returned by SkillPool is changed directly here. The skip path later
-                // sets the same object back to the full level.
+                // The metadata returned by SkillPool is changed directly here. The reveal, the
+                // skip path and hidePanel later set the same object back to the full level.
                 primaryLootSMD.Level = storedGResult.skillInfo.level - 1;
             }
             else
@@ -442,7 +442,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             temp.setToolTipText(Singleton<TextDatabase>.Instance.uielementData.gacha_Ticket_TierUp_Return);
             temp.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
 
-            if (!shownIndices[baseItemCount + 1]) // + 1, because if the ticket is in the last slot, its 3 + 1
+            if (baseItemCount >= shownIndices.Length || !shownIndices[baseItemCount]) // the ticket slot may lie past the tracked item slots
             {
                 normalFXInstance = Instantiate(normalFX, temp.transform.position, Quaternion.identity);
                 normalFXInstance.transform.SetParent(fxPanel);
@@ -631,6 +631,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             FrameShineObject.SetActive(false);
             // The skill face is filled in only after the shine hides the frame.
             skillItem.setSkill(primaryLootSMD);
+            primaryLootSMD.Level = storedGResult.skillInfo.level;
             setSkillTag(primaryLootSMD);
             if (storedGResult.skillInfo.upgraded)
             {
@@ -656,10 +657,9 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
                     yield return null;
                 }
                 FrameShineObject.SetActive(false);
-                // After the level was set one lower in beginLootAnimation, Level is the index of
-                // the new diamond. For example, an upgrade to level 3 shows level 2, and child 2
-                // is the third diamond.
-                LevelDiamondShineObject.transform.position = skillItem.levelDiamondGroup.GetChild(skillItem.getSkillMD().Level).transform.position;
+                // The new level minus one is the index of the new diamond. For example, an upgrade
+                // to level 3 shows level 2, and child 2 is the third diamond.
+                LevelDiamondShineObject.transform.position = skillItem.levelDiamondGroup.GetChild(storedGResult.skillInfo.level - 1).transform.position;
                 LevelDiamondShineObject.SetActive(true);
                 levelDiamondPS.Play();
                 shineTime = 0.5f;
@@ -675,8 +675,8 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
                 yield return new WaitForSeconds(shineHoldTime);
                 // The new diamond is turned on at full colour while the shine is held over it,
                 // then the shine fades out.
-                skillItem.levelDiamondGroup.GetChild(skillItem.getSkillMD().Level).gameObject.SetActive(true);
-                skillItem.levelDiamondGroup.GetChild(skillItem.getSkillMD().Level).GetComponent<UIToggleImageGreyScale>().SetGreyScale(0f);
+                skillItem.levelDiamondGroup.GetChild(storedGResult.skillInfo.level - 1).gameObject.SetActive(true);
+                skillItem.levelDiamondGroup.GetChild(storedGResult.skillInfo.level - 1).GetComponent<UIToggleImageGreyScale>().SetGreyScale(0f);
                 timer = deshineTime;
                 levelDiamondPS.Stop();
                 while (timer > 0)
@@ -1140,6 +1140,11 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             Destroy(child.gameObject);
         }
         // reset local values
+        // A close before the reveal set the skill back to its full level does it here.
+        if (primaryLootSMD != null && primaryLootSMD.ID == storedGResult.skillInfo.id)
+        {
+            primaryLootSMD.Level = storedGResult.skillInfo.level;
+        }
         isDuplicate = false;
         resetShownIndices();
         SingleInstance<MapCanvas>.Instance.UIArkPanel.recountShopDots();
