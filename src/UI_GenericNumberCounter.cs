@@ -38,6 +38,7 @@ public class UI_GenericNumberCounter : MonoBehaviour
 		}
 		// A final update is needed because the last step may leave a fraction; the displayed value
 		// is rounded.
+		this.currentNumber = this.desiredNumber;
 		this.updateText();
 		this.isRunning = false;
 		yield break;
