@@ -141,10 +141,16 @@ public class UI_HeroPanelContentFiller : MonoBehaviour
         if (player.currentSave.heroData.heroSequenceIDs == null || player.currentSave.heroData.heroSequenceIDs.Length == 0)
         {
             destroyAndClearList(battleDeckList, BattleDeckPanel);
+            player.heroSequence.heros.Clear();
             for (int i = 0; i < player.currentSave.heroData.heros.Count && i < 3; i++)
             {
                 HeroMetaData heroMeta = player.currentSave.heroData.heros[i];
                 addToBattleDeck(heroMeta.id, i, false);
+                Hero deckHero = player.heroInventory.GetHero(heroMeta.id);
+                if (deckHero != null)
+                {
+                    player.heroSequence.heros.Add(deckHero);
+                }
                 removeFromList(heroMeta.id, recruitedList);
                 yield return null;
             }
@@ -199,8 +205,8 @@ public class UI_HeroPanelContentFiller : MonoBehaviour
         foreach (HeroMetaData hero in player.currentSave.heroData.heros)
         {
             bool exists = false;
-            // In the no-sequence branch heroSequence is not rebuilt, so this compares against
-            // whatever it held before.
+            // loadBattleDeck rebuilds heroSequence in both branches, so this compares against the
+            // current deck.
             foreach (Hero h in player.heroSequence.heros)
             {
                 if (hero.id == h.ID)
