@@ -122,7 +122,7 @@ public class UI_MapHeroSpecialCanvas : MonoBehaviour
         // Notice row for the next level cap unlocked by this tier: tier 2 gives (2+1)*10 = 30.
         newStatItem.Init(string.Format(Singleton<TextDatabase>.Instance.uielementData.unlockLevel_format, ((tier + 1) * 10)));
         newStatItem.nameText.alignment = TextAlignmentOptions.Center;
-        newStatItem.nameText.OverflowMode = TextOverflowModes.Overflow;
+        newStatItem.nameText.overflowMode = TextOverflowModes.Overflow;
 
         // Row 0 keeps HighLevelHealth from its initial value; all three rows show the same
         // per-tier bonus.

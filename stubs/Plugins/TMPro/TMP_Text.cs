@@ -46,7 +46,7 @@ namespace TMPro
         public float fontSizeMin { get { return m_fontSizeMin; } set { m_fontSizeMin = value; } }
         public float fontSizeMax { get { return m_fontSizeMax; } set { m_fontSizeMax = value; } }
         public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; } }
-        public TextOverflowModes OverflowMode { get { return m_overflowMode; } set { m_overflowMode = value; } }
+        public TextOverflowModes overflowMode { get { return m_overflowMode; } set { m_overflowMode = value; } }
     }
 
     public class TextMeshProUGUI : TMP_Text
