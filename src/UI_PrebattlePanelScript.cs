@@ -1221,7 +1221,7 @@ public class UI_PrebattlePanelScript : UI_Panel
                                         ZombieRollerz.Item item = Singleton<ItemPool>.Instance.RewardToItem(r);
                                         if (r.IsRewardMustDrop())
                                         {
-                                            if (!guaranteedLoot.Exists(x => x.myItem.ItemId == item.ItemId))
+                                            if (item != null && !guaranteedLoot.Exists(x => x.myItem.ItemId == item.ItemId))
                                             {
                                                 guaranteedLoot.Add(new lootLocation(item));
                                             }
@@ -1291,7 +1291,7 @@ public class UI_PrebattlePanelScript : UI_Panel
                 foreach (Reward r in levelData.starRatingParameters.superRewards)
                 {
                     ZombieRollerz.Item item = Singleton<ItemPool>.Instance.RewardToItem(r);
-                    if (!guaranteedLoot.Exists(x => x.myItem.ItemId == item.ItemId))
+                    if (item != null && !guaranteedLoot.Exists(x => x.myItem.ItemId == item.ItemId))
                     {
                         guaranteedLoot.Add(new lootLocation(item));
                     }
