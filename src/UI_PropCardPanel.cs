@@ -475,9 +475,9 @@ public class UI_PropCardPanel : UI_Panel
             currentCost = cost;
             researchCostText.text = cost.ToString();
 
-            researchCostObject.SetActive(false);
-            // Any positive cost leaves the button disabled. Only a cost of 0 enables it.
-            if (cost > 0)
+            researchCostObject.SetActive(true);
+            // A cost above the player's gold leaves the button disabled.
+            if (cost > Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gold])
             {
                 researchButtonDisabled.SetActive(true);
                 researchButtonEnabled.SetActive(false);
