@@ -12,11 +12,11 @@ public class UI_Pulse : MonoBehaviour {
     [Range(0,10)]
     public float pulseRate = 6;
     /// <summary>
-    /// The default of 10 is outside this range until the inspector clamps it. A magnitude of 1 or
+    /// The default of 1 is the top of this range. A magnitude of 1 or
     /// more can drive the scale to zero or below.
     /// </summary>
     [Range(0,1)]
-    public float pulseMagnitude = 10;
+    public float pulseMagnitude = 1;
 
     public bool startAsPulsing = true;
 
