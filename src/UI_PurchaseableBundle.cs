@@ -261,7 +261,7 @@ public class UI_PurchaseableBundle : MonoBehaviour
 
 			yield return new WaitForSeconds( 1 );
 
-		}while( timerSeconds > 0 );
+		}while( timerSeconds >= 0 );
 
 		runningExpirationCoroutine = false;
 	}
