@@ -22,6 +22,7 @@ public class UI_QuestItem : MonoBehaviour
     private Quest myQuest;
 
     private bool isResettable;
+    private bool gemResetPending;
 
     public GameObject rewardPrefab;
     public Transform rewardPanel;
@@ -309,7 +310,8 @@ public class UI_QuestItem : MonoBehaviour
 
         // If the player has fewer gems than QUEST_REFRESH_COST, nothing is requested and the reset
         // panel stays open.
-        if (Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems] >= GlobalSettings.QUEST_REFRESH_COST) { //Proceed to reset.
+        if (!gemResetPending && Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems] >= GlobalSettings.QUEST_REFRESH_COST) { //Proceed to reset.
+            gemResetPending = true;
             // Subscribes before requesting the charge so the result callback cannot arrive
             // unheard. subtractCallback removes the handler on both success and failure.
             PlayFabManager.onSubtractCurrencyCallback += subtractCallback;
@@ -377,6 +379,7 @@ public class UI_QuestItem : MonoBehaviour
         }
 
         PlayFabManager.onSubtractCurrencyCallback -= subtractCallback;
+        gemResetPending = false;
     }
 
     private void UpdateResetTimeUI() {
