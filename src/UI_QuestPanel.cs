@@ -52,6 +52,9 @@ public class UI_QuestPanel : MonoBehaviour
 
     public bool didNotFinishLoading;
 
+    // Set when a loadCoroutine run starts; cleared when it finishes or the panel is disabled.
+    bool loaderRunning;
+
     public List<string> tutorialIDS; 
 
     #region Unity Delegate Methods
@@ -84,6 +87,7 @@ public class UI_QuestPanel : MonoBehaviour
     {
         QuestPool.onDailiesResetted -= reloadPanel;
         shouldAddListener = true;
+        loaderRunning = false;
     }
 
     #endregion
@@ -114,6 +118,9 @@ public class UI_QuestPanel : MonoBehaviour
         
         
         pause = false;
+        // A run still in progress is replaced by a fresh build of the tab.
+        if (loaderRunning)
+            didNotFinishLoading = false;
         // A run cut short keeps going from the quests it had not yet placed. The tab loaders,
         // which clear the panel, are skipped in that case.
         if (didNotFinishLoading && pauseList != null && pauseList.Count > 0)
@@ -394,6 +401,7 @@ public class UI_QuestPanel : MonoBehaviour
         // pauseList is a copy of the input. Each quest is removed right before it is created, so
         // it holds exactly the unplaced remainder if the run is interrupted.
         pauseList = new List<Quest>(questList);
+        loaderRunning = true;
 
         int itemsCreated = 0;
 
@@ -457,6 +465,7 @@ public class UI_QuestPanel : MonoBehaviour
         destroyMoreQuestsReference();
 
         didNotFinishLoading = false;
+        loaderRunning = false;
 	}
 
     /// <summary>
