@@ -67,7 +67,11 @@ public class UI_SettingsPanel : MonoBehaviour
         // A fresh list is needed because loadInventoryItems destroys the old row objects, which
         // would leave dead references in the previous list.
         inventoryItemList = new List<UI_LootTemplate>();
-        StartCoroutine(loadInventoryItems());
+        if (inventoryLoadRoutine != null)
+        {
+            StopCoroutine(inventoryLoadRoutine);
+        }
+        inventoryLoadRoutine = StartCoroutine(loadInventoryItems());
         StartCoroutine(loadStatistics());
     }
 
@@ -100,6 +104,12 @@ public class UI_SettingsPanel : MonoBehaviour
         {
             //there are items, to be checked if updated
             StartCoroutine(updateInventoryItems());
+        }
+        else if (inventoryItemList != null)
+        {
+            // A load started by init was cut off when the panel was disabled; rebuild it.
+            inventoryItemList = new List<UI_LootTemplate>();
+            inventoryLoadRoutine = StartCoroutine(loadInventoryItems());
         }
     }
 
@@ -153,6 +163,7 @@ public class UI_SettingsPanel : MonoBehaviour
 
     bool hasLoaded = false;
     bool isUpdating;
+    Coroutine inventoryLoadRoutine;
     /// <summary>
     /// Builds every inventory row hidden; SortInventory turns them on in sorted order so the grid
     /// never shows an unsorted frame.
