@@ -85,7 +85,7 @@ public class UI_SkillButton_Inventory : MonoBehaviour
         heroEquipped(myData);
         // Only the button whose skill matches the closed card plays the smash animation; every
         // other button just refreshes its marker.
-        if (ID == myData.ID && myHeroEquippedAnimator != null)
+        if (myData != null && ID == myData.ID && myHeroEquippedAnimator != null)
         {
             // Layer -1 and a normalized time of 0 restart the clip from its first frame, even if
             // it was already playing.
@@ -289,7 +289,7 @@ public class UI_SkillButton_Inventory : MonoBehaviour
     /// </summary>
     public void updateLevel(string id, int level)
     {
-        if (myData.ID == id)
+        if (myData != null && myData.ID == id)
         {
             myData.Level = level;
             setLevel(myData.Level);
@@ -390,7 +390,7 @@ public class UI_SkillButton_Inventory : MonoBehaviour
     /// </summary>
     public void heroEquipped(SkillMetaData smd,bool overrideHide = false)
     {
-        if (hideEquippedHero || overrideHide)
+        if (hideEquippedHero || overrideHide || smd == null)
         {
             heroEquippedObject.SetActive(false);
             return;
