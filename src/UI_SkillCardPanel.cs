@@ -152,7 +152,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
                 // This is the same rule for the no-shop case: an owned level at or above the shown
                 // one clears CurrentHero.
                 if (pd != null)
-                    if (pd.level >= level && !SingleInstance<MapCanvas>.Instance.GatchaShop.openedFakeGacha)
+                    if (pd.level >= level && (SingleInstance<MapCanvas>.Instance.GatchaShop == null || !SingleInstance<MapCanvas>.Instance.GatchaShop.openedFakeGacha))
                         SingleInstance<UI_CanvasOverlay>.Instance.SkillPanel.CurrentHero = null;
             }
         }
