@@ -55,13 +55,14 @@ public class UI_SkillPanel : UI_Panel
                 {
                     shine();
                 }
-                // Remembered only for non-null skills; an empty slot keeps the previous skill for
-                // the next shine comparison and for OnPressed.
+                // Remembered for the next shine comparison and for OnPressed; an empty slot clears
+                // it.
                 mySkillMetaData = newSkill;
                 setImageVisible(mySkillImage, true);
             }
             else
             {
+                mySkillMetaData = null;
                 setEmpty();
             }
         }
@@ -109,6 +110,10 @@ public class UI_SkillPanel : UI_Panel
 
         public void OnPressed()
         {
+            if (mySkillMetaData == null)
+            {
+                return;
+            }
             SingleInstance<UI_SkillCardPanel>.Instance.showPanel();
             SingleInstance<UI_SkillCardPanel>.Instance.loadSkill(mySkillMetaData, mySkillMetaData.Level, false, false);
         }
@@ -208,7 +213,10 @@ public class UI_SkillPanel : UI_Panel
         // Subscribes while enabled so slot visuals refresh when a skill card changes an equipped
         // skill; OnDisable unsubscribes to avoid calls on an inactive panel.
         UI_SkillCardPanel.OnSkillChanged += OnSkillChanged;
-        beginPreload();
+        if (!isPreloaded)
+        {
+            beginPreload();
+        }
     }
 
     private void OnDisable()
@@ -320,6 +328,11 @@ public class UI_SkillPanel : UI_Panel
         int currentBlockCount = 0;
 
         isPreloaded = false;
+        foreach (UI_SkillButton_Inventory oldUsi in skillButtonInventoryList)
+        {
+            Destroy(oldUsi.gameObject);
+        }
+        skillButtonInventoryList.Clear();
         List<SkillMetaData> skillList = Singleton<SkillPool>.Instance.GetAllSkills();
         IOrderedEnumerable<SkillMetaData> newSkillList = sortAlphabetically(skillList);
 
