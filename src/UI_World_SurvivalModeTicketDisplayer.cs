@@ -15,6 +15,6 @@ public class UI_World_SurvivalModeTicketDisplayer : MonoBehaviour
             textbox.text = Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.survivalTicket] + "/3";
         }
         // Turns the text toward the main camera every physics step.
-        transform.LookAt(Camera.main.transform);
+        transform.rotation = Quaternion.LookRotation(transform.position - Camera.main.transform.position);
     }
 }
