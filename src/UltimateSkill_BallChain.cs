@@ -36,6 +36,8 @@ public class UltimateSkill_BallChain : UltimateSkill
     public int durationIncrement = 1;
     public int maxDuration = 15;
 
+    private int durationGrowthLevel = 1;
+
     private bool atten_Triggered = false;
     private float atten_RemainTimeThreshold = 4f;
 
@@ -53,9 +55,10 @@ public class UltimateSkill_BallChain : UltimateSkill
                 this.enableFlipperChain = true;
             }
             // Duration grows by durationIncrement per level above 1 and is capped at maxDuration.
-            // This adds to the current duration, so setting Level more than once stacks the growth
-            // until the cap.
-            this.duration = Mathf.Min(duration + durationIncrement * (this.level - 1), maxDuration);
+            // Only the growth for levels not yet applied is added, so setting Level more than once
+            // does not stack the growth.
+            this.duration = Mathf.Min(duration + durationIncrement * (this.level - durationGrowthLevel), maxDuration);
+            this.durationGrowthLevel = this.level;
         }
     }
 
