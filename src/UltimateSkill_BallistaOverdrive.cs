@@ -309,6 +309,13 @@ public class UltimateSkill_BallistaOverdrive : UltimateSkill
         PinballGameLogic ball = Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject.GetComponent<HeroLogic>().MyBall;
         SingleInstance<BattleController>.Instance.RetrieveBall(ball, false, true);
         delayReloadBallCoroutine = null;
+
+        PinballPhysicalLogic.onPinballHitZombieFromBallistaShoot -= PinballPhysicalLogic_OnKnockDownZombie;
+        PinballPhysicalLogic.OnLandOnground -= PinballPhysicalLogic_OnLandOnground;
+        if (shootCount <= 0)
+        {
+            this.CastSkillOver();
+        }
     }
 
     IEnumerator InitializeRandomBallistaSkill()
