@@ -250,14 +250,14 @@ public class UltimateSkill_CannonMaster : UltimateSkill
                         // cannon toward its left limit, the mirror image of the finger's motion.
                         if ((touch3.position - lastLeftPress).x > 0.05f)
                         {
-                            // The limit check only asks whether the current angle differs from the
-                            // limit, so one 1.2 degree step can carry the cannon slightly past it.
-                            if (Quaternion.Angle(leftLeftMax, leftCannon.transform.localRotation) > 0f)
+                            // The limit check stops the cannon once it is within one 1.2 degree
+                            // step of the limit, so a step never carries it past.
+                            if (Quaternion.Angle(leftLeftMax, leftCannon.transform.localRotation) > 1.2f)
                             {
                                 leftCannon.transform.Rotate(Vector3.up, -1.2f);
                             }
                         }
-                        else if ((touch3.position - lastLeftPress).x < -0.05f && Quaternion.Angle(leftCannon.transform.localRotation, leftRightMax) > 0f)
+                        else if ((touch3.position - lastLeftPress).x < -0.05f && Quaternion.Angle(leftCannon.transform.localRotation, leftRightMax) > 1.2f)
                         {
                             leftCannon.transform.Rotate(Vector3.up, 1.2f);
                         }
@@ -267,12 +267,12 @@ public class UltimateSkill_CannonMaster : UltimateSkill
                     {
                         if ((touch3.position - lastRightPress).x > 0.05f)
                         {
-                            if (Quaternion.Angle(rightLeftMax, rightCannon.transform.localRotation) > 0f)
+                            if (Quaternion.Angle(rightLeftMax, rightCannon.transform.localRotation) > 1.2f)
                             {
                                 rightCannon.transform.Rotate(Vector3.up, -1.2f);
                             }
                         }
-                        else if ((touch3.position - lastRightPress).x < -0.05f && Quaternion.Angle(rightCannon.transform.localRotation, rightRightMax) > 0f)
+                        else if ((touch3.position - lastRightPress).x < -0.05f && Quaternion.Angle(rightCannon.transform.localRotation, rightRightMax) > 1.2f)
                         {
                             rightCannon.transform.Rotate(Vector3.up, 1.2f);
                         }
@@ -311,12 +311,12 @@ public class UltimateSkill_CannonMaster : UltimateSkill
             {
                 if (((Vector2)Input.mousePosition - lastLeftPress).x > 0.05f)
                 {
-                    if (Quaternion.Angle(leftLeftMax, leftCannon.transform.localRotation) > 0f)
+                    if (Quaternion.Angle(leftLeftMax, leftCannon.transform.localRotation) > 1.2f)
                     {
                         leftCannon.transform.Rotate(Vector3.up, -1.2f);
                     }
                 }
-                else if (((Vector2)Input.mousePosition - lastLeftPress).x < -0.05f && Quaternion.Angle(leftCannon.transform.localRotation, leftRightMax) > 0f)
+                else if (((Vector2)Input.mousePosition - lastLeftPress).x < -0.05f && Quaternion.Angle(leftCannon.transform.localRotation, leftRightMax) > 1.2f)
                 {
                     leftCannon.transform.Rotate(Vector3.up, 1.2f);
                 }
@@ -326,12 +326,12 @@ public class UltimateSkill_CannonMaster : UltimateSkill
             {
                 if (((Vector2)Input.mousePosition - lastRightPress).x > 0.05f)
                 {
-                    if (Quaternion.Angle(rightLeftMax, rightCannon.transform.localRotation) > 0f)
+                    if (Quaternion.Angle(rightLeftMax, rightCannon.transform.localRotation) > 1.2f)
                     {
                         rightCannon.transform.Rotate(Vector3.up, -1.2f);
                     }
                 }
-                else if (((Vector2)Input.mousePosition - lastRightPress).x < -0.05f && Quaternion.Angle(rightCannon.transform.localRotation, rightRightMax) > 0f)
+                else if (((Vector2)Input.mousePosition - lastRightPress).x < -0.05f && Quaternion.Angle(rightCannon.transform.localRotation, rightRightMax) > 1.2f)
                 {
                     rightCannon.transform.Rotate(Vector3.up, 1.2f);
                 }
