@@ -121,14 +121,15 @@ public class UltimateSkill_FrostWymnShadow : UltimateSkill {
             pinball.gameObject.layer = ignoreZombieLayer;
             pinball.GetComponent<PinballPhysicalLogic>().zAxisFocreMultiplier = overrideZAxisFocreMultiplier;
 
-            // The wyrm is created once and then reused by toggling it active. Init, and therefore
-            // its duration and multipliers, runs only on the first cast.
+            // The wyrm is created once and then reused by toggling it active. Init runs on every
+            // cast so its duration and multipliers follow the current level.
             if (fx_wymn_instance == null) {
                 GameObject fx_wymn_go = Instantiate(fx_wymn_prefab, pinball.transform.position, fx_wymn_prefab.transform.rotation) as GameObject;
                 fx_wymn_instance = fx_wymn_go.GetComponent<FrostWymn>();
                 fx_wymn_instance.GetComponent<FrostWymn>().Init(owner, FrozenEffectDuration, TouchDamageMultiplier, level >= antiNonFrozen_level, antiNonFrozen_damageMul.finalValue(level));
             } else {
                 fx_wymn_instance.gameObject.SetActive(true);
+                fx_wymn_instance.Init(owner, FrozenEffectDuration, TouchDamageMultiplier, level >= antiNonFrozen_level, antiNonFrozen_damageMul.finalValue(level));
             }
 
         } else {
@@ -220,10 +221,10 @@ public class UltimateSkill_FrostWymnShadow : UltimateSkill {
         // bullets gives 32.
         float degree = 360 / BulletAmount;
 
-        // The loop runs from -a to a-1, so an odd BulletAmount fires one fewer projectile.
-        // Example: 11 bullets fires 10.
+        // The loop runs from -a to BulletAmount-a-1, so every BulletAmount fires that many
+        // projectiles. Example: 11 bullets fires 11.
         int a = BulletAmount / 2;
-        for (int i = -a; i < a; i++) {
+        for (int i = -a; i < BulletAmount - a; i++) {
             Vector3 dir = Quaternion.Euler(0, i * degree, 0) * Vector3.forward;
             SpawnProjectile(dir);
         }
