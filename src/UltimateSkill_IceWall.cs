@@ -73,14 +73,17 @@ public class UltimateSkill_IceWall : UltimateSkill
                 generateWaterSurface = true;
             }
 
-            // A new modifier is built on every Level set and added again without the earlier one
-            // being removed, so setting Level several times stacks duration bonuses.
-            durationMod = new AttributeModifier(durationIncrement * (level - 1), AttributeModifierAlgorithmType.Addition);
+            // Each Level set adds only the difference from the bonus already applied, so the
+            // total duration bonus stays durationIncrement * (level - 1).
+            float targetDurationBonus = durationIncrement * (level - 1);
+            durationMod = new AttributeModifier(targetDurationBonus - appliedDurationBonus, AttributeModifierAlgorithmType.Addition);
+            appliedDurationBonus = targetDurationBonus;
 
             DurationAttribute.AddModifier(durationMod);
         }
     }
     private AttributeModifier durationMod;
+    private float appliedDurationBonus = 0f;
 
     float minDistanceBetweenWallUnit = 1.2f;
     float maxNodeDistance = 0.3f;
