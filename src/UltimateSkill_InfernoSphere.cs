@@ -103,10 +103,10 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
             infernoSphereObject = GameObject.Instantiate(infernoSpherePrefab, Vector3.zero, Quaternion.identity);
         }
         mainBall = owner.MyGameObject.GetComponent<HeroLogic>().MyBall;
-        // GetComponent is called on mainBall here, before the null check that follows.
-        mainBall.GetComponent<ChangeColorLogic>().PushColorChange(colorMod);
+        // GetComponent is called on mainBall only after the null check that follows.
         if (mainBall != null)
         {
+            mainBall.GetComponent<ChangeColorLogic>().PushColorChange(colorMod);
             infernoSphereObject.GetComponent<SphereCollider>().radius = radius;
 
             foreach(Transform t in infernoSphereObject.transform)
@@ -175,7 +175,7 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
 
             if (infernoSphereObject != null)
             {
-                if (mainBall.isActiveAndEnabled)
+                if (mainBall != null && mainBall.isActiveAndEnabled)
                 {
                     infernoSphereObject.transform.position = mainBall.transform.position;
 
@@ -230,7 +230,8 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
             return;
         AudioManager.Stop(audioSource_Looping);
         base.CastSkillOver();
-        mainBall.GetComponent<ChangeColorLogic>().RemoveColorChange(colorMod.name);
+        if (mainBall != null)
+            mainBall.GetComponent<ChangeColorLogic>().RemoveColorChange(colorMod.name);
 
         if (infernoSphereObject != null)
         {
