@@ -197,9 +197,18 @@ public class UltimateSkill_MultiBall : UltimateSkill
                         ExecuteEvents.Execute<DamagableZombieLogic>(zombies[j].gameObject, null, (x, y) => x.OnApplyDamage(ddata, true));
                     }
                 }
-                // Clones vanish only here, inside the thunder check, so below thunder_level they
-                // are not removed.
+                // Clones vanish here once their strike is done.
                 cloneBallList[i].OnDisappear();
+            }
+        }
+        else
+        {
+            for (int i = 0; i < cloneBallList.Count; i++)
+            {
+                if (cloneBallList[i] != null)
+                {
+                    cloneBallList[i].OnDisappear();
+                }
             }
         }
         try
