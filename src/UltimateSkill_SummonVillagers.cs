@@ -130,12 +130,12 @@ public class UltimateSkill_SummonVillagers : UltimateSkill, IEvolvable {
 
 
 		float sqrDis = Vector3.SqrMagnitude(pos - (SingleInstance<BattleController>.Instance.ShipStim.transform.position));
-		// Within 5 units of the ship, or farther than 27, this writes the z of spawnPosition
-		// directly, not pos. The sphere check below still uses the clamped pos.
+		// Within 5 units of the ship, or farther than 27, this corrects the z of pos. The sphere
+		// check below uses the corrected pos.
 		if (sqrDis < 25)
-		{	spawnPosition.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 5;
+		{	pos.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 5;
 		} else if (sqrDis > (27 * 27))
-		{	spawnPosition.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 27;
+		{	pos.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 27;
 		}
 
 		// A spot is rejected if a sphere of radius 0.5 there overlaps an unwalkable, destructable
