@@ -85,6 +85,7 @@ public class UltimateSkill_ThreePinball : UltimateSkill
         ComboManager.OnComboAdded -= ComboManager_OnComboAdded;
         ComboManager.OnComboStop -= ComboManager_OnComboStop;
         HeroSequence.OnSwitchedHero -= HeroSequence_OnSwitchedHero;
+        CastSkillOver();
     }
 
     private void OnDestroy()
@@ -104,8 +105,8 @@ public class UltimateSkill_ThreePinball : UltimateSkill
             {
                 ComboManager.OnComboAdded += ComboManager_OnComboAdded;
                 ComboManager.OnComboStop += ComboManager_OnComboStop;
-                HeroSequence.OnSwitchedHero += HeroSequence_OnSwitchedHero;
             }
+            HeroSequence.OnSwitchedHero += HeroSequence_OnSwitchedHero;
             if (level >= buff_level)
             {
                 AddBuff();
@@ -147,8 +148,8 @@ public class UltimateSkill_ThreePinball : UltimateSkill
             {
                 ComboManager.OnComboAdded -= ComboManager_OnComboAdded;
                 ComboManager.OnComboStop -= ComboManager_OnComboStop;
-                HeroSequence.OnSwitchedHero -= HeroSequence_OnSwitchedHero;
             }
+            HeroSequence.OnSwitchedHero -= HeroSequence_OnSwitchedHero;
             if (level >= buff_level)
             {
                 RemoveBuff();
