@@ -110,7 +110,14 @@ public class ZombieAttributeModifierGroup : MonoBehaviour
 						{
 							// The removal coroutine runs on this component, so disabling or
 							// destroying it stops the timer and the modifier stays.
-							StartCoroutine(DelayedRemoveAttributeCoroutine(attribute, mod.Mod, mod.modDuration));
+							if(mod.attributeName == CharacterAttributeName.Health)
+							{
+								StartCoroutine(DelayedRemoveMaxHealthCoroutine(zombie, attribute, mod.Mod, mod.modDuration));
+							}
+							else
+							{
+								StartCoroutine(DelayedRemoveAttributeCoroutine(attribute, mod.Mod, mod.modDuration));
+							}
 						}
 					}
 				}
@@ -131,12 +138,23 @@ public class ZombieAttributeModifierGroup : MonoBehaviour
 		if(attribute != null && duration > 0)
 		{
 			yield return new WaitForSeconds(duration);
-			// Removal does not update the health bar maximum, unlike the add in ApplyMod.
+			// Removal here does not update the health bar maximum; DelayedRemoveMaxHealthCoroutine does.
 			attribute.RemoveModifier(mod);
 		}
 		else
 		{
 			yield return 0;
+		}
+	}
+	/// <summary>
+	/// 等待一定时间删除最大血量属性并同步血条
+	/// </summary>
+	private IEnumerator DelayedRemoveMaxHealthCoroutine(Zombie zombie, CustomAttribute attribute, AttributeModifier mod, float duration)
+	{
+		yield return StartCoroutine(DelayedRemoveAttributeCoroutine(attribute, mod, duration));
+		if(zombie.MyGameObject != null)
+		{
+			zombie.MyGameObject.GetComponent<IHealth>().MaxHP = (int)attribute.CurrentValue;
 		}
 	}
 #endregion
