@@ -321,7 +321,7 @@ public class ZombieDevourerAttack : BasicCharacterRangeAttack {
                     {
                         // Rage 2 skulls ignore the fan; they are all pushed along the spawn
                         // transform's direction with 1.5x force.
-                        Vector3 spawnDirection = spawnAmmoTransform.TransformDirection(spawnAmmoTransform.forward);
+                        Vector3 spawnDirection = spawnAmmoTransform != null ? spawnAmmoTransform.forward : this.transform.forward;
                         rigidbody.AddForce(spawnDirection * this.shootAmmoForce * 1.5f, ForceMode.Impulse);
                     }
 
