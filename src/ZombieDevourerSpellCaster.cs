@@ -421,9 +421,9 @@ public class ZombieDevourerSpellCaster : BasicCharacterSpellCaster, IBallHit {
         });
         characterRef.GetClassInstance().GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(speedMod);
         isApproachingFood = false;
-        // When the eat animation was started, isCastingSpell is cleared here even though eating
-        // continues. isEatingFood still marks the eat in progress.
-        isCastingSpell = false;
+        // When the eat animation was started, isCastingSpell stays set until eating finishes.
+        // isEatingFood still marks the eat in progress.
+        isCastingSpell = isEatingFood;
         movable.ClearDestination();
     }
 
