@@ -827,9 +827,13 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         isInTheAir = true;
         EnterFaint(duration);
         ToggleCollider(enableCollider);
-        // Callbacks are added with +=, so every throw adds another one. The list is cleared only
-        // in OnDisable.
-        OnFallOnGround += delegateOnFallOnGround;
+        // Each throw's callback is added once and removes itself when it runs, so it runs on this
+        // throw's landing only; callbacks added through delegateOnFallOnGround are kept.
+        if (delegateOnFallOnGround != null) {
+            Action<GameObject, CharacterPhysics> once = null;
+            once = (go, cp) => { OnFallOnGround -= once; delegateOnFallOnGround(go, cp); };
+            OnFallOnGround += once;
+        }
         gameObject.GetComponent<ZombieAnimLogic>().OnAnimExplosion();
 
         // The zombie is lifted 0.1 above the ground band so that IsOnGround and the ground checks
@@ -983,7 +987,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             // zombie can push the count past 40.
             if (eliteEyeHaloAmount < 40) {
                 for (int i = 0; i < fx_elite_eyes.Length; i++) {
-                    if (fx_elite_eyes[i] != null) {
+                    if (fx_elite_eyes[i] != null && !fx_elite_eyes[i].activeSelf) {
                         fx_elite_eyes[i].SetActive(true);
                         eliteEyeHaloAmount++;
                     }
@@ -995,6 +999,9 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             if (newTier == 2) {
                 for (int i = 0; i < tier_2_objects.Length; i++) {
                     tier_2_objects[i].SetActive(true);
+                }
+                for (int i = 0; i < tier_3_objects.Length; i++) {
+                    tier_3_objects[i].SetActive(false);
                 }
             } else if (newTier == 3) {
                 for (int i = 0; i < tier_3_objects.Length; i++) {
@@ -1010,6 +1017,12 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
 
             }
         }else {
+            for (int i = 0; i < tier_2_objects.Length; i++) {
+                tier_2_objects[i].SetActive(false);
+            }
+            for (int i = 0; i < tier_3_objects.Length; i++) {
+                tier_3_objects[i].SetActive(false);
+            }
             for (int i = 0; i < fx_elite_eyes.Length; i++) {
                 if (fx_elite_eyes[i] != null && fx_elite_eyes[i].activeSelf) {
                     fx_elite_eyes[i].SetActive(false);
