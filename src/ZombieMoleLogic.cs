@@ -197,6 +197,7 @@
                 
         public override void CrawlOntoGround(Action<ZombieLogic> onOutOfGround)
         {
+            delegateOnCrawledOutOfGround = onOutOfGround;
             isCrawling = true;
             lastDiveOrCrawlTime = Time.time;
             ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (_target, data) =>
