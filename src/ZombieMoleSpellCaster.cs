@@ -268,6 +268,7 @@ public class ZombieMoleSpellCaster : BasicCharacterSpellCaster
         }
 
         yield return new WaitUntil(() => faintable.InFaint);
+        yield return new WaitWhile(() => faintable.InFaint);
 
         StartCastSpell();
     }
