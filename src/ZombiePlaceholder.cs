@@ -39,13 +39,15 @@ public class ZombiePlaceholder : MonoBehaviour
 
 		if (!string.IsNullOrEmpty(placeHolder.zombieName)) {
 
-			// The unit's own element wins over param.element; None from both leaves the zombie
-			// template's base element in effect.
+			// The unit's own element wins over param.element; None from both picks a random element
+			// when param.randomElement is set, else leaves the zombie template's base element in effect.
 			ElementType elementType = ElementType.None;
 			if (placeHolder.element != ElementType.None)
 				elementType = placeHolder.element;
 			else if (param.element != ElementType.None)
 				elementType = param.element;
+			else if (param.randomElement)
+				elementType = ElementRelation.GetRandomElement();
 
 			// Don't allow the element that the player's hero is strong against
 			// Only applies when the player has a single hero
