@@ -448,7 +448,7 @@ public class ZombiePoisonCannoneerSpellcaster : BasicCharacterSpellCaster
 		// If there is a required distance then process to filter.
 		List<Transform> validTransforms = new List<Transform>();
 		// Fixed positions closer than spellFixedFireMinDistance are left out. An empty result
-		// makes the random index invalid.
+		// falls back to the full list.
 		if (spellFixedFireMinDistance > 0)
 		{
 			for (int i = 0; i < positionList.Count; i++)
@@ -464,6 +464,9 @@ public class ZombiePoisonCannoneerSpellcaster : BasicCharacterSpellCaster
 		{
 			validTransforms = positionList;
 		}
+
+		if (validTransforms.Count == 0)
+			validTransforms = positionList;
 
 		var chosenTransform = validTransforms[UnityEngine.Random.Range(0, validTransforms.Count)];
 		Vector3 averagePosition = chosenTransform.position;
