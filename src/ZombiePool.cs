@@ -307,7 +307,7 @@ public class ZombiePool : Singleton<ZombiePool>
 
     /// <summary>
     /// Builds amount instances of one name and stores them as that name's cache list. An existing
-    /// list is replaced, not extended, so instances in the old list are no longer tracked here.
+    /// list is extended, so instances in the old list stay tracked here.
     /// </summary>
     IEnumerator SpawnZombieCoroutine(string name, int amount)
     {
@@ -357,7 +357,7 @@ public class ZombiePool : Singleton<ZombiePool>
         }
         else
         {
-            this.zombieInstanceDictionary[zombie.Name] = list;
+            this.zombieInstanceDictionary[zombie.Name].AddRange(list);
         }
 
         yield return 0;
