@@ -142,6 +142,7 @@ public class ExcelColumnData
                 }
             }
 
+            HashSet<int> updatedLevelIds = new HashSet<int>();
             for (int i = 0; i < rawCellDatas.Count; ++i)
             {
                 ExcelColumnData data = rawCellDatas[i];
@@ -162,6 +163,11 @@ public class ExcelColumnData
                 }
 
                 UpdateLevelPointWithColumnData(rawData, data);
+                int starIndex = data.starId - 1;
+                if (starIndex >= 0 && starIndex < rawData.starRatingParameters.rewards.Count)
+                {
+                    updatedLevelIds.Add(levelId);
+                }
 
                 Debug.LogFormat("Update level {0}.", levelId);
             }
@@ -170,7 +176,7 @@ public class ExcelColumnData
             for (int i = 0; i < mapData.levelMetaDataList.Count; ++i)
             {
                 LevelPointMetaData rawData = mapData.levelMetaDataList[i];
-                if (rawData.id < 73 || rawData.id > 99)
+                if (rawData.id < 73 || rawData.id > 99 || !updatedLevelIds.Contains(rawData.id))
                 {
                     Debug.LogErrorFormat("Pass column data with level id {0}.", rawData.id);
                     continue;
