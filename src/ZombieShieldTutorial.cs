@@ -32,6 +32,13 @@ public class ZombieShieldTutorial : TutorialComponent {
 		LevelLogic.OnEnterPhase -= HandleOnEnterPhase;
 	}
 	
+	void OnDestroy ()
+	{
+		PinballPhysicalLogic.onPinballHitZombieFromBallistaShoot-=HandleKnockDownZombie;
+		ShieldBallHitModifer.OnShieldBlock-=HandleOnShieldBlock;
+		ShieldBallHitModifer.OnShieldNotBlock-=HandleOnShieldNotBlock;
+	}
+	
 	#endregion
 	
 	public override void Init ()
