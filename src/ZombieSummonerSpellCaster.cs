@@ -203,6 +203,8 @@ public class ZombieSummonerSpellCaster :BasicCharacterSpellCaster,IDeath
     }
     void Update()
     {
+        // Drops bombs that went back to the pool so a reused bomb is not tracked as ours.
+        summonedBombs.RemoveAll(b => b == null || !b.activeSelf);
         //try cast
         if (this.IsInterrupted)
         {
