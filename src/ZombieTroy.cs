@@ -495,6 +495,7 @@ public class ZombieTroy : ZombiePropLogic, ILevelID, IDeath, IBallHit, IFaintabl
         {
             ActivateZombie(zombies[i]);
         }
+        zombies.Clear();
     }
     public void OnDisappear()
     {
