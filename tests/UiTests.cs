@@ -644,3 +644,87 @@ public class UiSettingsTests : UiTest
         Assert.True(panel.unmuteSFXButton.activeSelf && !panel.muteSFXButton.activeSelf);
     }
 }
+
+public class UiHeroWidgetTests : BattleTest
+{
+    GameObject widget;
+
+    public override void Dispose()
+    {
+        // The widget's OnEnable hooked it to static events.
+        widget?.SetActive(false);
+        base.Dispose();
+    }
+
+    static Hero MakeHero()
+    {
+        var data = new HeroData { id = 10001, name = "Starter", star = 1, BaseHighLvlHealth = 20, BaseHighLvlAttack = 20, BaseHighLvlMagic = 20 };
+        var hero = new Hero(data.name);
+        hero.LoadData(data);
+        return hero;
+    }
+
+    /// <summary>Calls the handler the widget hooked to a static event of the given type.</summary>
+    void Raise(Type type, string name, params object[] args)
+    {
+        var handlers = (Delegate)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Array.Find(handlers.GetInvocationList(), d => ((Component)d.Target).gameObject == widget).DynamicInvoke(args);
+    }
+
+    /// <summary>A shine cut off by hiding its image shines again once the image is shown again.</summary>
+    [Fact]
+    public void AShineCutOffByHidingTheImageShinesAgainOnceItIsShown()
+    {
+        widget = new GameObject("Icon");
+        var image = widget.AddComponent<Image>();
+        var shine = widget.AddComponent<UISpriteShine>();
+        int additive = Shader.PropertyToID("_AdditiveColor");
+        shine.Shine();
+        EngineLoop.RunFrame();
+        widget.SetActive(false);
+        Assert.Equal(Color.black, image.material.GetColor(additive));
+
+        widget.SetActive(true);
+        shine.Shine();
+        EngineLoop.RunFrame();
+        Assert.Equal(shine.shiningColor, image.material.GetColor(additive));
+    }
+
+    /// <summary>A hero at full health switched in after a battle began with no hero shows no low-health warning.</summary>
+    [Fact]
+    public void AFullHealthHeroSwitchedInAfterABattleWithNoHeroShowsNoLowHealthWarning()
+    {
+        widget = new GameObject("LowHealthIndicator");
+        widget.SetActive(false);
+        var image = widget.AddComponent<Image>();
+        widget.AddComponent<UIHeroHPIndicator>();
+        widget.SetActive(true);
+        Hero hero = MakeHero();
+        new GameObject("Hero").AddComponent<DamagableHeroLogic>().SetClassInstance(hero);
+
+        Raise(typeof(BattleController), "OnBattleBegan");
+        Raise(typeof(HeroSequence), "OnSwitchedHero", hero);
+        EngineLoop.RunFrame();
+
+        Assert.False(image.enabled);
+    }
+
+    /// <summary>On a level-up the hero's XP bar takes the next level's threshold as its maximum.</summary>
+    [Fact]
+    public void TheHerosXpBarTakesTheNextLevelsThresholdOnALevelUp()
+    {
+        Hero hero = MakeHero();
+        widget = new GameObject("HeroExp");
+        widget.SetActive(false);
+        var exp = widget.AddComponent<UIHeroExp>();
+        exp.expBar = new GameObject("ExpBar").AddComponent<UIBar>();
+        widget.SetActive(true);
+        exp.SetOwner(hero);
+        Assert.Equal(Hero.NextLevelXP(2), exp.expBar.MaxValue);
+
+        hero.CurXP = Hero.NextLevelXP(2);
+
+        Assert.Equal(2, hero.Level);
+        Assert.Equal(Hero.NextLevelXP(3), exp.expBar.MaxValue);
+    }
+}
