@@ -728,3 +728,62 @@ public class UiHeroWidgetTests : BattleTest
         Assert.Equal(Hero.NextLevelXP(3), exp.expBar.MaxValue);
     }
 }
+
+public class UiWidgetTests : UiTest
+{
+    /// <summary>A counter with no easing time shows the new number at once.</summary>
+    [Fact]
+    public void ACounterWithNoEasingTimeShowsTheNewNumber()
+    {
+        var counter = new GameObject("Counter").AddComponent<UI_GenericNumberCounter>();
+        counter.numberText = Part<TextMeshProUGUI>(counter.gameObject, "Number");
+        counter.setNumber(10);
+        counter.addAmount(5);
+        EngineLoop.RunFrame();
+        Assert.Equal("15", counter.numberText.text);
+    }
+
+    /// <summary>A button held while the game is paused repeats its event after the hold delay.</summary>
+    [Fact]
+    public void AButtonHeldWhileThePauseStopsTimeRepeats()
+    {
+        var hold = new GameObject("PlusButton").AddComponent<UI_ButtonHold>();
+        hold.minHoldTime = 0.5f;
+        hold.startTickTime = 0.2f;
+        hold.minTickTime = 0.1f;
+        int ticks = 0;
+        hold.tickEvent = new UnityEngine.Events.UnityEvent();
+        hold.tickEvent.AddListener(() => ticks++);
+        Time.timeScale = 0f;
+
+        hold.OnPointerDown(null);
+        EngineLoop.Run(60);
+        Assert.True(ticks > 0);
+    }
+
+    /// <summary>A tooltip tapped while it pops open stays tappable and closes on the next tap.</summary>
+    [Fact]
+    public void ATooltipTappedWhileOpeningStillClosesOnTheNextTap()
+    {
+        canvas.tooltipController = Part<UI_TooltipController>(canvas.gameObject, "Tooltips");
+        var go = new GameObject("Tooltip");
+        var tooltip = go.AddComponent<UI_DynamicTooltip>();
+        tooltip.info = Part<Text>(go, "Info");
+        tooltip.bubbleObject = Part<RectTransform>(go, "Bubble").gameObject;
+        tooltip.upArrow = Child(go, "UpArrow");
+        tooltip.downArrow = Child(go, "DownArrow");
+        tooltip.bubbleButton = go.AddComponent<Button>();
+        tooltip.popAnimationTime = 0.2f;
+        tooltip.returnAnimationTime = 0.1f;
+
+        tooltip.animateOpen();
+        EngineLoop.Run(3);
+        tooltip.OnTooltipPressed();
+        EngineLoop.Run(30);
+        Assert.True(tooltip.bubbleButton.interactable);
+
+        tooltip.OnTooltipPressed();
+        EngineLoop.Run(30);
+        Assert.True(tooltip == null);
+    }
+}
