@@ -6,8 +6,8 @@ public class UIPrebattleItemMercenaryTutorial : UIPrebattleItemTutorial<Prebattl
 
 	protected override bool RunTutorial (Player player) {
 
-		// Runs only when the current level is not yet finished, so a replay never shows this
-		// tutorial.
+		// Runs only on a finished level: the mercenary is unlocked when level 8 is first won, so
+		// the tutorial shows when level 8 is played again.
 		if(Singleton<GlobalGameController>.Instance.currentLevelPointData.st!=LevelStatus.hasFinished) return false;
 
 		if(Singleton<GlobalGameController>.Instance.testAllTutorials){
