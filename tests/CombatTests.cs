@@ -965,3 +965,58 @@ public class CombatSkillValueTests : CombatTest
         Assert.Equal(reload, battle.reloadingCooldownAttribute.CurrentValue, 4);
     }
 }
+
+public class ZombieTierAndBoostTests : CombatTest
+{
+    /// <summary>A walker with its zombie logic, one elite eye and one object for each high tier.</summary>
+    ZombieLogic MakeZombieLogic()
+    {
+        DamagableZombieLogic damagable = MakeZombie(health: 100f);
+        damagable.gameObject.AddComponent<ElementOwner>();
+        var logic = damagable.gameObject.AddComponent<ZombieLogic>();
+        logic.fx_elite_eyes = new[] { Child(damagable.gameObject, "Eye") };
+        logic.tier_2_objects = new[] { Child(damagable.gameObject, "Tier2") };
+        logic.tier_3_objects = new[] { Child(damagable.gameObject, "Tier3") };
+        foreach (GameObject part in new[] { logic.fx_elite_eyes[0], logic.tier_2_objects[0], logic.tier_3_objects[0] })
+            part.SetActive(false);
+        logic.SetClassInstance(damagable.GetClassInstance());
+        return logic;
+    }
+
+    /// <summary>
+    /// A zombie set to a lower tier shows only that tier's objects, and its elite eyes, lit once
+    /// however often it is set, give their count back.
+    /// </summary>
+    [Fact]
+    public void ALowerTierHidesTheHigherTiersObjectsAndEyesCountOnce()
+    {
+        ZombieLogic zombie = MakeZombieLogic();
+        int eyes = ZombieLogic.eliteEyeHaloAmount;
+
+        zombie.SetTier(3);
+        zombie.SetTier(2);
+        Assert.True(zombie.tier_2_objects[0].activeSelf);
+        Assert.False(zombie.tier_3_objects[0].activeSelf);
+        Assert.Equal(eyes + 1, ZombieLogic.eliteEyeHaloAmount);
+
+        zombie.SetTier(1);
+        Assert.False(zombie.tier_2_objects[0].activeSelf);
+        Assert.Equal(eyes, ZombieLogic.eliteEyeHaloAmount);
+    }
+
+    /// <summary>A timed health boost from a modifier group lifts the zombie's maximum and gives it back when it ends.</summary>
+    [Fact]
+    public void ATimedHealthBoostEndsOnTheHealthMaximumToo()
+    {
+        ZombieLogic zombie = MakeZombieLogic();
+        var health = zombie.GetComponent<DamagableZombieLogic>();
+        var group = new GameObject("Spawner").AddComponent<ZombieAttributeModifierGroup>();
+        group.mods = new[] { new CharacterAttributeModifier(CharacterAttributeName.Health, 2f, AttributeModifierAlgorithmType.LinearMultiplication) { modDuration = 1f } };
+
+        group.ApplyMod(zombie);
+        Assert.Equal(200, health.MaxHP);
+
+        EngineLoop.Run(90);
+        Assert.Equal(100, health.MaxHP);
+    }
+}
