@@ -787,3 +787,25 @@ public class UiWidgetTests : UiTest
         Assert.True(tooltip == null);
     }
 }
+
+public class UiSkillButtonTests : UiTest
+{
+    /// <summary>A skill change on the card closes it while an enabled skill button holds no skill yet.</summary>
+    [Fact]
+    public void AnEmptySkillButtonLetsTheSkillCardClose()
+    {
+        Singleton<PlayFabManager>.Instance.combinedPlayerInfo = new PlayFab.ClientModels.GetPlayerCombinedInfoResultPayload();
+        game.LoadAsset("hero", HeroDatabase.path);
+        Singleton<HeroPool>.Instance.Init().MoveNext();
+        player.AddHero(new HeroMetaData { id = 10001 });
+        new GameObject("PanelController").AddComponent<UI_PanelController>();
+        var empty = new GameObject("SkillButton").AddComponent<UI_SkillButton_Inventory>();
+        empty.heroEquippedObject = Child(empty.gameObject, "HeroEquipped");
+        UI_SkillCardPanel card = SkillCard();
+
+        card.skillChange();
+
+        Assert.False(card.foreground.activeSelf);
+        Assert.False(empty.heroEquippedObject.activeSelf);
+    }
+}
