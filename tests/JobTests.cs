@@ -137,6 +137,17 @@ public class JobResearchTests : MetaTest
         Assert.Equal(goldLeft, ServerBalance(PlayFabManager.goldCode));
     }
 
+    /// <summary>The well's research card opened with 150 gold, its first upgrade costing 100, offers the upgrade with its price.</summary>
+    [Fact]
+    public void AResearchCardOffersAnUpgradeThePlayersGoldCovers()
+    {
+        UI_PropCardPanel card = OpenWellCard(150);
+
+        Assert.True(card.researchButtonEnabled.activeSelf && !card.researchButtonDisabled.activeSelf);
+        Assert.True(card.researchCostObject.activeSelf);
+        Assert.Equal("100", card.researchCostText.text);
+    }
+
     /// <summary>The table writes decimals with a point; a device whose locale writes them with a comma reads the same bonus.</summary>
     [Fact]
     public void AResearchedDecimalBonusReadsTheSameOnADeviceWhoseLocaleWritesACommaDecimal()
