@@ -1020,3 +1020,30 @@ public class ZombieTierAndBoostTests : CombatTest
         Assert.Equal(100, health.MaxHP);
     }
 }
+
+public class ZombieSummonerBombTests : CombatTest
+{
+    /// <summary>A summoner's death spares a bomb it threw that went back to the pool and was handed out again.</summary>
+    [Fact]
+    public void ASummonersDeathSparesABombThePoolHandedOutAgain()
+    {
+        var go = new GameObject("Summoner");
+        go.SetActive(false);
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<ZombieLogic>();
+        go.AddComponent<SimpleAttackable>();
+        var summoner = go.AddComponent<ZombieSummonerSpellCaster>();
+        go.SetActive(true);
+        go.GetComponent<SimpleAttackable>().SetAttackTarget(new GameObject("Ship"));
+        DamagableZombieLogic bomb = MakeZombie();
+        summoner.ActivateZombie(bomb.gameObject.AddComponent<ZombieLogic>());
+
+        // Back to the pool (ZombiePool.Add), then spawned again for another owner (ZombiePool.Spawn).
+        bomb.gameObject.SetActive(false);
+        EngineLoop.RunFrame();
+        bomb.gameObject.SetActive(true);
+        summoner.OnDeath();
+
+        Assert.False(bomb.IsDead);
+    }
+}
