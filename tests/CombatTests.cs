@@ -1047,3 +1047,31 @@ public class ZombieSummonerBombTests : CombatTest
         Assert.False(bomb.IsDead);
     }
 }
+
+public class ZombiePoolCacheTests : CombatTest
+{
+    /// <summary>The walkers cached for an earlier stage are still handed out after a later stage adds more.</summary>
+    [Fact]
+    public void WalkersCachedForTwoStagesAreAllHandedOutBeforeANewOneIsBuilt()
+    {
+        var row = new ZombieData { name = "Walker", star = 1, useObjectPool = true, Health = 60f, MovementSpeed = 1f };
+        Singleton<GlobalGameController>.Instance.m_Configuration = new ConfigurationDataRaw { files = { { "zombie", JsonUtility.ToJson(new ZombieDatabase { pool = { row } }) } } };
+        var pool = Singleton<ZombiePool>.Instance;
+        pool.StartCoroutine(pool.Init());
+        EngineLoop.Run(2);
+        for (int walkers = 1; walkers <= 2; walkers++)
+        {
+            var stageGo = new GameObject("Stage");
+            for (int i = 0; i < walkers; i++)
+                Part<ZombiePlaceholder>(stageGo, "Walker").units = new List<ZombiePlaceHolderUnit> { new ZombiePlaceHolderUnit("Walker") };
+            pool.StartCoroutine(pool.CreateZombieCachesOfStage(stageGo.AddComponent<LevelLogic>()));
+            EngineLoop.Run(5);
+        }
+        int built = pool.transform.childCount;
+
+        pool.Spawn("Walker");
+        pool.Spawn("Walker");
+
+        Assert.Equal(built, pool.transform.childCount);
+    }
+}
