@@ -1075,3 +1075,30 @@ public class ZombiePoolCacheTests : CombatTest
         Assert.Equal(built, pool.transform.childCount);
     }
 }
+
+public class ZombieMoleTests : CombatTest
+{
+    /// <summary>A mole told to crawl onto the ground calls back once its dig-out ends.</summary>
+    [Fact]
+    public void AMoleCrawlingOntoTheGroundCallsBackWhenItIsOut()
+    {
+        var go = new GameObject("Mole");
+        go.SetActive(false);
+        go.AddComponent<CapsuleCollider>();
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<EffectableObject>();
+        var damagable = go.AddComponent<DamagableZombieLogic>();
+        damagable.doShowDamage = false;
+        damagable.showHPBar = false;
+        var mole = go.AddComponent<ZombieMoleLogic>();
+        mole.hole = Child(go, "Hole");
+        go.SetActive(true);
+        ZombieLogic surfaced = null;
+
+        mole.CrawlOntoGround(z => surfaced = z);
+        // The dig-out animation's last event.
+        mole.ExitUnderground();
+
+        Assert.Same(mole, surfaced);
+    }
+}
