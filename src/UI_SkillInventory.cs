@@ -123,7 +123,10 @@ public class UI_SkillInventory : UI_Panel
 
     private void OnEnable()
     {
-        beginPreload();
+        if (!isPreloaded)
+        {
+            beginPreload();
+        }
     }
 
     /// <summary>
@@ -289,6 +292,11 @@ public class UI_SkillInventory : UI_Panel
         int currentBlockCount = 0;
 
         isPreloaded = false;
+        foreach (UI_SkillButton_Inventory oldUsi in skillButtonInventoryList)
+        {
+            Destroy(oldUsi.gameObject);
+        }
+        skillButtonInventoryList.Clear();
         List<SkillMetaData> skillList = Singleton<SkillPool>.Instance.GetAllSkills();
         IOrderedEnumerable<SkillMetaData> newSkillList = sortAlphabetically(skillList);
 
