@@ -42,6 +42,8 @@ public class UltimateSkill_Dance : UltimateSkill
 
     private int afterDance_triggerAmount;
 
+    private int durationGrowthLevel = 1;
+
     public override int Level
     {
         get
@@ -51,9 +53,11 @@ public class UltimateSkill_Dance : UltimateSkill
         set
         {
             base.Level = value;
-            // Adds to duration on every set, so setting Level twice stacks the bonus; the cap at
-            // maxDuration limits the total. E.g. with a base of 4, level 3 gives 4 + 2 * 2 = 8.
-            duration += (level - 1) * durationIncrement;
+            // Adds only the growth for levels not yet applied, so setting Level twice does not
+            // stack the bonus; the cap at maxDuration limits the total. E.g. with a base of 4,
+            // level 3 gives 4 + 2 * 2 = 8.
+            duration += (level - durationGrowthLevel) * durationIncrement;
+            durationGrowthLevel = level;
             duration = Mathf.Min(maxDuration, duration);
             if (level >= 5)
             {
