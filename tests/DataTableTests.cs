@@ -194,7 +194,7 @@ public class DataLaboratoryTests : LaboratoryTest
 public class DataSkillTests : UiTest
 {
     /// <summary>A button of the skill book's list, as its prefab holds it.</summary>
-    static GameObject SkillButton()
+    internal static GameObject SkillButton()
     {
         GameObject prefab = Resources.Load<GameObject>("Prefabs/UI/SkillButton");
         var button = prefab.AddComponent<UI_SkillButton_Inventory>();

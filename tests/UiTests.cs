@@ -809,3 +809,29 @@ public class UiSkillButtonTests : UiTest
         Assert.False(empty.heroEquippedObject.activeSelf);
     }
 }
+
+public class UiSkillBookTests : UiTest
+{
+    /// <summary>The skill book's object switched off and on again (the book reopened) still lists each skill once.</summary>
+    [Fact]
+    public void TheSkillBookReopenedListsEachSkillOnce()
+    {
+        game.m_Configuration.files["skill"] = JsonUtility.ToJson(new SkillDatabase { skillData = {
+            new SkillMetaData.SerializedData { id = "PassiveSkill_WaterOfLife", genre = SkillMetaData.Genre.passive },
+            new SkillMetaData.SerializedData { id = "PassiveSkill_Fury", genre = SkillMetaData.Genre.passive } } });
+        Singleton<SkillPool>.Instance.Init();
+        Singleton<TextDatabase>.Instance.uielementData.skillStrings = new List<SkillMetaData.SkillString> {
+            new SkillMetaData.SkillString { className = "PassiveSkill_WaterOfLife", name = "Water of Life" },
+            new SkillMetaData.SkillString { className = "PassiveSkill_Fury", name = "Fury" } };
+        UI_SkillPanel book = Panel<UI_SkillPanel>("SkillPanel");
+        book.contentPanel = Child(book.foreground, "Content").transform;
+        book.skillButtonPrefab = DataSkillTests.SkillButton();
+        EngineLoop.Run(5);
+
+        book.gameObject.SetActive(false);
+        book.gameObject.SetActive(true);
+        EngineLoop.Run(5);
+
+        Assert.Equal(2, book.contentPanel.GetComponentsInChildren<UI_SkillButton_Inventory>(true).Length);
+    }
+}
