@@ -1102,3 +1102,88 @@ public class ZombieMoleTests : CombatTest
         Assert.Same(mole, surfaced);
     }
 }
+
+public class CombatBallistaOverdriveTests : CombatTest
+{
+    /// <summary>The last ballista overdrive shot, neither hitting a zombie nor landing, ends the skill once its ball is retrieved.</summary>
+    [Fact]
+    public void TheLastShotThatNeitherHitsNorLandsEndsTheSkill()
+    {
+        PinballGameLogic ball = MakeBall();
+        hero.MyGameObject = new GameObject("Hero");
+        hero.MyGameObject.SetActive(false);
+        hero.MyGameObject.AddComponent<HeroLogic>().MyBall = ball;
+        var cannonGo = new GameObject("Cannon");
+        cannonGo.SetActive(false);
+        var cannon = cannonGo.AddComponent<CannonLogic>();
+        cannon.shootPoint = Child(cannonGo, "ShootPoint").transform;
+        typeof(BattleController).GetField("cannon", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, cannon);
+        // The skill's shots go without strategy mode's slow motion, which the combat world lacks.
+        battle.slowmotionInStrategyMode = false;
+        var ui = new GameObject("BattleUI");
+        ui.SetActive(false);
+        var battleUI = ui.AddComponent<BattleUILogic>();
+        battleUI.postBattlePanel = Part<UIBattleResultPage>(ui, "PostBattlePanel");
+        battleUI.timeCounter = Part<PhaseTimeCounter>(ui, "TimeCounter");
+        ui.SetActive(true);
+        var buttons = new GameObject("Buttons");
+        buttons.SetActive(false);
+        battleUI.battleButtonSkill = buttons.AddComponent<BattleButtonSkill>();
+        battleUI.battleButtonReload = buttons.AddComponent<BattleButtonReload>();
+        var go = new GameObject("UltimateSkill_BallistaOverdrive");
+        go.SetActive(false);
+        var skill = go.AddComponent<UltimateSkill_BallistaOverdrive>();
+        skill.explosion_damageMul_tier2 = new SkillGrowableValue_Float();
+        skill.SkillMeta = new SkillMetaData(new SkillMetaData.SerializedData { id = "UltimateSkill_BallistaOverdrive", maxLevel = 10 });
+        skill.Level = 1;
+        skill.baseMaxShootAmount = 1;
+        skill.SetOwner(hero);
+        go.SetActive(true);
+
+        skill.CastSkillBegan(null, Vector3.zero);
+        EngineLoop.RunFrame();
+        cannon.RetrieveBall(ball);
+        cannon.ReleaseBall(Vector3.forward);
+        EngineLoop.Run(7 * 60);
+
+        Assert.False(skill.IsActivated);
+        Assert.False(battle.Cannon.BallistaOverdriveActive);
+        Assert.False(battleUI.battleButtonSkill.forceHidden);
+    }
+}
+
+public class CombatFrostWymnShadowTests : CombatTest
+{
+    /// <summary>The frost wyrm at level 3 (11 bullets) releases 11 soul projectiles when it expires.</summary>
+    [Fact]
+    public void TheExpiringWyrmFiresItsWholeBulletAmount()
+    {
+        PinballGameLogic ball = MakeBall();
+        hero.MyGameObject = new GameObject("Hero");
+        hero.MyGameObject.SetActive(false);
+        hero.MyGameObject.AddComponent<HeroLogic>().MyBall = ball;
+        var go = new GameObject("UltimateSkill_FrostWymnShadow");
+        go.SetActive(false);
+        var skill = go.AddComponent<UltimateSkill_FrostWymnShadow>();
+        skill.wymn_touchDamageMultiplier = new SkillGrowableValue_Float();
+        skill.wymn_touchDamageMultiplier_tier2 = new SkillGrowableValue_Float();
+        skill.extraDamageMultiplierIncrement_tier2 = new SkillGrowableValue_Float();
+        skill.antiNonFrozen_damageMul = new SkillGrowableValue_Float();
+        skill.fx_wymn_prefab = Resources.Load<GameObject>("Prefabs/Skills/FrostWymn");
+        skill.fx_wymn_prefab.AddComponent<FrostWymn>();
+        skill.ammo_wymnSoul = Resources.Load<GameObject>("Prefabs/Skills/WymnSoul");
+        skill.ammo_wymnSoul.AddComponent<GenericAmmo>();
+        skill.SkillMeta = new SkillMetaData(new SkillMetaData.SerializedData { id = "UltimateSkill_FrostWymnShadow", maxLevel = 10 });
+        skill.Level = 3;
+        skill.SetOwner(hero);
+        go.SetActive(true);
+        int before = Object.FindObjectsOfType<GenericAmmo>(true).Length;
+
+        skill.CastSkillBegan(null, Vector3.zero);
+        EngineLoop.Run(13 * 60);
+
+        Assert.False(skill.IsActivated);
+        // The object pool keeps one inactive template of the soul beside the souls it spawned.
+        Assert.Equal(11 + 1, Object.FindObjectsOfType<GenericAmmo>(true).Length - before);
+    }
+}
