@@ -126,6 +126,13 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         isCrawling = false;
         isDiving = false;
 
+        HideTierObjects();
+    }
+
+    /// <summary>
+    /// Hides every tier-specific object.
+    /// </summary>
+    void HideTierObjects() {
         for (int i = 0; i < tier_2_objects.Length; i++) {
             tier_2_objects[i].SetActive(false);
         }
@@ -1017,12 +1024,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
 
             }
         }else {
-            for (int i = 0; i < tier_2_objects.Length; i++) {
-                tier_2_objects[i].SetActive(false);
-            }
-            for (int i = 0; i < tier_3_objects.Length; i++) {
-                tier_3_objects[i].SetActive(false);
-            }
+            HideTierObjects();
             for (int i = 0; i < fx_elite_eyes.Length; i++) {
                 if (fx_elite_eyes[i] != null && fx_elite_eyes[i].activeSelf) {
                     fx_elite_eyes[i].SetActive(false);
