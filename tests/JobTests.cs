@@ -77,18 +77,24 @@ public class JobSkillTests : MetaTest
 
 public class JobResearchTests : MetaTest
 {
+    /// <summary>The research table with the well alone: one upgrade at 20 researched, 5 gold each, its chill bonus as given.</summary>
+    void ShipWellTable(string chill)
+    {
+        var well = new ResearchData { id = "Well", rType = researchType.prop_well, isAvailable = true, goldCostPerUpgrade = 5,
+            upgradeList = new[] { new ConditionUpgrade { needed = 20, paramEnum = upgradeType.well_chill, paramValue = chill, name = "well_chill" } } };
+        var table = new StringWriter();
+        new XmlSerializer(typeof(ResearchDatabase)).Serialize(table, new ResearchDatabase { pool = { well } });
+        game.m_Configuration.files["research"] = table.ToString();
+        Singleton<ResearchPool>.Instance.Init();
+    }
+
     /// <summary>
     /// The well's research card, opened from the laboratory: one upgrade at 20 researched, 5 gold
     /// each, so the first upgrade costs 100 gold.
     /// </summary>
     UI_PropCardPanel OpenWellCard(int gold)
     {
-        var well = new ResearchData { id = "Well", rType = researchType.prop_well, isAvailable = true, goldCostPerUpgrade = 5,
-            upgradeList = new[] { new ConditionUpgrade { needed = 20, paramEnum = upgradeType.well_chill, paramValue = "10", name = "well_chill" } } };
-        var table = new StringWriter();
-        new XmlSerializer(typeof(ResearchDatabase)).Serialize(table, new ResearchDatabase { pool = { well } });
-        game.m_Configuration.files["research"] = table.ToString();
-        Singleton<ResearchPool>.Instance.Init();
+        ShipWellTable("10");
         PlayFabBackend.SetVirtualCurrency(playFabId, PlayFabManager.goldCode, gold);
         playFab.getVirtualCurrency();
         EngineLoop.Run(2);
@@ -152,12 +158,7 @@ public class JobResearchTests : MetaTest
     [Fact]
     public void AResearchedDecimalBonusReadsTheSameOnADeviceWhoseLocaleWritesACommaDecimal()
     {
-        var well = new ResearchData { id = "Well", rType = researchType.prop_well, isAvailable = true, goldCostPerUpgrade = 5,
-            upgradeList = new[] { new ConditionUpgrade { needed = 20, paramEnum = upgradeType.well_chill, paramValue = "1.5", name = "well_chill" } } };
-        var table = new StringWriter();
-        new XmlSerializer(typeof(ResearchDatabase)).Serialize(table, new ResearchDatabase { pool = { well } });
-        game.m_Configuration.files["research"] = table.ToString();
-        Singleton<ResearchPool>.Instance.Init();
+        ShipWellTable("1.5");
         player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_well).cardLevel = 1;
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");

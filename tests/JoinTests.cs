@@ -44,6 +44,18 @@ public class JoinReviveTests : CombatTest
         return pool;
     }
 
+    /// <summary>The hero's object as its prefab holds it, its attributes taken from the test's hero.</summary>
+    DamagableHeroLogic HeroObject()
+    {
+        var go = new GameObject("Hero");
+        go.SetActive(false);
+        var logic = go.AddComponent<DamagableHeroLogic>();
+        go.AddComponent<HeroLogic>();
+        go.SetActive(true);
+        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(go, null, (x, y) => x.SetClassInstance(hero));
+        return logic;
+    }
+
     [Fact]
     public void ASpawnedZombieHasItsTablesHealthAtItsTierTimesTheMultiplierAndIsRevivedWhenReused()
     {
@@ -72,12 +84,7 @@ public class JoinReviveTests : CombatTest
     [InlineData(false, 100)]
     public void ReviveAllBringsAFallenHeroBackAndLeavesAStandingOnesHitPoints(bool fallen, int hitPoints)
     {
-        var go = new GameObject("Hero");
-        go.SetActive(false);
-        var logic = go.AddComponent<DamagableHeroLogic>();
-        go.AddComponent<HeroLogic>();
-        go.SetActive(true);
-        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(go, null, (x, y) => x.SetClassInstance(hero));
+        DamagableHeroLogic logic = HeroObject();
         Assert.Equal(160, logic.MaxHP);
         logic.CurrentHP = 100;
         if (fallen)
@@ -100,12 +107,7 @@ public class JoinReviveTests : CombatTest
     [Fact]
     public void AHeroLevellingUpLeavesATeammatesHitPointsAlone()
     {
-        var teammate = new GameObject("Hero");
-        teammate.SetActive(false);
-        var logic = teammate.AddComponent<DamagableHeroLogic>();
-        teammate.AddComponent<HeroLogic>();
-        teammate.SetActive(true);
-        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(teammate, null, (x, y) => x.SetClassInstance(hero));
+        DamagableHeroLogic logic = HeroObject();
         logic.CurrentHP = 100;
 
         Hero other = MakeHero(ElementType.Water);
