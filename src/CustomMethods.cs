@@ -106,7 +106,7 @@ public static class CustomMethods
         // Caps the step to what is left so one step can never pass the target, e.g. current 95,
         // target 100, speed 10 gives a step of 5.
         incrementSpeed = Mathf.Min(incrementSpeed, distance);
-        int flag = targetValue - currentValue < 0 ? -1 : 1;
+        int direction = targetValue - currentValue < 0 ? -1 : 1;
         if (timer > 0)
         {
             timer -= Time.unscaledDeltaTime;
@@ -117,7 +117,7 @@ public static class CustomMethods
         if (timer <= 0)
         {
             timer = minDeltaTime;
-            currentValue += Mathf.RoundToInt(incrementSpeed * flag);
+            currentValue += Mathf.RoundToInt(incrementSpeed * direction);
         }
         return currentValue;
     }
