@@ -297,14 +297,13 @@ public class UI_BundleShop : MonoBehaviour
 
 	public void clearPanel()
 	{
-		foreach (object obj in this.contentList)
+		foreach (Transform child in this.contentList)
 		{
-			Transform transform = (Transform)obj;
 			// In a daily shop with a timer text, the first child is kept; every other child is
 			// destroyed.
-			if (transform.GetSiblingIndex() != 0 || this.category != UI_BundleShop.bundleCategory.daily || !(this.dailyBundleTimerText != null))
+			if (child.GetSiblingIndex() != 0 || this.category != UI_BundleShop.bundleCategory.daily || !(this.dailyBundleTimerText != null))
 			{
-				UnityEngine.Object.Destroy(transform.gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
 		}
 	}
@@ -366,33 +365,32 @@ public class UI_BundleShop : MonoBehaviour
 
 	public void checkEmptyPanel()
 	{
-		bool flag = true;
-		foreach (object obj in this.contentList)
+		bool isPanelEmpty = true;
+		foreach (Transform child in this.contentList)
 		{
-			Transform transform = (Transform)obj;
 			// The kept timer child in a daily shop does not count as content.
-			if (transform.GetSiblingIndex() != 0 || this.category != UI_BundleShop.bundleCategory.daily || !(this.dailyBundleTimerText != null))
+			if (child.GetSiblingIndex() != 0 || this.category != UI_BundleShop.bundleCategory.daily || !(this.dailyBundleTimerText != null))
 			{
-				if (transform.gameObject.activeSelf)
+				if (child.gameObject.activeSelf)
 				{
-					flag = false;
+					isPanelEmpty = false;
 				}
-				if (transform.GetComponent<UI_BundleButton>() != null)
+				if (child.GetComponent<UI_BundleButton>() != null)
 				{
-					transform.GetComponent<UI_BundleButton>().recheckVisibility();
+					child.GetComponent<UI_BundleButton>().recheckVisibility();
 				}
 			}
 		}
 		// Nothing removes an existing "no bundles" object here; each call with an empty panel adds
 		// another one.
-		if (flag && this.createNoBundlesObject)
+		if (isPanelEmpty && this.createNoBundlesObject)
 		{
 			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.noBundlesText, Vector3.zero, Quaternion.identity);
 			gameObject.transform.SetParent(this.contentList);
 			gameObject.transform.localScale = Vector3.one;
 			gameObject.GetComponentInChildren<Text>().text = Singleton<TextDatabase>.Instance.uielementData.noBundles;
 		}
-		if (flag && this.disableParentObjectIfNoBundles)
+		if (isPanelEmpty && this.disableParentObjectIfNoBundles)
 		{
 			this.parentObject.SetActive(false);
 		}
@@ -409,10 +407,10 @@ public class UI_BundleShop : MonoBehaviour
 
 	public static UI_BundleShop.bundleCategory getBundleCategory(Dictionary<string, string> cData)
 	{
-		string text;
+		string categoryText;
 		UI_BundleShop.bundleCategory result = UI_BundleShop.bundleCategory.unknown;
 		int value;
-		if (cData.TryGetValue("category", out text) && int.TryParse(text, out value))
+		if (cData.TryGetValue("category", out categoryText) && int.TryParse(categoryText, out value))
 		{
 			result = (UI_BundleShop.bundleCategory)value;
 		}
