@@ -490,8 +490,8 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     /// skillChange.
     /// </summary>
     public void UnequipAll () {
-        foreach (HeroSkilData b in SingleInstance<UI_CanvasOverlay>.Instance.SkillPanel.CurrentHero.Skills) {
-            SingleInstance<UI_CanvasOverlay>.Instance.SkillPanel.CurrentHero.UnequipSkill(b);
+        foreach (HeroSkilData skill in SingleInstance<UI_CanvasOverlay>.Instance.SkillPanel.CurrentHero.Skills) {
+            SingleInstance<UI_CanvasOverlay>.Instance.SkillPanel.CurrentHero.UnequipSkill(skill);
         }
         skillChange();
     }
