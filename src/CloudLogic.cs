@@ -146,47 +146,47 @@ public class CloudLogic : MonoBehaviour, IEffectable
             objectsInCloud.RemoveAll(item => item == null);
             deadObjects.Clear();
 
-            foreach (GameObject obj in objectsInCloud)
+            foreach (GameObject target in objectsInCloud)
             {
-                if (obj != null && Random.Range(0.0f, 1.0f) < applyChance) //小于毒性应用的随机概率
+                if (target != null && Random.Range(0.0f, 1.0f) < applyChance) //小于毒性应用的随机概率
                 {
                     // Other clouds in range can be targets too: one with the same effect, or one
                     // already fading, is skipped, so a cloud doesn't feed its own type or revive a
                     // dying one.
-                    if (obj.GetComponent<CloudLogic>() != null)
+                    if (target.GetComponent<CloudLogic>() != null)
                     {
                         // if the additional effect is same, skip
-                        if (obj.GetComponent<CloudLogic>().additionalEffect == this.additionalEffect)
+                        if (target.GetComponent<CloudLogic>().additionalEffect == this.additionalEffect)
                             continue;
 
                         // if the lifetime is not bigger than death time, skip
-                        if (obj.GetComponent<CloudLogic>().lifetime < obj.GetComponent<CloudLogic>().deathTime)
+                        if (target.GetComponent<CloudLogic>().lifetime < target.GetComponent<CloudLogic>().deathTime)
                             continue;
 
-                        applyDamageAndEffects(obj);
+                        applyDamageAndEffects(target);
                     }
                     else
                     {
-                        applyDamageAndEffects(obj);//泡到烟雾里的受害者
+                        applyDamageAndEffects(target);//泡到烟雾里的受害者
                     }
                 }
             }
 
             // Dead targets are collected during the loop and removed afterwards, because removing
             // items from a List during foreach throws.
-            foreach (GameObject obj in deadObjects)
+            foreach (GameObject target in deadObjects)
             {
-                objectsInCloud.Remove(obj);
+                objectsInCloud.Remove(target);
             }
             yield return waitForInterval;
         }
 
     }
 
-    private void applyDamageAndEffects(GameObject obj)
+    private void applyDamageAndEffects(GameObject target)
     {
         // modified for the so called slow effect
-        if (obj.gameObject.CanHandleEvents<IEffectable>() && additionalEffect != BattleEffectName.none)  //可接受(obj) 由附加效果
+        if (target.gameObject.CanHandleEvents<IEffectable>() && additionalEffect != BattleEffectName.none)  //可接受(target) 由附加效果
         {
             var effect = Singleton<BattleEffectPool>.Instance.Get(
                 additionalEffect, //从属性里面获取效果
@@ -207,18 +207,18 @@ public class CloudLogic : MonoBehaviour, IEffectable
                         );
                     slowEffect.param.duration = 1;
                     slowEffect.param.initDegree = slowPercentage / 100;
-                    obj.gameObject.ExecuteEvents<IEffectable>(e => e.Add(slowEffect)); //下减速毒
+                    target.gameObject.ExecuteEvents<IEffectable>(e => e.Add(slowEffect)); //下减速毒
                 }
-                obj.gameObject.ExecuteEvents<IEffectable>(e => e.Add(effect)); //下附加效果
+                target.gameObject.ExecuteEvents<IEffectable>(e => e.Add(effect)); //下附加效果
             }
         }
 
         // Damage is applied on every successful roll, even when there is no additional effect.
-        obj.ExecuteEvents<IOnAppyDamage>(x => x.OnApplyDamage(defaultDamageData)); //毒伤
+        target.ExecuteEvents<IOnAppyDamage>(x => x.OnApplyDamage(defaultDamageData)); //毒伤
 
-        if (obj.CanHandleEvents<IHealth>() && obj.GetComponent<IHealth>().IsDead)
+        if (target.CanHandleEvents<IHealth>() && target.GetComponent<IHealth>().IsDead)
         {
-            deadObjects.Add(obj);
+            deadObjects.Add(target);
         }
     }
 
