@@ -67,14 +67,14 @@ public class SkillPool : Singleton<SkillPool>
 	/// </summary>
 	public string getAllSkillLevels()
 	{
-		string text = string.Empty;
-		int num;
+		string skillLevels = string.Empty;
+		int ownedIndex;
 		foreach (SkillMetaData smd in skills)
 		{
-			num = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.skillData.ownedSkills.FindIndex((SkillMetaData.ProgressData sk) => sk.id == smd.ID);
-			text = ((num < 0) ? (text + "0") : (text + Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.skillData.ownedSkills[num].level.ToString()));
+			ownedIndex = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.skillData.ownedSkills.FindIndex((SkillMetaData.ProgressData sk) => sk.id == smd.ID);
+			skillLevels = ((ownedIndex < 0) ? (skillLevels + "0") : (skillLevels + Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.skillData.ownedSkills[ownedIndex].level.ToString()));
 		}
-		return text;
+		return skillLevels;
 	}
 
 	public List<SkillMetaData> GetAllSkills(SkillMetaData.Genre genre)
@@ -89,15 +89,15 @@ public class SkillPool : Singleton<SkillPool>
 	public int GetAllSkills(SkillMetaData.Genre genre, int heroID, ElementType elem)
 	{
 		List<SkillMetaData> tempList = skills.FindAll((SkillMetaData sk) => sk.SkillGenre == genre && sk.IsValidForHero(heroID, elem));
-		int num = 0;
+		int ownedCount = 0;
 		for (int i = 0; i < tempList.Count; i++)
 		{
 			if (Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.skillData.ownedSkills.FindIndex((SkillMetaData.ProgressData sk) => sk.id == tempList[i].ID) >= 0)
 			{
-				num++;
+				ownedCount++;
 			}
 		}
-		return num;
+		return ownedCount;
 	}
 
 	public List<SkillMetaData> GetSkills(Predicate<SkillMetaData> match)
@@ -135,11 +135,10 @@ public class SkillPool : Singleton<SkillPool>
 	/// </summary>
 	public bool CompareSkillIdWithCondition(string skillId, Predicate<SkillMetaData> condition)
 	{
-		int num = skills.FindIndex((SkillMetaData s) => s.ID == skillId);
-		if (num > -1)
+		int skillIndex = skills.FindIndex((SkillMetaData s) => s.ID == skillId);
+		if (skillIndex > -1)
 		{
-			SkillMetaData arg = skills[num];
-			return condition(arg);
+			return condition(skills[skillIndex]);
 		}
 		return false;
 	}
@@ -151,13 +150,13 @@ public class SkillPool : Singleton<SkillPool>
 			return;
 		}
 		int count = skills.Count;
-		int count2 = skills.FindAll((SkillMetaData smd) => smd.SkillGenre == SkillMetaData.Genre.ballModifier).Count;
-		int count3 = skills.FindAll((SkillMetaData smd) => smd.SkillGenre == SkillMetaData.Genre.ultimate).Count;
-		int count4 = skills.FindAll((SkillMetaData smd) => smd.SkillGenre == SkillMetaData.Genre.passive).Count;
-		int count5 = skills.FindAll((SkillMetaData smd) => smd.SkillRarity == SkillMetaData.Rarity.normal).Count;
-		int count6 = skills.FindAll((SkillMetaData smd) => smd.SkillRarity == SkillMetaData.Rarity.epic).Count;
-		int count7 = skills.FindAll((SkillMetaData smd) => smd.SkillRarity == SkillMetaData.Rarity.legendary).Count;
-		Debug.LogFormat("<color=red>[Skill Pool]</color>: Total Skills:{0},BallMods:{1},Ultimates:{2},Passives:{3},Normals:{4},Epics:{5},Legendaries:{6}", count, count2, count3, count4, count5, count6, count7);
+		int ballModifierCount = skills.FindAll((SkillMetaData smd) => smd.SkillGenre == SkillMetaData.Genre.ballModifier).Count;
+		int ultimateCount = skills.FindAll((SkillMetaData smd) => smd.SkillGenre == SkillMetaData.Genre.ultimate).Count;
+		int passiveCount = skills.FindAll((SkillMetaData smd) => smd.SkillGenre == SkillMetaData.Genre.passive).Count;
+		int normalCount = skills.FindAll((SkillMetaData smd) => smd.SkillRarity == SkillMetaData.Rarity.normal).Count;
+		int epicCount = skills.FindAll((SkillMetaData smd) => smd.SkillRarity == SkillMetaData.Rarity.epic).Count;
+		int legendaryCount = skills.FindAll((SkillMetaData smd) => smd.SkillRarity == SkillMetaData.Rarity.legendary).Count;
+		Debug.LogFormat("<color=red>[Skill Pool]</color>: Total Skills:{0},BallMods:{1},Ultimates:{2},Passives:{3},Normals:{4},Epics:{5},Legendaries:{6}", count, ballModifierCount, ultimateCount, passiveCount, normalCount, epicCount, legendaryCount);
 		// Walks the raw data, so hidden skills are checked here as well.
 		foreach (SkillMetaData.SerializedData skillDatum in database.skillData)
 		{
@@ -176,8 +175,8 @@ public class SkillPool : Singleton<SkillPool>
 			}
 			for (int i = 1; i <= skill.MaxLevel; i++)
 			{
-				string text = skill.Description(i);
-				if (string.IsNullOrEmpty(text))
+				string description = skill.Description(i);
+				if (string.IsNullOrEmpty(description))
 				{
 					Debug.LogErrorFormat("Skil {0} has invalid description at level {1}", skill.ID, i);
 				}
