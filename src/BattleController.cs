@@ -2221,9 +2221,9 @@ public class BattleController : SingleInstance<BattleController> {
 		}
 	}
 
-	private void PinballGameLogic_OnBallDisappear(PinballGameLogic obj) {
+	private void PinballGameLogic_OnBallDisappear(PinballGameLogic ball) {
 		// Clone balls disappearing do not raise the all-balls event.
-		if (!obj.IsClone) {
+		if (!ball.IsClone) {
 			if (OnAllBallDisappear != null) {
 				OnAllBallDisappear(currentStageId);
 			}
