@@ -143,9 +143,9 @@ public class EventActivity
     {
         float total = 0f;
         foreach (Activity_PassiveBonus bonus in Activity.ActiveRules<Activity_PassiveBonus>())
-            foreach (Activity_PassiveBonus.GlobalMultiplierBonus b in bonus.globalBonuses)
-                if (b.multiplier == multiplier)
-                    total += b.bonus;
+            foreach (Activity_PassiveBonus.GlobalMultiplierBonus multiplierBonus in bonus.globalBonuses)
+                if (multiplierBonus.multiplier == multiplier)
+                    total += multiplierBonus.bonus;
         return total;
     }
 
@@ -165,12 +165,12 @@ public class EventActivity
 
         foreach (Activity_PassiveBonus bonus in Activity.ActiveRules<Activity_PassiveBonus>())
         {
-            foreach (Activity_PassiveBonus.AttributeBonus b in bonus.attributeBonuses)
+            foreach (Activity_PassiveBonus.AttributeBonus attributeBonus in bonus.attributeBonuses)
             {
-                CustomAttribute attribute = hero.GetAttribute((int)b.attribute);
+                CustomAttribute attribute = hero.GetAttribute((int)attributeBonus.attribute);
                 if (attribute == null)
                     continue;
-                AttributeModifier modifier = new AttributeModifier(1f + b.bonus, AttributeModifierAlgorithmType.LinearMultiplication);
+                AttributeModifier modifier = new AttributeModifier(1f + attributeBonus.bonus, AttributeModifierAlgorithmType.LinearMultiplication);
                 attribute.AddModifier(modifier);
                 applied.Add(new KeyValuePair<CustomAttribute, AttributeModifier>(attribute, modifier));
             }
