@@ -186,22 +186,22 @@ public class ZombieGroupLeader : MonoBehaviour, IDeath
     {
         if(overrideData.override_noPanic == false)
         {
-            foreach (GameObject obj in SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies)
+            foreach (GameObject zombie in SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies)
             {
                 // The leader is skipped as well as any other leader below, so panic only hits
                 // followers.
-                if (obj == gameObject) continue;
+                if (zombie == gameObject) continue;
 
-                float sqrHorizontalDistance = CustomMethods.GetSquaredHorizontalDistance(transform.position, obj.transform.position);
+                float sqrHorizontalDistance = CustomMethods.GetSquaredHorizontalDistance(transform.position, zombie.transform.position);
 
                 // Squared distances are compared to avoid a square root; a radius of 15 covers 225
                 // squared units horizontally.
                 if (sqrHorizontalDistance <= deathEffect_radius * deathEffect_radius)
                 {
-                    ZombieGroupLeader leader = obj.GetComponent<ZombieGroupLeader>();
+                    ZombieGroupLeader leader = zombie.GetComponent<ZombieGroupLeader>();
                     if (leader != null) continue;
 
-                    if (obj.CompareTag(GlobalSettings.tag_prop)) continue;
+                    if (zombie.CompareTag(GlobalSettings.tag_prop)) continue;
 
                     var blindEffect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.blind, null);
                     // Each follower gets its own pooled blind effect, but all share the leader's
@@ -209,12 +209,12 @@ public class ZombieGroupLeader : MonoBehaviour, IDeath
                     blindEffect.param = deathEffect_blind_param;
 
                     // Add blind effect.
-                    ExecuteEvents.Execute<IEffectable>(obj, null, (x, y) => x.Add(blindEffect, false));
+                    ExecuteEvents.Execute<IEffectable>(zombie, null, (x, y) => x.Add(blindEffect, false));
 
                     // unequip skill
-                    ExecuteEvents.Execute<IEquipmentOwner>(obj, null, (x, y) => x.UnequipAll());
+                    ExecuteEvents.Execute<IEquipmentOwner>(zombie, null, (x, y) => x.UnequipAll());
 
-                    DamagableZombieLogic dam = obj.GetComponent<DamagableZombieLogic>();
+                    DamagableZombieLogic dam = zombie.GetComponent<DamagableZombieLogic>();
 
                     // clear shield
                     if (dam != null && dam.Shield != null)
@@ -227,7 +227,7 @@ public class ZombieGroupLeader : MonoBehaviour, IDeath
                     }
 
                     // Set health as 1/3.
-                    IHealth health = obj.GetComponent<IHealth>();
+                    IHealth health = zombie.GetComponent<IHealth>();
                     // Integer division: 10 HP becomes 3, and 1 or 2 HP becomes 1 through the Max,
                     // so panic never kills.
                     health.CurrentHP = Mathf.Max(1, health.CurrentHP / 3);
