@@ -212,7 +212,7 @@ public class SurvivalModePropPattern : MonoBehaviour
             center.currentState = StageCoordinatePoint.State.empty;
         }
 
-        bool flag = false;
+        bool clearFailed = false;
 
         int transformChildCount = transform.childCount;
         try
@@ -244,7 +244,7 @@ public class SurvivalModePropPattern : MonoBehaviour
         }
         catch(System.Exception e)
         {
-            flag = true;
+            clearFailed = true;
             if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.HIGH))
             {
                 Debug.LogErrorFormat("Failed to clear a prop pattern {0}. disable the pattern directly. Exception: {1}", this.name, e);
@@ -262,7 +262,7 @@ public class SurvivalModePropPattern : MonoBehaviour
 
         // If an exception stopped the clearing, the whole pattern object is disabled so no
         // leftover props stay visible.
-        if(flag)
+        if(clearFailed)
         {
             gameObject.SetActive(false);
         }
