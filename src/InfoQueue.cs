@@ -114,8 +114,7 @@ public class InfoQueue : MonoBehaviour
 
 		GameObject uiInfoObj = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn (uiInfoPrefab, pos, parent);
 		try {
-			UIDynamicText temp = uiInfoObj.GetComponent<UIDynamicText> ();
-			return temp;
+			return uiInfoObj.GetComponent<UIDynamicText> ();
 		} catch (System.NullReferenceException ex) {
 			throw ex;
 		}
