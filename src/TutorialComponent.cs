@@ -64,18 +64,18 @@ public class TutorialComponent : MonoBehaviour, ILevelID, IEventSystemHandler {
         }
     }
 
-    public virtual void Handle_OnTutorialStarted(TutorialComponent obj)
+    public virtual void Handle_OnTutorialStarted(TutorialComponent tutorial)
     {
-        if (obj != this)
+        if (tutorial != this)
         {
             // Any other tutorial starting marks this one as blocked until that tutorial completes.
             inAnotherTutorial = true;
         }
     }
 
-    private void Handle_OnTutorialCompleted(TutorialComponent obj)
+    private void Handle_OnTutorialCompleted(TutorialComponent tutorial)
     {
-        if (obj != this)
+        if (tutorial != this)
         {
             inAnotherTutorial = false;
         }
