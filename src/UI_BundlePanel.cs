@@ -176,9 +176,9 @@ public class UI_BundlePanel : UI_Panel {
     }
 
     GameObject findBundleObject(string name) {
-        foreach (Transform obj in contentList) {
-            if (obj.GetComponent<UI_BundleItem>().BundleID == name) {
-                return obj.gameObject;
+        foreach (Transform child in contentList) {
+            if (child.GetComponent<UI_BundleItem>().BundleID == name) {
+                return child.gameObject;
             }
         }
         return null;
