@@ -77,9 +77,9 @@ public class BallModifier_CursedFire : BallModifier_Burn
         if (target.HasLayer(hitLayer.value) && ExecuteEvents.CanHandleEvent<IEffectable>(target))
         {
             // get effectObj
-            EffectableObject obj = target.GetComponent<EffectableObject>();
+            EffectableObject effectable = target.GetComponent<EffectableObject>();
 
-            BattleEffect effect = obj.GetEffect(BattleEffectName.cursedFire);
+            BattleEffect effect = effectable.GetEffect(BattleEffectName.cursedFire);
             BattleEffectCursedFire effectBurn = (effect == null) ? null : effect as BattleEffectCursedFire;
 
             // new a burnEffect object for the target
