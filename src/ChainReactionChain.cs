@@ -96,10 +96,10 @@ public class ChainReactionChain : MonoBehaviour
         }
     }
 
-    public void Initialize(GameObject obj1, GameObject obj2)
+    public void Initialize(GameObject anchor1, GameObject anchor2)
     {
-        anchor_1 = obj1;
-        anchor_2 = obj2;
+        anchor_1 = anchor1;
+        anchor_2 = anchor2;
     }
 
 
