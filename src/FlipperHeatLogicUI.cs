@@ -97,9 +97,9 @@ public class FlipperHeatLogicUI : MonoBehaviour
 			// Moves the shown value at 10 units a second toward the target, read from the flipper
 			// each frame. Ratio is shown/threshold, so 6 of 12 gives a half-filled bar at the
 			// gradient midpoint.
-			int num = ((!(targetHeatValue > currentHeatValue)) ? (-1) : 1);
-			currentHeatValue += (float)num * showHeatTextSpeed * Time.deltaTime;
-			if ((float)num * (currentHeatValue - targetHeatValue) > 0f)
+			int direction = ((!(targetHeatValue > currentHeatValue)) ? (-1) : 1);
+			currentHeatValue += (float)direction * showHeatTextSpeed * Time.deltaTime;
+			if ((float)direction * (currentHeatValue - targetHeatValue) > 0f)
 			{
 				currentHeatValue = targetHeatValue;
 			}
