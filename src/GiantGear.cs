@@ -45,9 +45,9 @@ public class GiantGear : MonoBehaviour
 
     void OnEnable()
     {
-        Vector3 v3 = transform.position;
-        v3.y = startHeight;
-        transform.position = v3;
+        Vector3 position = transform.position;
+        position.y = startHeight;
+        transform.position = position;
 
         // The coroutine is started before the parts are hidden; it yields before using them, so
         // the order holds.
