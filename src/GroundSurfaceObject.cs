@@ -64,11 +64,11 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
       return;
     // A timer of exactly zero neither counts down nor deactivates, so a patch with zero time stays
     // active until something else turns it off.
-    if ((double) this.lifeTimer > 0.0)
+    if (this.lifeTimer > 0.0)
     {
       this.lifeTimer -= Time.deltaTime;
     }
-    else if ((double) this.lifeTimer < 0.0)
+    else if (this.lifeTimer < 0.0)
     {
       this.lifeTimer = 0.0f;
       this.SetActive(false);
@@ -89,14 +89,14 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
     this.lifeTimer = 0.0f;
     // Releases a ball still on the patch when pooled or disabled, since no OnTriggerExit will
     // arrive for it.
-    if ((UnityEngine.Object) this.ballInTouch != (UnityEngine.Object) null)
+    if (this.ballInTouch != null)
     {
-      PinballGameLogic component = this.ballInTouch.GetComponent<PinballGameLogic>();
-      if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.RemoveGroundSurfaceObject(this) == 0)
+      PinballGameLogic pinballGameLogic = this.ballInTouch.GetComponent<PinballGameLogic>();
+      if (pinballGameLogic != null && pinballGameLogic.RemoveGroundSurfaceObject(this) == 0)
         this.OnBallExitGroundSurfaceGroup(this.ballInTouch.gameObject);
       this.StopAffectBall(this.ballInTouch.gameObject);
     }
-    this.ballInTouch = (PinballPhysicalLogic) null;
+    this.ballInTouch = null;
     this.SetActive(false);
   }
 
@@ -118,9 +118,9 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
       return;
     GroundSurfaceObject.GroundSurfaceEvent pinballEnterTrigger = GroundSurfaceObject.OnPinballEnterGroundSurfaceTrigger;
     if (pinballEnterTrigger != null)
-      pinballEnterTrigger((IGroundSurface) this, col.gameObject);
+      pinballEnterTrigger(this, col.gameObject);
     PinballGameLogic pinballGameLogic = col.GetComponent<PinballGameLogic>();
-    if ((UnityEngine.Object) pinballGameLogic == (UnityEngine.Object) null)
+    if (pinballGameLogic == null)
       return;
     // The ball keeps a count of overlapping surfaces; the group-enter hook fires only on the first
     // one, so touching neighbouring patches does not re-trigger it.
@@ -139,15 +139,15 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
       return;
     GroundSurfaceObject.GroundSurfaceEvent pinballExitTrigger = GroundSurfaceObject.OnPinballExitGroundSurfaceTrigger;
     if (pinballExitTrigger != null)
-      pinballExitTrigger((IGroundSurface) this, col.gameObject);
-    PinballGameLogic component = col.GetComponent<PinballGameLogic>();
-    if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+      pinballExitTrigger(this, col.gameObject);
+    PinballGameLogic pinballGameLogic = col.GetComponent<PinballGameLogic>();
+    if (pinballGameLogic == null)
       return;
     // Group-exit runs only when the ball leaves its last surface, which is when the tint is
     // removed.
-    if (component.RemoveGroundSurfaceObject(this) == 0)
+    if (pinballGameLogic.RemoveGroundSurfaceObject(this) == 0)
       this.OnBallExitGroundSurfaceGroup(col.gameObject);
-    this.ballInTouch = (PinballPhysicalLogic) null;
+    this.ballInTouch = null;
     this.StopAffectBall(col.gameObject);
   }
 
@@ -169,7 +169,7 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
     for (int index = 0; index < vertices.Length; ++index)
     {
       float horizontalDistance = CustomMethods.GetHorizontalDistance(Vector3.zero, vertices[index]);
-      if ((double) horizontalDistance > (double) maxDistance)
+      if (horizontalDistance > maxDistance)
         maxDistance = horizontalDistance;
     }
     // Vertices within meshTransformDistance of the outermost ring count as edge; e.g. max 1.0 and
@@ -178,7 +178,7 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
     List<int> edgeIndices = new List<int>();
     for (int index = 0; index < vertices.Length; ++index)
     {
-      if ((double) CustomMethods.GetHorizontalDistance(Vector3.zero, vertices[index]) > (double) edgeDistance)
+      if (CustomMethods.GetHorizontalDistance(Vector3.zero, vertices[index]) > edgeDistance)
         edgeIndices.Add(index);
     }
     // Sort key is the angle from +Z measured clockwise over 0..360: x > 0 gives the plain angle, x
@@ -222,10 +222,10 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
     {
       // Keeps any time already set by SetTime before activation; the base duration applies only
       // when none is left.
-      if ((double) this.lifeTimer <= 0.0)
+      if (this.lifeTimer <= 0.0)
         this.SetTime(this.baseTime);
       this.anim.Play("Expand");
-      if ((UnityEngine.Object) this.fx_bubble != (UnityEngine.Object) null)
+      if (this.fx_bubble != null)
         this.fx_bubble.Play();
       // A random size within scaleMin..scaleMax is picked on each activation, always from the
       // scale captured in Awake, so sizes do not compound.
@@ -237,7 +237,7 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
     else
     {
       this.anim.Play("Disappear");
-      if ((UnityEngine.Object) this.fx_bubble != (UnityEngine.Object) null)
+      if (this.fx_bubble != null)
         this.fx_bubble.Stop();
       if (GroundSurfaceObject.OnGroundSurfaceDeactivated == null)
         return;
@@ -272,7 +272,7 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
   public virtual void OnBallExitGroundSurfaceGroup(GameObject ball)
   {
     // Only surfaces with a named colour mod tint balls, so only those need the tint removed.
-    if (string.IsNullOrEmpty(this.colorMod.name) || !((UnityEngine.Object) ball != (UnityEngine.Object) null))
+    if (string.IsNullOrEmpty(this.colorMod.name) || !(ball != null))
       return;
     ball.GetComponent<ChangeColorLogic>()?.RemoveColorChange(this.colorMod.name);
   }
@@ -303,7 +303,7 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
   {
     if (GroundSurfaceObject.OnAffected == null)
       return;
-    GroundSurfaceObject.OnAffected((GameObject) null, elementType, this, cleanLevel);
+    GroundSurfaceObject.OnAffected(null, elementType, this, cleanLevel);
   }
 
   private void GameController_OnLevelFinished(int obj) => this.SetActive(false);
