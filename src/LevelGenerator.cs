@@ -78,16 +78,16 @@ public class LevelGenerator
 
 		for (int i = 0; i < _dynamicLevelData.SpecifiedLevels.Count; i++)
 		{
-			SpecifiedLevelData temp = _dynamicLevelData.SpecifiedLevels[i];
+			SpecifiedLevelData specifiedLevel = _dynamicLevelData.SpecifiedLevels[i];
 			// Elite and solo runs skip levels flagged ignoredInEliteMode.
-			if ((SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.elite || SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.solo) && temp.ignoredInEliteMode)
+			if ((SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.elite || SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.solo) && specifiedLevel.ignoredInEliteMode)
 				continue;
 
 			// These prologue scenes are dropped unless the current player should play the
 			// prologue.
-			if(!Singleton<GlobalGameController>.Instance.CurrentPlayer.ShouldPlayPrologueLevel && (temp.name.Equals("Prologue_Ultimate_01") || temp.name.Equals("Pre_prologue_0_0") || temp.name.Equals("Prologue_2ndGen")))
+			if(!Singleton<GlobalGameController>.Instance.CurrentPlayer.ShouldPlayPrologueLevel && (specifiedLevel.name.Equals("Prologue_Ultimate_01") || specifiedLevel.name.Equals("Pre_prologue_0_0") || specifiedLevel.name.Equals("Prologue_2ndGen")))
 				continue;
-			levelDatas.Add(temp.name);
+			levelDatas.Add(specifiedLevel.name);
 		}
 		stageAmount = levelDatas.Count;
 		for (int i = 0; i < levelDatas.Count; i++)
