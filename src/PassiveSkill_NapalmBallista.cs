@@ -201,7 +201,7 @@ public class PassiveSkill_NapalmBallista : PassiveSkill
 		trailFXInstance.SetActive(false);
 	}
 
-	private IEnumerator destroyFireTrailAfterDuration(GameObject obj, float dur)
+	private IEnumerator destroyFireTrailAfterDuration(GameObject fireTrail, float dur)
 	{
 		// The countdown uses scaled deltaTime, so the trail lasts longer while the game is paused
 		// or slowed.
@@ -210,8 +210,8 @@ public class PassiveSkill_NapalmBallista : PassiveSkill
 			dur -= Time.deltaTime;
 			yield return null;
 		}
-		if (obj != null)
-			Destroy(obj);
+		if (fireTrail != null)
+			Destroy(fireTrail);
 	}
 
 	private IEnumerator attachFXToBall()
@@ -283,8 +283,8 @@ public class PassiveSkill_NapalmBallista : PassiveSkill
 	{
 		// A landing is treated like an impact with no target. The keepDefaultLogic result is
 		// discarded.
-		bool temp = false;
-		onBallistaImpact(pinball, null, ref temp);
+		bool keepDefaultLogic = false;
+		onBallistaImpact(pinball, null, ref keepDefaultLogic);
 	}
 
 	//Shooting downwards
