@@ -715,13 +715,13 @@ public class SurvivalModeZombieSpawner : MonoBehaviour, ILevelID, IZombieSpawner
             ElementType heroElement = ElementRelation.GetStrongElement(hero.Element);
             if (heroElement == element || (asset != null && element == ElementType.None && asset.BaseElement == heroElement))
             {
-                int temp = (int)heroElement;
-                temp++;
-                if (temp > 4)
+                int nextElement = (int)heroElement;
+                nextElement++;
+                if (nextElement > (int)ElementType.Nature)
                 {
-                    temp = 1;
+                    nextElement = (int)ElementType.Fire;
                 }
-                element = (ElementType)temp;
+                element = (ElementType)nextElement;
                 if (forceElementChange)
                 {
                     currentElement = element;
