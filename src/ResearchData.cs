@@ -71,11 +71,11 @@ public class ConditionUpgrade
     // Get string that describes the upgrade conditions
     public string getDescription()
     {
-        string temp = string.Empty;
-        // A missing key leaves temp null, so the method returns empty.
-        Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(name, out temp);
-        if (!string.IsNullOrEmpty(temp))
-            return string.Format(temp,paramValue.ToString());
+        string descriptionFormat = string.Empty;
+        // A missing key leaves descriptionFormat null, so the method returns empty.
+        Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(name, out descriptionFormat);
+        if (!string.IsNullOrEmpty(descriptionFormat))
+            return string.Format(descriptionFormat,paramValue.ToString());
         return string.Empty;
     }
 }
