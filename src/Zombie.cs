@@ -184,8 +184,8 @@ public class Zombie : Character {
 		CustomAttribute att = null;
 		for (int i = 0; i < baseData.upgradeDataList.Count; i++) {
 			if (attributeMap.TryGetValue(baseData.upgradeDataList[i].AttributeName, out att)) {
-				float val = baseData.upgradeDataList[i].GetAllUpgradedValue(tier, att.BaseValue);
-				att.LeveledValue = val;
+				float upgradedValue = baseData.upgradeDataList[i].GetAllUpgradedValue(tier, att.BaseValue);
+				att.LeveledValue = upgradedValue;
 			}
 		}
 	}
