@@ -131,10 +131,10 @@ public class UI_HelpWindowPanel : UI_Panel
 						RewardListData rewardList = level.DynamicLevelData.starRatingParameters.rewards[j];
 						int index = rewardList.rewardList.FindIndex(delegate(Reward rwd)
 						{
-							ZombieRollerz.Item temp = Singleton<ItemPool>.Instance.RewardToItem(rwd);
-							if (temp != null)
+							ZombieRollerz.Item rewardItem = Singleton<ItemPool>.Instance.RewardToItem(rwd);
+							if (rewardItem != null)
 							{
-								if (temp.ItemId.Equals(targetItem.ItemId))
+								if (rewardItem.ItemId.Equals(targetItem.ItemId))
 								{
 									return true;
 								}
@@ -160,10 +160,10 @@ public class UI_HelpWindowPanel : UI_Panel
 						RewardListData rewardList = level.DynamicLevelData.starRatingParameters.rewards[j];
 						int index = rewardList.rewardList.FindIndex(delegate(Reward rwd)
 						{
-							ZombieRollerz.Item temp = Singleton<ItemPool>.Instance.RewardToItem(rwd);
-							if (temp != null)
+							ZombieRollerz.Item rewardItem = Singleton<ItemPool>.Instance.RewardToItem(rwd);
+							if (rewardItem != null)
 							{
-								if (temp.ItemId.Equals(targetItem.ItemId))
+								if (rewardItem.ItemId.Equals(targetItem.ItemId))
 								{
 									return true;
 								}
@@ -184,10 +184,10 @@ public class UI_HelpWindowPanel : UI_Panel
 				// applied.
 				int index = level.DynamicLevelData.starRatingParameters.superRewards.FindIndex(delegate (Reward rwd)
 				{
-					ZombieRollerz.Item temp = Singleton<ItemPool>.Instance.RewardToItem(rwd);
-					if (temp != null)
+					ZombieRollerz.Item rewardItem = Singleton<ItemPool>.Instance.RewardToItem(rwd);
+					if (rewardItem != null)
 					{
-						if (temp.ItemId.Equals(targetItem.ItemId))
+						if (rewardItem.ItemId.Equals(targetItem.ItemId))
 						{
 							return true;
 						}
