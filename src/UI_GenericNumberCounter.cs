@@ -7,9 +7,9 @@ public class UI_GenericNumberCounter : MonoBehaviour
 	public void setNumber(int amount)
 	{
 		this.currentTime = 0f;
-		this.startNumber = (float)amount;
-		this.currentNumber = (float)amount;
-		this.desiredNumber = (float)amount;
+		this.startNumber = amount;
+		this.currentNumber = amount;
+		this.desiredNumber = amount;
 		this.updateText();
 	}
 
@@ -56,13 +56,13 @@ public class UI_GenericNumberCounter : MonoBehaviour
 
 	public void addAmount(int amount)
 	{
-		this.desiredNumber += (float)amount;
+		this.desiredNumber += amount;
 		this.updateAmount();
 	}
 
 	public void subtractAmount(int amount)
 	{
-		this.desiredNumber -= (float)amount;
+		this.desiredNumber -= amount;
 		this.updateAmount();
 	}
 
