@@ -80,8 +80,8 @@ public class PinballUtility : SingleInstance<PinballUtility> {
 			screenPosition.x = UnityEngine.Random.Range (screenPosition.x - _posOffset, screenPosition.x + _posOffset);
 			screenPosition.y = UnityEngine.Random.Range (screenPosition.y - _posOffset * 0.5f, screenPosition.y + _posOffset * 0.5f);
 		}
-		screenPosition.x = Mathf.Clamp (screenPosition.x, (float)Screen.width * 0.05f, (float)Screen.width * 0.95f);
-		screenPosition.y = Mathf.Clamp (screenPosition.y, (float)Screen.height * 0.05f, (float)Screen.height * 0.95f);
+		screenPosition.x = Mathf.Clamp (screenPosition.x, Screen.width * 0.05f, Screen.width * 0.95f);
+		screenPosition.y = Mathf.Clamp (screenPosition.y, Screen.height * 0.05f, Screen.height * 0.95f);
 
 		// Random size factor runs from 1 to 1 + sizeOffset; with the default 0.3 a font size of 40
 		// becomes 40 to 52.
