@@ -98,8 +98,8 @@ public class FlipperHeatLogicUI : MonoBehaviour
 			// each frame. Ratio is shown/threshold, so 6 of 12 gives a half-filled bar at the
 			// gradient midpoint.
 			int direction = ((!(targetHeatValue > currentHeatValue)) ? (-1) : 1);
-			currentHeatValue += (float)direction * showHeatTextSpeed * Time.deltaTime;
-			if ((float)direction * (currentHeatValue - targetHeatValue) > 0f)
+			currentHeatValue += direction * showHeatTextSpeed * Time.deltaTime;
+			if (direction * (currentHeatValue - targetHeatValue) > 0f)
 			{
 				currentHeatValue = targetHeatValue;
 			}
