@@ -61,7 +61,7 @@ public class BallModifier_Antigravity : BallModifier
 		get {
 			// Example: base 1, 0.5 per level, level 3, attribute 100 gives (1 + 1) × 100 = 200
 			// lift damage.
-			return (baseDamageScale + damageScalePerLevel * (Level - 1)) * owner.GetAttribute(3).CurrentValue;
+			return (baseDamageScale + damageScalePerLevel * (Level - 1)) * owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue;
 		}
 	}
 
@@ -69,7 +69,7 @@ public class BallModifier_Antigravity : BallModifier
 		get {
 			if(Level >= 3) {
 				// The tiered drop damages grow from level 3, and all three return 0 below it.
-				return (baseDamageScaleToNormal + damageScaleToNormalPerLevel * (Level - 3)) * owner.GetAttribute(3).CurrentValue;
+				return (baseDamageScaleToNormal + damageScaleToNormalPerLevel * (Level - 3)) * owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue;
 			}
 			return 0f;
 		}
@@ -78,7 +78,7 @@ public class BallModifier_Antigravity : BallModifier
 	protected float calculatedDropDamageToElite {
 		get {
 			if(Level >= 3) {
-				return (baseDamageScaleToElite + damageScaleToElitePerLevel * (Level - 3)) * owner.GetAttribute(3).CurrentValue;
+				return (baseDamageScaleToElite + damageScaleToElitePerLevel * (Level - 3)) * owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue;
 			}
 			return 0f;
 		}
@@ -87,7 +87,7 @@ public class BallModifier_Antigravity : BallModifier
 	protected float calculatedDropDamageToMaster {
 		get {
 			if(Level >= 3) {
-				return (baseDamageScaleToMaster + damageScaleToMasterPerLevel * (Level - 3)) * owner.GetAttribute(3).CurrentValue;
+				return (baseDamageScaleToMaster + damageScaleToMasterPerLevel * (Level - 3)) * owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue;
 			}
 			return 0f;
 		}
@@ -142,7 +142,7 @@ public class BallModifier_Antigravity : BallModifier
 		if(owner != null) {
 			// Only the base is cached here. The applied value is recomputed before each hit on an
 			// immune zombie.
-			elementDamage.damage = owner.GetAttribute(3).CurrentIntValue;
+			elementDamage.damage = owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentIntValue;
 		}
 		
 		// These are static events, so every enabled antigravity modifier handles every lifted
@@ -290,7 +290,7 @@ public class BallModifier_Antigravity : BallModifier
 
 				// 檢查避免物理效果
 				if(effectImmune != null && effectImmune.IsImmuneToEffect(BattleEffectGenre.physics)) {
-					elementDamage.damage = (int) (owner.GetAttribute(3).CurrentIntValue * calculatedL6DamageMultiplier);
+					elementDamage.damage = (int) (owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentIntValue * calculatedL6DamageMultiplier);
 					if(Level >= 6) {
 						elementDamage.damage = (int) (elementDamage.damage * L6_bonusMultiplierToUnliftableZombies);
 					}
