@@ -106,12 +106,12 @@ public class LevelChallengeAttackOfTitan : LevelChallengeSpecialMode
                     if (cloneRanged != null)
                     {
                         ExecuteEvents.Execute<IEffectImmune>(cloneObj, null, (x, y) => x.ImmuneToAllEffects = true);
-                        cloneLogic.ZombieInstance.GetAttribute(10).AddModifier(atkRangeMod);//(int)ZombieAttributeType.atk_range
-                        cloneLogic.ZombieInstance.GetAttribute(0).AddModifier(hpMod);
+                        cloneLogic.ZombieInstance.GetAttribute((int)CharacterAttributeName.AttackRange).AddModifier(atkRangeMod);
+                        cloneLogic.ZombieInstance.GetAttribute((int)CharacterAttributeName.Health).AddModifier(hpMod);
                         // MaxHP is set after the health modifier so it reads the pinned value.
-                        cloneLogic.GetComponent<IHealth>().MaxHP = (int)cloneLogic.ZombieInstance.GetAttribute(0).CurrentValue;
+                        cloneLogic.GetComponent<IHealth>().MaxHP = (int)cloneLogic.ZombieInstance.GetAttribute((int)CharacterAttributeName.Health).CurrentValue;
                     }
-                    cloneLogic.ZombieInstance.GetAttribute(8).AddModifier(speedMod);//(int)ZombieAttributeType.speed
+                    cloneLogic.ZombieInstance.GetAttribute((int)CharacterAttributeName.MovementSpeed).AddModifier(speedMod);
                     // The clone is activated before the mass modifier, scale and target are
                     // applied; ZombieLogic_OnZombieActivated also fires for these clones.
                     ExecuteEvents.Execute<IActive>(cloneObj, null, (x, y) => x.SetActive(true));
