@@ -398,7 +398,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
         foreach (Match m in m3) {
             ttvMod = float.Parse(m.Value.Replace("~", string.Empty), NumberStyles.Any, CultureInfo.InvariantCulture);
             if (h != null)
-                txtvalue = string.Format (Singleton<TextDatabase>.Instance.uielementData.skillcardactualvalue, string.Format("<color=blue>{0:##.##}</color>", ttvMod / 100f * h.GetAttribute(0).CurrentValue), ttvMod, Singleton<TextDatabase>.Instance.uielementData.health);
+                txtvalue = string.Format (Singleton<TextDatabase>.Instance.uielementData.skillcardactualvalue, string.Format("<color=blue>{0:##.##}</color>", ttvMod / 100f * h.GetAttribute((int)CharacterAttributeName.Health).CurrentValue), ttvMod, Singleton<TextDatabase>.Instance.uielementData.health);
             else
                 txtvalue = string.Format(Singleton<TextDatabase>.Instance.uielementData.skillcardpercent, ttvMod, Singleton<TextDatabase>.Instance.uielementData.health);
             theText = Regex.Replace(theText, m.Value, txtvalue, opt);
