@@ -118,8 +118,8 @@ public class UltimateSkill_LovelyAttack : UltimateSkill
         // All effect params are filled here, before any heart coroutine starts, so every target of
         // one cast gets the same values.
         charmEffectParam.duration = charm_duration;
-        // Charm strength scales with the owner's attribute 1 times the summed tier multipliers.
-        charmEffectParam.initDegree = ZombieAttackMultiplier * owner.GetAttribute(1).CurrentValue;
+        // Charm strength scales with the owner's Attack attribute times the summed tier multipliers.
+        charmEffectParam.initDegree = ZombieAttackMultiplier * owner.GetAttribute((int)CharacterAttributeName.Attack).CurrentValue;
 
         exorciseEffectParam.duration = charm_duration;
         exorciseEffectParam.initDegree = 1;
