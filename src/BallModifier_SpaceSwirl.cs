@@ -311,8 +311,8 @@ public class BallModifier_SpaceSwirl : BallModifier
 						// Poison lasts four times the reverse duration, e.g. 4 s reverse gives 16
 						// s poison at level 5.
 						effectParam.duration = duration*4;
-						var effect2 = (BattleEffectPoison)Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.poisoned, effectParam, owner);
-						effectableOwner.Add(effect2);
+						var poisonEffect = (BattleEffectPoison)Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.poisoned, effectParam, owner);
+						effectableOwner.Add(poisonEffect);
 					}
 				}
 			}
