@@ -396,7 +396,7 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 	/// </summary>
 	protected virtual GameObject DecideBulletPrefab()
 	{
-		GameObject res = ammo;
+		GameObject bulletPrefab = ammo;
 
 		if (ammos.Length > 0)
 		{
@@ -416,13 +416,13 @@ public class BasicCharacterRangeAttack : AbstracterCharacterAttackable
 
 				if (rand <= ammos[i].finalWeight + baseWeight)
 				{
-					res = ammos[i].prefab;
+					bulletPrefab = ammos[i].prefab;
 					break;
 				}
 			}
 		}
 
-		return res;
+		return bulletPrefab;
 	}
 
 	protected virtual void SpawnBullet()
