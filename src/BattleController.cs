@@ -2248,7 +2248,7 @@ public class BattleController : SingleInstance<BattleController> {
 		}
 	}
 
-	private void HeroSpellCaster_OnHeroCastSkillBegin(Hero arg1, UltimateSkill arg2) {
+	private void HeroSpellCaster_OnHeroCastSkillBegin(Hero hero, UltimateSkill skill) {
 		IsHeroCastingSpell = true;
 	}
 		
