@@ -20,16 +20,16 @@ public class GachaItem : Item
     public override void Init()
     {
         base.Init();
-        string gt;
-        if (!this.customDataDictionary.TryGetValue("GachaType", out gt))
+        string customGachaType;
+        if (!this.customDataDictionary.TryGetValue("GachaType", out customGachaType))
         {
             this.gachaType = "normal";
-            gt = this.gachaType;
+            customGachaType = this.gachaType;
             if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.MAP, DebugLogUtility.Degree.HIGH)) { 
                 Debug.LogError("UNABLE TO FIND GachaType in Custom Data");
             }
         }
-        this.gachaType = gt;
-        this.ItemId = string.Format("{0}{1}", "gacha_", gt);
+        this.gachaType = customGachaType;
+        this.ItemId = string.Format("{0}{1}", "gacha_", customGachaType);
     }
 }
