@@ -184,7 +184,7 @@ public class SurvivalModeZombieSpawner : MonoBehaviour, ILevelID, IZombieSpawner
             randomZombiePatternList.Add(clone);
         }
     }
-    void BattleController_OnBattleOver(int arg1, bool arg2)
+    void BattleController_OnBattleOver(int stageId, bool isWin)
     {
         // Ends any running spawn or push coroutine. isSpawning is not reset here, so
         // StartSpawnZombies stays blocked until Stop is called.
