@@ -195,8 +195,8 @@ public class SurvivalModeZombieSpawnerManager : MonoBehaviour {
                 CustomMethods.ShuffleList(activatedSideSpawnerList);
                 // Waves are added to all chosen spawners before any starts spawning.
                 for (int j = 0; j < Mathf.Min(activatedSideSpawnerList.Count, param.maxNum); j++) {
-                    var spawner2 = activatedSideSpawnerList[j];
-                    spawner2.MyZombieWave.AddWave();
+                    var spawner = activatedSideSpawnerList[j];
+                    spawner.MyZombieWave.AddWave();
                 }
                 var elementID = 0;
                 for (int j = 0; j < Mathf.Min(activatedSideSpawnerList.Count, param.maxNum); j++) {
