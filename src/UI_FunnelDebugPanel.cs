@@ -25,12 +25,12 @@ public class UI_FunnelDebugPanel : MonoBehaviour
         int i = 0;
         // Count of funnel events seen so far. A step shows as ok only when its parsed funnel
         // number equals this position, so list order must match funnel numbering.
-        int se = 0;
+        int funnelEventCount = 0;
         foreach (AnalyticToggle at in AnalyticsManager.analyticToggleList)
         {
             if (AnalyticsManager.isFunnelEvent(at.analytic))
             {
-                if ((int)AnalyticsManager.parseFunnelEvent(at.analytic) == se)
+                if ((int)AnalyticsManager.parseFunnelEvent(at.analytic) == funnelEventCount)
                 {
                     if (string.IsNullOrEmpty(lineArray[i % lines]))
                         lineArray[i % lines] = string.Format(okWrapper, at.analytic);
@@ -44,10 +44,10 @@ public class UI_FunnelDebugPanel : MonoBehaviour
                     else
                         lineArray[i % lines] += string.Format("\t" + notOkWrapper, at.analytic);
                 }
-                i++; se++;
+                i++; funnelEventCount++;
             }
             // Checked separately from the funnel test. A trigger takes a slot but does not advance
-            // se, and an analytic passing both tests takes two slots.
+            // funnelEventCount, and an analytic passing both tests takes two slots.
             if (AnalyticsManager.isTriggerEvent(at.analytic))
             {
                 if (string.IsNullOrEmpty(lineArray[i % lines]))
