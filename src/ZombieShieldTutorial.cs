@@ -55,9 +55,9 @@ public class ZombieShieldTutorial : TutorialComponent {
 		Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.zShield = true;
 	}
 	
-	void HandleOnEnterPhase (LevelLogic arg1, int arg2) 	
+	void HandleOnEnterPhase (LevelLogic levelLogic, int phase) 	
 	{
-		if(arg1.LevelID==LevelID) {
+		if(levelLogic.LevelID==LevelID) {
 			// Unsubscribes on the first phase entered in this level, so the tutorial starts only
 			// once.
 			LevelLogic.OnEnterPhase -= HandleOnEnterPhase;
