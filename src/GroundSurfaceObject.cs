@@ -306,7 +306,7 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
     GroundSurfaceObject.OnAffected(null, elementType, this, cleanLevel);
   }
 
-  private void GameController_OnLevelFinished(int obj) => this.SetActive(false);
+  private void GameController_OnLevelFinished(int stageId) => this.SetActive(false);
 
   public delegate void GroundSurfaceEvent(IGroundSurface surface, GameObject pinball);
 }
