@@ -36,7 +36,7 @@ public class LevelPointPath : MonoBehaviour
         Map.OnMapInitialized -= Map_OnMapInitialized;
     }
 
-    void Map_OnMapInitialized(Map obj)
+    void Map_OnMapInitialized(Map map)
     {
         Init();
     }
