@@ -264,7 +264,7 @@ public class PinballHeavyZGameLogic : PinballGameLogic
         }
     }
 
-    private void SurvivalModeStageController_OnEnterBonusLevel(SurvivalModeStageController obj)
+    private void SurvivalModeStageController_OnEnterBonusLevel(SurvivalModeStageController stageController)
     {
         OnDisappear();
     }
