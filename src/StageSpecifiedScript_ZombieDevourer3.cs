@@ -38,7 +38,7 @@ public class StageSpecifiedScript_ZombieDevourer3 : MonoBehaviour, ILevelID
         LevelLogic.OnEnterPhase += LevelLogic_OnEnterPhase;
     }
 
-    void BattleController_OnEnterCinematic(int obj)
+    void BattleController_OnEnterCinematic(int stageId)
     {
         // Each cinematic handler unsubscribes itself, so the tutorial runs at most once per stage
         // entry.
@@ -46,7 +46,7 @@ public class StageSpecifiedScript_ZombieDevourer3 : MonoBehaviour, ILevelID
         BattleController.OnExitCinematic += BattleController_OnExitCinematic;
     }
 
-    void BattleController_OnExitCinematic(int obj)
+    void BattleController_OnExitCinematic(int stageId)
     {
         BattleController.OnExitCinematic -= BattleController_OnExitCinematic;
         StartCoroutine(TutorialCoroutine());
