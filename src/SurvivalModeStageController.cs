@@ -655,7 +655,7 @@ public class SurvivalModeStageController : LevelLogic {
 		}
 	}
 
-	private void OnSurvivalModeSpecialModeFinished (SurvivalModeSpecialModeController obj) {
+	private void OnSurvivalModeSpecialModeFinished (SurvivalModeSpecialModeController specialModeController) {
 		// Counts the phase played as a special mode as cleared and skips it, unless the next phase
 		// is a boss or mini-boss phase.
 		if ((currentPhase + 1) % period != 0 && (currentPhase + 1) % miniPeriod != 0) {
