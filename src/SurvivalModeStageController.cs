@@ -220,7 +220,7 @@ public class SurvivalModeStageController : LevelLogic {
 		// points each period; with period 9, phase 18 gives 9 and phase 19 gives 1.
 		int fixPhase = phase % period;
 		int initDif = initLevelDifficulty;
-		int difReductionTime = (int)((phase - 1) / period);
+		int difReductionTime = (phase - 1) / period;
 		difReductionTime = Mathf.Max (0, difReductionTime);
 		if (fixPhase == 0) fixPhase = period;
 		// Difficulty base grows per completed period but never drops below initLevelDifficulty:
