@@ -127,7 +127,7 @@ public class UI_SkillInfoPanel : MonoBehaviour
 
     public void addEquippable(Hero h)
     {
-        GameObject clone = (GameObject)Instantiate(equippablePrefab);
+        GameObject clone = Instantiate(equippablePrefab);
         clone.transform.SetParent(equippableGroup);
         clone.transform.localScale = Vector3.one;
         clone.GetComponent<Image>().sprite = h.DialogIcon;
