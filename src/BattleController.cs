@@ -322,7 +322,7 @@ public class BattleController : SingleInstance<BattleController> {
 			// null it stays null and is tried again later.
 			if (_mainBall == null) {
 				try {
-					_mainBall = (Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject.GetComponent<HeroLogic>() as HeroLogic).MyBall;
+					_mainBall = Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject.GetComponent<HeroLogic>().MyBall;
 				} catch (System.NullReferenceException) {
 				}
 			}
