@@ -161,11 +161,11 @@ public class UI_BundleShop : MonoBehaviour
 
 	private GameObject findBundleObject(string name)
 	{
-		foreach (Transform transform in this.contentList)
+		foreach (Transform child in this.contentList)
 		{
-			if (transform.GetComponent<UI_BundleItem>().BundleID == name)
+			if (child.GetComponent<UI_BundleItem>().BundleID == name)
 			{
-				return transform.gameObject;
+				return child.gameObject;
 			}
 		}
 		return null;
@@ -175,10 +175,10 @@ public class UI_BundleShop : MonoBehaviour
 	{
 		CatalogItem catalogItem = Singleton<PlayFabManager>.Instance.getCatalogItem(sItem.ItemId);
 		Dictionary<string, string> dictionary = PlayFabManager.deserializeString(catalogItem.CustomData);
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bundlePrefab, Vector3.zero, Quaternion.identity);
-		gameObject.transform.SetParent(parentTransform);
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.GetComponent<UI_BundleButton>().init(sItem, this);
+		GameObject bundleButton = UnityEngine.Object.Instantiate<GameObject>(this.bundlePrefab, Vector3.zero, Quaternion.identity);
+		bundleButton.transform.SetParent(parentTransform);
+		bundleButton.transform.localScale = Vector3.one;
+		bundleButton.GetComponent<UI_BundleButton>().init(sItem, this);
 	}
 
 	private void loadStore(PlayFabManager.ReceiveStoreDataResult data)
@@ -385,10 +385,10 @@ public class UI_BundleShop : MonoBehaviour
 		// another one.
 		if (isPanelEmpty && this.createNoBundlesObject)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.noBundlesText, Vector3.zero, Quaternion.identity);
-			gameObject.transform.SetParent(this.contentList);
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.GetComponentInChildren<Text>().text = Singleton<TextDatabase>.Instance.uielementData.noBundles;
+			GameObject noBundlesObject = UnityEngine.Object.Instantiate<GameObject>(this.noBundlesText, Vector3.zero, Quaternion.identity);
+			noBundlesObject.transform.SetParent(this.contentList);
+			noBundlesObject.transform.localScale = Vector3.one;
+			noBundlesObject.GetComponentInChildren<Text>().text = Singleton<TextDatabase>.Instance.uielementData.noBundles;
 		}
 		if (isPanelEmpty && this.disableParentObjectIfNoBundles)
 		{
