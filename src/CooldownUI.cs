@@ -30,11 +30,11 @@ public class CooldownUI : MonoBehaviour
 	protected virtual IEnumerator CountCooldown()
 	{
 		// With cooldown at zero or below, the loop is skipped and OnCooldownOver runs at once.
-		float t = cooldown;
-		while (t > 0f) {
+		float remainingTime = cooldown;
+		while (remainingTime > 0f) {
 			yield return new WaitForEndOfFrame();
-			t -= Time.deltaTime;
-			image.fillAmount = t / cooldown;
+			remainingTime -= Time.deltaTime;
+			image.fillAmount = remainingTime / cooldown;
 		}
 		OnCooldownOver();
 	}
