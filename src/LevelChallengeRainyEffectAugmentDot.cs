@@ -14,17 +14,17 @@ public class LevelChallengeRainyEffectAugmentDot : LevelChallengeMod
     {
         get
         {
-            int d = 1;
+            int damagePercent = 1;
             // Any mode other than survival, any or adventure deals 1%.
             if(levelMode == LevelMode.survival || levelMode == LevelMode.any)
             {
-                d = 1 + level;
+                damagePercent = 1 + level;
             }
             else if(levelMode == LevelMode.adventure)
             {
-                d = 3 + level;
+                damagePercent = 3 + level;
             }
-            return d;
+            return damagePercent;
         }
     }
 
