@@ -71,13 +71,13 @@ public class UI_PowerupPanelNode : MonoBehaviour
     /// </summary>
     public void disableAll()
     {
-        foreach(Transform a in transform)
+        foreach(Transform child in transform)
         {
             // Children holding a UISpritePop stay active, because the pop effect is played
             // straight after the node is cleared and redrawn.
-            if(a.GetComponent<UISpritePop>() == null)
+            if(child.GetComponent<UISpritePop>() == null)
             {
-                a.gameObject.SetActive(false);
+                child.gameObject.SetActive(false);
             }
         }
     }
