@@ -161,7 +161,7 @@ public class ZombiePoisonCannoneerSpellcaster : BasicCharacterSpellCaster
 
 	public delegate void CannoneerFury(int furyDegree);
 	public event CannoneerFury OnCannoneerFury;
-	public delegate void CannoneerDisabled(GameObject obj);
+	public delegate void CannoneerDisabled(GameObject cannoneer);
 	public event CannoneerDisabled OnCannoneerDisabled;
 	public float chargeMax = 300;
 	public float chargeSpeed = 1;
