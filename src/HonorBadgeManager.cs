@@ -21,17 +21,17 @@ public class PlayerHonorData
 	{
 		// Rebuilds the dictionary from scratch, since JsonUtility does not fill dictionaries.
 		this.dataDictionary = new Dictionary<string, PlayerHonorData.SinglePlayerData>(this.dataRawList.Count);
-		int num = 0;
-		foreach (string text in this.dataRawList)
+		int playerCount = 0;
+		foreach (string rawEntry in this.dataRawList)
 		{
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(rawEntry))
 			{
 				PlayerHonorData.SinglePlayerData singlePlayerData = new PlayerHonorData.SinglePlayerData();
-				singlePlayerData.Init(text);
+				singlePlayerData.Init(rawEntry);
 				// For a repeated player id only the first entry is kept.
 				if (!this.dataDictionary.ContainsKey(singlePlayerData.playfabId))
 				{
-					num++;
+					playerCount++;
 					this.dataDictionary.Add(singlePlayerData.playfabId, singlePlayerData);
 				}
 			}
@@ -40,7 +40,7 @@ public class PlayerHonorData
 		{
 			Debug.LogFormat("Honor Badge Manager is initialized. There are {0} players with badges.", new object[]
 			{
-				num
+				playerCount
 			});
 		}
 	}
@@ -68,19 +68,19 @@ public class PlayerHonorData
 			{
 				try
 				{
-					string[] array = rawData.Split(new char[]
+					string[] parts = rawData.Split(new char[]
 					{
 						','
 					});
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < parts.Length; i++)
 					{
 						if (i == 0)
 						{
-							this.playfabId = array[0];
+							this.playfabId = parts[0];
 						}
-						else if (!string.IsNullOrEmpty(array[i]))
+						else if (!string.IsNullOrEmpty(parts[i]))
 						{
-							this.badgeIds.Add(array[i]);
+							this.badgeIds.Add(parts[i]);
 						}
 					}
 					// Reversed so the last listed badge comes first.
@@ -183,36 +183,36 @@ public class HonorBadgeManager
 		}
 		if (CustomMethods.ContainsString(badgeId, "UI_monthlyleaderboard_", StringComparison.OrdinalIgnoreCase))
 		{
-			string text = "2019";
-			string arg = "1";
+			string year = "2019";
+			string month = "1";
 			try
 			{
 				// Expected id form is UI_monthlyleaderboard_<year>_<month>, for example
 				// UI_monthlyleaderboard_2020_3.
-				string text2 = badgeId.Remove(0, "UI_monthlyleaderboard_".Length);
-				string[] array = text2.Split(new char[]
+				string yearAndMonth = badgeId.Remove(0, "UI_monthlyleaderboard_".Length);
+				string[] parts = yearAndMonth.Split(new char[]
 				{
 					'_'
 				});
-				text = array[0];
-				arg = array[1];
+				year = parts[0];
+				month = parts[1];
 			}
-			catch (Exception arg2)
+			catch (Exception exception)
 			{
 				if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.SYSTEM, DebugLogUtility.Degree.HIGH))
 				{
 					Debug.LogErrorFormat("Failed to get year and month from the badge id {0}. Use 2019 and 1 instead. Exception: {1}", new object[]
 					{
 						badgeId,
-						arg2
+						exception
 					});
 				}
 			}
-			string text3 = instance.uielementData.honorbadge_survivalMonthly_d;
+			string descriptionFormat = instance.uielementData.honorbadge_survivalMonthly_d;
 			try
 			{
 				// The format string receives the month as {0} and the year as {1}.
-				result = string.Format(text3, arg, text);
+				result = string.Format(descriptionFormat, month, year);
 			}
 			catch (Exception)
 			{
@@ -232,32 +232,32 @@ public class HonorBadgeManager
 	/// </summary>
 	public int badgeAgeInMonths(string badgeId)
 	{
-		int num = 9999;
+		int badgeMonth = 9999;
 		if (CustomMethods.ContainsString(badgeId, "UI_monthlyleaderboard_", StringComparison.OrdinalIgnoreCase))
 		{
-			string text = "2019";
-			string text2 = "1";
+			string yearText = "2019";
+			string monthText = "1";
 			try
 			{
-				string text3 = badgeId.Remove(0, "UI_monthlyleaderboard_".Length);
-				string[] array = text3.Split(new char[]
+				string yearAndMonth = badgeId.Remove(0, "UI_monthlyleaderboard_".Length);
+				string[] parts = yearAndMonth.Split(new char[]
 				{
 					'_'
 				});
-				text = array[0];
-				text2 = array[1];
-				int num2;
-				if (!int.TryParse(text, out num2))
+				yearText = parts[0];
+				monthText = parts[1];
+				int year;
+				if (!int.TryParse(yearText, out year))
 				{
 					return 9999;
 				}
-				int num3;
-				if (!int.TryParse(text2, out num3))
+				int month;
+				if (!int.TryParse(monthText, out month))
 				{
 					return 9999;
 				}
 				// Counts months since 1970, for example 2020_3 gives 50*12 + 3 = 603.
-				num = (num2 - 1970) * 12 + num3;
+				badgeMonth = (year - 1970) * 12 + month;
 			}
 			catch (Exception)
 			{
@@ -271,7 +271,6 @@ public class HonorBadgeManager
 		// Server time is taken as a span since 1970-01-01, so the same month counting applies to
 		// both sides.
 		DateTime dateTime = new DateTime(1970, 1, 1) + Singleton<PlayFabManager>.Instance.currentServerTime;
-		num = (dateTime.Year - 1970) * 12 + dateTime.Month - num;
-		return num;
+		return (dateTime.Year - 1970) * 12 + dateTime.Month - badgeMonth;
 	}
 }
