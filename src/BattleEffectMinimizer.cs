@@ -66,43 +66,43 @@ public class BattleEffectMinimizer : BattleEffect
 			scale = param.initDegree;
 		}
 		timer = morphTime;
-		ExecuteEvents.Execute<IEquipmentOwner>(target, null, (ExecuteEvents.EventFunction<IEquipmentOwner>)delegate(IEquipmentOwner x, BaseEventData y)
+		ExecuteEvents.Execute<IEquipmentOwner>(target, null, delegate(IEquipmentOwner x, BaseEventData y)
 		{
 			x.UnequipAll();
 		});
-		ExecuteEvents.Execute<IMovable>(target, null, (ExecuteEvents.EventFunction<IMovable>)delegate(IMovable x, BaseEventData y)
+		ExecuteEvents.Execute<IMovable>(target, null, delegate(IMovable x, BaseEventData y)
 		{
 			x.ClearDestination();
 		});
-		ExecuteEvents.Execute<IAttackable>(target, null, (ExecuteEvents.EventFunction<IAttackable>)delegate(IAttackable x, BaseEventData y)
+		ExecuteEvents.Execute<IAttackable>(target, null, delegate(IAttackable x, BaseEventData y)
 		{
 			x.IsAttackable = false;
 		});
-		ExecuteEvents.Execute<IAttackable>(target, null, (ExecuteEvents.EventFunction<IAttackable>)delegate(IAttackable x, BaseEventData y)
+		ExecuteEvents.Execute<IAttackable>(target, null, delegate(IAttackable x, BaseEventData y)
 		{
 			((IAttackTarget)x).SetAttackTarget(null);
 		});
 		// Stored before shrinking so that Die can restore it on targets that have no ZombieLogic.
 		originalScale = target.transform.localScale;
 		target.transform.localScale /= scale;
-		ZombieLogic component = target.GetComponent<ZombieLogic>();
+		ZombieLogic zombie = target.GetComponent<ZombieLogic>();
 		initScale = originalScale;
-		if (component != null)
+		if (zombie != null)
 		{
 			initScale = target.GetComponent<ZombieLogic>().getInitScale();
 		}
-		IHealth component2 = target.GetComponent<IHealth>();
-		originalMaxHealth = component2.MaxHP;
+		IHealth health = target.GetComponent<IHealth>();
+		originalMaxHealth = health.MaxHP;
 		// Health fraction is preserved. For example, 60/100 HP with scale 2 becomes MaxHP 50 and
 		// CurrentHP 30.
-		float num = (float)component2.CurrentHP / (float)component2.MaxHP;
-		component2.MaxHP = (int)((float)component2.MaxHP / scale);
-		component2.CurrentHP = (int)((float)component2.MaxHP * num);
+		float healthFraction = (float)health.CurrentHP / (float)health.MaxHP;
+		health.MaxHP = (int)((float)health.MaxHP / scale);
+		health.CurrentHP = (int)((float)health.MaxHP * healthFraction);
 		minimizedInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(particle_minimized_prefab, target.transform.position + Vector3.up * 0.2f);
-		InfoQueue component3 = target.GetComponent<InfoQueue>();
-		if (component3 != null)
+		InfoQueue infoQueue = target.GetComponent<InfoQueue>();
+		if (infoQueue != null)
 		{
-			component3.Enqueue(battleInfo);
+			infoQueue.Enqueue(battleInfo);
 		}
 	}
 
@@ -137,25 +137,25 @@ public class BattleEffectMinimizer : BattleEffect
 	{
 		if (target != null)
 		{
-			ExecuteEvents.Execute<IAttackable>(target, null, (ExecuteEvents.EventFunction<IAttackable>)delegate(IAttackable x, BaseEventData y)
+			ExecuteEvents.Execute<IAttackable>(target, null, delegate(IAttackable x, BaseEventData y)
 			{
 				x.IsAttackable = true;
 			});
-			ZombieLogic component = target.GetComponent<ZombieLogic>();
-			if (component != null)
+			ZombieLogic zombie = target.GetComponent<ZombieLogic>();
+			if (zombie != null)
 			{
-				component.InitScale();
+				zombie.InitScale();
 			}
 			else
 			{
 				target.transform.localScale = originalScale;
 			}
-			IHealth component2 = target.GetComponent<IHealth>();
+			IHealth health = target.GetComponent<IHealth>();
 			// Restores the same fraction against the original maximum. For example, 20/50 with an
 			// original of 100 becomes 40/100.
-			int currentHP = (int)((float)component2.CurrentHP / (float)component2.MaxHP * originalMaxHealth);
-			component2.MaxHP = (int)originalMaxHealth;
-			component2.CurrentHP = currentHP;
+			int currentHP = (int)((float)health.CurrentHP / (float)health.MaxHP * originalMaxHealth);
+			health.MaxHP = (int)originalMaxHealth;
+			health.CurrentHP = currentHP;
 		}
 		if (minimizedInstance != null)
 		{
