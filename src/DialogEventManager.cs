@@ -449,7 +449,7 @@ public class DialogEventManager : Singleton<DialogEventManager>
 	private void Map_OnMapInitialized(Map map)
 	{
 		this.isInGame = false;
-		bool flag = false;
+		bool isInterlude = false;
 		// Map dialogs play only when the current level point is finished.
 		if (Singleton<GlobalGameController>.Instance.currentLevelPointData.st != LevelStatus.hasFinished)
 		{
@@ -463,15 +463,15 @@ public class DialogEventManager : Singleton<DialogEventManager>
 			break;
 		case 15:
 			topic = "c1_d55";
-			flag = true;
+			isInterlude = true;
 			break;
 		case 30:
 			topic = "c2_d18";
-			flag = true;
+			isInterlude = true;
 			break;
 		case 45:
 			topic = "c3_d10";
-			flag = true;
+			isInterlude = true;
 			break;
 		case 57:
 			topic = "c4_d10b";
@@ -484,7 +484,7 @@ public class DialogEventManager : Singleton<DialogEventManager>
 		{
 			return;
 		}
-		base.StartCoroutine(this.OnMapInitCoroutine(topic, flag));
+		base.StartCoroutine(this.OnMapInitCoroutine(topic, isInterlude));
 	}
 
 	private IEnumerator OnMapInitCoroutine(string topic, bool isInterlude)
