@@ -93,21 +93,21 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 	public void initPanel(GatchaResult10 _pullResult)
 	{
 		pullResult = _pullResult;
-		bool flag = false;
+		bool ticketsCounted = false;
 		// Tier-up tickets are counted only when one was used and some are available.
 		if (SingleInstance<UI_CanvasOverlay>.Instance.PurchaseDescriptionPanel.DidUseTierUpTicket && SingleInstance<UI_CanvasOverlay>.Instance.PurchaseDescriptionPanel.tierUpTicketsAvailable > 0 && pullResult != null && pullResult.gachas != null)
 		{
-			List<GatchaResult10.SingleGachaInfo> list = pullResult.gachas.FindAll((GatchaResult10.SingleGachaInfo sgi) => sgi.skillInfo.upgraded);
-			if (list != null)
+			List<GatchaResult10.SingleGachaInfo> upgradedDraws = pullResult.gachas.FindAll((GatchaResult10.SingleGachaInfo sgi) => sgi.skillInfo.upgraded);
+			if (upgradedDraws != null)
 			{
-				int count = list.Count;
-				flag = true;
+				int count = upgradedDraws.Count;
+				ticketsCounted = true;
 				// This subtracts from the count left over from the previous call; it is reset to
 				// zero only when the condition above fails.
 				tierupTicketsReturned -= count;
 			}
 		}
-		if (!flag)
+		if (!ticketsCounted)
 		{
 			tierupTicketsReturned = 0;
 		}
@@ -205,18 +205,18 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 		genericNumberCounter.reset();
 		for (int i = 0; i < pullResult.gachas.Count; i++)
 		{
-			Transform transform2;
+			Transform slot;
 			// Slots 0-3 are in rewardPanel, 4-7 in rewardPanel2 and 8 on in rewardPanel3, matching
 			// the layout order used by showAllLoot.
 			if (i >= 0 && i <= 3)
 			{
-				transform2 = rewardPanel.GetChild(i);
+				slot = rewardPanel.GetChild(i);
 			}
 			else
 			{
-				transform2 = ((i < 4 || i > 7) ? rewardPanel3.GetChild(i - 8) : rewardPanel2.GetChild(i - 4));
+				slot = ((i < 4 || i > 7) ? rewardPanel3.GetChild(i - 8) : rewardPanel2.GetChild(i - 4));
 			}
-			UI_LootTemplate_Skill templateSkill = transform2.GetComponent<UI_LootTemplate_Skill>();
+			UI_LootTemplate_Skill templateSkill = slot.GetComponent<UI_LootTemplate_Skill>();
 			totalDust += pullResult.gachas[i].skillInfo.dust;
 			if (totalDust > 0)
 			{
@@ -239,7 +239,7 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 			// once after the loop.
 			if (waitingForClick)
 			{
-				GameObject fxChangeToDustInstance = UnityEngine.Object.Instantiate(fxChangeToDust, transform2.position, Quaternion.identity);
+				GameObject fxChangeToDustInstance = UnityEngine.Object.Instantiate(fxChangeToDust, slot.position, Quaternion.identity);
 				fxChangeToDustInstance.transform.SetParent(fxPanel);
 				fxChangeToDustInstance.transform.localScale = Vector3.one;
 				AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_UI, SingleInstance<UI_GachaRewardPanel>.Instance.audio_duplicateCurrencyExplosion);
@@ -270,14 +270,14 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 	{
 		GatchaResult gatchaResult = new GatchaResult();
 		gatchaResult.code = 0;
-		List<GatchaResult.ItemInfo> list = new List<GatchaResult.ItemInfo>();
+		List<GatchaResult.ItemInfo> itemInfos = new List<GatchaResult.ItemInfo>();
 		for (int i = 0; i < sgi.itemsInfo.items.Count; i++)
 		{
 			// items and amounts are parallel lists paired by index; the item ID is passed twice.
-			list.Add(new GatchaResult.ItemInfo(sgi.itemsInfo.items[i], sgi.itemsInfo.items[i], sgi.itemsInfo.amounts[i]));
+			itemInfos.Add(new GatchaResult.ItemInfo(sgi.itemsInfo.items[i], sgi.itemsInfo.items[i], sgi.itemsInfo.amounts[i]));
 		}
 		gatchaResult.skillInfo = new GatchaResult.SkillInfo(sgi.skillInfo.id, sgi.skillInfo.level, sgi.skillInfo.dust, sgi.skillInfo.superdustID, sgi.skillInfo.superdustAmount, sgi.skillInfo.upgraded);
-		gatchaResult.itemsInfo = list;
+		gatchaResult.itemsInfo = itemInfos;
 		return gatchaResult;
 	}
 
@@ -309,23 +309,23 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 		// Unknown item IDs are skipped without creating anything.
 		if (Singleton<ItemPool>.Instance.items.Find((Item it) => it.ItemId == itemID) is Item item)
 		{
-			GameObject obj = UnityEngine.Object.Instantiate(normalLootPrefab);
-			obj.transform.SetParent(parentTransform);
-			obj.transform.localScale = Vector3.one;
-			obj.transform.SetSiblingIndex(index);
-			UI_LootTemplate component = obj.GetComponent<UI_LootTemplate>();
-			component.bgImage.enabled = false;
-			component.lootImage.sprite = item.GetIconSprite();
-			component.lootImage.enabled = true;
-			component.lootAmount.text = "x" + amount;
-			component.setToolTipText(item.GetDescription);
+			GameObject lootObject = UnityEngine.Object.Instantiate(normalLootPrefab);
+			lootObject.transform.SetParent(parentTransform);
+			lootObject.transform.localScale = Vector3.one;
+			lootObject.transform.SetSiblingIndex(index);
+			UI_LootTemplate lootTemplate = lootObject.GetComponent<UI_LootTemplate>();
+			lootTemplate.bgImage.enabled = false;
+			lootTemplate.lootImage.sprite = item.GetIconSprite();
+			lootTemplate.lootImage.enabled = true;
+			lootTemplate.lootAmount.text = "x" + amount;
+			lootTemplate.setToolTipText(item.GetDescription);
 			// The tier-up ticket gets its own tooltip in place of the item description.
 			if (itemID == "gacha_Ticket_TierUp")
 			{
-				component.setToolTipText(Singleton<TextDatabase>.Instance.uielementData.gacha_Ticket_TierUp_Return);
+				lootTemplate.setToolTipText(Singleton<TextDatabase>.Instance.uielementData.gacha_Ticket_TierUp_Return);
 			}
-			component.lootImage.raycastTarget = true;
-			obj.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
+			lootTemplate.lootImage.raycastTarget = true;
+			lootObject.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
 		}
 	}
 
@@ -337,17 +337,17 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 
 	public void createUpgradeDust(Transform parentTransform)
 	{
-		GameObject obj = UnityEngine.Object.Instantiate(normalLootPrefab);
-		obj.transform.SetParent(parentTransform);
-		obj.transform.localScale = Vector3.one;
-		UI_LootTemplate component = obj.GetComponent<UI_LootTemplate>();
-		component.setItem(ItemType.skillDust);
-		component.bgImage.enabled = false;
-		component.lootImage.enabled = true;
-		component.lootAmount.text = "x" + upgradeDust;
-		component.setToolTipText(string.Format(Singleton<TextDatabase>.Instance.uielementData.skilloldreplaced, upgradeDust));
-		component.lootImage.raycastTarget = true;
-		obj.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
+		GameObject lootObject = UnityEngine.Object.Instantiate(normalLootPrefab);
+		lootObject.transform.SetParent(parentTransform);
+		lootObject.transform.localScale = Vector3.one;
+		UI_LootTemplate lootTemplate = lootObject.GetComponent<UI_LootTemplate>();
+		lootTemplate.setItem(ItemType.skillDust);
+		lootTemplate.bgImage.enabled = false;
+		lootTemplate.lootImage.enabled = true;
+		lootTemplate.lootAmount.text = "x" + upgradeDust;
+		lootTemplate.setToolTipText(string.Format(Singleton<TextDatabase>.Instance.uielementData.skilloldreplaced, upgradeDust));
+		lootTemplate.lootImage.raycastTarget = true;
+		lootObject.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
 	}
 
 	public void combineNonSkillLoot(out List<string> itemIDList, out List<int> amountList)
@@ -360,10 +360,10 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 			{
 				// Merges equal IDs across draws, keeping first-seen order; e.g. coin 50 and coin
 				// 30 give one coin entry of 80.
-				int num = itemIDList.FindIndex((string s) => s.CompareTo(gacha.itemsInfo.items[i]) == 0);
-				if (num >= 0)
+				int existingIndex = itemIDList.FindIndex((string s) => s.CompareTo(gacha.itemsInfo.items[i]) == 0);
+				if (existingIndex >= 0)
 				{
-					amountList[num] += gacha.itemsInfo.amounts[i];
+					amountList[existingIndex] += gacha.itemsInfo.amounts[i];
 				}
 				else
 				{
@@ -377,40 +377,40 @@ public class UI_GachaReward10Panel : SingleInstance<UI_GachaReward10Panel>
 	public void showAllLoot()
 	{
 		clearAllPanels();
-		int num = 0;
+		int drawIndex = 0;
 		upgradeDust = 0;
 		foreach (GatchaResult10.SingleGachaInfo gacha in pullResult.gachas)
 		{
 			SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill(gacha.skillInfo.id);
-			// Draws whose skill is not found create no slot, but num still moves on, so the index
+			// Draws whose skill is not found create no slot, but drawIndex still moves on, so the index
 			// stays tied to the draw position.
 			if (skill != null)
 			{
 				skill.Level = gacha.skillInfo.level;
-				GameObject obj = UnityEngine.Object.Instantiate(skillLootPrefab);
-				if (num >= 0 && num <= 3)
+				GameObject skillLoot = UnityEngine.Object.Instantiate(skillLootPrefab);
+				if (drawIndex >= 0 && drawIndex <= 3)
 				{
-					obj.transform.SetParent(rewardPanel);
+					skillLoot.transform.SetParent(rewardPanel);
 				}
-				else if (num >= 4 && num <= 7)
+				else if (drawIndex >= 4 && drawIndex <= 7)
 				{
-					obj.transform.SetParent(rewardPanel2);
+					skillLoot.transform.SetParent(rewardPanel2);
 				}
 				else
 				{
-					obj.transform.SetParent(rewardPanel3);
+					skillLoot.transform.SetParent(rewardPanel3);
 				}
-				obj.transform.localScale = Vector3.one;
-				obj.GetComponent<UI_LootTemplate_Skill>().index = num;
-				obj.GetComponent<UI_LootTemplate_Skill>().setSkill(skill, gacha.skillInfo.dust, gacha.skillInfo.superdustID, gacha.skillInfo.superdustAmount);
+				skillLoot.transform.localScale = Vector3.one;
+				skillLoot.GetComponent<UI_LootTemplate_Skill>().index = drawIndex;
+				skillLoot.GetComponent<UI_LootTemplate_Skill>().setSkill(skill, gacha.skillInfo.dust, gacha.skillInfo.superdustID, gacha.skillInfo.superdustAmount);
 				// oldSkillLevel10 must hold an entry for each draw index; dust counts as upgrade
 				// dust only when the level went up.
-				if (SingleInstance<MapCanvas>.Instance.GatchaShop.oldSkillLevel10[num] < skill.Level)
+				if (SingleInstance<MapCanvas>.Instance.GatchaShop.oldSkillLevel10[drawIndex] < skill.Level)
 				{
 					upgradeDust += gacha.skillInfo.dust;
 				}
 			}
-			num++;
+			drawIndex++;
 		}
 		showNonSkillLoot();
 	}
