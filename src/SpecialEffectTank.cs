@@ -94,8 +94,8 @@ public class SpecialEffectTank : MonoBehaviour, IDeath, IEventSystemHandler
         {
             return false;
         }
-        IHealth component = zombieLogic.GetComponent<IHealth>();
-        if (component == null)
+        IHealth health = zombieLogic.GetComponent<IHealth>();
+        if (health == null)
         {
             return false;
         }
@@ -112,18 +112,18 @@ public class SpecialEffectTank : MonoBehaviour, IDeath, IEventSystemHandler
         {
             return;
         }
-        Vector3 a = Vector3.one;
-        ZombieLogic component = base.gameObject.GetComponent<ZombieLogic>();
-        if (component != null)
+        Vector3 baseScale = Vector3.one;
+        ZombieLogic zombie = base.gameObject.GetComponent<ZombieLogic>();
+        if (zombie != null)
         {
-            a = component.getInitScale();
+            baseScale = zombie.getInitScale();
         }
-        Vector3 vector = a * _sizeMultiplier;
-        if (vector.x > 1.6f)
+        Vector3 newScale = baseScale * _sizeMultiplier;
+        if (newScale.x > 1.6f)
         {
-            vector.x = vector.y = vector.z = 1.6f;
+            newScale.x = newScale.y = newScale.z = 1.6f;
         }
-        base.gameObject.transform.localScale = vector;
+        base.gameObject.transform.localScale = newScale;
     }
 
     /// <summary>
@@ -143,16 +143,16 @@ public class SpecialEffectTank : MonoBehaviour, IDeath, IEventSystemHandler
         try
         {
             this.targetHealth = base.gameObject.GetComponent<IHealth>();
-            IAttributeContainerReference<Character> component = base.gameObject.GetComponent<IAttributeContainerReference<Character>>();
-            Character classInstance = component.GetClassInstance();
-            CustomAttribute attribute = classInstance.GetAttribute(0);
+            IAttributeContainerReference<Character> attributeOwner = base.gameObject.GetComponent<IAttributeContainerReference<Character>>();
+            Character classInstance = attributeOwner.GetClassInstance();
+            CustomAttribute attribute = classInstance.GetAttribute((int)CharacterAttributeName.Health);
             // Example: MaxHP 5000 with hpMul 2 gives 10000, raised to the 30000 floor.
-            int a = Mathf.CeilToInt(this.targetHealth.MaxHP * hpMul);
-            a = Mathf.Max(a, MIN_HP_MODIFIER);
-            this.hpModifier.value = (float)a;
+            int boostedMaxHP = Mathf.CeilToInt(this.targetHealth.MaxHP * hpMul);
+            boostedMaxHP = Mathf.Max(boostedMaxHP, MIN_HP_MODIFIER);
+            this.hpModifier.value = boostedMaxHP;
             attribute.AddModifier(hpModifier);
-            classInstance.GetAttribute(1).AddModifier(atkModifier);
-            classInstance.GetAttribute(8).AddModifier(moveSpeedModifier);
+            classInstance.GetAttribute((int)CharacterAttributeName.Attack).AddModifier(atkModifier);
+            classInstance.GetAttribute((int)CharacterAttributeName.MovementSpeed).AddModifier(moveSpeedModifier);
             // MaxHP is read back from the attribute after all modifiers apply, then health is
             // refilled to full.
             this.targetHealth.MaxHP = attribute.CurrentIntValue;
@@ -177,15 +177,15 @@ public class SpecialEffectTank : MonoBehaviour, IDeath, IEventSystemHandler
             // If the setup fails, the object is sent a death event rather than left half-modified.
             ExecuteEvents.Execute<IDeath>(base.gameObject, null, (IDeath x, BaseEventData y) => { x.OnDeath(0, true); });
         }
-        ZombieLogic component2 = base.gameObject.GetComponent<ZombieLogic>();
-        if (component2 != null)
+        ZombieLogic zombie = base.gameObject.GetComponent<ZombieLogic>();
+        if (zombie != null)
         {
-            component2.canAffectPhysicalEffect = false;
+            zombie.canAffectPhysicalEffect = false;
         }
-        IChangeColorMod component3 = base.gameObject.GetComponent<IChangeColorMod>();
-        if (component3 != null)
+        IChangeColorMod colorChanger = base.gameObject.GetComponent<IChangeColorMod>();
+        if (colorChanger != null)
         {
-            component3.PushColorChange(this.colorMod);
+            colorChanger.PushColorChange(this.colorMod);
         }
         this.battleController = SingleInstance<BattleController>.Instance;
         this.isActive = true;
