@@ -54,9 +54,9 @@ public class BattleEffectLost : BattleEffect {
         isKicked = false;
 
         if (sender != null) {
-            // The AoE damage is taken from the sender's attribute 1 at Start, so later changes to
+            // The AoE damage is taken from the sender's Attack attribute at Start, so later changes to
             // it have no effect on this instance.
-            kicked_aoe_damageData.damage = (int)(sender.GetAttribute(1).CurrentValue * kicked_aoe_damageMultiplier);
+            kicked_aoe_damageData.damage = (int)(sender.GetAttribute((int)CharacterAttributeName.Attack).CurrentValue * kicked_aoe_damageMultiplier);
         } else {
             //for debug
             kicked_aoe_damageData.damage = 30;
