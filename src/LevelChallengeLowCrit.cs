@@ -23,13 +23,13 @@ public class LevelChallengeLowCrit : LevelChallengeMod {
         get {
             // Seconds per tick: 10 for other modes; survival and any modes use 11 - 4 per level,
             // adventure uses 8 - 4 per level, both at least 2.
-            int val = 10;
+            int tickSeconds = 10;
             if (levelMode == LevelMode.any || levelMode == LevelMode.survival) {
-                val = Mathf.Max(2, 11 - 4 * level);
+                tickSeconds = Mathf.Max(2, 11 - 4 * level);
             } else if (levelMode == LevelMode.adventure) {
-                val = Mathf.Max(2, 8 - 4 * level);
+                tickSeconds = Mathf.Max(2, 8 - 4 * level);
             }
-            return val;
+            return tickSeconds;
         }
     }
 
@@ -70,7 +70,7 @@ public class LevelChallengeLowCrit : LevelChallengeMod {
 
                 Hero hero = Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero;
 
-                CustomAttribute attribute = hero.GetAttribute(5);
+                CustomAttribute attribute = hero.GetAttribute((int)CharacterAttributeName.CritChance);
 
                 // Stops once crit chance reaches 0, so the value never goes below 0 from this
                 // step.
