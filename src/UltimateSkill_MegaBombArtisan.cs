@@ -55,8 +55,8 @@ public class UltimateSkill_MegaBombArtisan : UltimateSkill {
     {
         get
         {
-            // Level 1 gives 1.0x, level 5 gives 2.0x the owner's attribute 3.
-            return (baseDamageScale + (Level - 1) * damageScalePerLevel) * owner.GetAttribute(3).CurrentValue;
+            // Level 1 gives 1.0x, level 5 gives 2.0x the owner's ElementAttack attribute.
+            return (baseDamageScale + (Level - 1) * damageScalePerLevel) * owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue;
         }
     }
 
@@ -64,7 +64,7 @@ public class UltimateSkill_MegaBombArtisan : UltimateSkill {
     {
         get
         {
-            return (baseDamagePerHitScale + (Level - 1) * damagePerHitScalePerLevel) * owner.GetAttribute(3).CurrentValue;
+            return (baseDamagePerHitScale + (Level - 1) * damagePerHitScalePerLevel) * owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue;
         }
     }
 
