@@ -81,10 +81,10 @@ public class PrefabMetaDataBundle
         {
             return;
         }
-        int num = this.bundle.IndexOf(data);
-        if (num > -1)
+        int index = this.bundle.IndexOf(data);
+        if (index > -1)
         {
-            this.bundle.RemoveAt(num);
+            this.bundle.RemoveAt(index);
         }
     }
     public void Clear()
@@ -105,16 +105,16 @@ public class PrefabMetaDataBundle
         {
             return null;
         }
-        List<PrefabMeta.Data> list = new List<PrefabMeta.Data>();
+        List<PrefabMeta.Data> matches = new List<PrefabMeta.Data>();
         for (int i = 0; i < this.bundle.Count; i++)
         {
             PrefabMeta.Data data = this.bundle[i];
             if (data.name.Contains(keyword))
             {
-                list.Add(data);
+                matches.Add(data);
             }
         }
-        return list.ToArray();
+        return matches.ToArray();
     }
     /// <summary>
     /// Returns the first entry whose name equals the given one exactly, or null if none does.
@@ -141,17 +141,17 @@ public class PrefabMetaDataBundle
         {
             return null;
         }
-        List<PrefabMeta.Data> list = new List<PrefabMeta.Data>();
+        List<PrefabMeta.Data> matches = new List<PrefabMeta.Data>();
         for (int i = 0; i < this.bundle.Count; i++)
         {
             PrefabMeta.Data data = this.bundle[i];
             // BASE works as a wildcard and returns every entry.
             if (data.genre == genre || genre == PrefabsGenre.BASE)
             {
-                list.Add(data);
+                matches.Add(data);
             }
         }
-        return list.ToArray();
+        return matches.ToArray();
     }
     /// <summary>
     /// Chapter has no sorter and falls through to the default, leaving the order unchanged like
@@ -197,8 +197,7 @@ public class PrefabMetaDataBundle
         // List.Sort is unstable, so entries of the same genre may change relative order.
         this.bundle.Sort(delegate (PrefabMeta.Data x, PrefabMeta.Data y)
         {
-            int num = x.genre.CompareTo(y.genre);
-            return num;
+            return x.genre.CompareTo(y.genre);
         });
     }
 }
