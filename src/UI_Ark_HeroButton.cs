@@ -364,10 +364,10 @@ public class UI_Ark_HeroButton : MonoBehaviour
                 AnalyticsManager.addToDeckTutorial(myHero.ID);
                 // The outgoing hero's power-up is kept before loadHeroReplacer swaps myHero, then
                 // applied to the incoming hero.
-                PowerupMetaData temp = myHero.powerupData;
+                PowerupMetaData outgoingPowerup = myHero.powerupData;
                 loadHeroReplacer(SingleInstance<MapCanvas>.Instance.HeroPanelContentFiller.replacementID, UI_HeroInformationPanel.infoType.battleDeck);
                 
-                setPowerup(temp);
+                setPowerup(outgoingPowerup);
                 SingleInstance<MapCanvas>.Instance.HeroPanelContentFiller.updatePlayerSave();
             }
             // The replace mode ends even when the hero chosen is the one already in the slot.
@@ -522,7 +522,7 @@ public class UI_Ark_HeroButton : MonoBehaviour
     {
         if (notificationDot == null) { return; }
         if (myHero == null) { return; }
-        int num = 0;
+        int noticeCount = 0;
         //Check soulstone requirement
         if (myHero.Level  == myHero.MaxLevel)
         {
@@ -533,27 +533,27 @@ public class UI_Ark_HeroButton : MonoBehaviour
                 SoulStone currentHeroSoulStone = (SoulStone)Singleton<ItemPool>.Instance.items.Find(item => item is SoulStone && ((SoulStone)item).heroID == myHero.ID);
                 // The lookup is by soulstone item id. A player who owns none of that stone counts
                 // as 0.
-                ItemMetaData temp = Singleton<GlobalGameController>.Instance.CurrentPlayer.items.Find(item => item.id == currentHeroSoulStone.ItemId);
+                ItemMetaData ownedSoulStone = Singleton<GlobalGameController>.Instance.CurrentPlayer.items.Find(item => item.id == currentHeroSoulStone.ItemId);
                 int owningSoulstonecount = 0;
-                if(temp != null)
+                if(ownedSoulStone != null)
                 {
-                    owningSoulstonecount = temp.amount;
+                    owningSoulstonecount = ownedSoulStone.amount;
                 }
                 if (requiredSoulStone <= owningSoulstonecount)
                 {
-                    num++;
+                    noticeCount++;
                 }
             }
         }
         //Check SkillpointGain from badges
         if (myHero.didReceiveSkillPointFromBadge)
         {
-            num++;
+            noticeCount++;
         }
 
-        num += myHero.CostumeNoticeDots;
+        noticeCount += myHero.CostumeNoticeDots;
 
-        notificationDot.setDot(true, num);
+        notificationDot.setDot(true, noticeCount);
     }
 
     private bool isHiddenHero;
