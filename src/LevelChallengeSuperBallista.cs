@@ -146,16 +146,16 @@ public class LevelChallengeSuperBallista : LevelChallengeSpecialMode
         if (timer > hintTreshold)
         {
             float fontSize = 120;
-            string text = string.Empty;
+            string hintText = string.Empty;
             if (hintTreshold >= max_accumulate_time)
             {
-                text = string.Format("{0} {1}", Singleton<TextDatabase>.Instance.uielementData.attack, "Max!");
+                hintText = string.Format("{0} {1}", Singleton<TextDatabase>.Instance.uielementData.attack, "Max!");
             }
             else
             {
-                text = string.Format("{0} {1}", Singleton<TextDatabase>.Instance.uielementData.attack, Mathf.RoundToInt(Mathf.Lerp(damage_min, damage_max, timer / max_accumulate_time)));
+                hintText = string.Format("{0} {1}", Singleton<TextDatabase>.Instance.uielementData.attack, Mathf.RoundToInt(Mathf.Lerp(damage_min, damage_max, timer / max_accumulate_time)));
             }
-            SingleInstance<PinballUtility>.Instance.PopupIndicatorByScreenRatio(0.5f, 0.5f, text, fontSize, false, Color.white, 0f,UIDynamicText.PopupStyle.fast);
+            SingleInstance<PinballUtility>.Instance.PopupIndicatorByScreenRatio(0.5f, 0.5f, hintText, fontSize, false, Color.white, 0f,UIDynamicText.PopupStyle.fast);
             hintTreshold++;
         }
         if (timer > max_accumulate_time)
@@ -184,8 +184,8 @@ public class LevelChallengeSuperBallista : LevelChallengeSpecialMode
         {
             SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fx_explosion_Prefab, explosionPosition, fx_explosion_Prefab.transform.rotation, null);
         }
-        int num = Physics.OverlapSphereNonAlloc(explosionPosition, cur_explosion_radius, explosionHeap, GlobalSettings.enemyLayer);
-        for (int i = 0; i < num; i++)
+        int hitCount = Physics.OverlapSphereNonAlloc(explosionPosition, cur_explosion_radius, explosionHeap, GlobalSettings.enemyLayer);
+        for (int i = 0; i < hitCount; i++)
         {
             ExecuteEvents.Execute<IOnAppyDamage>(explosionHeap[i].gameObject, null, (x, y) => x.OnApplyDamage(damageData, true));
             if(appendElement && ExecuteEvents.CanHandleEvent<IEffectable>(explosionHeap[i].gameObject))
