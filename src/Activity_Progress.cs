@@ -34,9 +34,9 @@ public class Activity_Progress : Activity_PlayerAction
     /// </summary>
     public override string formatTitle()
     {
-        string text;
-        if (Singleton<TextDatabase>.Instance.uielementDict.TryGetValue("ea_progress_" + myType, out text))
-            return text;
+        string title;
+        if (Singleton<TextDatabase>.Instance.uielementDict.TryGetValue("ea_progress_" + myType, out title))
+            return title;
         return string.Empty;
     }
 
