@@ -54,7 +54,7 @@ public class ComboQuest : Quest
         currentAmount = 0;
     }
 
-    public override object[] getNumNeeded() { object[] temp = new object[1] { neededAmount.ToString() }; return temp; }
+    public override object[] getNumNeeded() { return new object[1] { neededAmount.ToString() }; }
 
     public override string getProgress()
     {
