@@ -208,14 +208,14 @@ public class HeroDummyPolarBear : HeroDummy
 			{
 				// One spawn point per child, in hierarchy order; an empty group yields an empty
 				// list.
-				List<Vector3> temp = new List<Vector3>(spawnPositionsGroup.childCount);
+				List<Vector3> spawnPositions = new List<Vector3>(spawnPositionsGroup.childCount);
 				for (int i = 0; i < spawnPositionsGroup.childCount; ++i)
 				{
-					temp.Add(spawnPositionsGroup.GetChild(i).position);
+					spawnPositions.Add(spawnPositionsGroup.GetChild(i).position);
 				}
 
 				skill.SetActive(true);
-				skill.SetSpawnPositions(temp);		// 设置出生位置
+				skill.SetSpawnPositions(spawnPositions);		// 设置出生位置
 
 				SingleInstance<BattleUILogic>.Instance.battleButtonSkill.forceHidden = true;	// 关闭大招按钮
 
