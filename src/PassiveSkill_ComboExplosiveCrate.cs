@@ -47,9 +47,9 @@ public class PassiveSkill_ComboExplosiveCrate : PassiveSkill_BoostAttribute
     /// </summary>
     int RequiredComboNum(int combo)
     {
-        int num = baseRequiredComboNum + requiredComboNumReducePerLevel * (Mathf.Min(MaxLevel, level) - 1);
-        num = Mathf.Max(minRequiredComboNum, num);
-        return num;
+        int requiredCombo = baseRequiredComboNum + requiredComboNumReducePerLevel * (Mathf.Min(MaxLevel, level) - 1);
+        requiredCombo = Mathf.Max(minRequiredComboNum, requiredCombo);
+        return requiredCombo;
     }
 
     private void ComboManager_OnComboAdded(int curCombo)
