@@ -303,10 +303,10 @@ public class UI_SkillPanel : UI_Panel
                         }
                     }
 
-                    GameObject temp = Instantiate(skillButtonPrefab);
-                    temp.transform.SetParent(contentPanel);
-                    temp.transform.localScale = Vector3.one;
-                    temp.GetComponent<UI_SkillButton_Inventory>().setSkill(smd);
+                    GameObject skillButton = Instantiate(skillButtonPrefab);
+                    skillButton.transform.SetParent(contentPanel);
+                    skillButton.transform.localScale = Vector3.one;
+                    skillButton.GetComponent<UI_SkillButton_Inventory>().setSkill(smd);
                     yield return null;
                 }
             }
@@ -341,9 +341,9 @@ public class UI_SkillPanel : UI_Panel
         foreach (SkillMetaData smd in newSkillList)
         {
             currentBlockCount++;
-            GameObject temp = Instantiate(template, contentPanel);
-            temp.transform.localScale = Vector3.one;
-            UI_SkillButton_Inventory usi = temp.GetComponent<UI_SkillButton_Inventory>();
+            GameObject skillButton = Instantiate(template, contentPanel);
+            skillButton.transform.localScale = Vector3.one;
+            UI_SkillButton_Inventory usi = skillButton.GetComponent<UI_SkillButton_Inventory>();
             usi.setSkill(smd);
             skillButtonInventoryList.Add(usi);
 
