@@ -49,7 +49,7 @@ public class GroundSurfaceOil : GroundSurfaceObject
     this.bonusSlowMultiplier = (float) Singleton<ResearchPool>.Instance.getFloat(researchType.prop_surface_oil, upgradeType.surface_oil_slow) / 100f;
     if (Debug.isDebugBuild)
       return;
-    Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find((System.Predicate<researchMetaData>) (rdata => rdata.rType == researchType.prop_surface_oil)).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_surface_oil));
+    Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find(rdata => rdata.rType == researchType.prop_surface_oil).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_surface_oil));
   }
 
   public override void OnTriggerEnter(Collider col)
@@ -76,21 +76,21 @@ public class GroundSurfaceOil : GroundSurfaceObject
     this.damageData.elementType = ElementType.Fire;
     while (this.isBurning)
     {
-      yield return (object) waitForInterval;
+      yield return waitForInterval;
       // Sleeps first, so the first damage tick lands one interval after ignition.
       int numObstacles = Physics.OverlapSphereNonAlloc(this.transform.TransformPoint(this.sphereCollider.center), this.sphereCollider.radius * this.transform.lossyScale.x, this.checkOverlayColliderHeap, GlobalSettings.enemyLayer);
       for (int i = 0; i < numObstacles; ++i)
       {
-        GameObject gameObject = this.checkOverlayColliderHeap[i].gameObject;
+        GameObject hitObject = this.checkOverlayColliderHeap[i].gameObject;
         if (this.doAffectZombie)
         {
-          BattleEffect _beBurning = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.burn, (Character) Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
+          BattleEffect _beBurning = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.burn, Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
           if (_beBurning != null)
           {
             _beBurning.param = this.zombieBurn;
-            ExecuteEvents.Execute<IEffectable>(gameObject, (BaseEventData) null, (ExecuteEvents.EventFunction<IEffectable>) ((x, y) => x.Add(_beBurning, false)));
+            ExecuteEvents.Execute<IEffectable>(hitObject, null, (x, y) => x.Add(_beBurning, false));
           }
-          ExecuteEvents.Execute<IOnAppyDamage>(gameObject, (BaseEventData) null, (ExecuteEvents.EventFunction<IOnAppyDamage>) ((x, y) => x.OnApplyDamage(this.damageData, true)));
+          ExecuteEvents.Execute<IOnAppyDamage>(hitObject, null, (x, y) => x.OnApplyDamage(this.damageData, true));
         }
       }
     }
@@ -100,7 +100,7 @@ public class GroundSurfaceOil : GroundSurfaceObject
   {
     if (!CustomMethods.HasLayer(col.gameObject, GlobalSettings.ballLayer) || !this.doAffectBall)
       return;
-    this.ballInTouch = (PinballPhysicalLogic) null;
+    this.ballInTouch = null;
     this.StopAffectBall(col.gameObject);
   }
 
@@ -115,12 +115,12 @@ public class GroundSurfaceOil : GroundSurfaceObject
       this.isBurning = true;
       this.StartCoroutine(this.Burning());
     }
-    BattleEffect _beOil = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.oil, (Character) Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
+    BattleEffect _beOil = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.oil, Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
     if (_beOil == null)
       return;
     // Slow research lowers the oil effect's initial degree; e.g. bonus 0.25 keeps 75% of it.
     _beOil.param.initDegree *= 1f - this.bonusSlowMultiplier;
-    ExecuteEvents.Execute<IEffectable>(zombie, (BaseEventData) null, (ExecuteEvents.EventFunction<IEffectable>) ((x, y) => x.Add(_beOil, false)));
+    ExecuteEvents.Execute<IEffectable>(zombie, null, (x, y) => x.Add(_beOil, false));
   }
 
   public override void AffectBall(GameObject ball)
@@ -128,15 +128,15 @@ public class GroundSurfaceOil : GroundSurfaceObject
     // Only fire-element heroes can ignite oil by touching it with the ball.
     if (Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.Element != ElementType.Fire || this.isBurning)
       return;
-    Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find((System.Predicate<researchMetaData>) (rdata => rdata.rType == researchType.prop_surface_oil)).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_surface_oil));
+    Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find(rdata => rdata.rType == researchType.prop_surface_oil).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_surface_oil));
     this.StartCoroutine(this.Burning());
   }
 
   public override void OnAffectedByExplosion(GameObject explosion, CleanOozeLevel cleanLevel = CleanOozeLevel.normal)
   {
-    IElemental component = explosion.GetComponent<IElemental>();
-    if (component != null)
-      this.OnAffectedByExplosion(component.GetElement(), cleanLevel);
+    IElemental elemental = explosion.GetComponent<IElemental>();
+    if (elemental != null)
+      this.OnAffectedByExplosion(elemental.GetElement(), cleanLevel);
     base.OnAffectedByExplosion(explosion, cleanLevel);
   }
 
@@ -157,7 +157,7 @@ public class GroundSurfaceOil : GroundSurfaceObject
       this.StopCoroutine(this.checkOverlappedColliderCoroutine);
     this.checkOverlappedColliderCoroutine = this.StartCoroutine(this.CheckOverlappedCollider(this.checkTriggerInterval));
     AudioManager.PlayAudio(this.m_Audio, this.sfx_burning, true);
-    yield return (object) new WaitForSeconds(this.burningDuration);
+    yield return new WaitForSeconds(this.burningDuration);
     // Because StopBurning deactivates the patch, a patch burns out rather than returning to plain
     // oil.
     this.StopBurning();
