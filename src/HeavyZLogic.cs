@@ -76,23 +76,23 @@ public class HeavyZLogic : ZombieLogic, IDeath
         // One explosion per anchor. An empty anchor array plays only the sound and the shake.
         for (int i = 0; i < tilianFxAnchors.Length; i++)
         {
-            Transform transform = tilianFxAnchors[i];
+            Transform anchor = tilianFxAnchors[i];
             if (tielianExplosionFxPrefab != null)
             {
-                UnityEngine.Object.Instantiate(tielianExplosionFxPrefab, transform.position, tielianExplosionFxPrefab.transform.rotation);
+                UnityEngine.Object.Instantiate(tielianExplosionFxPrefab, anchor.position, tielianExplosionFxPrefab.transform.rotation);
             }
         }
     }
 
     public void SmashGround(bool left)
     {
-        Transform transform = (!left) ? rightHand : leftHand;
+        Transform hand = (!left) ? rightHand : leftHand;
         SingleInstance<PinballUtility>.Instance.CameraShake(0.2f, 0.3f, 10f, 0, false);
-        if (transform != null)
+        if (hand != null)
         {
             // The dust is pushed one unit outward: left of the left hand, right of the right hand,
             // and 0.2 below.
-            Vector3 position = transform.position + Vector3.down * 0.2f + (float)((!left) ? (-1) : 1) * Vector3.left;
+            Vector3 position = hand.position + Vector3.down * 0.2f + (float)((!left) ? (-1) : 1) * Vector3.left;
             if (particle_smashGround_Prefab != null)
             {
                 SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(particle_smashGround_Prefab, position, particle_smashGround_Prefab.transform.rotation, null);
@@ -170,9 +170,9 @@ public class HeavyZLogic : ZombieLogic, IDeath
     /// </summary>
     public void EnterStateOne()
     {
-        FocusPropCinematic component = GetComponent<FocusPropCinematic>();
-        component.OnCameraFocused.AddListener(StateOne);
-        component.FocusOnThisObject();
+        FocusPropCinematic cinematic = GetComponent<FocusPropCinematic>();
+        cinematic.OnCameraFocused.AddListener(StateOne);
+        cinematic.FocusOnThisObject();
     }
 
     private void StateOne()
