@@ -407,7 +407,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             SingleInstance<PinballUtility>.Instance.PopupInWorldCanvas(popTextWorldPos, "!", alertColor, style: UIDynamicText.PopupStyle.keep);
         }
 
-        ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimAlert(); }));
+        ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimAlert(); });
         // The zombie first turns to face the target and then holds for 1.75 seconds. It stops
         // early if it is deactivated, fainted, paused, or the target disappears.
         yield return new WaitUntil(()=> {
@@ -456,7 +456,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         // animation plays.
         m_Rigidbody.isKinematic = true;
 
-        ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimDigIn(); }));
+        ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimDigIn(); });
         if (fx_hole_prefab != null) {
             Vector3 spawnPos = transform.position;
             spawnPos.y = 0;
@@ -505,7 +505,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
 
         // Crawling turns physics back on. The coroutine snaps the zombie to y = 0 one frame later.
         m_Rigidbody.isKinematic = false;
-        ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimDigOut(); }));
+        ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimDigOut(); });
         delegateOnCrawledOutOfGround = onOutOfGround;
 
         // Only one crawl runs at a time. Starting a new crawl cancels the pending completion of
@@ -671,7 +671,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         zombieInstance = (Zombie)data;
         zombieInstance.MyGameObject = gameObject;
 
-        ExecuteEvents.Execute<IElemental>(gameObject, null, (ExecuteEvents.EventFunction<IElemental>)((x, y) => { x.SetElement(zombieInstance.BaseElement); }));
+        ExecuteEvents.Execute<IElemental>(gameObject, null, (x, y) => { x.SetElement(zombieInstance.BaseElement); });
         
         isKnownToPlayer = Singleton<GlobalGameController>.Instance.CurrentPlayer.KnowZombie(zombieInstance.Name, Tier);
     }
@@ -731,7 +731,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             InFaint = true;
             faintDuration = duration;
             lastEnterFaintTime = Time.time;
-            ExecuteEvents.Execute<IFlipperHittable>(gameObject, null, (ExecuteEvents.EventFunction<IFlipperHittable>)((x, y) => { x.ToggleIgnoreFlipperHit(false); }));
+            ExecuteEvents.Execute<IFlipperHittable>(gameObject, null, (x, y) => { x.ToggleIgnoreFlipperHit(false); });
             return true;
         } else if(duration > RestFaintDuration) {
             faintDuration = duration;
@@ -751,7 +751,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             if (isFallDown) {
                 GetUp();
             } else {
-                ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimUnfaint(); }));
+                ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimUnfaint(); });
             }
 
             Vector3 rejustPos = transform.position;
@@ -792,7 +792,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
             IsFallDown = true;
 
             if (playAnim) {
-                ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimFallDown(falldownAnimWay); }));
+                ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimFallDown(falldownAnimWay); });
             }
             // This adds to the existing constraints instead of replacing them. ConstraintRigidbody
             // restores the saved constraints when the faint ends.
@@ -805,7 +805,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
                 resetColliderAfterFalldownTimer = 0.5f;
                 ToggleCollider(false);
             }
-            ExecuteEvents.Execute<IEquipmentOwner>(gameObject, null, (ExecuteEvents.EventFunction<IEquipmentOwner>)((x, y) => { x.UnequipAll(); }));
+            ExecuteEvents.Execute<IEquipmentOwner>(gameObject, null, (x, y) => { x.UnequipAll(); });
         }
         return true;
     }
@@ -816,12 +816,12 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         }
 
         if (isActivated) {
-            ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimStandUp(); }));
+            ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimStandUp(); });
         }
 
         IsFallDown = false;
 
-        ExecuteEvents.Execute<IEquipmentOwner>(gameObject, null, (ExecuteEvents.EventFunction<IEquipmentOwner>)((x, y) => { x.EquipAll(); }));
+        ExecuteEvents.Execute<IEquipmentOwner>(gameObject, null, (x, y) => { x.EquipAll(); });
     }
 
     public bool BlowIntoAir(float duration, bool enableCollider = true, Action<GameObject, CharacterPhysics> delegateOnFallOnGround = null) {
@@ -858,13 +858,13 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
         if (hitDegree >= hitDefense && !invulnerable.Invulnerable) {
             if (InFaint) {
                 if (isFallDown) {
-                    ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimHit(hitAnimWay, pauseAnim); }));
+                    ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimHit(hitAnimWay, pauseAnim); });
                 } else if (RestFaintDuration < faintTime) {
                     // This adds faintTime to the entry time and leaves faintDuration unchanged.
                     // RestFaintDuration therefore grows by faintTime; for example, 0.3s left plus
                     // a 2s hit gives 2.3s.
                     lastEnterFaintTime += faintTime;
-                    ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimHit(hitAnimWay, pauseAnim); }));
+                    ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimHit(hitAnimWay, pauseAnim); });
                 }
             } else {
                 // A multiplier of zero or less makes the zombie ignore the hit stagger. Because
@@ -873,7 +873,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
                     EnterFaint(faintTime * hitRecoverTimeMultiplier);
                 }
                 if (InFaint) {
-                    ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (ExecuteEvents.EventFunction<CharacterAnim>)((x, y) => { x.OnAnimHit(hitAnimWay, pauseAnim); }));
+                    ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => { x.OnAnimHit(hitAnimWay, pauseAnim); });
                 }
             }
         }
@@ -1020,7 +1020,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
                 Color rimColor = new Color(215f / 255f, 0 / 255f, 235 / 255f);
 
                 tier_3_colorMod.rim = new RimProperty(true, rimColor , rimWidth: 2f);
-                ExecuteEvents.Execute<IChangeColorMod>(gameObject, null, (ExecuteEvents.EventFunction<IChangeColorMod>)((x, y) => { x.PushColorChange(tier_3_colorMod); }));
+                ExecuteEvents.Execute<IChangeColorMod>(gameObject, null, (x, y) => { x.PushColorChange(tier_3_colorMod); });
 
             }
         }else {
@@ -1069,7 +1069,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
                 float healthPercentage = (characterHealth.CurrentHP * 1f) / characterHealth.MaxHP;
                 // The tier-3 colour is removed before the tier changes. SetTier pushes it again
                 // only if the new tier is 3.
-                ExecuteEvents.Execute<IChangeColorMod>(gameObject, null, (ExecuteEvents.EventFunction<IChangeColorMod>)((x, y) => { x.RemoveColorChange(tier_3_colorMod.name); }));
+                ExecuteEvents.Execute<IChangeColorMod>(gameObject, null, (x, y) => { x.RemoveColorChange(tier_3_colorMod.name); });
                 SetTier(newTier);
                 characterHealth.MaxHP = (int)zombieInstance.GetAttribute((int)CharacterAttributeName.Health).CurrentValue;
                 characterHealth.CurrentHP = Mathf.Clamp(Mathf.RoundToInt(characterHealth.MaxHP * healthPercentage), 1, characterHealth.MaxHP);
