@@ -72,7 +72,7 @@ public class FlipperOverheatLogic : MonoBehaviour {
 			if (overHeatDegree > 0.4f) {
 				if (flipperFlashTimer > 0) {
 					flipperFlashTimer -= Time.deltaTime;
-					float degree = 1f - flipperFlashTimer / (float)(currentFlipperFlashTime);
+					float degree = 1f - flipperFlashTimer / currentFlipperFlashTime;
 					degree = Mathf.Clamp(degree, 0, 1);
 					for (int i = 0; i < flipperPaddle.Renderers.Length; i++) {
 						if (doFlash) {
