@@ -43,7 +43,7 @@ public class FloatingIndicatorLogic : MonoBehaviour
 		{
 			// Rise is a share of canvas height per second. At 60/3600 and 1080 high that is 18
 			// units a second.
-			rectTransform.anchoredPosition = new Vector2(GetComponent<RectTransform>().anchoredPosition.x, GetComponent<RectTransform>().anchoredPosition.y + scrollSpeed * (float)SingleInstance<BattleUILogic>.Instance.CanvasHeight * Time.deltaTime);
+			rectTransform.anchoredPosition = new Vector2(GetComponent<RectTransform>().anchoredPosition.x, GetComponent<RectTransform>().anchoredPosition.y + scrollSpeed * SingleInstance<BattleUILogic>.Instance.CanvasHeight * Time.deltaTime);
 			// Alpha goes from 1 to 0 across duration seconds.
 			alpha -= Time.deltaTime / duration;
 			text.color = new Color(text.color.r, text.color.g, text.color.b, alpha);
