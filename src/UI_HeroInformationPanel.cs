@@ -989,9 +989,9 @@ public class UI_HeroInformationPanel : UI_Panel
         // The preview assumes each tier raises MaxLevel by 10, matching the rule used in
         // EvolveHero.
         eStat_maxLevel.setValues(Singleton<TextDatabase>.Instance.uielementData.evolveMaxLevel, CurrentHero.MaxLevel, CurrentHero.MaxLevel + 10);
-        eStat_health.setValues(Singleton<TextDatabase>.Instance.uielementData.highlevelhealth, (int)CurrentHero.Attribute_HighLevelHealth.CurrentValue, (int)CurrentHero.Attribute_HighLevelHealth.CurrentValue + Hero.BonusBuffOfOneTier((int)CurrentHero.Tier + 1));
-        eStat_attack.setValues(Singleton<TextDatabase>.Instance.uielementData.highlevelattack, (int)CurrentHero.Attribute_HighLevelAttack.CurrentValue, (int)CurrentHero.Attribute_HighLevelAttack.CurrentValue + Hero.BonusBuffOfOneTier((int)CurrentHero.Tier + 1));
-        eStat_magic.setValues(Singleton<TextDatabase>.Instance.uielementData.highlevelmagic, (int)CurrentHero.Attribute_HighLevelMagic.CurrentValue, (int)CurrentHero.Attribute_HighLevelMagic.CurrentValue + Hero.BonusBuffOfOneTier((int)CurrentHero.Tier + 1));
+        eStat_health.setValues(Singleton<TextDatabase>.Instance.uielementData.highlevelhealth, (int)CurrentHero.Attribute_HighLevelHealth.CurrentValue, (int)CurrentHero.Attribute_HighLevelHealth.CurrentValue + Hero.BonusBuffOfOneTier(CurrentHero.Tier + 1));
+        eStat_attack.setValues(Singleton<TextDatabase>.Instance.uielementData.highlevelattack, (int)CurrentHero.Attribute_HighLevelAttack.CurrentValue, (int)CurrentHero.Attribute_HighLevelAttack.CurrentValue + Hero.BonusBuffOfOneTier(CurrentHero.Tier + 1));
+        eStat_magic.setValues(Singleton<TextDatabase>.Instance.uielementData.highlevelmagic, (int)CurrentHero.Attribute_HighLevelMagic.CurrentValue, (int)CurrentHero.Attribute_HighLevelMagic.CurrentValue + Hero.BonusBuffOfOneTier(CurrentHero.Tier + 1));
     }
 
     public void showPotionGroup()
