@@ -23,7 +23,7 @@ public class DroneAttack : Drone {
         {
             // Tier adds a flat 10 per tier, plus baseDamageScaling percent of the owner's ATK;
             // tier 2 with scaling 50 and ATK 80 gives 20 + 40 = 60.
-            return (10f * (float)currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
+            return (10f * currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
         }
     }
 
