@@ -37,8 +37,8 @@ public class PrefabMetaDataBundle
     {
         for (int i = 0; i < this.bundle.Count; i++)
         {
-            PrefabMeta.Data data2 = this.bundle[i];
-            if (data2.Equals(data))
+            PrefabMeta.Data entry = this.bundle[i];
+            if (entry.Equals(data))
             {
                 return true;
             }
