@@ -117,14 +117,14 @@ public class HonorBadgeManager
 			// return nothing.
 			this.playerHonorData = JsonUtility.FromJson<PlayerHonorData>(titleData) ?? new PlayerHonorData();
 		}
-		catch (Exception arg)
+		catch (Exception exception)
 		{
 			this.playerHonorData = new PlayerHonorData();
 			if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.SYSTEM, DebugLogUtility.Degree.HIGH))
 			{
 				Debug.LogErrorFormat("Failed to parse player honor data from title data. Exception: {0}", new object[]
 				{
-					arg
+					exception
 				});
 			}
 		}
