@@ -91,12 +91,12 @@ public class DroneAttack : Drone {
 	{
 		base.SetTier (_tier);
 
-		int v = 1;
+		int parsedScaling = 1;
 		// damageData must be set here before any hit, because setDamage only overwrites three of
 		// its fields.
 		damageData = CalculatedDamageData.One;
-		if(int.TryParse(powerup.getParamAttributeBetween(0, false), out v))
-			baseDamageScaling = v;
+		if(int.TryParse(powerup.getParamAttributeBetween(0, false), out parsedScaling))
+			baseDamageScaling = parsedScaling;
 
 	    // param2 "Large" switches from the satellite collider to the light saber collider; any
 	    // other value uses the satellite.
