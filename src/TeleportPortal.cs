@@ -524,10 +524,10 @@ public class TeleportPortal : MonoBehaviour
     {
         if(list.Count>0)
         {
-            int p = Random.Range(0, list.Count);
-            GameObject o = list[p];
-            list.RemoveAt(p);
-            return o;
+            int index = Random.Range(0, list.Count);
+            GameObject picked = list[index];
+            list.RemoveAt(index);
+            return picked;
         }
         return null;
     }
