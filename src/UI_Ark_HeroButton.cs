@@ -258,9 +258,9 @@ public class UI_Ark_HeroButton : MonoBehaviour
             {
                 // Instantiate then SetParent keeps world scale, so localScale is reset to one to
                 // match the panel's layout.
-                GameObject p = Instantiate(starPrefab, transform.position, transform.rotation);
-                p.transform.SetParent(starPanel);
-                p.transform.localScale = Vector3.one;
+                GameObject star = Instantiate(starPrefab, transform.position, transform.rotation);
+                star.transform.SetParent(starPanel);
+                star.transform.localScale = Vector3.one;
             }
         }else
         {
