@@ -70,15 +70,15 @@ public class AttributePointPlan {
         // Returned unchanged when the dictionary is empty or every score is negative.
         CharacterAttributeName recommendedName = CharacterAttributeName.Attack;
         int maxRecommendedCount = 0;
-        foreach (var key in dictionary)
+        foreach (var entry in dictionary)
         {
-            AttributeWeight weight = key.Value;
-            int recommendedCount = key.Value.baseTendency.CurrentValue(weight.attribute.upgradeLevel);
+            AttributeWeight weight = entry.Value;
+            int recommendedCount = entry.Value.baseTendency.CurrentValue(weight.attribute.upgradeLevel);
             for (int i = 0; i < talents.Count; i++)
             {
                 if(talents[i].data.attributeTendency != null) {
                     for(int j = 0; j < talents[i].data.attributeTendency.Count; j++) {
-                        if(talents[i].data.attributeTendency[j].AttributeName == key.Key) {
+                        if(talents[i].data.attributeTendency[j].AttributeName == entry.Key) {
                             recommendedCount += talents[i].data.attributeTendency[j].tendency.CurrentValue(weight.attribute.upgradeLevel);
                         }
                     }
@@ -90,7 +90,7 @@ public class AttributePointPlan {
             if (recommendedCount >= maxRecommendedCount)
             {
                 maxRecommendedCount = recommendedCount;
-                recommendedName = key.Key;
+                recommendedName = entry.Key;
             }
         }
         return recommendedName;
