@@ -84,13 +84,13 @@ public class UI_RewardBall : MonoBehaviour
 	/// <summary>
 	/// Star counts outside 1 to 3, including 0 and negatives, fall back to one star.
 	/// </summary>
-	public void setImageAsStarNum(int num)
+	public void setImageAsStarNum(int starCount)
 	{
-		if(num == 1)
+		if(starCount == 1)
 			setImageAsBallType(ballType.oneStar);
-		else if(num == 2)
+		else if(starCount == 2)
 			setImageAsBallType(ballType.twoStar);
-		else if(num == 3)
+		else if(starCount == 3)
 			setImageAsBallType(ballType.threeStar);
 		else
 			setImageAsBallType(ballType.oneStar);
