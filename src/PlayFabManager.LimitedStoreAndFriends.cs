@@ -29,19 +29,18 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		}
 		if (Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.firstTimeInLimitedShop)
 		{
-			string[] b = new string[0];
-			if (playfabTitleData.TryGetValue("FirstTimeLimitedStoreItems", out string value))
+			string[] firstTimeItemIds = new string[0];
+			if (playfabTitleData.TryGetValue("FirstTimeLimitedStoreItems", out string firstTimeItemsJson))
 			{
-				b = JsonWrapper.DeserializeObject<string[]>(value);
+				firstTimeItemIds = JsonWrapper.DeserializeObject<string[]>(firstTimeItemsJson);
 			}
 			else
 			{
-				string[] array = new string[1];
-				array[0] = "hero_alien";
-				b = array;
+				string[] defaultItemIds = new string[1];
+				defaultItemIds[0] = "hero_alien";
+				firstTimeItemIds = defaultItemIds;
 			}
-			string[] array2 = b;
-			foreach (string s in array2)
+			foreach (string s in firstTimeItemIds)
 			{
 				StoreItem storeItem = limitedStoreCache.itemList.Find((StoreItem theItem) => theItem.ItemId.Equals(s));
 				if (storeItem != null)
@@ -51,15 +50,15 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			}
 			Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.firstTimeInLimitedShop = false;
 		}
-		List<StoreItem> list = new List<StoreItem>(limitedStoreCache.itemList);
-		while (newLimitedItemsToDisplay.Count < 6 && list.Count > 0)
+		List<StoreItem> candidates = new List<StoreItem>(limitedStoreCache.itemList);
+		while (newLimitedItemsToDisplay.Count < 6 && candidates.Count > 0)
 		{
-			StoreItem tempItem = list[UnityEngine.Random.Range(0, list.Count)];
+			StoreItem tempItem = candidates[UnityEngine.Random.Range(0, candidates.Count)];
 			if (PlayFabShop.isValidItem(tempItem) && newLimitedItemsToDisplay.FindIndex((StoreItem itm) => itm.ItemId.Equals(tempItem.ItemId)) < 0)
 			{
 				newLimitedItemsToDisplay.Add(tempItem);
 			}
-			list.Remove(tempItem);
+			candidates.Remove(tempItem);
 		}
 		Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.itemsData.limitedSlotItems.Clear();
 		Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.itemsData.hasPurchasedItems.Clear();
@@ -290,11 +289,11 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		}
 		PlayFabClientAPI.GetUserReadOnlyData(getMessageListRequest, delegate(GetUserDataResult result)
 		{
-			if (result.Data.TryGetValue("messageList", out var value))
+			if (result.Data.TryGetValue("messageList", out var messageListRecord))
 			{
-				string messageJson = "{\"messageList\":" + value.Value + "}";
-				FriendMessageData obj = JsonIO.Deserialization<FriendMessageData>(messageJson);
-				messageList = obj.messageList;
+				string messageJson = "{\"messageList\":" + messageListRecord.Value + "}";
+				FriendMessageData messageData = JsonIO.Deserialization<FriendMessageData>(messageJson);
+				messageList = messageData.messageList;
 				messageList.Sort((MessageDataItem x, MessageDataItem y) => x.mid.CompareTo(y.mid));
 				OnRetrievedMessageList?.Invoke();
 			}
@@ -321,10 +320,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			{
 				if (x.Profile.LastLogin.HasValue && y.Profile.LastLogin.HasValue)
 				{
-					DateTime? lastLogin = y.Profile.LastLogin;
-					DateTime value = lastLogin.Value;
-					lastLogin = x.Profile.LastLogin;
-					return value.CompareTo(lastLogin.Value);
+					return y.Profile.LastLogin.Value.CompareTo(x.Profile.LastLogin.Value);
 				}
 				return 0;
 			});
@@ -375,23 +371,23 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 					}
 				}
 				Player currentPlayer = Singleton<GlobalGameController>.Instance.CurrentPlayer;
-				for (int num = currentPlayer.items.Count - 1; num >= 0; num--)
+				for (int itemIndex = currentPlayer.items.Count - 1; itemIndex >= 0; itemIndex--)
 				{
-					bool flag = false;
-					string itemId = currentPlayer.items[num].id;
+					bool isInPulledInventory = false;
+					string itemId = currentPlayer.items[itemIndex].id;
 					for (int i = 0; i < result.Inventory.Count; i++)
 					{
 						ItemInstance itemInstance = result.Inventory[i];
 						if (itemInstance.ItemId == itemId)
 						{
-							flag = true;
+							isInPulledInventory = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!isInPulledInventory)
 					{
 						UnityEngine.Debug.LogFormat("<color=red>Remove <{0}> from local inventory since there isn't such an item in pulled inventory.</color>", itemId);
-						currentPlayer.items.RemoveAt(num);
+						currentPlayer.items.RemoveAt(itemIndex);
 					}
 				}
 				onGetUserInventory?.Invoke(true);
@@ -425,25 +421,25 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		}
 		if (combinedPlayerInfo.UserVirtualCurrency != null)
 		{
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(gemCode, out int value);
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(goldCode, out int value2);
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(vitalityCode, out int value3);
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(realMoneyCode, out int value4);
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(survivalTicketsCode, out int value5);
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(weeklyTicketsCode, out int value6);
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(dailyScoreCode, out int value7);
-			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(skillDustCode, out int value8);
-			currentPlayer.setBank(ItemType.gems, value);
-			currentPlayer.setBank(ItemType.gold, value2);
-			currentPlayer.setBank(ItemType.survivalTicket, value5);
-			currentPlayer.setBank(ItemType.vitality, value3);
-			currentPlayer.setBank(ItemType.weeklyTicket, value6);
-			currentPlayer.setBank(ItemType.dailyScore, value7);
-			currentPlayer.setBank(ItemType.skillDust, value8);
-			currentPlayer.setBank(ItemType.realMoney, value4);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(gemCode, out int gemsAmount);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(goldCode, out int goldAmount);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(vitalityCode, out int vitalityAmount);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(realMoneyCode, out int realMoneyAmount);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(survivalTicketsCode, out int survivalTicketsAmount);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(weeklyTicketsCode, out int weeklyTicketsAmount);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(dailyScoreCode, out int dailyScoreAmount);
+			combinedPlayerInfo.UserVirtualCurrency.TryGetValue(skillDustCode, out int skillDustAmount);
+			currentPlayer.setBank(ItemType.gems, gemsAmount);
+			currentPlayer.setBank(ItemType.gold, goldAmount);
+			currentPlayer.setBank(ItemType.survivalTicket, survivalTicketsAmount);
+			currentPlayer.setBank(ItemType.vitality, vitalityAmount);
+			currentPlayer.setBank(ItemType.weeklyTicket, weeklyTicketsAmount);
+			currentPlayer.setBank(ItemType.dailyScore, dailyScoreAmount);
+			currentPlayer.setBank(ItemType.skillDust, skillDustAmount);
+			currentPlayer.setBank(ItemType.realMoney, realMoneyAmount);
 			if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.MEDIUM))
 			{
-				UnityEngine.Debug.Log(string.Format("Gems({0})Gold({1})vit({2})RM({3})ST({4})WT({5})DS({6})SD({7})", value, value2, value3, value4, value5, value6, value7, value8));
+				UnityEngine.Debug.Log(string.Format("Gems({0})Gold({1})vit({2})RM({3})ST({4})WT({5})DS({6})SD({7})", gemsAmount, goldAmount, vitalityAmount, realMoneyAmount, survivalTicketsAmount, weeklyTicketsAmount, dailyScoreAmount, skillDustAmount));
 			}
 		}
 		if (combinedPlayerInfo.UserVirtualCurrencyRechargeTimes != null)
@@ -470,48 +466,48 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 				return false;
 			}
 			currentPlayer.AddDeviceLoginInfo(PlayFabSettings.DeviceUniqueIdentifier, (int)currentServerTime.TotalDays);
-			if (combinedPlayerInfo.UserData.TryGetValue("signature", out UserDataRecord value10))
+			if (combinedPlayerInfo.UserData.TryGetValue("signature", out UserDataRecord signatureRecord))
 			{
-				currentPlayer.metaInfo.savedSignature = value10.Value;
+				currentPlayer.metaInfo.savedSignature = signatureRecord.Value;
 			}
-			UserDataRecord value11 = null;
-			List<string> list = new List<string>();
-			if (combinedPlayerInfo.UserData.TryGetValue("-10001_xp", out value11))
+			UserDataRecord oldXpRecord = null;
+			List<string> oldXpKeys = new List<string>();
+			if (combinedPlayerInfo.UserData.TryGetValue("-10001_xp", out oldXpRecord))
 			{
-				list.Add("-10001_xp");
+				oldXpKeys.Add("-10001_xp");
 			}
-			if (combinedPlayerInfo.UserData.TryGetValue("-10002_xp", out value11))
+			if (combinedPlayerInfo.UserData.TryGetValue("-10002_xp", out oldXpRecord))
 			{
-				list.Add("-10002_xp");
+				oldXpKeys.Add("-10002_xp");
 			}
-			if (combinedPlayerInfo.UserData.TryGetValue("-10003_xp", out value11))
+			if (combinedPlayerInfo.UserData.TryGetValue("-10003_xp", out oldXpRecord))
 			{
-				list.Add("-10003_xp");
+				oldXpKeys.Add("-10003_xp");
 			}
-			if (combinedPlayerInfo.UserData.TryGetValue("-10004_xp", out value11))
+			if (combinedPlayerInfo.UserData.TryGetValue("-10004_xp", out oldXpRecord))
 			{
-				list.Add("-10004_xp");
+				oldXpKeys.Add("-10004_xp");
 			}
-			if (combinedPlayerInfo.UserData.TryGetValue("-10005_xp", out value11))
+			if (combinedPlayerInfo.UserData.TryGetValue("-10005_xp", out oldXpRecord))
 			{
-				list.Add("-10005_xp");
+				oldXpKeys.Add("-10005_xp");
 			}
-			if (combinedPlayerInfo.UserData.TryGetValue("-10006_xp", out value11))
+			if (combinedPlayerInfo.UserData.TryGetValue("-10006_xp", out oldXpRecord))
 			{
-				list.Add("-10006_xp");
+				oldXpKeys.Add("-10006_xp");
 			}
-			if (combinedPlayerInfo.UserData.TryGetValue("-10007_xp", out value11))
+			if (combinedPlayerInfo.UserData.TryGetValue("-10007_xp", out oldXpRecord))
 			{
-				list.Add("-10007_xp");
+				oldXpKeys.Add("-10007_xp");
 			}
-			if (combinedPlayerInfo.UserData.TryGetValue("-10008_xp", out value11))
+			if (combinedPlayerInfo.UserData.TryGetValue("-10008_xp", out oldXpRecord))
 			{
-				list.Add("-10008_xp");
+				oldXpKeys.Add("-10008_xp");
 			}
-			if (list.Count != 0)
+			if (oldXpKeys.Count != 0)
 			{
 				UpdateUserDataRequest updateUserDataRequest = new UpdateUserDataRequest();
-				updateUserDataRequest.KeysToRemove = list;
+				updateUserDataRequest.KeysToRemove = oldXpKeys;
 				updateUserDataRequest.Permission = UserDataPermission.Public;
 				UpdateUserDataRequest request = updateUserDataRequest;
 				PlayFabClientAPI.UpdateUserData(request, delegate
