@@ -216,10 +216,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
 	public void AddFriendTest()
 	{
-		GetLeaderboardAroundPlayerRequest getLeaderboardAroundPlayerRequest = new GetLeaderboardAroundPlayerRequest();
-		getLeaderboardAroundPlayerRequest.StatisticName = "Zombies_Killed";
-		getLeaderboardAroundPlayerRequest.MaxResultsCount = 100;
-		GetLeaderboardAroundPlayerRequest request = getLeaderboardAroundPlayerRequest;
+		GetLeaderboardAroundPlayerRequest request = new GetLeaderboardAroundPlayerRequest();
+		request.StatisticName = "Zombies_Killed";
+		request.MaxResultsCount = 100;
 		PlayFabClientAPI.GetLeaderboardAroundPlayer(request, delegate(GetLeaderboardAroundPlayerResult result)
 		{
 			if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.TEST, DebugLogUtility.Degree.MEDIUM))
@@ -334,11 +333,10 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
 	public void AddPlayerTag(string tag)
 	{
-		ExecuteCloudScriptRequest executeCloudScriptRequest = new ExecuteCloudScriptRequest();
-		executeCloudScriptRequest.FunctionName = "addPlayerTag";
-		executeCloudScriptRequest.FunctionParameter = new { tagName = tag };
-		executeCloudScriptRequest.GeneratePlayStreamEvent = true;
-		ExecuteCloudScriptRequest request = executeCloudScriptRequest;
+		ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest();
+		request.FunctionName = "addPlayerTag";
+		request.FunctionParameter = new { tagName = tag };
+		request.GeneratePlayStreamEvent = true;
 		try
 		{
 			PlayFabClientAPI.ExecuteCloudScript(request, delegate(ExecuteCloudScriptResult result)
@@ -506,10 +504,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			}
 			if (oldXpKeys.Count != 0)
 			{
-				UpdateUserDataRequest updateUserDataRequest = new UpdateUserDataRequest();
-				updateUserDataRequest.KeysToRemove = oldXpKeys;
-				updateUserDataRequest.Permission = UserDataPermission.Public;
-				UpdateUserDataRequest request = updateUserDataRequest;
+				UpdateUserDataRequest request = new UpdateUserDataRequest();
+				request.KeysToRemove = oldXpKeys;
+				request.Permission = UserDataPermission.Public;
 				PlayFabClientAPI.UpdateUserData(request, delegate
 				{
 				}, delegate
@@ -534,10 +531,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		{
 			dictionary = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.ConvertToJson();
 		}
-		UpdateUserDataRequest updateUserDataRequest = new UpdateUserDataRequest();
-		updateUserDataRequest.Data = dictionary;
-		updateUserDataRequest.Permission = UserDataPermission.Public;
-		UpdateUserDataRequest request = updateUserDataRequest;
+		UpdateUserDataRequest request = new UpdateUserDataRequest();
+		request.Data = dictionary;
+		request.Permission = UserDataPermission.Public;
 		try
 		{
 			PlayFabClientAPI.UpdateUserData(request, delegate(UpdateUserDataResult result)
