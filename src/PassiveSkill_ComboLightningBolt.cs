@@ -24,15 +24,15 @@ public class PassiveSkill_ComboLightningBolt : PassiveSkill {
     /// With the defaults, level 1 shocks for 3 s and the value grows by 1 s per level, capped at 7
     /// s from level 5.
     /// </summary>
-    public int ShockDuration { get { int num = baseShockDuration + (level - 1) * shockDurationIncrement; num = Mathf.Min(num, maxShockDuration); return num; } }
+    public int ShockDuration { get { int duration = baseShockDuration + (level - 1) * shockDurationIncrement; duration = Mathf.Min(duration, maxShockDuration); return duration; } }
     public int RequiredComboNum
     {
         get {
             // With the defaults, level 1 needs 30 combos and the value drops by 3 per level,
             // floored at 7.
-            int num = baseRequiredComboNum + requiredComboNumReducePerLevel * (Mathf.Min(MaxLevel, level) - 1);
-            num = Mathf.Max(minRequiredComboNum, num);
-            return num;
+            int requiredCombo = baseRequiredComboNum + requiredComboNumReducePerLevel * (Mathf.Min(MaxLevel, level) - 1);
+            requiredCombo = Mathf.Max(minRequiredComboNum, requiredCombo);
+            return requiredCombo;
         }
     }
 
