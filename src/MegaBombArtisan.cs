@@ -219,8 +219,8 @@ public class MegaBombArtisan : GenericBomb, IBallHit {
         if (chillOnHit)
         {
             fx_chill.Play();
-            int num = Physics.OverlapSphereNonAlloc(this.transform.position, CalculatedExplosionRange, slowTargetHeap, effectableLayer.value);
-            for (int i = 0; i < num; i++)
+            int hitCount = Physics.OverlapSphereNonAlloc(this.transform.position, CalculatedExplosionRange, slowTargetHeap, effectableLayer.value);
+            for (int i = 0; i < hitCount; i++)
             {
                 Collider other = slowTargetHeap[i];
                 if (other != null && additionalEffect != BattleEffectName.none)
