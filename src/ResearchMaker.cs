@@ -82,11 +82,11 @@ public class ResearchMaker : SingleInstance<ResearchMaker>
     private void LoadAsset(string name, string url, string localPath)
     {
         // The text is read in full from the local file before it is stored.
-        string text = System.IO.File.Exists(localPath) ? System.IO.File.ReadAllText(localPath) : string.Empty;
+        string fileText = System.IO.File.Exists(localPath) ? System.IO.File.ReadAllText(localPath) : string.Empty;
 
         // Dictionary.Add throws if "research" is already a key, so each configuration may load it
         // only once.
-        m_Configuration.files.Add(name, text);
+        m_Configuration.files.Add(name, fileText);
     }
 
 }
