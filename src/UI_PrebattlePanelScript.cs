@@ -1021,8 +1021,8 @@ public class UI_PrebattlePanelScript : UI_Panel
         // range leaves the hero's powerup unchanged.
         if (index < Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence.Length && Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence[index] >= 0)
         {
-            int index2 = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence[index];
-            if (index2 >= 0 && index2 < Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupsSaveData.Count) // in case powerupsaves are not in sync yet
+            int powerupIndex = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence[index];
+            if (powerupIndex >= 0 && powerupIndex < Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupsSaveData.Count) // in case powerupsaves are not in sync yet
                 newHero.GetComponent<UI_Ark_HeroButton>().myHero.powerupData = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupsSaveData[Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence[index]];
         } else
             newHero.GetComponent<UI_Ark_HeroButton>().myHero.powerupData = new PowerupMetaData(PowerUp.Genre.none);
@@ -1630,13 +1630,13 @@ public class UI_PrebattlePanelScript : UI_Panel
     public Hero[] createHeroArray()
     {
         // The array size is fixed at 3. A deck list with more entries than 3 would overflow it.
-        Hero[] array = new Hero[3];
+        Hero[] heroes = new Hero[3];
         for (int i = 0; i < battleDeckList.Count; i++) {
             if (battleDeckList[i].GetComponent<UI_Ark_HeroButton>().myHero.Name != null) {
-                array[i] = battleDeckList[i].GetComponent<UI_Ark_HeroButton>().myHero;
+                heroes[i] = battleDeckList[i].GetComponent<UI_Ark_HeroButton>().myHero;
             }
         }
-        return array;
+        return heroes;
     }
 
     public void setBanners()
