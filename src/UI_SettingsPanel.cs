@@ -511,15 +511,15 @@ public class UI_SettingsPanel : MonoBehaviour
     // signout button
     public void OnSignOutPressed()
     {
-        string text = TextDatabase.Instance.uielementData.confirmSignout;
+        string confirmMessage = TextDatabase.Instance.uielementData.confirmSignout;
 
         // Guest (device ID) logins get their own confirmation text.
         if(GlobalGameController.Instance.CurrentPlayer.metaInfo.loginMethod == PlayerMetaInfo.LoginMethod.deviceId)
         {
-            text = TextDatabase.Instance.uielementData.confirmSignout_guestMode;
+            confirmMessage = TextDatabase.Instance.uielementData.confirmSignout_guestMode;
         }
 
-            Singleton<UIGlobalCanvas>.Instance.ShowLog<UI_SettingsPanel>(text, this, false, false, false, false, true, () =>
+            Singleton<UIGlobalCanvas>.Instance.ShowLog<UI_SettingsPanel>(confirmMessage, this, false, false, false, false, true, () =>
         {
             GlobalGameController.Instance.SignOut();
         }, "confirm", null);
