@@ -212,7 +212,7 @@ public class UltimateSkill_CannonMaster : UltimateSkill
                         // A touch counts only on its own half of the screen and above the
                         // YTouchBlack share of the height, so presses on the lower band never grab
                         // a cannon.
-                        if (touch.position.x < Screen.width / 2 && touch.position.y > (float)Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
+                        if (touch.position.x < Screen.width / 2 && touch.position.y > Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
                         {
                             lastLeftPress = touch.position;
                             leftFingerID = touch.fingerId;
@@ -227,11 +227,11 @@ public class UltimateSkill_CannonMaster : UltimateSkill
                 }
                 for (int j = 0; j < Input.touchCount; j++)
                 {
-                    Touch touch2 = Input.GetTouch(j);
-                    if (touch2.position.x >= Screen.width / 2 && touch2.position.y > (float)Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
+                    Touch touch = Input.GetTouch(j);
+                    if (touch.position.x >= Screen.width / 2 && touch.position.y > Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
                     {
-                        lastRightPress = touch2.position;
-                        rightFingerID = touch2.fingerId;
+                        lastRightPress = touch.position;
+                        rightFingerID = touch.fingerId;
                     }
                 }
             }
@@ -243,12 +243,12 @@ public class UltimateSkill_CannonMaster : UltimateSkill
                 }
                 for (int k = 0; k < Input.touchCount; k++)
                 {
-                    Touch touch3 = Input.GetTouch(k);
-                    if (touch3.fingerId == leftFingerID)
+                    Touch touch = Input.GetTouch(k);
+                    if (touch.fingerId == leftFingerID)
                     {
                         // The 0.05 pixel dead zone drops jitter; a move to the right turns the
                         // cannon toward its left limit, the mirror image of the finger's motion.
-                        if ((touch3.position - lastLeftPress).x > 0.05f)
+                        if ((touch.position - lastLeftPress).x > 0.05f)
                         {
                             // The limit check stops the cannon once it is within one 1.2 degree
                             // step of the limit, so a step never carries it past.
@@ -257,26 +257,26 @@ public class UltimateSkill_CannonMaster : UltimateSkill
                                 leftCannon.transform.Rotate(Vector3.up, -1.2f);
                             }
                         }
-                        else if ((touch3.position - lastLeftPress).x < -0.05f && Quaternion.Angle(leftCannon.transform.localRotation, leftRightMax) > 1.2f)
+                        else if ((touch.position - lastLeftPress).x < -0.05f && Quaternion.Angle(leftCannon.transform.localRotation, leftRightMax) > 1.2f)
                         {
                             leftCannon.transform.Rotate(Vector3.up, 1.2f);
                         }
-                        lastLeftPress = touch3.position;
+                        lastLeftPress = touch.position;
                     }
-                    else if (touch3.fingerId == rightFingerID)
+                    else if (touch.fingerId == rightFingerID)
                     {
-                        if ((touch3.position - lastRightPress).x > 0.05f)
+                        if ((touch.position - lastRightPress).x > 0.05f)
                         {
                             if (Quaternion.Angle(rightLeftMax, rightCannon.transform.localRotation) > 1.2f)
                             {
                                 rightCannon.transform.Rotate(Vector3.up, -1.2f);
                             }
                         }
-                        else if ((touch3.position - lastRightPress).x < -0.05f && Quaternion.Angle(rightCannon.transform.localRotation, rightRightMax) > 1.2f)
+                        else if ((touch.position - lastRightPress).x < -0.05f && Quaternion.Angle(rightCannon.transform.localRotation, rightRightMax) > 1.2f)
                         {
                             rightCannon.transform.Rotate(Vector3.up, 1.2f);
                         }
-                        lastRightPress = touch3.position;
+                        lastRightPress = touch.position;
                     }
                 }
             }
@@ -290,7 +290,7 @@ public class UltimateSkill_CannonMaster : UltimateSkill
             if (SingleInstance<InputController>.Instance.IsPressingLeftDown)
             {
                 Vector3 mousePosition = Input.mousePosition;
-                if (mousePosition.x < Screen.width / 2 && Input.mousePosition.y > (float)Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
+                if (mousePosition.x < Screen.width / 2 && Input.mousePosition.y > Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
                 {
                     lastLeftPress = Input.mousePosition;
                     // Clearing the other side's last press picks which cannon the following drag
@@ -300,8 +300,8 @@ public class UltimateSkill_CannonMaster : UltimateSkill
             }
             else if (SingleInstance<InputController>.Instance.IsPressingRightDown)
             {
-                Vector3 mousePosition2 = Input.mousePosition;
-                if (mousePosition2.x >= Screen.width / 2 && Input.mousePosition.y > (float)Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
+                Vector3 mousePosition = Input.mousePosition;
+                if (mousePosition.x >= Screen.width / 2 && Input.mousePosition.y > Screen.height * SingleInstance<InputController>.Instance.YTouchBlack)
                 {
                     lastRightPress = Input.mousePosition;
                     lastLeftPress = Vector2.zero;
@@ -399,7 +399,7 @@ public class UltimateSkill_CannonMaster : UltimateSkill
         // Each round fires left, waits a random 0 to 0.12 s, then fires right, and the round still
         // takes intervalBetweenRound seconds in total. Real time is used, so slow motion doesn't
         // stretch the volley.
-        for (int i2 = 0; i2 < 125; i2++)
+        for (int round = 0; round < 125; round++)
         {
             float deltaLR = UnityEngine.Random.Range(0f, 0.12f);
             leftFire.Play();
@@ -410,7 +410,7 @@ public class UltimateSkill_CannonMaster : UltimateSkill
             Fire(rightCannon.transform);
             rightAni.Play("Shoot", -1, 0f);
             // Counts down the shown timer from the full duration toward zero over the 125 rounds.
-            timer = Duration * (1f - (float)i2 / 125f);
+            timer = Duration * (1f - (float)round / 125f);
             yield return new WaitForSecondsRealtime(intervalBetweenRound - deltaLR);
             // Holds volleys while the game is paused; the real-time waits would carry on through a
             // pause without it.
