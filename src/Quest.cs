@@ -96,35 +96,35 @@ public class Quest
         {
             if (questID.Length > 0 && hasSubsequentQuests)
             {
-                string tempString;
+                string numeralText;
 
-                List<string> list = new List<string>();
+                List<string> foundNumerals = new List<string>();
                 string[] numerals = new string[]
                 {
                 "I", "II", "III", "IV", "V", "VI", "VII", "VIII", "IX", "X"
                 };
-                foreach (var num in numerals)
+                foreach (var numeral in numerals)
                 {
                     if (Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(
-                        "questNumerals_" + num, out tempString))
+                        "questNumerals_" + numeral, out numeralText))
                     {
-                        list.Add(tempString);
+                        foundNumerals.Add(numeralText);
                     }
                 }
 
-                if (list.Count > 0)
+                if (foundNumerals.Count > 0)
                 {
                     // The last character of the id picks the numeral: 'A' gives the first found
                     // entry, and 'C' gives the third. Numerals missing from the text database are
                     // skipped, so every later letter maps one entry earlier. A letter past the
                     // last entry gets no suffix.
-                    string tempString2 = questID.ToUpper();
-                    char letter = tempString2[tempString2.Length - 1];
-                    if (letter - 'A' >= list.Count)
+                    string upperQuestId = questID.ToUpper();
+                    char letter = upperQuestId[upperQuestId.Length - 1];
+                    if (letter - 'A' >= foundNumerals.Count)
                     {
                         return string.Empty;
                     }
-                    return " " + list[letter - 'A'];
+                    return " " + foundNumerals[letter - 'A'];
                 }
             }
             return string.Empty;
