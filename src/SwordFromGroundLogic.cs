@@ -129,12 +129,12 @@ public class SwordFromGroundLogic : MonoBehaviour {
     /// </summary>
     private void OnFallOnGround(GameObject go, CharacterPhysics characterPhysics)
     {
-        CharacterPhysics characterPhysics2 = go.GetComponent<CharacterPhysics>();
-        if (characterPhysics2 != null)
+        CharacterPhysics fallenPhysics = go.GetComponent<CharacterPhysics>();
+        if (fallenPhysics != null)
         {
-            characterPhysics2.delegateOnFallOnGround = null;
-            IHealth component = go.GetComponent<IHealth>();
-            if (component.IsDead)
+            fallenPhysics.delegateOnFallOnGround = null;
+            IHealth health = go.GetComponent<IHealth>();
+            if (health.IsDead)
             {
                 ExecuteEvents.Execute<IDeath>(go, null,
                     (x, y) => { x.OnDisappear(); }
