@@ -52,23 +52,23 @@ public class PinballPool : Singleton<PinballPool>
     /// </summary>
     public GameObject Spawn(SpawnPinballParam param)
     {
-        GameObject obj = null;
+        GameObject prefab = null;
         if (param.prefab != null)
         {
-            obj = param.prefab;
+            prefab = param.prefab;
         }
-        else if (!string.IsNullOrEmpty(param.name) && !prefabDictionary.TryGetValue(param.name, out obj))
+        else if (!string.IsNullOrEmpty(param.name) && !prefabDictionary.TryGetValue(param.name, out prefab))
         {
-            obj = Resources.Load<GameObject>(string.Format("Prefabs/Items/pinball_{0}", param.name));
-            if(obj != null)
+            prefab = Resources.Load<GameObject>(string.Format("Prefabs/Items/pinball_{0}", param.name));
+            if(prefab != null)
             {
-                prefabDictionary.Add(param.name, obj);
+                prefabDictionary.Add(param.name, prefab);
             }
         }
 
         // Returns null when there is neither a prefab nor a loadable name. Callers must check for
         // this.
-        if (obj == null)
+        if (prefab == null)
         {
             return null;
         }
@@ -79,11 +79,11 @@ public class PinballPool : Singleton<PinballPool>
             {
                 // If the battle pool throws, for example because no BattleController exists, this
                 // falls back to a plain Instantiate so spawning still works.
-                instance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(obj, param.position, obj.transform.rotation);
+                instance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(prefab, param.position, prefab.transform.rotation);
             }
             catch (System.Exception)
             {
-                instance = GameObject.Instantiate(obj, param.position, obj.transform.rotation);
+                instance = GameObject.Instantiate(prefab, param.position, prefab.transform.rotation);
             }
 
             instance.SetActive(true);
