@@ -200,17 +200,17 @@ public class ZombiePool : Singleton<ZombiePool>
             var spawners = stage.GetComponentsInChildren<ZombieSpawnerLogic>();
             foreach (var spawner in spawners)
             {
-                var list = spawner.GetFirstZombieSequence(SingleInstance<BattleController>.Instance.CurrentDifficulty);
-                if (list != null)
+                var sequence = spawner.GetFirstZombieSequence(SingleInstance<BattleController>.Instance.CurrentDifficulty);
+                if (sequence != null)
                 {
-                    for (int i = 0; i < list.list.Count; i++)
+                    for (int i = 0; i < sequence.list.Count; i++)
                     {
                         // Endless spawners cache a fixed amount per listed name, whatever their
                         // listed amount.
                         if (spawner.endlessMode)
-                            AddZombieInstanceAmount(list.list[i].zombieName, zombieAmountForEndlessSpawner, zombieAmountDict);
+                            AddZombieInstanceAmount(sequence.list[i].zombieName, zombieAmountForEndlessSpawner, zombieAmountDict);
                         else
-                            AddZombieInstanceAmount(list.list[i].zombieName, (int)(list.list[i].amount * spawnerZombieAmountMultiplier), zombieAmountDict);
+                            AddZombieInstanceAmount(sequence.list[i].zombieName, (int)(sequence.list[i].amount * spawnerZombieAmountMultiplier), zombieAmountDict);
                     }
                 }
             }
