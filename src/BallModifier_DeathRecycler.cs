@@ -57,7 +57,7 @@ public class BallModifier_DeathRecycler : BallModifier
         {
             // From level 6 the lifetime gains a bonus, e.g. level 8 with defaults gives 10 + 2 +
             // 2*2 = 16 seconds.
-            return this.Level >= 6 ? (this.barrelTime + L6_baseBarrelBonusDuration + L6_barrelBonusDurationPerLevel * (float)(this.Level - 6)) : this.barrelTime;
+            return this.Level >= 6 ? (this.barrelTime + L6_baseBarrelBonusDuration + L6_barrelBonusDurationPerLevel * (this.Level - 6)) : this.barrelTime;
         }
     }
 
@@ -67,7 +67,7 @@ public class BallModifier_DeathRecycler : BallModifier
         {
             // Level 3 with defaults gives 0.3 + 2*0.15 = 0.6 times skill damage, times the level-6
             // multiplier.
-            return (this.barrelBaseDamage + (float)(this.Level - 1) * this.barrelDamagePerLevel) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier;
+            return (this.barrelBaseDamage + (this.Level - 1) * this.barrelDamagePerLevel) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * calculatedL6DamageMultiplier;
         }
     }
 
@@ -76,7 +76,7 @@ public class BallModifier_DeathRecycler : BallModifier
         get
         {
             // Zero below level 3, which turns knockdown off for the barrel.
-            return this.Level >= 3 ? (this.baseKnockdownTime + (float)(this.Level - 3) * this.knockdownTimePerLevel) : 0;
+            return this.Level >= 3 ? (this.baseKnockdownTime + (this.Level - 3) * this.knockdownTimePerLevel) : 0;
         }
     }
 
@@ -86,7 +86,7 @@ public class BallModifier_DeathRecycler : BallModifier
         {
             // At level 6 with defaults the multiplier is 1 + 1 + 0 = 2, so it jumps from 1 to 2
             // rather than rising smoothly.
-            return this.Level >= 6 ? 1f + L6_BaseDamageMultiplier + L6_damageMultiplierPerlevel * (float)(this.Level - 6) : 1f;
+            return this.Level >= 6 ? 1f + L6_BaseDamageMultiplier + L6_damageMultiplierPerlevel * (this.Level - 6) : 1f;
         }
     }
 
@@ -95,7 +95,7 @@ public class BallModifier_DeathRecycler : BallModifier
         get
         {
             // Level 7 with defaults gives floor(2 + 0.5) = 2 and level 8 gives 3.
-            return this.Level >= 6 ? Mathf.FloorToInt(L6_BaseBarrelSealCount + L6_barrelSealCountPerLevel * (float)(this.Level - 6)) : 0;
+            return this.Level >= 6 ? Mathf.FloorToInt(L6_BaseBarrelSealCount + L6_barrelSealCountPerLevel * (this.Level - 6)) : 0;
         }
     }
 
@@ -549,8 +549,8 @@ public class BallModifier_DeathRecycler : BallModifier
 
         public void setBarrelHealthToZombieHealth(float multiplier)
         {
-            this.barrelHealth.MaxHP = (int)((float)this.zombieHealth.MaxHP * multiplier);
-            this.barrelHealth.CurrentHP = (int)((float)this.zombieHealth.CurrentHP * multiplier);
+            this.barrelHealth.MaxHP = (int)(this.zombieHealth.MaxHP * multiplier);
+            this.barrelHealth.CurrentHP = (int)(this.zombieHealth.CurrentHP * multiplier);
         }
 
         public void dealDamageToBarrel(float percent, Character owner)
