@@ -28,7 +28,7 @@ public class DroneHarassAttack : Drone {
     {
         get
         {
-            return (10f * (float)currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
+            return (10f * currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
         }
     }
 

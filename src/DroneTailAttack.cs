@@ -14,7 +14,7 @@ public class DroneTailAttack : Drone {
         get
         {
             // 10 per tier plus baseDamageScaling percent of the owner's ATK.
-            return (10f * (float)currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
+            return (10f * currentTier) + ((baseDamageScaling / 100f) * GetCharacterOwner().GetAttribute(CharacterAttributeName.Attack).CurrentValue);
         }
     }
 	private float baseDamageScaling;
