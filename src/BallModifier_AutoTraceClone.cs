@@ -258,9 +258,9 @@ public class BallModifier_AutoTraceClone : BallModifier_Clone
 			// because the buffer has 10 slots.
 			float farestDistance = 0;
 			int index = -1;
-			int c = Physics.OverlapSphereNonAlloc(transform.position, findTargetRadius, autoTraceTargetsHeap, GlobalSettings.enemyLayer);
+			int targetCount = Physics.OverlapSphereNonAlloc(transform.position, findTargetRadius, autoTraceTargetsHeap, GlobalSettings.enemyLayer);
 
-			for (int i = 0; i < c; i++)
+			for (int i = 0; i < targetCount; i++)
 			{
 				if (autoTraceTargetsHeap[i].transform == currentTarget)
 				{
