@@ -790,13 +790,13 @@ public class CannonLogic : MonoBehaviour, IActive
 
         // Shoot with force.
         Rigidbody ballRigidBody = pinball.GetComponent<Rigidbody>();
-        ForceMode s = ForceMode.Force;
+        ForceMode forceMode = ForceMode.Force;
 
         if (FpsMode)
-            s = ForceMode.Acceleration;
+            forceMode = ForceMode.Acceleration;
 
         // The yaw is applied to the pitch-only direction here, and shootForce scales the result.
-        ballRigidBody.AddForce(Quaternion.Euler(0, dragDirection, 0) * direction * shootForce, s);
+        ballRigidBody.AddForce(Quaternion.Euler(0, dragDirection, 0) * direction * shootForce, forceMode);
 
         // Set Quest value
         pinball.GetComponent<PinballPhysicalLogic>().quest_ballWasLaunched = true;
