@@ -236,9 +236,9 @@ public class DroneHarassAttack : Drone {
 	public override void SetTier(int _tier)
 	{
 		base.SetTier (_tier);
-		int v = 1;
-		if(int.TryParse(powerup.getParamAttributeBetween(0, false), out v))
-			baseDamageScaling = v;
+		int parsedScaling = 1;
+		if(int.TryParse(powerup.getParamAttributeBetween(0, false), out parsedScaling))
+			baseDamageScaling = parsedScaling;
 
         // If parsing fails, TryParse leaves secondsPerTick and maxAttackTime at zero, which makes
         // damage fire every frame and the chase end at once.

@@ -42,10 +42,10 @@ public class DroneTailAttack : Drone {
 	{
 		base.SetTier (_tier);
 
-		int v = 1;
+		int parsedScaling = 1;
 		damageData = CalculatedDamageData.One;
-		if(int.TryParse(powerup.getParamAttributeBetween(0, false), out v))
-			baseDamageScaling = v;
+		if(int.TryParse(powerup.getParamAttributeBetween(0, false), out parsedScaling))
+			baseDamageScaling = parsedScaling;
 
 		float duration = 1;
 		float intensity = 0.5f;
