@@ -1130,8 +1130,8 @@ public class GlobalGameController : Singleton<GlobalGameController>
 	{
 		if (FindObjectOfType<AudioManager>() == null)
 		{
-			AudioManager temp = Resources.Load("Prefabs/System/AudioManager", typeof(AudioManager)) as AudioManager;
-			Instantiate(temp);
+			AudioManager audioManagerPrefab = Resources.Load("Prefabs/System/AudioManager", typeof(AudioManager)) as AudioManager;
+			Instantiate(audioManagerPrefab);
 			 Singleton<AudioManager>.Instance.GetInstanceID();
 		}
 	}
