@@ -175,11 +175,11 @@ public class MegaBombArtisan : GenericBomb, IBallHit {
 
                 if (prepExplosionAnimation != null)
                 {
-                    float result = 1 - progress;
+                    float remaining = 1 - progress;
                     // Below 0.3 remaining the blink uses the shortest interval straight away.
-                    if (result < 0.3f) { result = 0; }
-                    float val = Mathf.Lerp(preExplosion_interval_min, preExplosion_interval_max, result);
-                    prepExplosionAnimation.SetInterval(val);
+                    if (remaining < 0.3f) { remaining = 0; }
+                    float blinkInterval = Mathf.Lerp(preExplosion_interval_min, preExplosion_interval_max, remaining);
+                    prepExplosionAnimation.SetInterval(blinkInterval);
 
                 }
                 yield return null;
