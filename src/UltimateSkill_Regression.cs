@@ -233,8 +233,8 @@ public class UltimateSkill_Regression : UltimateSkill {
             if (drop != null)
             {
                 // At least 1 HP is drained. For example, 1000 MaxHP at 0.05 gives 50.
-                int val = Mathf.Max(1, Mathf.RoundToInt(owner.MyHealth.MaxHP * soulDrain_hp.finalValue(level)));
-                drop.GetComponent<IDroppable>().OnDrop(val);
+                int drainedHp = Mathf.Max(1, Mathf.RoundToInt(owner.MyHealth.MaxHP * soulDrain_hp.finalValue(level)));
+                drop.GetComponent<IDroppable>().OnDrop(drainedHp);
             }
         }
     }
