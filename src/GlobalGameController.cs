@@ -550,18 +550,18 @@ public class GlobalGameController : Singleton<GlobalGameController>
 					Debug.Log("Get titleid from server: " + www.downloadHandler.text);
 				}
 
-				string res = www.downloadHandler.text;
+				string titleId = www.downloadHandler.text;
 				// The server answers with a JSON string, so the quotes are stripped before
 				// comparing.
-				res = res.Replace("\"", string.Empty);
+				titleId = titleId.Replace("\"", string.Empty);
 				// Only one of the three known title ids is accepted and cached with the version.
 				// Any other answer uses the default id and caches nothing, so the next launch asks
 				// again.
-				if (res.Equals(PlayFabManager.landetraGlobalTitleID)
-					|| res.Equals(PlayFabManager.landetraGlobalStagingTitleID)
-					|| res.Equals(PlayFabManager.internalTitleID))
+				if (titleId.Equals(PlayFabManager.landetraGlobalTitleID)
+					|| titleId.Equals(PlayFabManager.landetraGlobalStagingTitleID)
+					|| titleId.Equals(PlayFabManager.internalTitleID))
 				{
-					PlayFabManager.TitleID = res;
+					PlayFabManager.TitleID = titleId;
                     player.metaInfo.savedTitle = PlayFabManager.TitleID;
                     player.metaInfo.savedAppVersion = Application.version;
                     PlayerSaveIO.Save(player.metaInfo);
@@ -905,14 +905,14 @@ public class GlobalGameController : Singleton<GlobalGameController>
 		
 		yield return request.isDone;
 		
-		var go = request.asset as GameObject;
-		if (go != null)
+		var spriteListObject = request.asset as GameObject;
+		if (spriteListObject != null)
 		{
-			var file = go.GetComponent<SpriteReferenceList>();
+			var file = spriteListObject.GetComponent<SpriteReferenceList>();
 			callback(file);
 		}
 		
-		go = null;
+		spriteListObject = null;
 	}
 
 	/// <summary>
@@ -1002,9 +1002,9 @@ public class GlobalGameController : Singleton<GlobalGameController>
 
 	private string GenerateRandomDeviceID()
 	{
-		string s = string.Format("{0}{1}", Time.realtimeSinceStartup.ToString(),
+		string deviceId = string.Format("{0}{1}", Time.realtimeSinceStartup.ToString(),
 			UnityEngine.Random.Range(0, 10000));
-		return s;
+		return deviceId;
 	}
 
 	public void SetGraphicQuality(GraphicQuality quality)
