@@ -123,11 +123,11 @@ public class GameObjectPool : MonoBehaviour
 	/// </summary>
 	GameObject CreatePrefabTemplate(GameObject prefab)
 	{
-		GameObject temp = Instantiate(prefab, transform) as GameObject;
-		temp.SetActive(false);
-		temp.AddComponent<GOAdditionalParameters>();
-		temp.name = prefab.name;
-		return temp;
+		GameObject template = Instantiate(prefab, transform) as GameObject;
+		template.SetActive(false);
+		template.AddComponent<GOAdditionalParameters>();
+		template.name = prefab.name;
+		return template;
 	}
 	
 	public bool AddObjectToPool(GameObject obj)
@@ -305,13 +305,13 @@ public class GameObjectPool : MonoBehaviour
 			string name = string.Empty;
 			for (LinkedListNode<GameObject> node = element.Value.First; node != null; node = node.Next)
 			{
-				GameObject val = node.Value;
-				if (val != null)
+				GameObject pooledObject = node.Value;
+				if (pooledObject != null)
 				{
-					name = val.name;
+					name = pooledObject.name;
 					GOAdditionalParameters goParams = node.Value.GetComponent<GOAdditionalParameters>();
 	
-					OnObjectAdded(val, true);
+					OnObjectAdded(pooledObject, true);
 					count ++;
 				}
 			}
