@@ -25,20 +25,20 @@ public class UI_HeroSkillPointFromBadgePanel : MonoBehaviour
     public IEnumerator animationCoroutine(Hero hero)
     {
         isPlayingAnimation = true;
-        GameObject temp = null;
+        GameObject badge = null;
         // Spreads the badges evenly around a circle, e.g. four badges give PI/2 apart, placed
         // clockwise from the right. A setting of zero divides by zero and spawns nothing.
         float anglePerInstance = (Mathf.PI * 2) / Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.HERO_BADGESPERSKILLPOINT;
         for (int i = 0; i < Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.HERO_BADGESPERSKILLPOINT; i++)
         {
             yield return new WaitForSeconds(timeBetweenBadgeAppearances);
-            temp = Instantiate(badgeImage, transform.position, Quaternion.identity);
-            temp.transform.SetParent(this.gameObject.transform);
-            temp.transform.localScale = Vector3.one * 0.75f;
-            temp.transform.position = transform.position + new Vector3(Mathf.Cos(-anglePerInstance * i) * distanceFromCenter, Mathf.Sin(-anglePerInstance * i) * distanceFromCenter, 0f);
-            temp.GetComponent<UnityEngine.UI.Image>().sprite = hero.SoloBadgeIcon;
-            temp.GetComponent<UISpriteShine>().Shine();
-            objList.Add(temp);
+            badge = Instantiate(badgeImage, transform.position, Quaternion.identity);
+            badge.transform.SetParent(this.gameObject.transform);
+            badge.transform.localScale = Vector3.one * 0.75f;
+            badge.transform.position = transform.position + new Vector3(Mathf.Cos(-anglePerInstance * i) * distanceFromCenter, Mathf.Sin(-anglePerInstance * i) * distanceFromCenter, 0f);
+            badge.GetComponent<UnityEngine.UI.Image>().sprite = hero.SoloBadgeIcon;
+            badge.GetComponent<UISpriteShine>().Shine();
+            objList.Add(badge);
         }
         yield return new WaitForSeconds(timeBetweenBadgeAppearances);
         for (int i = 0; i < objList.Count; i++)
@@ -55,16 +55,16 @@ public class UI_HeroSkillPointFromBadgePanel : MonoBehaviour
             // again moves the old badges as well.
             objList[i].SetActive(false);
         }
-        temp = Instantiate(badgeImage, transform.position, Quaternion.identity);
-        temp.transform.SetParent(this.gameObject.transform);
-        temp.transform.localScale = Vector3.one;
-        temp.transform.localPosition = Vector3.zero;
-        temp.GetComponent<UnityEngine.UI.Image>().sprite = hero.SoloBadgeIcon;
-        temp.GetComponent<UISpriteShine>().Shine();
+        badge = Instantiate(badgeImage, transform.position, Quaternion.identity);
+        badge.transform.SetParent(this.gameObject.transform);
+        badge.transform.localScale = Vector3.one;
+        badge.transform.localPosition = Vector3.zero;
+        badge.GetComponent<UnityEngine.UI.Image>().sprite = hero.SoloBadgeIcon;
+        badge.GetComponent<UISpriteShine>().Shine();
         yield return new WaitForSeconds(timeBetweenBadgeAppearances);
-        iTween.MoveTo(temp, iTween.Hash("position", skillpointDestination.position, "time", flyingTime, "ignoretimescale", true));
+        iTween.MoveTo(badge, iTween.Hash("position", skillpointDestination.position, "time", flyingTime, "ignoretimescale", true));
         yield return new WaitForSeconds(flyingTime);
-        temp.SetActive(false);
+        badge.SetActive(false);
         isPlayingAnimation = false;
         closePanel();
     }
