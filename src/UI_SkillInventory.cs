@@ -263,10 +263,10 @@ public class UI_SkillInventory : UI_Panel
                     }
                 }
 
-                GameObject temp = Instantiate(skillButtonPrefab);
-                temp.transform.SetParent(getContentPanelForElement(smd.Element));
-                temp.transform.localScale = Vector3.one;
-                temp.GetComponent<UI_SkillButton_Inventory>().setSkill(smd);
+                GameObject skillButton = Instantiate(skillButtonPrefab);
+                skillButton.transform.SetParent(getContentPanelForElement(smd.Element));
+                skillButton.transform.localScale = Vector3.one;
+                skillButton.GetComponent<UI_SkillButton_Inventory>().setSkill(smd);
                 // One button per frame on this path to spread instantiation cost.
                 yield return null;
             }
@@ -305,9 +305,9 @@ public class UI_SkillInventory : UI_Panel
         foreach (SkillMetaData smd in newSkillList)
         {
             currentBlockCount++;
-            GameObject temp = Instantiate(template, getContentPanelForElement(smd.Element));
-            temp.transform.localScale = Vector3.one;
-            UI_SkillButton_Inventory usi = temp.GetComponent<UI_SkillButton_Inventory>();
+            GameObject skillButton = Instantiate(template, getContentPanelForElement(smd.Element));
+            skillButton.transform.localScale = Vector3.one;
+            UI_SkillButton_Inventory usi = skillButton.GetComponent<UI_SkillButton_Inventory>();
             usi.setSkill(smd);
             // Every preloaded button is kept here so loadList can filter without recreating
             // objects.
