@@ -45,8 +45,8 @@ public class ExcelColumnData
             int rowId = 1;
             int lvlId = 1;
 
-            FileInfo t = new FileInfo(path);
-            Debug.Log("File exists? " + t.Exists);
+            FileInfo fileInfo = new FileInfo(path);
+            Debug.Log("File exists? " + fileInfo.Exists);
 
             using (FileStream stream = new FileStream(path, FileMode.Open))
             using (XmlReader reader = XmlReader.Create(stream))
@@ -87,10 +87,10 @@ public class ExcelColumnData
                                     curCell = new ExcelColumnData.CellData { rowId = rowId };
                                 }
 
-                                float tmp = 0;
-                                if(float.TryParse(reader.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp))
+                                float cellValue = 0;
+                                if(float.TryParse(reader.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out cellValue))
                                 {
-                                    int primaryValue = Mathf.RoundToInt(tmp);
+                                    int primaryValue = Mathf.RoundToInt(cellValue);
 
                                     // Row 1 holds the level id, row 2 the star tier, rows 7 and 12
                                     // normal and elite XP, and rows 15 and up reward amounts.
