@@ -48,9 +48,9 @@ public class UISkillHintNumCounterView : UISkillHintView
 		base.transform.SetParent(SingleInstance<BattleUILogic>.Instance.transform, false);
 		for (int i = 0; i < maxNum; i++)
 		{
-			GameObject gameObject = Object.Instantiate(single_element_prefab);
-			gameObject.transform.SetParent(containter.transform, false);
-			gameObject.transform.localScale = Vector3.one;
+			GameObject element = Object.Instantiate(single_element_prefab);
+			element.transform.SetParent(containter.transform, false);
+			element.transform.localScale = Vector3.one;
 		}
 	}
 
