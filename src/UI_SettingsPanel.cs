@@ -60,9 +60,9 @@ public class UI_SettingsPanel : MonoBehaviour
         // Old stat rows are cleared here, but inventory rows are cleared inside
         // loadInventoryItems; calling init twice therefore rebuilds both lists instead of
         // appending.
-        foreach (Transform transform in statisticsPanel.transform)
+        foreach (Transform child in statisticsPanel.transform)
         {
-            Destroy(transform.gameObject);
+            Destroy(child.gameObject);
         }
         // A fresh list is needed because loadInventoryItems destroys the old row objects, which
         // would leave dead references in the previous list.
@@ -170,9 +170,9 @@ public class UI_SettingsPanel : MonoBehaviour
     /// </summary>
     public IEnumerator loadInventoryItems()
     {
-        foreach (Transform transform in inventoryPanel.transform)
+        foreach (Transform child in inventoryPanel.transform)
         {
-            Destroy(transform.gameObject);
+            Destroy(child.gameObject);
         }
         Dictionary<ItemType, int> tempBank = GlobalGameController.Instance.CurrentPlayer.bank;
         // Of the bank currencies only the two ticket types get a row, and only while their count
