@@ -461,25 +461,25 @@ public class UltimateSkill_CannonMaster : UltimateSkill
     private void Fire(Transform parent)
     {
         // The pool may return null; if it does, this shot is dropped with no sound.
-        GameObject gameObject = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(bulletPrefab, parent.position);
-        if (gameObject != null)
+        GameObject bullet = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(bulletPrefab, parent.position);
+        if (bullet != null)
         {
             AudioManager.PlayAudio(parent.GetComponent<AudioSource>(), sfx_shoot);
-            GenericAmmo component = gameObject.GetComponent<GenericAmmo>();
-            component.SetOwner(owner);
-            component.damageParam.elementMultiplier = damagePerRoundMultiplier;
-            component.maxHitAmount = maxHitAmount;
+            GenericAmmo ammo = bullet.GetComponent<GenericAmmo>();
+            ammo.SetOwner(owner);
+            ammo.damageParam.elementMultiplier = damagePerRoundMultiplier;
+            ammo.maxHitAmount = maxHitAmount;
             if (activeReduceElementDefense)
             {
-                component.additionalEffect = BattleEffectName.reduceElementalResistance;
+                ammo.additionalEffect = BattleEffectName.reduceElementalResistance;
             }
             else
             {
-                component.additionalEffect = BattleEffectName.none;
+                ammo.additionalEffect = BattleEffectName.none;
             }
             // Aimed 35 units ahead along the cannon's facing, with a last argument of 10.
-            component.MoveTo(parent.transform.position + parent.transform.forward * 35f, ammoSpeed, 10f);
-            ExecuteEvents.Execute(gameObject, null, (IActive x, BaseEventData y) => x.SetActive(active: true));
+            ammo.MoveTo(parent.transform.position + parent.transform.forward * 35f, ammoSpeed, 10f);
+            ExecuteEvents.Execute(bullet, null, (IActive x, BaseEventData y) => x.SetActive(active: true));
         }
     }
 }
