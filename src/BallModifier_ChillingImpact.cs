@@ -224,15 +224,15 @@ public class BallModifier_ChillingImpact : BallModifier
         disableBallAttachment();
     }
 
-    private void setChillingImpactValues(GameObject obj)
+    private void setChillingImpactValues(GameObject impact)
     {
-        SphereCollider col = obj.GetComponent<SphereCollider>();
+        SphereCollider col = impact.GetComponent<SphereCollider>();
         col.radius = calculatedRange;
 
-        DamagableOnTouch_Angle dot = obj.GetComponent<DamagableOnTouch_Angle>();
+        DamagableOnTouch_Angle dot = impact.GetComponent<DamagableOnTouch_Angle>();
         dot_aInstance = dot;
 
-        ParticleSystem.ShapeModule shape = obj.GetComponent<ParticleSystem>().shape;
+        ParticleSystem.ShapeModule shape = impact.GetComponent<ParticleSystem>().shape;
         // Particle shape angle is a half-angle, so half the full cone width is used.
         shape.angle = calculatedAngle / 2f;
         // Visual length is kept one unit shorter than the collider radius.
@@ -252,12 +252,12 @@ public class BallModifier_ChillingImpact : BallModifier
         dot.SetOwner(owner);
     }
 
-    private void setImpactRadiusValues(GameObject obj)
+    private void setImpactRadiusValues(GameObject impact)
     {
-        SphereCollider col = obj.GetComponent<SphereCollider>();
+        SphereCollider col = impact.GetComponent<SphereCollider>();
         col.radius = impactRadius;
 
-        DamagableOnTouch_Ext dot = obj.GetComponent<DamagableOnTouch_Ext>();
+        DamagableOnTouch_Ext dot = impact.GetComponent<DamagableOnTouch_Ext>();
 
         dot.spawnHitFX = true;
         dot.damagableLayerWhenTouching = hitLayer;
@@ -269,12 +269,12 @@ public class BallModifier_ChillingImpact : BallModifier
         dot.SetOwner(owner);
     }
 
-    private void setImpactPersistentValues(GameObject obj)
+    private void setImpactPersistentValues(GameObject impact)
     {
-        setImpactRadiusValues(obj);
-        obj.GetComponent<ParticleSystemAutoDestroy>().SetDestroyTime(L10_persistentDuration);
+        setImpactRadiusValues(impact);
+        impact.GetComponent<ParticleSystemAutoDestroy>().SetDestroyTime(L10_persistentDuration);
 
-        DamagableOnTouch_Ext[] dots = obj.GetComponents<DamagableOnTouch_Ext>();
+        DamagableOnTouch_Ext[] dots = impact.GetComponents<DamagableOnTouch_Ext>();
 
         // The persistent prefab is expected to carry a second damage component for the ticking
         // part; if it does not, only the one-shot ring values are set.
@@ -316,8 +316,8 @@ public class BallModifier_ChillingImpact : BallModifier
             rotation = Quaternion.LookRotation(rigidbodyVelocity, Vector3.up);
         }
 
-        GameObject obj = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(chillingImpactPrefab, transform.position, rotation);
-        setChillingImpactValues(obj);
+        GameObject impact = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(chillingImpactPrefab, transform.position, rotation);
+        setChillingImpactValues(impact);
 
         if (Level >= 5)
         {
@@ -325,13 +325,13 @@ public class BallModifier_ChillingImpact : BallModifier
             {
                 // Rings are spawned slightly above the ground at the ball's position, not at the
                 // target's.
-                obj = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(L10_chillingImpactRadiusPersistentPrefab, new Vector3(transform.position.x, 0.01f, transform.position.z));
-                setImpactPersistentValues(obj);
+                impact = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(L10_chillingImpactRadiusPersistentPrefab, new Vector3(transform.position.x, 0.01f, transform.position.z));
+                setImpactPersistentValues(impact);
             }
             else
             {
-                obj = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(chillingImpactRadiusPrefab, new Vector3(transform.position.x, 0.01f, transform.position.z));
-                setImpactRadiusValues(obj);
+                impact = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(chillingImpactRadiusPrefab, new Vector3(transform.position.x, 0.01f, transform.position.z));
+                setImpactRadiusValues(impact);
             }
         }
     }
