@@ -71,13 +71,13 @@ public class HeavyZLevelLogic : MonoBehaviour, ILevelID {
         var _pileSpots = new System.Collections.Generic.List<Vector3>();
         // Starts the sweep at half the leftover angle so the arc is centred; with 60 degrees, (180
         // - 60) / 2 = 60.
-        Vector3 v1 = Quaternion.Euler(0, (180 - _angle) / 2, 0) * Vector3.left;
+        Vector3 direction = Quaternion.Euler(0, (180 - _angle) / 2, 0) * Vector3.left;
         // Integer division; for 60 degrees and 15 piles, 60 / 16 gives 3 degrees, not 3.75.
         var angle = _angle / (_num + 1);
         for (int i = 0; i < _num; i++) {
-            v1 = Quaternion.Euler(0, angle, 0) * v1;
+            direction = Quaternion.Euler(0, angle, 0) * direction;
             // The radius varies between 95% and 110% per pile so the arc looks uneven.
-            var pile = v1 * (_radius * Random.Range(0.95f, 1.1f)) + _center;
+            var pile = direction * (_radius * Random.Range(0.95f, 1.1f)) + _center;
             // Skips the ends and the middle slot, leaving gaps; for 15 piles indices 0, 7 and 14
             // are dropped, giving 12 spots.
             if (i == 0 || i == _num - 1 || i == Mathf.FloorToInt(_num / 2)) continue;
