@@ -67,8 +67,8 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		{
 			LimitedStoreItemMeta item = default(LimitedStoreItemMeta);
 			item.itemId = limitedItem.ItemId;
-			KeyValuePair<string, uint> keyValuePair = limitedItem.VirtualCurrencyPrices.First();
-			item.currencyType = keyValuePair.Key;
+			KeyValuePair<string, uint> firstPrice = limitedItem.VirtualCurrencyPrices.First();
+			item.currencyType = firstPrice.Key;
 			Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.itemsData.limitedSlotItems.Add(item);
 		}
 		Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.firstTimeInLimitedShop = false;
