@@ -75,7 +75,7 @@ public class GameObjectPool : MonoBehaviour
 			{
 				if (pooledObj.prefab != null)
 				{
-					GameObject obj = Instantiate(pooledObj.prefab, transform.position, pooledObj.prefab.transform.rotation, transform) as GameObject;
+					GameObject obj = Instantiate(pooledObj.prefab, transform.position, pooledObj.prefab.transform.rotation, transform);
 					obj.name = pooledObj.prefab.name;
 					obj.SetActive(false);
 					
@@ -109,7 +109,7 @@ public class GameObjectPool : MonoBehaviour
 		{
 			// These copies keep the template's inactive state, so they are ready to hand out
 			// without calling SetActive(false).
-			GameObject obj = Instantiate(pooledObject.prefab, transform) as GameObject;
+			GameObject obj = Instantiate(pooledObject.prefab, transform);
 			obj.name = pooledObject.prefab.name;
 			pooledObjectList.AddLast(obj);
 		}
@@ -123,7 +123,7 @@ public class GameObjectPool : MonoBehaviour
 	/// </summary>
 	GameObject CreatePrefabTemplate(GameObject prefab)
 	{
-		GameObject template = Instantiate(prefab, transform) as GameObject;
+		GameObject template = Instantiate(prefab, transform);
 		template.SetActive(false);
 		template.AddComponent<GOAdditionalParameters>();
 		template.name = prefab.name;
@@ -188,7 +188,7 @@ public class GameObjectPool : MonoBehaviour
 			//we need fake temp to keep linkedlist's integrity
 			prefabsDictionary.Add(prefabName, new PooledObject(template, 1));
 			
-			obj = Instantiate(template, position, rotation, parent) as GameObject;
+			obj = Instantiate(template, position, rotation, parent);
 			obj.name = prefabName;
 			newPooledObjectList.AddLast(obj);
 			OnObjectRemoved(obj);
@@ -236,7 +236,7 @@ public class GameObjectPool : MonoBehaviour
 			if (obj == null)
 			{
 				//create new if can not fit other
-				obj = Instantiate(prefabsDictionary[prefabName].prefab, position, rotation, parent) as GameObject;
+				obj = Instantiate(prefabsDictionary[prefabName].prefab, position, rotation, parent);
 				obj.name = prefabsDictionary[prefabName].prefab.name;
 				tempList.AddLast(obj);
 				OnObjectRemoved(obj);
@@ -247,7 +247,7 @@ public class GameObjectPool : MonoBehaviour
 		{
 			// Reached only when the name has a list that is empty, for instance after ClearPool;
 			// this copy is never added to the pool.
-			obj = Instantiate(prefab, position, rotation, parent) as GameObject;
+			obj = Instantiate(prefab, position, rotation, parent);
 		}
 		
 		return obj;
