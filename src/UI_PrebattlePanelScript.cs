@@ -788,7 +788,7 @@ public class UI_PrebattlePanelScript : UI_Panel
         {
             if (preBattleItem.isUnlocked)
             {
-                GameObject newItem = Instantiate(ItemPrefab, transform.position, transform.rotation) as GameObject;
+                GameObject newItem = Instantiate(ItemPrefab, transform.position, transform.rotation);
                 newItem.transform.SetParent(ItemPanel.transform);
                 newItem.transform.localScale = Vector3.one;
                 newItem.GetComponentInChildren<UIPreBattlePurchaseButtons>().setItem(preBattleItem);
@@ -797,7 +797,7 @@ public class UI_PrebattlePanelScript : UI_Panel
                 itemDeckList.Add(newItem);
             }
             else {
-                GameObject newItem = Instantiate(LockedItemPrefab) as GameObject;
+                GameObject newItem = Instantiate(LockedItemPrefab);
                 newItem.transform.SetParent(ItemPanel.transform, false);
             }
         }
@@ -1002,7 +1002,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 
     public void addEmpty()
     {
-        GameObject newHero = Instantiate(BattleDeckPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject newHero = Instantiate(BattleDeckPrefab, transform.position, transform.rotation);
         newHero.transform.SetParent(BattleDeckPanel.transform);
         battleDeckList.Add(newHero);
         newHero.transform.localScale = Vector3.one;
@@ -1012,7 +1012,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 
     public void addToBattleDeck(int id, int index, string ownerId)
     {
-        GameObject newHero = Instantiate(BattleDeckPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject newHero = Instantiate(BattleDeckPrefab, transform.position, transform.rotation);
         newHero.transform.SetParent(BattleDeckPanel.transform);
         battleDeckList.Add(newHero);
         newHero.transform.localScale = Vector3.one;
