@@ -90,7 +90,7 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
 
 
                 barrelPrefab = isOutterBarrel ? outterBarrelPrefab : innerBarrelPrefab;
-                GameObject barrelGO = (GameObject)GameObject.Instantiate(barrelPrefab, pos, barrelPrefab.transform.rotation);
+                GameObject barrelGO = GameObject.Instantiate(barrelPrefab, pos, barrelPrefab.transform.rotation);
                 barrelList.Add(barrelGO);
 
                 if (isOutterBarrel)
@@ -179,7 +179,7 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
 
     GameObject BuildBorder(Vector3 pos1, Vector3 pos2, GameObject prefab)
     {
-        GameObject borderGO = (GameObject)GameObject.Instantiate(prefab, (pos1 + pos2) / 2, prefab.transform.rotation);
+        GameObject borderGO = GameObject.Instantiate(prefab, (pos1 + pos2) / 2, prefab.transform.rotation);
         var horizontalVector = pos2 - pos1;
         var normalVector = CustomMethods.HorizontalNormalVecotr(horizontalVector);
 
@@ -218,7 +218,7 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
     public override void StartCountTime()
     {
         base.StartCountTime();
-        timerGO = (GameObject)Instantiate(timerPrefab);
+        timerGO = Instantiate(timerPrefab);
         timerGO.transform.SetParent(BattleUILogic.Instance.qteUITransformCenter, false);
         timerGO.transform.localPosition = Vector3.zero;
         timerInstance = timerGO.GetComponentInChildren<UICountdown>();
