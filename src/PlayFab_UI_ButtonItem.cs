@@ -231,7 +231,7 @@ public class PlayFab_UI_ButtonItem : MonoBehaviour {
 
         for (int i = 0; i < amount; i++)
         {
-            var star = (GameObject)Instantiate(starPrefab, this.transform.position, this.transform.rotation);
+            var star = Instantiate(starPrefab, this.transform.position, this.transform.rotation);
             star.transform.SetParent(starPanel);
             // Scale is reset after reparenting so the parent's scale does not distort the star.
             star.transform.localScale = Vector3.one;
