@@ -125,13 +125,13 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
         Vector3 pos3 = new Vector3(zone.left - (zone.width - 1) * padding - 0.5f, 0, zone.bottom - (zone.height - 1) * padding - 0.5f);
         Vector3 pos4 = new Vector3(zone.left - (zone.width - 1) * padding - 0.5f, 0, zone.bottom);
 
-        GameObject bordre1 = BuildBorder(pos1, pos2, borderPrefab);
-        GameObject bordre2 = BuildBorder(pos2, pos3, borderPrefab);
-        GameObject bordre3 = BuildBorder(pos3, pos4, borderPrefab);
+        GameObject border1 = BuildBorder(pos1, pos2, borderPrefab);
+        GameObject border2 = BuildBorder(pos2, pos3, borderPrefab);
+        GameObject border3 = BuildBorder(pos3, pos4, borderPrefab);
 
-        borderList.Add(bordre1);
-        borderList.Add(bordre2);
-        borderList.Add(bordre3);
+        borderList.Add(border1);
+        borderList.Add(border2);
+        borderList.Add(border3);
 
         yield return new WaitForSeconds(1);
 
