@@ -24,8 +24,7 @@ public class Activity_DrinkXP : Activity_PlayerAction
     {
         try
         {
-            string targetText = Singleton<TextDatabase>.Instance.uielementDict["ea_drinkXP"];
-            return targetText;
+            return Singleton<TextDatabase>.Instance.uielementDict["ea_drinkXP"];
         }
         catch (Exception)
         {
