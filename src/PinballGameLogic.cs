@@ -879,8 +879,7 @@ public class PinballGameLogic : MonoBehaviour, IHasOwner<Character>, IPinballOnR
 
         {
             GameObject prefabSpawn = PinballPool.Instance.Spawn(param);
-            PinballGameLogic pinballSkillLogic = prefabSpawn.GetComponent<PinballGameLogic>();
-            return pinballSkillLogic;
+            return prefabSpawn.GetComponent<PinballGameLogic>();
         }
     }
 
