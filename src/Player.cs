@@ -1948,8 +1948,7 @@ public class Player : MonoBehaviour {
 		}
 
 		public Hero GetUnusedHero(List<Hero> heros, System.Predicate<int> match) {
-			Hero h = Heros.Find(hero => (heros.FindIndex(_h => _h.ID == hero.ID) < 0 && hero.ID != 10000 && match.Invoke(hero.ID)));
-			return h;
+			return Heros.Find(hero => (heros.FindIndex(_h => _h.ID == hero.ID) < 0 && hero.ID != 10000 && match.Invoke(hero.ID)));
 		}
 	}
 	#endregion
