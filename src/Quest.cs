@@ -406,10 +406,10 @@ public class Quest
             return false;
         }
         
-        int tempState = 0;
-        if ( int.TryParse ( data.q[1], out tempState ) )
+        int parsedState = 0;
+        if ( int.TryParse ( data.q[1], out parsedState ) )
         {
-            questState = (QuestState)tempState;
+            questState = (QuestState)parsedState;
         }
         else
         {
