@@ -214,8 +214,8 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
 		//get halloween scoreboard
 		if (SpecialWeeks.ActivatedWeeksAmount > 0) {
-			string tmpKey = SpecialWeeks.GetFirstActivatedWeekKey ();
-			if(SpecialWeeks.IsSpecialWeekActivated(tmpKey))
+			string weekKey = SpecialWeeks.GetFirstActivatedWeekKey ();
+			if(SpecialWeeks.IsSpecialWeekActivated(weekKey))
 			{
 				getTopLeaderboard ("Halloween_Score", 0, UI_RankingPanel.topCount);
 				getNearbyLeaderboard ("Halloween_Score", PlayFabManager.Instance.PlayFabId, UI_RankingPanel.nearbyCount);
