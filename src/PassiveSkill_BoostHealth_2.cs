@@ -185,27 +185,27 @@ public class PassiveSkill_BoostHealth_2 : PassiveSkill_BoostAttribute
         DamageCalculator.Param param = new DamageCalculator.Param();
         param.damageMode = DamageMode.fixedValue;
         param.baseDamage = damageAmount;
-        var list = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies;
-        for (var i = 0; i < list.Count; i++)
+        var aliveZombies = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies;
+        for (var i = 0; i < aliveZombies.Count; i++)
         {
-            var z = list[i];
+            var zombie = aliveZombies[i];
             // Null entries are skipped, and once the battle leaves inStage the loop keeps running
             // but hits nothing.
-            if (z == null || SingleInstance<BattleController>.Instance.CurrentBattleState != BattleController.State.inStage)
+            if (zombie == null || SingleInstance<BattleController>.Instance.CurrentBattleState != BattleController.State.inStage)
             {
                 continue;
             }
 
             Character target = null;
-            var accessor = z.GetComponent<IAttributeContainerReference<Character>>();
+            var accessor = zombie.GetComponent<IAttributeContainerReference<Character>>();
             if (accessor != null)
             {
                 target = accessor.GetClassInstance();
             }
 
             var damageData = DamageCalculator.Calculate(owner, target, 1, gameObject, param);
-            SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(hitFX, z.transform.position + spawnOffset, Quaternion.identity);
-            ExecuteEvents.Execute<IOnAppyDamage>(z, null, (x, y) => x.OnApplyDamage(damageData));
+            SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(hitFX, zombie.transform.position + spawnOffset, Quaternion.identity);
+            ExecuteEvents.Execute<IOnAppyDamage>(zombie, null, (x, y) => x.OnApplyDamage(damageData));
             AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_FX, audio_hit);
             yield return null;
         }
