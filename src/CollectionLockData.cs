@@ -133,14 +133,14 @@ public class levelCompleteQuest : Quest
 														}
 														else
 														{
-															List<int> list = levelCompleteQuest.convertHeroSequence(hs);
+															List<int> lineup = levelCompleteQuest.convertHeroSequence(hs);
 															// forbidden: one listed hero in the lineup is enough
 															// to reject the run.
 															if (this.myHeroCombinationType == levelCompleteQuest.heroCombinationType.forbidden)
 															{
-																foreach (int current in this.myHeroSequence)
+																foreach (int heroId in this.myHeroSequence)
 																{
-																	if (list.Contains(current))
+																	if (lineup.Contains(heroId))
 																	{
 																		return;
 																	}
@@ -149,20 +149,20 @@ public class levelCompleteQuest : Quest
 															}
 															else if (this.myHeroCombinationType == levelCompleteQuest.heroCombinationType.required)
 															{
-																foreach (int current2 in this.myHeroSequence)
+																foreach (int heroId in this.myHeroSequence)
 																{
-																	if (!list.Contains(current2))
+																	if (!lineup.Contains(heroId))
 																	{
 																		return;
 																	}
 																}
 																this.calculateAmount(Amount);
 															}
-															else if (this.myHeroCombinationType == levelCompleteQuest.heroCombinationType.combination && list.Count == this.myHeroSequence.Count)
+															else if (this.myHeroCombinationType == levelCompleteQuest.heroCombinationType.combination && lineup.Count == this.myHeroSequence.Count)
 															{
-																foreach (int current3 in this.myHeroSequence)
+																foreach (int heroId in this.myHeroSequence)
 																{
-																	if (!list.Contains(current3))
+																	if (!lineup.Contains(heroId))
 																	{
 																		return;
 																	}
@@ -245,15 +245,15 @@ public class levelCompleteQuest : Quest
 		else if (!this.completedLevels.Contains(Amount) && this.neededLevels.Contains(Amount))
 		{
 			this.completedLevels.Add(Amount);
-			bool flag = true;
+			bool allLevelsCompleted = true;
 			for (int i = 0; i < this.neededLevels.Count; i++)
 			{
 				if (!this.completedLevels.Contains(this.neededLevels[i]))
 				{
-					flag = false;
+					allLevelsCompleted = false;
 				}
 			}
-			if (flag)
+			if (allLevelsCompleted)
 			{
 				this.questCompleted();
 			}
@@ -319,37 +319,37 @@ public class levelCompleteQuest : Quest
 	{
 		if (this.myCompleteType != levelCompleteQuest.completeType.specificLevels)
 		{
-			object[] array = new object[1];
+			object[] countArgs = new object[1];
 			if (this.minLvlRating >= 0)
 			{
-				array = new object[2];
-				array[1] = this.minLvlRating;
+				countArgs = new object[2];
+				countArgs[1] = this.minLvlRating;
 			}
 			if (this.minTier >= 0)
 			{
-				array = new object[2];
-				array[1] = this.minTier;
+				countArgs = new object[2];
+				countArgs[1] = this.minTier;
 			}
-			array[0] = this.neededAmount.ToString();
-			return array;
+			countArgs[0] = this.neededAmount.ToString();
+			return countArgs;
 		}
 		// For specificLevels the single argument is the ID list joined by commas, for example
 		// "3,7,12".
-		string text = string.Empty;
+		string levelIds = string.Empty;
 		for (int i = 0; i < this.neededLevels.Count; i++)
 		{
 			if (i + 1 < this.neededLevels.Count)
 			{
-				text = text + this.neededLevels[i] + ",";
+				levelIds = levelIds + this.neededLevels[i] + ",";
 			}
 			else
 			{
-				text += this.neededLevels[i];
+				levelIds += this.neededLevels[i];
 			}
 		}
-		object[] array2 = new object[1];
-		array2[0] = text;
-		return array2;
+		object[] levelArgs = new object[1];
+		levelArgs[0] = levelIds;
+		return levelArgs;
 	}
 	/// <summary>
 	/// The count is clamped so the display never shows more than the target: 12 of 10 reads
@@ -575,22 +575,22 @@ public class levelCompleteQuest : Quest
 	/// </summary>
 	public string heroSequenceConversion()
 	{
-		string text = string.Empty;
+		string heroNames = string.Empty;
 		for (int i = 0; i < this.myHeroSequence.Count; i++)
 		{
 			if (i + 1 < this.myHeroSequence.Count)
 			{
-				text = 
-					text 
+				heroNames = 
+					heroNames 
 					+ Singleton<TextDatabase>.Instance.uielementDict[this.removeSpaceAndLowercase(Singleton<HeroPool>.Instance.GetHeroTemplate(this.myHeroSequence[i]).Name)] 
 					+ ",";
 			}
 			else
 			{
-				text += Singleton<TextDatabase>.Instance.uielementDict[this.removeSpaceAndLowercase(Singleton<HeroPool>.Instance.GetHeroTemplate(this.myHeroSequence[i]).Name)];
+				heroNames += Singleton<TextDatabase>.Instance.uielementDict[this.removeSpaceAndLowercase(Singleton<HeroPool>.Instance.GetHeroTemplate(this.myHeroSequence[i]).Name)];
 			}
 		}
-		return text;
+		return heroNames;
 	}
 	/// <summary>
 	/// Removes only space characters before lowercasing, for example "Fire Knight" becomes
@@ -598,19 +598,18 @@ public class levelCompleteQuest : Quest
 	/// </summary>
 	public string removeSpaceAndLowercase(string input)
 	{
-		string text = string.Empty;
-		string[] array = input.Split(new char[]
+		string result = string.Empty;
+		string[] words = input.Split(new char[]
 		{
 			' '
 		});
-		string[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < words.Length; i++)
 		{
-			string str = array2[i];
-			text += str;
+			string word = words[i];
+			result += word;
 		}
-		text = text.ToLower();
-		return text;
+		result = result.ToLower();
+		return result;
 	}
 	public override QuestMetaData createMetaData()
 	{
@@ -623,20 +622,20 @@ public class levelCompleteQuest : Quest
 	public override QuestProgress creatProgressData()
 	{
 		QuestProgress questProgress = new QuestProgress();
-		string text = this.currentAmount.ToString();
+		string progress = this.currentAmount.ToString();
 		if (this.myCompleteType == levelCompleteQuest.completeType.specificLevels)
 		{
-			text = string.Empty;
+			progress = string.Empty;
 			for (int i = 0; i < this.completedLevels.Count; i++)
 			{
-				text = text + "_" + this.completedLevels[i];
+				progress = progress + "_" + this.completedLevels[i];
 			}
 		}
 		questProgress.q = new string[]
 		{
 			Quest.QuestIdToQuestProgressId(this.questID),
 			((int)this.getQuestState()).ToString(),
-			text
+			progress
 		};
 		return questProgress;
 	}
@@ -651,11 +650,11 @@ public class levelCompleteQuest : Quest
 			}
 			return false;
 		}
-		int num = 0;
-		if (int.TryParse(data.q[1], out num))
+		int state = 0;
+		if (int.TryParse(data.q[1], out state))
 		{
 			// The state integer is cast without a range check.
-			this.questState = (Quest.QuestState)num;
+			this.questState = (Quest.QuestState)state;
 		}
 		else
 		{
@@ -685,20 +684,20 @@ public class levelCompleteQuest : Quest
 			});
 			for (int i = 0; i < parts.Length; i++)
 			{
-				int num2 = 0;
-				if (int.TryParse(parts[i], out num2) && !this.completedLevels.Contains(num2))
+				int completedLevel = 0;
+				if (int.TryParse(parts[i], out completedLevel) && !this.completedLevels.Contains(completedLevel))
 				{
-					this.completedLevels.Add(num2);
+					this.completedLevels.Add(completedLevel);
 				}
 			}
 			return true;
 		}
 		// For counting types a non-numeric progress value fails the load, but the already-set
 		// state is kept.
-		int num3 = 0;
-		if (int.TryParse(data.q[2], out num3))
+		int amount = 0;
+		if (int.TryParse(data.q[2], out amount))
 		{
-			this.setAmount(num3);
+			this.setAmount(amount);
 			return true;
 		}
 		if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.QUEST, DebugLogUtility.Degree.HIGH))
@@ -797,16 +796,16 @@ public class questCompleteQuest : Quest
 	public override QuestProgress creatProgressData()
 	{
 		QuestProgress questProgress = new QuestProgress();
-		string text = string.Empty;
+		string remainingIds = string.Empty;
 		for (int i = 0; i < this.questList.Count; i++)
 		{
-			text = text + "_" + this.questList[i];
+			remainingIds = remainingIds + "_" + this.questList[i];
 		}
 		questProgress.q = new string[]
 		{
 			Quest.QuestIdToQuestProgressId(this.questID),
 			((int)this.getQuestState()).ToString(),
-			text
+			remainingIds
 		};
 		return questProgress;
 	}
@@ -820,10 +819,10 @@ public class questCompleteQuest : Quest
 			}
 			return false;
 		}
-		int num = 0;
-		if (int.TryParse(data.q[1], out num))
+		int state = 0;
+		if (int.TryParse(data.q[1], out state))
 		{
-			this.questState = (Quest.QuestState)num;
+			this.questState = (Quest.QuestState)state;
 		}
 		else
 		{
@@ -843,14 +842,13 @@ public class questCompleteQuest : Quest
 		}
 		// Empty pieces, including the leading one, are dropped, so an empty field loads as no
 		// quests remaining.
-		string[] array = data.q[2].Split(new char[]
+		string[] parts = data.q[2].Split(new char[]
 		{
 			'_'
 		});
-		string[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < parts.Length; i++)
 		{
-			string item = array2[i];
+			string item = parts[i];
 			if (item.Length > 0)
 			{
 				this.questList.Add(item);
@@ -959,9 +957,9 @@ public class collectQuest : Quest
 	}
 	public override object[] getNumNeeded()
 	{
-		object[] array = new object[1];
-		array[0] = this.neededAmount.ToString();
-		return array;
+		object[] formatArgs = new object[1];
+		formatArgs[0] = this.neededAmount.ToString();
+		return formatArgs;
 	}
 	/// <summary>
 	/// This is not clamped and can exceed 1.
