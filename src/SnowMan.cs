@@ -89,48 +89,48 @@ public class SnowMan : IceWall, IBallHit
 
 	private void ShootSnowBall()
 	{
-		int num = Physics.OverlapSphereNonAlloc(base.transform.position, detectTargetRadius, potentialTargetsHeap, explosionLayer);
-		int num2 = -1;
-		for (int i = 0; i < num; i++)
+		int hitCount = Physics.OverlapSphereNonAlloc(base.transform.position, detectTargetRadius, potentialTargetsHeap, explosionLayer);
+		int targetIndex = -1;
+		for (int i = 0; i < hitCount; i++)
 		{
 			if (potentialTargetsHeap[i].GetComponent<IActive>().IsActivated && Rect2D.ContainsPosition(SingleInstance<BattleController>.Instance.CurrentStage.MainZone, potentialTargetsHeap[i].transform.position))
 			{
-				num2 = i;
+				targetIndex = i;
 				break;
 			}
 		}
-		if (num2 == -1)
+		if (targetIndex == -1)
 		{
 			return;
 		}
-		GameObject gameObject = potentialTargetsHeap[num2].gameObject;
-		GameObject gameObject2 = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(snowball_prefab, shootSnowballAnchor.position, snowball_prefab.transform.rotation);
-		if (!(gameObject2 != null))
+		GameObject target = potentialTargetsHeap[targetIndex].gameObject;
+		GameObject snowball = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(snowball_prefab, shootSnowballAnchor.position, snowball_prefab.transform.rotation);
+		if (!(snowball != null))
 		{
 			return;
 		}
-		RigidbodyAmmo component = gameObject2.GetComponent<RigidbodyAmmo>();
-		Rigidbody component2 = gameObject2.GetComponent<Rigidbody>();
-		float horizontalDistance = CustomMethods.GetHorizontalDistance(base.transform.position, gameObject.transform.position);
-		float num3 = CustomMethods.CalculatgeProjectileForce(Time.deltaTime, shootSnowballAngle, 1f, shootSnowballAnchor.position.y, horizontalDistance);
+		RigidbodyAmmo component = snowball.GetComponent<RigidbodyAmmo>();
+		Rigidbody snowballBody = snowball.GetComponent<Rigidbody>();
+		float horizontalDistance = CustomMethods.GetHorizontalDistance(base.transform.position, target.transform.position);
+		float force = CustomMethods.CalculatgeProjectileForce(Time.deltaTime, shootSnowballAngle, 1f, shootSnowballAnchor.position.y, horizontalDistance);
 		// Aims above the target by horizontalDistance * tan(angle); at 75 degrees and 4 units away
 		// that is about 14.9 units up, then normalised to a pure direction.
-		Vector3 vector = gameObject.transform.position + Vector3.up * horizontalDistance * Mathf.Tan(shootSnowballAngle * Mathf.Deg2Rad) - base.transform.position;
-		vector = vector.normalized;
+		Vector3 direction = target.transform.position + Vector3.up * horizontalDistance * Mathf.Tan(shootSnowballAngle * Mathf.Deg2Rad) - base.transform.position;
+		direction = direction.normalized;
 		// Acceleration mode ignores the snowball's mass.
-		component2.AddForce(num3 * vector, ForceMode.Acceleration);
+		snowballBody.AddForce(force * direction, ForceMode.Acceleration);
 	}
 
 	public void OnBallHit(Collider ball, Vector3 position)
 	{
-		int num = currentFreezeway;
+		int newFreezeway = currentFreezeway;
 		// Picks a different freeze pose from the four on every hit; needs at least two values in
 		// range or it would never exit.
-		while (num == currentFreezeway)
+		while (newFreezeway == currentFreezeway)
 		{
-			num = Random.Range(0, 4);
+			newFreezeway = Random.Range(0, 4);
 		}
-		currentFreezeway = num;
+		currentFreezeway = newFreezeway;
 		anim.SetFloat(anim_hash_freezeWay, currentFreezeway);
 		anim.Play(anim_hash_freeze, -1, 0f);
 	}
