@@ -175,20 +175,20 @@ public class UI_UnknowndustPanel : UI_Panel
     /// </summary>
     private void RefreshAmounts()
     {
-        int num = Singleton<GlobalGameController>.Instance.CurrentPlayer.GetItemAmountByItemId(currentDust.ItemId);
-        if (num > 0)
+        int ownedAmount = Singleton<GlobalGameController>.Instance.CurrentPlayer.GetItemAmountByItemId(currentDust.ItemId);
+        if (ownedAmount > 0)
         {
-            amount.text = "x" + num;
+            amount.text = "x" + ownedAmount;
         }
         else
         {
             amount.text = "x0";
         }
-        bool flag = true;
+        bool canConvert = true;
         if (targetConvertAmount > currentDustAmount)
         {
             inputfield.textComponent.color = SingleInstance<UI_Global_PriceColorImage>.Instance.tooPoorColor;
-            flag = false;
+            canConvert = false;
         }
         else
         {
@@ -197,13 +197,13 @@ public class UI_UnknowndustPanel : UI_Panel
 
         if (goldNeeded > Singleton<GlobalGameController>.Instance.CurrentPlayer.getFromBank(ItemType.gold))
         {
-            flag = false;
+            canConvert = false;
         }
         goldAmount.text = goldNeeded.ToString();
 
         goldAmount.color = SingleInstance<UI_Global_PriceColorImage>.Instance.getColorFromCodePrice("GC", goldNeeded);
 
-        if (flag)
+        if (canConvert)
         {
             actionButton.interactable = true;
             foreach (UIToggleImageGreyScale item in greyScale)
@@ -213,9 +213,9 @@ public class UI_UnknowndustPanel : UI_Panel
             return;
         }
         actionButton.interactable = false;
-        foreach (UIToggleImageGreyScale item2 in greyScale)
+        foreach (UIToggleImageGreyScale item in greyScale)
         {
-            item2.SetGreyScale(1f);
+            item.SetGreyScale(1f);
         }
     }
 
@@ -223,13 +223,13 @@ public class UI_UnknowndustPanel : UI_Panel
     {
         // Only a click from a button in this panel's list updates the icon and deselects the
         // others. The target dust is stored even when the button is not found.
-        int num = optionList.FindIndex((GameObject x) => x == option);
-        if (num >= 0)
+        int optionIndex = optionList.FindIndex((GameObject x) => x == option);
+        if (optionIndex >= 0)
         {
             enterAmountDustIcon.sprite = myDust.GetIconSprite();
             for (int i = 0; i < optionList.Count; i++)
             {
-                if (i != num)
+                if (i != optionIndex)
                 {
                     optionList[i].GetComponent<UI_KnowndustButton>().OnPressOthers();
                 }
