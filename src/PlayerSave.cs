@@ -563,18 +563,18 @@ public class PlayerSave
 
 		/// <summary>
 		/// Sets the flag first so that entries created later by GetOrAddLevelProgressData also
-		/// start finished with n of 3. Entries with id up to and including num get n = 3 and st =
+		/// start finished with n of 3. Entries with id up to and including lastLevelId get n = 3 and st =
 		/// hasFinished; every other existing entry gets st = unFinished, so this can also relock
-		/// finished levels above num. With num = 5, ids 1 to 5 become finished and id 6 becomes
+		/// finished levels above lastLevelId. With lastLevelId = 5, ids 1 to 5 become finished and id 6 becomes
 		/// unFinished.
 		/// </summary>
-		public void UnlockMapCount(int num)
+		public void UnlockMapCount(int lastLevelId)
 		{
 			unlockAllLevels = true;
 
 			for (int i = 0; i < mapLevelProgressList.Count; i++)
 			{
-				if (mapLevelProgressList[i].id <= num)
+				if (mapLevelProgressList[i].id <= lastLevelId)
 				{
 					mapLevelProgressList[i].n = 3;
 					mapLevelProgressList[i].st = LevelStatus.hasFinished;
