@@ -204,13 +204,13 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 					ZombieLogic zombieLogic = zombieList[i].GetComponent<ZombieLogic>();
 					if (zombieLogic != null)
 					{
-						float num = (float)zombieLogic.ZombieInstance.MyHealth.CurrentHP / (float)zombieLogic.ZombieInstance.MyHealth.MaxHP;
+						float hpFraction = (float)zombieLogic.ZombieInstance.MyHealth.CurrentHP / (float)zombieLogic.ZombieInstance.MyHealth.MaxHP;
 						if (this.Level >= 3)
 						{
 							// Debuff bonus is added before the HP-fraction and level-6
 							// multipliers, so those multipliers scale it as well.
 							damageData.damage += (int)((this.calculatedDamagePerEffect + this.calculatedZombieDamageScalingPerEffect) * (float)this.getDebuffCount(zombieLogic.GetComponent<IEffectable>().List));
-							if (this.Level >= 5 && num <= this.HPBelowHitStunRequirement)
+							if (this.Level >= 5 && hpFraction <= this.HPBelowHitStunRequirement)
 							{
 								ExecuteEvents.Execute<IFaintable>(zombieList[i], null, delegate(IFaintable x, BaseEventData y)
 								{
@@ -221,7 +221,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 						// Maps the zombie's HP fraction from the hpProportion range to the
 						// damageProportion range; outside that range InverseLerp clamps, so the
 						// end values apply.
-						damageData.damage = (int)((float)damageData.damage * this.getDamageProportion(num));
+						damageData.damage = (int)((float)damageData.damage * this.getDamageProportion(hpFraction));
 						damageData.damage = (int)((float)damageData.damage * this.calculatedL6DamageMultiplier);
 						damageData.elementDamage = damageData.damage;
 						damageData.elementType = ElementType.Nature;
@@ -248,29 +248,29 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 
 	protected int getDebuffCount(List<BattleEffect> list)
 	{
-		int num = 0;
+		int debuffCount = 0;
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (list[i].Sender != null && !(list[i].Sender is Zombie))
 			{
-				num++;
+				debuffCount++;
 			}
 		}
-		return num;
+		return debuffCount;
 	}
 
-	private void ZombieLogic_OnZombieActivated(ZombieLogic obj)
+	private void ZombieLogic_OnZombieActivated(ZombieLogic zombie)
 	{
 		if (this.Level >= 6)
 		{
-			base.StartCoroutine(this.applyHealthReduction(obj));
+			base.StartCoroutine(this.applyHealthReduction(zombie));
 		}
 	}
 
-	protected IEnumerator applyHealthReduction(ZombieLogic obj)
+	protected IEnumerator applyHealthReduction(ZombieLogic zombie)
 	{
 		// Bosses never lose HP to this effect.
-		if (!obj.isBoss)
+		if (!zombie.isBoss)
 		{
 			// Waits five frames before cutting HP, and rechecks the zombie still exists and is
 			// alive.
@@ -279,13 +279,13 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 			yield return null;
 			yield return null;
 			yield return null;
-			if (obj != null && obj.ZombieInstance != null && !obj.ZombieInstance.MyHealth.IsDead)
+			if (zombie != null && zombie.ZombieInstance != null && !zombie.ZombieInstance.MyHealth.IsDead)
 			{
 				// Takes a fraction of current HP, not max; the clamp keeps at least 1 HP so this
 				// effect never kills.
-				int num = (int)((float)obj.ZombieInstance.MyHealth.CurrentHP * (1f - this.calculatedL6HealthReduction));
-				num = Mathf.Clamp(num, 1, obj.ZombieInstance.MyHealth.MaxHP);
-				obj.ZombieInstance.MyHealth.CurrentHP = num;
+				int reducedHP = (int)((float)zombie.ZombieInstance.MyHealth.CurrentHP * (1f - this.calculatedL6HealthReduction));
+				reducedHP = Mathf.Clamp(reducedHP, 1, zombie.ZombieInstance.MyHealth.MaxHP);
+				zombie.ZombieInstance.MyHealth.CurrentHP = reducedHP;
 			}
 		}
 		yield break;
