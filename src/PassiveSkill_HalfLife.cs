@@ -308,16 +308,16 @@ public class PassiveSkill_HalfLife : PassiveSkill
 
 	protected int getDebuffCount(List<BattleEffect> list)
 	{
-		int num = 0;
+		int debuffCount = 0;
 		for (int i = 0; i < list.Count; i++)
 		{
 			// Counts only effects with a sender that is not a Zombie, so effects zombies place on
 			// one another add no bonus.
 			if (list[i].Sender != null && !(list[i].Sender is Zombie))
 			{
-				num++;
+				debuffCount++;
 			}
 		}
-		return num;
+		return debuffCount;
 	}
 }
