@@ -60,13 +60,13 @@ public class BattleEffectPool : Singleton<BattleEffectPool>
 
     public BattleEffect Get(BattleEffectName name, Character sender = null)
     {
-        List<BattleEffect> list = null;
-        this.dictionary.TryGetValue(name, out list);
-        if (list != null)
+        List<BattleEffect> pooledEffects = null;
+        this.dictionary.TryGetValue(name, out pooledEffects);
+        if (pooledEffects != null)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < pooledEffects.Count; i++)
             {
-                BattleEffect battleEffect = list[i];
+                BattleEffect battleEffect = pooledEffects[i];
                 if (!battleEffect.IsActivated)
                 {
                     battleEffect.SetActive(true);
@@ -77,19 +77,19 @@ public class BattleEffectPool : Singleton<BattleEffectPool>
 
             // Every pooled entry is busy, so the list grows by one fresh effect instead of
             // failing.
-            BattleEffect battleEffect2 = BattleEffect.GetEffect(name);
-            battleEffect2.Sender = sender;
-            list.Add(battleEffect2);
-            return battleEffect2;
+            BattleEffect addedEffect = BattleEffect.GetEffect(name);
+            addedEffect.Sender = sender;
+            pooledEffects.Add(addedEffect);
+            return addedEffect;
         }
-        BattleEffect battleEffect3 = BattleEffect.GetEffect(name);
-        list = new List<BattleEffect>();
-        battleEffect3.Sender = sender;
-        list.Add(battleEffect3);
+        BattleEffect firstEffect = BattleEffect.GetEffect(name);
+        pooledEffects = new List<BattleEffect>();
+        firstEffect.Sender = sender;
+        pooledEffects.Add(firstEffect);
         // Keyed by the effect's own EffectName rather than the requested name; if they differ,
         // later lookups by the requested name miss this list.
-        this.dictionary.Add(battleEffect3.EffectName, list);
-        return battleEffect3;
+        this.dictionary.Add(firstEffect.EffectName, pooledEffects);
+        return firstEffect;
     }
 
     /// <summary>
@@ -128,21 +128,21 @@ public class BattleEffectPool : Singleton<BattleEffectPool>
         Dictionary<BattleEffectName, List<BattleEffect>>.Enumerator enumerator = this.dictionary.GetEnumerator();
         while (enumerator.MoveNext())
         {
-            KeyValuePair<BattleEffectName, List<BattleEffect>> current = enumerator.Current;
-            for (int i = 0; i < current.Value.Count; i++)
+            KeyValuePair<BattleEffectName, List<BattleEffect>> entry = enumerator.Current;
+            for (int i = 0; i < entry.Value.Count; i++)
             {
                 try
                 {
-                    current.Value[i].Die();
+                    entry.Value[i].Die();
                 }
                 catch
                 {
                 }
             }
             // ClearReference is called on only the first entry of each list.
-            if (current.Value.Count > 0)
+            if (entry.Value.Count > 0)
             {
-                current.Value[0].ClearReference();
+                entry.Value[0].ClearReference();
             }
         }
     }
