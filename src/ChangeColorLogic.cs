@@ -35,10 +35,10 @@ public class ChangeColorLogic : MonoBehaviour, IChangeColorMod
                 tintRenderers = GetComponentsInChildren<Renderer>();
             }
 
-            int num = tintRenderers.Length;
-            tintMats = new Material[num];
-            originalMats = new Material[num];
-            for (int i = 0; i < num; i++)
+            int rendererCount = tintRenderers.Length;
+            tintMats = new Material[rendererCount];
+            originalMats = new Material[rendererCount];
+            for (int i = 0; i < rendererCount; i++)
             {
                 if (tintRenderers[i] != null)
                 {
