@@ -24,9 +24,9 @@ public class Activity_SkillOwnership : Activity_PlayerAction
 
     public override string formatTitle()
     {
-        string text;
-        if (Singleton<TextDatabase>.Instance.uielementDict.TryGetValue("ea_skillOwnership", out text))
-            return text;
+        string title;
+        if (Singleton<TextDatabase>.Instance.uielementDict.TryGetValue("ea_skillOwnership", out title))
+            return title;
         return string.Empty;
     }
 
