@@ -71,12 +71,12 @@ public class DroneVampire : Drone
         FinishAttack();
     }
 
-    public void setTarget(GameObject obj)
+    public void setTarget(GameObject newTarget)
     {
         // A target already held is kept; later calls are ignored until FinishAttack clears it.
         if (target == null)
         {
-            target = obj;
+            target = newTarget;
             hasTarget = true;
             targetActive = target.GetComponent<IActive>();
             targetTopPosition = ObjectPhysicScale.GetGameObjectPhysicScale(target);
