@@ -52,7 +52,7 @@ public class EnergyPanel : UnityEngine.MonoBehaviour
 			return;
 		}
 		Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
-		int num = player.CurrentEnergy;
+		int shownValue = player.CurrentEnergy;
 		try
 		{
 			// In blood magic mode the counter tracks the hero's HP instead of energy. A missing
@@ -61,7 +61,7 @@ public class EnergyPanel : UnityEngine.MonoBehaviour
 			{
 				dynamicNumber.speed = 100;
 				dynamicNumber.maxSpeedMultiplier = 1;
-				num = player.CurrentHero.MyHealth.CurrentHP;
+				shownValue = player.CurrentHero.MyHealth.CurrentHP;
 			}
 		}
 		catch
@@ -71,7 +71,7 @@ public class EnergyPanel : UnityEngine.MonoBehaviour
 				UnityEngine.Debug.LogErrorFormat("Failed to set energy value in blood magic mode.");
 			}
 		}
-		dynamicNumber.TargetValue = num;
+		dynamicNumber.TargetValue = shownValue;
 		// The max marker always follows real energy, even when blood magic puts HP in the counter.
 		if (player.CurrentEnergy >= player.energyInventory.MaxEnergy)
 		{
