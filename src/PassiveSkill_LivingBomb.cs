@@ -132,8 +132,8 @@ public class PassiveSkill_LivingBomb : PassiveSkill {
 	{
 		//physic explosion force
 		Collider[] cols = new Collider[50];
-		int num = Physics.OverlapSphereNonAlloc (explosionPos, explosionRadius, cols, GlobalSettings.enemyLayer);
-		for (int i = 0; i < num; i++) {
+		int hitCount = Physics.OverlapSphereNonAlloc (explosionPos, explosionRadius, cols, GlobalSettings.enemyLayer);
+		for (int i = 0; i < hitCount; i++) {
 			Collider collider = cols [i];
 			Rigidbody rigidbody = null;
 			if (collider != null) {
