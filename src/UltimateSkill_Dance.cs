@@ -82,15 +82,15 @@ public class UltimateSkill_Dance : UltimateSkill
                 ExecuteEvents.Execute(owner.MyGameObject, null, (CharacterAnim x, BaseEventData y) => x.OnAnimDance(DanceType.fancy));
             }
             List<GameObject> alivedZombies = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies;
-            for (int num = 0; num < alivedZombies.Count; num++)
+            for (int i = 0; i < alivedZombies.Count; i++)
             {
-                GameObject gameObject = alivedZombies[num];
-                if (gameObject != null && gameObject.activeSelf)
+                GameObject zombie = alivedZombies[i];
+                if (zombie != null && zombie.activeSelf)
                 {
-                    ZombieLogic component = gameObject.GetComponent<ZombieLogic>();
-                    if (component != null && component.IsActivated)
+                    ZombieLogic zombieLogic = zombie.GetComponent<ZombieLogic>();
+                    if (zombieLogic != null && zombieLogic.IsActivated)
                     {
-                        AddDanceEffect(component);
+                        AddDanceEffect(zombieLogic);
                     }
                 }
             }
@@ -191,8 +191,8 @@ public class UltimateSkill_Dance : UltimateSkill
         {
             // Each later trigger in this instance grants one second less, never under 1; e.g. 5,
             // 4, 3, 2, 1, 1.
-            int num = Mathf.Max(1, afterDance_duration - afterDance_triggerAmount);
-            Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject.GetComponent<IInvulnerable>().EnterInvulnerable(num);
+            int invulnerableSeconds = Mathf.Max(1, afterDance_duration - afterDance_triggerAmount);
+            Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject.GetComponent<IInvulnerable>().EnterInvulnerable(invulnerableSeconds);
             afterDance_triggerAmount++;
         }
         catch
