@@ -178,7 +178,7 @@ public class SurvivalModeTombSpawner : MonoBehaviour, IActive {
 			tier = 2;
 		}
 
-		GameObject gameObject = Singleton<ZombiePool>.Instance.Spawn(
+		GameObject tomb = Singleton<ZombiePool>.Instance.Spawn(
 			"Tomb", 
 			coordinate.position - Vector3.up * 5f, 
 			Quaternion.identity, 
@@ -188,12 +188,12 @@ public class SurvivalModeTombSpawner : MonoBehaviour, IActive {
 			ElementType.None
 		);
 
-		ExecuteEvents.Execute<IActive>(gameObject, null, (x,y)=>x.SetActive(true));
+		ExecuteEvents.Execute<IActive>(tomb, null, (x,y)=>x.SetActive(true));
 
-		gameObject.GetComponent<SurvivalModeSpawnableObject>().Occupier.Occupy(coordinate);
+		tomb.GetComponent<SurvivalModeSpawnableObject>().Occupier.Occupy(coordinate);
 
 		//Set tomb spawn zombie's type depends on tomb type
-		var tombSpawnSequence = gameObject.GetComponent<TombSpawnLogic>();
+		var tombSpawnSequence = tomb.GetComponent<TombSpawnLogic>();
 		// Only the first entry of the first sequence gets its zombie type set; the element is a
 		// copy and is written back below.
 		var spawnZombie = tombSpawnSequence.spawnZombieSequenceList[0].list[0];
@@ -219,16 +219,16 @@ public class SurvivalModeTombSpawner : MonoBehaviour, IActive {
 
 		//Instantiate Tomb pattern sequence for each tomb orb
 		if (tombSpawnSlotGroup != null) {
-			GameObject zombieSlotGroup = GameObject.Instantiate(tombSpawnSlotGroup, gameObject.transform.position, Quaternion.identity);
+			GameObject zombieSlotGroup = GameObject.Instantiate(tombSpawnSlotGroup, tomb.transform.position, Quaternion.identity);
 
-			zombieSlotGroup.transform.SetParent(gameObject.transform);
+			zombieSlotGroup.transform.SetParent(tomb.transform);
 
-			gameObject.GetComponent<TombSpawnLogic>().SetSlotGroup(zombieSlotGroup.transform);
+			tomb.GetComponent<TombSpawnLogic>().SetSlotGroup(zombieSlotGroup.transform);
 		}
 
-		ExecuteEvents.Execute<IEvolvable>(gameObject.gameObject, null, (x, y) => x.SetTier(tier));
+		ExecuteEvents.Execute<IEvolvable>(tomb.gameObject, null, (x, y) => x.SetTier(tier));
 
-		ExecuteEvents.Execute<IActive>(gameObject.gameObject, null, (x, y) => x.SetActive(true));
+		ExecuteEvents.Execute<IActive>(tomb.gameObject, null, (x, y) => x.SetActive(true));
 
 		// Applied here, so fixed sequences also shift the weight even though they skip the chance
 		// roll.
