@@ -32,10 +32,10 @@ public class HeavyZShotgunShellLogic : MonoBehaviour
     {
         for (int i = 0; i < slugNum; i++)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate(slugPrefab);
-            gameObject.transform.SetParent(transform, false);
-            gameObject.GetComponent<HeavyZSlugLogic>().SetOwner(owner);
-            shell.Add(gameObject);
+            GameObject slug = UnityEngine.Object.Instantiate(slugPrefab);
+            slug.transform.SetParent(transform, false);
+            slug.GetComponent<HeavyZSlugLogic>().SetOwner(owner);
+            shell.Add(slug);
         }
     }
 
