@@ -38,10 +38,10 @@ public class UI_GachaRewardDustAttractor : MonoBehaviour
 
 	public void createParticle(GameObject particlePrefab, Transform parent, Vector3 startPosition, Vector3 endPosition, float flightDuration, int value)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(particlePrefab, parent, false);
-		gameObject.transform.position = startPosition;
-		gameObject.transform.localScale = Vector3.one;
-		UI_GachaDustParticle item = new UI_GachaDustParticle(gameObject, this, startPosition, endPosition, flightDuration, value);
+		GameObject particle = UnityEngine.Object.Instantiate<GameObject>(particlePrefab, parent, false);
+		particle.transform.position = startPosition;
+		particle.transform.localScale = Vector3.one;
+		UI_GachaDustParticle item = new UI_GachaDustParticle(particle, this, startPosition, endPosition, flightDuration, value);
 		this.particleList.Add(item);
 		if (!this.isRunning)
 		{
