@@ -337,9 +337,9 @@ public class UIFriendPersonalPage : UI_Panel {
     {
         // Old badges are cleared first so reopening the page for another player does not stack
         // badges.
-        foreach (Transform transform in this.badgeParent)
+        foreach (Transform oldBadge in this.badgeParent)
         {
-            Destroy(transform.gameObject);
+            Destroy(oldBadge.gameObject);
         }
         // Zero badges leaves the row empty after the clear.
         if (Singleton<GlobalGameController>.Instance.CurrentHonorBadgeManager.GetBadgeAmountOfPlayer(playerID) <= 0)
