@@ -23,11 +23,11 @@ public class UI_RankingRewardPanel : UI_Panel
             descriptionText.text = Singleton<TextDatabase>.Instance.uielementData.ranking_rewards_survivalDesc;
 
         // clear existing rows
-        foreach (Transform transform in contentPanel)
+        foreach (Transform oldRow in contentPanel)
         {
             // Destroy is deferred to the end of the frame, so the old rows still exist while the
             // new ones are instantiated below.
-            Destroy(transform.gameObject);
+            Destroy(oldRow.gameObject);
         }
 
         // create each row
