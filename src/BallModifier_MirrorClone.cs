@@ -129,7 +129,7 @@ public class BallModifier_MirrorClone : BallModifier_Clone
 							// stays null, so creation is tried again at the next interval.
 							try
 							{
-								var chain_go = (GameObject)GameObject.Instantiate(chain_prefab);
+								var chain_go = GameObject.Instantiate(chain_prefab);
 								chain_instance = chain_go.GetComponent<PinballBallChain>();
 								chain_instance.Initialize(pinballGameLogic.gameObject, 
 									cloneBall.gameObject, owner);
