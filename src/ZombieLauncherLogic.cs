@@ -379,7 +379,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit
             // At a rate of 2, three items come out at 0, 0.5 and 1.0 seconds.
             if (timer <= 0)
             {
-                GameObject healthObject = (GameObject)Instantiate(this.freeHPPrefab, spawnPoint.position, Quaternion.identity);
+                GameObject healthObject = Instantiate(this.freeHPPrefab, spawnPoint.position, Quaternion.identity);
 
                 this.launchRigidbody(healthObject.GetComponent<Rigidbody>(), this.collectiveLaunchStrength);
                 randomNumber--;
@@ -416,7 +416,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit
         {
             if (timer <= 0)
             {
-                GameObject energyObject = (GameObject)Instantiate(this.freeEnergyPrefab, spawnPoint.position, Quaternion.identity);
+                GameObject energyObject = Instantiate(this.freeEnergyPrefab, spawnPoint.position, Quaternion.identity);
 
                 this.launchRigidbody(energyObject.GetComponent<Rigidbody>(), this.collectiveLaunchStrength);
                 randomNumber--;
@@ -449,7 +449,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit
     public void launchBomb()
     {
         int randomNumber = UnityEngine.Random.Range(0, this.bombPrefabList.Length);
-        GameObject bombObject = (GameObject)Instantiate(this.bombPrefabList[randomNumber], spawnPoint.position, Quaternion.identity);
+        GameObject bombObject = Instantiate(this.bombPrefabList[randomNumber], spawnPoint.position, Quaternion.identity);
 
         bombObject.GetComponent<DropBomb>().SetActive(true);
         bombObject.GetComponent<DropBomb>().SetOwner(Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
