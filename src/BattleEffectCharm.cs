@@ -198,8 +198,8 @@ public class BattleEffectCharm : BattleEffect
 				if (targetCharacter != null)
 				{
                     atkModifier.value = param.initDegree;
-					targetCharacter.GetAttribute(1).AddModifier(atkModifier);
-					targetCharacter.GetAttribute(3).AddModifier(atkModifier);
+					targetCharacter.GetAttribute(CharacterAttributeName.Attack).AddModifier(atkModifier);
+					targetCharacter.GetAttribute(CharacterAttributeName.ElementAttack).AddModifier(atkModifier);
 				}
 			}
 		}
@@ -341,8 +341,8 @@ public class BattleEffectCharm : BattleEffect
 
 		if (targetCharacter != null)
 		{
-			targetCharacter.GetAttribute(1).RemoveModifier(atkModifier);
-			targetCharacter.GetAttribute(3).RemoveModifier(atkModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.Attack).RemoveModifier(atkModifier);
+			targetCharacter.GetAttribute(CharacterAttributeName.ElementAttack).RemoveModifier(atkModifier);
 		}
 		
 		if (targetAttackable != null)
