@@ -131,7 +131,7 @@ public abstract class Character : IEvolvable
     {
         get
         {
-            return 1 / GetAttribute(9).CurrentValue;
+            return 1 / GetAttribute(CharacterAttributeName.AttackInterval).CurrentValue;
         }
     }
 
