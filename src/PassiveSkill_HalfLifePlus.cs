@@ -74,7 +74,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 		{
 			// Scales with the owner's attribute 3 current value, read at each tick, so buffs to it
 			// apply immediately.
-			return (this.baseZombieScalingDamage + this.zombieScalingDamage * (float)(this.Level - 1)) * this.owner.GetAttribute(3).CurrentValue;
+			return (this.baseZombieScalingDamage + this.zombieScalingDamage * (float)(this.Level - 1)) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
 		}
 	}
 
@@ -84,7 +84,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 		{
 			if (this.Level >= 3)
 			{
-				return (this.baseExtraZombieScalingDamage + this.extraZombieScalingDamage * (float)(this.Level - 3)) * this.owner.GetAttribute(3).CurrentValue;
+				return (this.baseExtraZombieScalingDamage + this.extraZombieScalingDamage * (float)(this.Level - 3)) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
 			}
 			return 0f;
 		}
