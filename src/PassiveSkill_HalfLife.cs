@@ -70,7 +70,7 @@ public class PassiveSkill_HalfLife : PassiveSkill
 	{
 		get
 		{
-			return this.hpLossPercent * (float)this.owner.MyHealth.MaxHP;
+			return this.hpLossPercent * this.owner.MyHealth.MaxHP;
 		}
 	}
 
@@ -82,7 +82,7 @@ public class PassiveSkill_HalfLife : PassiveSkill
 			{
 				// Level 3 gives the base percent; each level above adds
 				// extraDamagePercentPerEffect once, so level 5 adds it twice.
-				return this.baseExtraDamagePercentPerEffect + this.extraDamagePercentPerEffect * (float)(this.Level - 3);
+				return this.baseExtraDamagePercentPerEffect + this.extraDamagePercentPerEffect * (this.Level - 3);
 			}
 			return 0f;
 		}
@@ -96,7 +96,7 @@ public class PassiveSkill_HalfLife : PassiveSkill
 			{
 				// Returns 1 plus the bonus, so with the defaults level 6 gives 2 and level 8 gives
 				// 4; below 6 it leaves damage unchanged.
-				return 1f + this.L6_BaseDamageMultiplier + this.L6_damageMultiplierPerlevel * (float)(this.Level - 6);
+				return 1f + this.L6_BaseDamageMultiplier + this.L6_damageMultiplierPerlevel * (this.Level - 6);
 			}
 			return 1f;
 		}
@@ -113,7 +113,7 @@ public class PassiveSkill_HalfLife : PassiveSkill
 			base.Level = value;
 			// Recomputed only when Level is assigned, so edits to the base or per-level fields
 			// take effect on the next assignment. Defaults: level 1 is 0.3, level 5 is 0.7.
-			this.calculatedHPDamageMultiplier = this.baseHPDamageMultiplier + this.hpDamageMultiplierPerLevel * (float)(value - 1);
+			this.calculatedHPDamageMultiplier = this.baseHPDamageMultiplier + this.hpDamageMultiplierPerLevel * (value - 1);
 		}
 	}
 
@@ -192,7 +192,7 @@ public class PassiveSkill_HalfLife : PassiveSkill
 		// ticks come twice as often with the default 0.5 tick multiplier.
 		if (this.Level >= 10)
 		{
-			damageData.damage = (int)((float)damageData.damage * this.L10_HpLossMultiplier);
+			damageData.damage = (int)(damageData.damage * this.L10_HpLossMultiplier);
 		}
 		if (this.dealDamageToAllHeroes)
 		{
@@ -219,17 +219,17 @@ public class PassiveSkill_HalfLife : PassiveSkill
 					// Reset for each zombie because the debuff and level factors below are per
 					// zombie and would otherwise compound.
 					damageData.damage = baseDamage;
-					damageData.damage = (int)((float)damageData.damage * this.calculatedL6DamageMultiplier);
+					damageData.damage = (int)(damageData.damage * this.calculatedL6DamageMultiplier);
 					if (this.Level >= 10)
 					{
-						damageData.damage = (int)((float)damageData.damage * this.L10_DamageLossMultiplier);
+						damageData.damage = (int)(damageData.damage * this.L10_DamageLossMultiplier);
 					}
 					ZombieLogic zombieLogic = zombieList[i].GetComponent<ZombieLogic>();
 					if (zombieLogic != null)
 					{
 						if (this.Level >= 3)
 						{
-							damageData.damage = (int)((float)damageData.damage * (1f + this.calculatedExtraDamagePercentPerEffect * (float)this.getDebuffCount(zombieLogic.GetComponent<IEffectable>().List)));
+							damageData.damage = (int)(damageData.damage * (1f + this.calculatedExtraDamagePercentPerEffect * this.getDebuffCount(zombieLogic.GetComponent<IEffectable>().List)));
 							damageData.elementDamage = damageData.damage;
 							damageData.elementType = ElementType.Nature;
 							if (this.Level >= 5 && (float)zombieLogic.ZombieInstance.MyHealth.CurrentHP / (float)zombieLogic.ZombieInstance.MyHealth.MaxHP <= this.HPBelowHitStunRequirement)
