@@ -74,7 +74,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 		{
 			// Scales with the owner's attribute 3 current value, read at each tick, so buffs to it
 			// apply immediately.
-			return (this.baseZombieScalingDamage + this.zombieScalingDamage * (float)(this.Level - 1)) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
+			return (this.baseZombieScalingDamage + this.zombieScalingDamage * (this.Level - 1)) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
 		}
 	}
 
@@ -84,7 +84,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 		{
 			if (this.Level >= 3)
 			{
-				return (this.baseExtraZombieScalingDamage + this.extraZombieScalingDamage * (float)(this.Level - 3)) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
+				return (this.baseExtraZombieScalingDamage + this.extraZombieScalingDamage * (this.Level - 3)) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
 			}
 			return 0f;
 		}
@@ -96,7 +96,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 		{
 			if (this.Level >= 6)
 			{
-				return 1f + this.L6_BaseDamageMultiplier + this.L6_damageMultiplierPerlevel * (float)(this.Level - 6);
+				return 1f + this.L6_BaseDamageMultiplier + this.L6_damageMultiplierPerlevel * (this.Level - 6);
 			}
 			return 1f;
 		}
@@ -113,10 +113,10 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 			base.Level = value;
 			// Cached only when Level is set; level 1 uses the base values and each level adds its
 			// per-level step.
-			this.calculatedDamagePerInterval = this.baseDamagePerInterval + this.damagePerIntervalPerLevel * (float)(value - 1);
+			this.calculatedDamagePerInterval = this.baseDamagePerInterval + this.damagePerIntervalPerLevel * (value - 1);
 			if (this.Level >= 3)
 			{
-				this.calculatedDamagePerEffect = this.baseExtraDamagePerEffect + this.extraDamagePerDebuffPerEffect * (float)(value - 3);
+				this.calculatedDamagePerEffect = this.baseExtraDamagePerEffect + this.extraDamagePerDebuffPerEffect * (value - 3);
 			}
 			else
 			{
@@ -124,7 +124,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 			}
 			if (this.Level >= 6)
 			{
-				this.calculatedL6HealthReduction = this.L6_BaseHealthReduction + this.L6_healthReductionPerLevel * (float)(value - 6);
+				this.calculatedL6HealthReduction = this.L6_BaseHealthReduction + this.L6_healthReductionPerLevel * (value - 6);
 			}
 			else
 			{
@@ -209,7 +209,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 						{
 							// Debuff bonus is added before the HP-fraction and level-6
 							// multipliers, so those multipliers scale it as well.
-							damageData.damage += (int)((this.calculatedDamagePerEffect + this.calculatedZombieDamageScalingPerEffect) * (float)this.getDebuffCount(zombieLogic.GetComponent<IEffectable>().List));
+							damageData.damage += (int)((this.calculatedDamagePerEffect + this.calculatedZombieDamageScalingPerEffect) * this.getDebuffCount(zombieLogic.GetComponent<IEffectable>().List));
 							if (this.Level >= 5 && hpFraction <= this.HPBelowHitStunRequirement)
 							{
 								ExecuteEvents.Execute<IFaintable>(zombieList[i], null, delegate(IFaintable x, BaseEventData y)
@@ -221,8 +221,8 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 						// Maps the zombie's HP fraction from the hpProportion range to the
 						// damageProportion range; outside that range InverseLerp clamps, so the
 						// end values apply.
-						damageData.damage = (int)((float)damageData.damage * this.getDamageProportion(hpFraction));
-						damageData.damage = (int)((float)damageData.damage * this.calculatedL6DamageMultiplier);
+						damageData.damage = (int)(damageData.damage * this.getDamageProportion(hpFraction));
+						damageData.damage = (int)(damageData.damage * this.calculatedL6DamageMultiplier);
 						damageData.elementDamage = damageData.damage;
 						damageData.elementType = ElementType.Nature;
 						SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(this.hitFX, zombieList[i].transform.position + this.spawnOffset, Quaternion.identity);
@@ -283,7 +283,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 			{
 				// Takes a fraction of current HP, not max; the clamp keeps at least 1 HP so this
 				// effect never kills.
-				int reducedHP = (int)((float)zombie.ZombieInstance.MyHealth.CurrentHP * (1f - this.calculatedL6HealthReduction));
+				int reducedHP = (int)(zombie.ZombieInstance.MyHealth.CurrentHP * (1f - this.calculatedL6HealthReduction));
 				reducedHP = Mathf.Clamp(reducedHP, 1, zombie.ZombieInstance.MyHealth.MaxHP);
 				zombie.ZombieInstance.MyHealth.CurrentHP = reducedHP;
 			}
@@ -297,9 +297,9 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 		{
 			// At level 10 each of the three damage figures grows by 0.15 by default, truncated;
 			// this runs for every damage source that passes through the before-damaged callbacks.
-			damageData.damage += (int)((float)damageData.damage * this.L10_bonusDamageFromAllSources);
-			damageData.elementDamage += (int)((float)damageData.elementDamage * this.L10_bonusDamageFromAllSources);
-			damageData.physicalDamage += (int)((float)damageData.physicalDamage * this.L10_bonusDamageFromAllSources);
+			damageData.damage += (int)(damageData.damage * this.L10_bonusDamageFromAllSources);
+			damageData.elementDamage += (int)(damageData.elementDamage * this.L10_bonusDamageFromAllSources);
+			damageData.physicalDamage += (int)(damageData.physicalDamage * this.L10_bonusDamageFromAllSources);
 		}
 	}
 }
