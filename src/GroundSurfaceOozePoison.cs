@@ -15,14 +15,14 @@ public class GroundSurfaceOozePoison : GroundSurfaceObject, IHasOwner<Zombie>, I
     base.Awake();
     this.surfaceID = "oozePoison";
     // Research gives a fraction that SetTime uses to shorten the ooze life; e.g. 20 becomes 0.2.
-    this.bonusDuration = (float) Singleton<ResearchPool>.Instance.getFloat(researchType.prop_ooze_poison, upgradeType.ooze_poison_duration) / 100f;
+    this.bonusDuration = Singleton<ResearchPool>.Instance.getFloat(researchType.prop_ooze_poison, upgradeType.ooze_poison_duration) / 100f;
   }
 
   public override void AffectBall(GameObject ball)
   {
     base.AffectBall(ball);
     Character owner = ball.GetComponent<PinballGameLogic>().GetOwner();
-    if (owner == null || (UnityEngine.Object) owner.MyGameObject == (UnityEngine.Object) null)
+    if (owner == null || owner.MyGameObject == null)
       return;
     IEffectable component = owner.MyGameObject.GetComponent<IEffectable>();
     if (component == null)
@@ -37,10 +37,10 @@ public class GroundSurfaceOozePoison : GroundSurfaceObject, IHasOwner<Zombie>, I
     }
     else
     {
-      BattleEffect _buff = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.dimish, this.param, (Character) this.owner);
+      BattleEffect _buff = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.dimish, this.param, this.owner);
       if (_buff == null)
         return;
-      ExecuteEvents.Execute<IEffectable>(owner.MyGameObject, (BaseEventData) null, (ExecuteEvents.EventFunction<IEffectable>) ((x, y) => x.Add(_buff, false)));
+      ExecuteEvents.Execute<IEffectable>(owner.MyGameObject, null, (x, y) => x.Add(_buff, false));
       ((BattleEffectDimish) _buff).AddBall(ball.GetComponent<PinballPhysicalLogic>());
     }
   }
@@ -54,7 +54,7 @@ public class GroundSurfaceOozePoison : GroundSurfaceObject, IHasOwner<Zombie>, I
     // Research progress is counted only when a live patch is cleaned, so hitting one that is
     // already fading adds nothing.
     if (this.isActive)
-      Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find((System.Predicate<researchMetaData>) (rdata => rdata.rType == researchType.prop_ooze_poison)).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_ooze_poison));
+      Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find(rdata => rdata.rType == researchType.prop_ooze_poison).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_ooze_poison));
     this.SetActive(false);
     base.OnAffectedByExplosion(explosion, cleanLevel);
   }
@@ -64,7 +64,7 @@ public class GroundSurfaceOozePoison : GroundSurfaceObject, IHasOwner<Zombie>, I
     if (cleanLevel < this.cleanOozeLevel)
       return;
     if (this.isActive)
-      Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find((System.Predicate<researchMetaData>) (rdata => rdata.rType == researchType.prop_ooze_poison)).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_ooze_poison));
+      Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.researchSaveData.Find(rdata => rdata.rType == researchType.prop_ooze_poison).increaseAmount(1, Singleton<ResearchPool>.Instance.getConditionUpgradeArray(researchType.prop_ooze_poison));
     this.SetActive(false);
     base.OnAffectedByExplosion(elementType, cleanLevel);
   }
