@@ -21,17 +21,17 @@ public class GroundSurfaceOozePoison : GroundSurfaceObject, IHasOwner<Zombie>, I
   public override void AffectBall(GameObject ball)
   {
     base.AffectBall(ball);
-    Character owner = ball.GetComponent<PinballGameLogic>().GetOwner();
-    if (owner == null || owner.MyGameObject == null)
+    Character ballOwner = ball.GetComponent<PinballGameLogic>().GetOwner();
+    if (ballOwner == null || ballOwner.MyGameObject == null)
       return;
-    IEffectable component = owner.MyGameObject.GetComponent<IEffectable>();
-    if (component == null)
+    IEffectable ballOwnerEffects = ballOwner.MyGameObject.GetComponent<IEffectable>();
+    if (ballOwnerEffects == null)
       return;
     // If the owner is already diminished, the stack grows and this ball is tracked instead of a
     // second effect being added.
-    if (component.ContainsEffect(BattleEffectName.dimish))
+    if (ballOwnerEffects.ContainsEffect(BattleEffectName.dimish))
     {
-      BattleEffect effect = component.GetEffect(BattleEffectName.dimish);
+      BattleEffect effect = ballOwnerEffects.GetEffect(BattleEffectName.dimish);
       effect.AddStack(1);
       ((BattleEffectDimish) effect).AddBall(ball.GetComponent<PinballPhysicalLogic>());
     }
@@ -40,7 +40,7 @@ public class GroundSurfaceOozePoison : GroundSurfaceObject, IHasOwner<Zombie>, I
       BattleEffect _buff = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.dimish, this.param, this.owner);
       if (_buff == null)
         return;
-      ExecuteEvents.Execute<IEffectable>(owner.MyGameObject, null, (x, y) => x.Add(_buff, false));
+      ExecuteEvents.Execute<IEffectable>(ballOwner.MyGameObject, null, (x, y) => x.Add(_buff, false));
       ((BattleEffectDimish) _buff).AddBall(ball.GetComponent<PinballPhysicalLogic>());
     }
   }
