@@ -75,7 +75,7 @@ public class LevelRecordsLogic
         }
     }
     
-    public static PlayerRecord GetPlayerRecord(RecordType rType, int l, LevelMode m, LevelDifficulty df)
+    public static PlayerRecord GetPlayerRecord(RecordType rType, int levelId, LevelMode mode, LevelDifficulty difficulty)
     {
         var data = LevelRecordsLogic.Data;
         if (data.isInitilized == false)
@@ -90,11 +90,11 @@ public class LevelRecordsLogic
         var tempList = tempLevelRecords.records;
 
         // First record matching level, mode and difficulty wins.
-        foreach(var tempE in tempList)
+        foreach(var entry in tempList)
         {
-            if (tempE.levelID == l && tempE.mode == m && tempE.dif == df)
+            if (entry.levelID == levelId && entry.mode == mode && entry.dif == difficulty)
             {
-                return tempE.pRecord;
+                return entry.pRecord;
             }
         }
         return new PlayerRecord { info = RecordInfo.NoRecordForThisLevel };
