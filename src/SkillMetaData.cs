@@ -280,7 +280,7 @@ public class SkillMetaData : ILevelable
         get { return level; }
         // With no serialized data, MaxLevel is 0, so the clamp returns 1 because Mathf.Clamp
         // checks the minimum first.
-        set { level = Mathf.Clamp(value, 1, MaxLevel); }
+        set { level = Mathf.Clamp(value, minLevel, MaxLevel); }
     }
 
     public int MaxLevel
