@@ -282,7 +282,7 @@ public class Hero: Character , ILevelable
                 // Example with sum 15, star 4, tier 2, stat sum 100 and no costume:
                 // sqrt(15)*sqrt(4)*100 = 774.6, plus 2*50 = 100, plus 100*0.7 = 70, gives 944.6.
                 // The cast to int makes that 944, then the costume power is added.
-                float battlePower = (int)(Mathf.Sqrt(skillPowerSum) * Mathf.Sqrt(star) * 100f + Tier * BASE_BATTLEPOWER_TIER + (bonusAtk1 + bonusAtk2 + bonusAtk3) * BASE_BATTLEPOWER_STAT) + costumeBattlePower;
+                float battlePower = (int)(Mathf.Sqrt(skillPowerSum) * Mathf.Sqrt(star) * BASE_BATTLEPOWER_SKILL + Tier * BASE_BATTLEPOWER_TIER + (bonusAtk1 + bonusAtk2 + bonusAtk3) * BASE_BATTLEPOWER_STAT) + costumeBattlePower;
                 return (int)battlePower;
             }
 	}
