@@ -46,7 +46,7 @@ public class Buff_Pirate : Buff
 
     public override string GetDescription()
     {
-        TextDatabase.UIElementData text = Singleton<TextDatabase>.Instance.uielementData;
+        TextDatabase.UIElementData uiTexts = Singleton<TextDatabase>.Instance.uielementData;
 
         var sb = new StringBuilder(200);
         try
@@ -58,7 +58,7 @@ public class Buff_Pirate : Buff
             {
                 string elReadableName = ElementRelation.GetElementName(kvp.Key);
                 sb.AppendFormat("<color=#{0}>{1}: </color>", GetElementColorName(kvp.Key), elReadableName);
-                sb.AppendFormat(text.level_format, GetSkillLevel((kvp.Value).ID));
+                sb.AppendFormat(uiTexts.level_format, GetSkillLevel((kvp.Value).ID));
                 sb.AppendFormat(" {0}", (kvp.Value).DisplayName);
 
                 counter += 1;
