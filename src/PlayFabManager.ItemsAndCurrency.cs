@@ -30,34 +30,34 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			PlayFabClientAPI.ExecuteCloudScript(request, delegate(ExecuteCloudScriptResult result)
 			{
 				PlayFab.Json.JsonObject jsonObject = (PlayFab.Json.JsonObject)result.FunctionResult;
-				object obj;
-				object obj2;
-				if (jsonObject.TryGetValue("ItemInstanceId", out obj) && jsonObject.TryGetValue("RemainingUses", out obj2))
+				object itemInstanceIdValue;
+				object remainingUsesValue;
+				if (jsonObject.TryGetValue("ItemInstanceId", out itemInstanceIdValue) && jsonObject.TryGetValue("RemainingUses", out remainingUsesValue))
 				{
 					try
 					{
-						string text = (string)obj;
+						string itemInstanceId = (string)itemInstanceIdValue;
 						int remainingUses = 0;
-						if (int.TryParse(obj2.ToString(), out remainingUses))
+						if (int.TryParse(remainingUsesValue.ToString(), out remainingUses))
 						{
-							Singleton<GlobalGameController>.Instance.CurrentPlayer.UpdateLocalItem(text, remainingUses);
+							Singleton<GlobalGameController>.Instance.CurrentPlayer.UpdateLocalItem(itemInstanceId, remainingUses);
 							if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.LOW))
 							{
 								UnityEngine.Debug.LogFormat("successfully modify item: {0}. The remaining uses: {1}", new object[]
 								{
-									text,
+									itemInstanceId,
 									remainingUses
 								});
 							}
-							PlayFabManager.ModifyItemUsesResult obj3 = new PlayFabManager.ModifyItemUsesResult
+							PlayFabManager.ModifyItemUsesResult modifyResult = new PlayFabManager.ModifyItemUsesResult
 							{
-								itemInstanceId = text,
+								itemInstanceId = itemInstanceId,
 								remainingUses = remainingUses,
 								succeess = true
 							};
 							if (this.onModifyItemUsesCallback != null)
 							{
-								this.onModifyItemUsesCallback(obj3);
+								this.onModifyItemUsesCallback(modifyResult);
 							}
 						}
 						else
@@ -66,7 +66,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 							{
 								UnityEngine.Debug.LogErrorFormat("Failed to get remain uses of item {0}, error: Failed to parse remain uses data.", new object[]
 								{
-									text
+									itemInstanceId
 								});
 							}
 							if (this.onModifyItemUsesCallback != null)
@@ -436,52 +436,52 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 			PlayFabClientAPI.ExecuteCloudScript(request, delegate(ExecuteCloudScriptResult result)
 			{
 				PlayFab.Json.JsonObject jsonObject = (PlayFab.Json.JsonObject)result.FunctionResult;
-				object obj;
-				jsonObject.TryGetValue("time", out obj);
-				this.timeValString = obj.ToString();
-				int num = this.timeValString.LastIndexOf(".");
-				if (num >= 0)
+				object timeValue;
+				jsonObject.TryGetValue("time", out timeValue);
+				this.timeValString = timeValue.ToString();
+				int decimalPointIndex = this.timeValString.LastIndexOf(".");
+				if (decimalPointIndex >= 0)
 				{
 					this.timeValString = this.timeValString.Substring(0, this.timeValString.LastIndexOf("."));
 				}
-				int num2 = int.Parse(this.timeValString, NumberStyles.Integer);
-				TimeSpan timeSpan = TimeSpan.FromSeconds((double)num2);
+				int serverTimeSeconds = int.Parse(this.timeValString, NumberStyles.Integer);
+				TimeSpan timeSpan = TimeSpan.FromSeconds((double)serverTimeSeconds);
 				this.refreshTimer = 86400 - (timeSpan.Hours * 3600 + timeSpan.Minutes * 60 + timeSpan.Seconds);
 				this.currentServerTime = timeSpan;
-				Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.lastServerTimeSeconds = num2;
-				int num3;
+				Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.lastServerTimeSeconds = serverTimeSeconds;
+				int secondsSinceShopRefresh;
 				if (Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.unlockShop)
 				{
-					num3 = num2 - Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.lastRefreshLimitedShopTimeSeconds;
-					if (num3 >= 28800)
+					secondsSinceShopRefresh = serverTimeSeconds - Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData.lastRefreshLimitedShopTimeSeconds;
+					if (secondsSinceShopRefresh >= 28800)
 					{
-						this.limitedStoreTimer = -(num3 % 28800);
+						this.limitedStoreTimer = -(secondsSinceShopRefresh % 28800);
 					}
 					else
 					{
-						this.limitedStoreTimer = 28800 - num3;
+						this.limitedStoreTimer = 28800 - secondsSinceShopRefresh;
 					}
-					this.limitedStoreTimer = Mathf.Min((float)this.limitedStoreTimer, 28800f);
+					this.limitedStoreTimer = Mathf.Min(this.limitedStoreTimer, 28800f);
 				}
 				else
 				{
 					this.limitedStoreTimer = 28800f;
 				}
-				int num4 = (int)Math.Floor(Singleton<GlobalGameController>.Instance.CurrentPlayer.metaInfo.dailyTimestamp / 86400.0);
-				int num5 = (int)Math.Floor((double)num2 / 86400.0);
+				int lastDailyDay = (int)Math.Floor(Singleton<GlobalGameController>.Instance.CurrentPlayer.metaInfo.dailyTimestamp / 86400.0);
+				int serverDay = (int)Math.Floor((double)serverTimeSeconds / 86400.0);
 				UserDataRecord userDataRecord;
-				string text = string.Empty;
+				string dailyResetStatus = string.Empty;
 				if (this.combinedPlayerInfo.UserReadOnlyData != null && this.combinedPlayerInfo.UserReadOnlyData.TryGetValue("DailyResetStatus", out userDataRecord))
 				{
-					text = userDataRecord.Value;
+					dailyResetStatus = userDataRecord.Value;
 				}
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(dailyResetStatus))
 				{
-					text = string.Empty;
+					dailyResetStatus = string.Empty;
 				}
-				if (num4 < num5 || text == "ForceReset")
+				if (lastDailyDay < serverDay || dailyResetStatus == "ForceReset")
 				{
-					this.updateDailies(num2);
+					this.updateDailies(serverTimeSeconds);
 				}
 				if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.PLAYFAB, DebugLogUtility.Degree.LOW))
 				{
@@ -624,27 +624,25 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
 	public void updateServerStatus(int newDailyTimestamp, string resetStatus)
 	{
-		Dictionary<string, string> extraData = new Dictionary<string, string>
+		Dictionary<string, string> basicSaveData = new Dictionary<string, string>
 		{
 			{
 				"basic",
 				JsonUtility.ToJson(Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.basicData)
 			}
 		};
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("hero", JsonUtility.ToJson(Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.heroData));
-		Dictionary<string, string> value = dictionary;
+		Dictionary<string, string> heroSaveData = new Dictionary<string, string>();
+		heroSaveData.Add("hero", JsonUtility.ToJson(Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.heroData));
 		ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest
 		{
 			FunctionName = "updateServerStatus",
 			FunctionParameter = new
 			{
-				basicData = extraData,
-				heroData = value
+				basicData = basicSaveData,
+				heroData = heroSaveData
 			},
 			GeneratePlayStreamEvent = new bool?(true)
 		};
-		ExecuteCloudScriptRequest request2 = request;
 		Action<ExecuteCloudScriptResult> resultCallback = delegate(ExecuteCloudScriptResult result)
 		{
 			if (this.combinedPlayerInfo.UserReadOnlyData != null && this.combinedPlayerInfo.UserReadOnlyData.ContainsKey("DailyResetStatus"))
@@ -656,7 +654,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 		Action<PlayFabError> errorCallback = delegate(PlayFabError error)
 		{
 		};
-		PlayFabClientAPI.ExecuteCloudScript(request2, resultCallback, errorCallback, null, null);
+		PlayFabClientAPI.ExecuteCloudScript(request, resultCallback, errorCallback, null, null);
 		AutoDataUploader.UpdateKeyUploadingTimeFromOtherFunctions("basic");
 		AutoDataUploader.UpdateKeyUploadingTimeFromOtherFunctions("hero");
 	}
@@ -664,10 +662,10 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 	private bool subtractLocalCurrency(string type, int amount)
 	{
 		Player currentPlayer = Singleton<GlobalGameController>.Instance.CurrentPlayer;
-		ItemType type2 = PlayFabManager.virtualCurrencyToItemType(type);
-		if (currentPlayer.bank.ContainsKey(type2))
+		ItemType itemType = PlayFabManager.virtualCurrencyToItemType(type);
+		if (currentPlayer.bank.ContainsKey(itemType))
 		{
-			currentPlayer.subFromBank(type2, amount);
+			currentPlayer.subFromBank(itemType, amount);
 			if (onSubtractLocalCurrencyCallback != null)
 			{
 				onSubtractLocalCurrencyCallback();
