@@ -213,8 +213,8 @@ public class BlackholeLogic : MonoBehaviour
 
     private void lingeringTick()
     {
-        int num = Physics.OverlapSphereNonAlloc(base.transform.position, this.effectRadius, this.colliderInRange, (int)this.damagableLayer);
-        for (int i = 0; i < num; i++)
+        int colliderCount = Physics.OverlapSphereNonAlloc(base.transform.position, this.effectRadius, this.colliderInRange, (int)this.damagableLayer);
+        for (int i = 0; i < colliderCount; i++)
         {
             ZombieLogic zlTemp = this.colliderInRange[i].GetComponent<ZombieLogic>();
             IFaintable ifFaint = this.colliderInRange[i].GetComponent<IFaintable>();
@@ -241,9 +241,9 @@ public class BlackholeLogic : MonoBehaviour
 
     private void tick()
     {
-        int num = Physics.OverlapSphereNonAlloc(this.blackholeCenter.position, this.effectRadius, this.colliderInRange, (int)this.damagableLayer);
+        int colliderCount = Physics.OverlapSphereNonAlloc(this.blackholeCenter.position, this.effectRadius, this.colliderInRange, (int)this.damagableLayer);
         List<Collider> colliList = new List<Collider>() { };
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < colliderCount; i++)
         {
             
 			// Sucking runs for every collider each tick, so the coroutines are restarted
@@ -329,36 +329,36 @@ public class BlackholeLogic : MonoBehaviour
     }
 
     //Method for sucking an object in range
-    private void suckObject(GameObject obj)
+    private void suckObject(GameObject target)
     {
         //First, process zombies:
-        if (obj.GetComponent<ZombieLogic>() != null)
+        if (target.GetComponent<ZombieLogic>() != null)
         {
-            ZombieLogic zlTemp = obj.GetComponent<ZombieLogic>();
+            ZombieLogic zlTemp = target.GetComponent<ZombieLogic>();
 
             // Bosses and the two named ooze types are never pulled; they only react with a hit
             // animation.
             if (zlTemp.isBoss || zlTemp.zombieName == "Ooze_Slow" || zlTemp.zombieName == "Ooze_Poison")
             {
-                ExecuteEvents.Execute<CharacterAnim>(obj, null, (x, y) => x.OnAnimHit(HitAnimWay.normal, false, false));
+                ExecuteEvents.Execute<CharacterAnim>(target, null, (x, y) => x.OnAnimHit(HitAnimWay.normal, false, false));
             }
             //if not the boss, Then they are able to get sucked into the black hole
             else
             {
                 // Zombies inside half the damage radius have their velocity zeroed so they stay in
                 // the core instead of being flung further.
-                if ((obj.transform.position - this.blackholeCenter.position).magnitude <= this.damageRadius / 2f)
+                if ((target.transform.position - this.blackholeCenter.position).magnitude <= this.damageRadius / 2f)
                 {
-                    obj.gameObject.GetComponent<Rigidbody>().velocity = Vector3.zero;
-                    this.StartCoroutine(this.suckObjectZombie(obj));
+                    target.gameObject.GetComponent<Rigidbody>().velocity = Vector3.zero;
+                    this.StartCoroutine(this.suckObjectZombie(target));
                 }
                 else
                 {
-                    Rigidbody rb = obj.GetComponent<Rigidbody>();
-                    this.StartCoroutine(this.suckObjectZombie(obj));
+                    Rigidbody rb = target.GetComponent<Rigidbody>();
+                    this.StartCoroutine(this.suckObjectZombie(target));
                     if (rb != null)
                     {
-                        Vector3 dir = (obj.transform.position - this.blackholeCenter.position);
+                        Vector3 dir = (target.transform.position - this.blackholeCenter.position);
                         // Horizontal components grow with distance while the vertical one shrinks
                         // towards the rim, so far zombies get mostly sideways force and near ones
                         // more lift. The force points away from the centre.
@@ -369,12 +369,12 @@ public class BlackholeLogic : MonoBehaviour
                 }
             }
         }
-        else if (obj.GetComponent<ZombieTroy>() != null)
+        else if (target.GetComponent<ZombieTroy>() != null)
         {
-            Rigidbody rb = obj.GetComponent<Rigidbody>();
+            Rigidbody rb = target.GetComponent<Rigidbody>();
             if (rb != null)
             {
-                Vector3 dir = (obj.transform.position - this.blackholeCenter.position);
+                Vector3 dir = (target.transform.position - this.blackholeCenter.position);
                 dir = new Vector3(dir.x, 0f, dir.z);
                 dir.Normalize();
                 // Acceleration mode makes the pull independent of this body's mass; the direction
@@ -382,34 +382,34 @@ public class BlackholeLogic : MonoBehaviour
                 rb.AddForce(-dir * 500f, ForceMode.Acceleration);
             }
         }
-        else if (obj.GetComponent<PinballPhysicalLogic>() != null)
+        else if (target.GetComponent<PinballPhysicalLogic>() != null)
         {
             // Balls not tagged Zombie belong to the player and are captured; ones tagged Zombie
             // are only pushed outward horizontally.
-            if (obj.tag != "Zombie")
+            if (target.tag != "Zombie")
             {
-                this.StartCoroutine(this.suckObjectPinball(obj));
+                this.StartCoroutine(this.suckObjectPinball(target));
                 return;
             }
-            Rigidbody rb = obj.GetComponent<Rigidbody>();
+            Rigidbody rb = target.GetComponent<Rigidbody>();
             if (rb != null)
             {
-                Vector3 dir = obj.transform.position - this.blackholeCenter.position;
+                Vector3 dir = target.transform.position - this.blackholeCenter.position;
                 dir = new Vector3(dir.x, 0f, dir.z);
                 dir.Normalize();
                 rb.AddForce(dir * this.forceStrength / 250f, ForceMode.Impulse);
             }
         }
-        else if (obj.GetComponent<GenericAmmo>() != null)
+        else if (target.GetComponent<GenericAmmo>() != null)
         {
             //Last, check the lingering ammo
-            if (obj.tag == "Zombie")
+            if (target.tag == "Zombie")
             {
-                Rigidbody rb = obj.GetComponent<Rigidbody>();
-                this.StartCoroutine(this.suckAmmo(obj));
+                Rigidbody rb = target.GetComponent<Rigidbody>();
+                this.StartCoroutine(this.suckAmmo(target));
                 if (rb != null)
                 {
-                    Vector3 dir = (obj.transform.position - this.blackholeCenter.position);
+                    Vector3 dir = (target.transform.position - this.blackholeCenter.position);
                     dir.Normalize();
                     rb.AddForce(dir * this.forceStrength, ForceMode.Impulse);
                 }
