@@ -24,12 +24,12 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
                 var jsonValue = (PlayFab.Json.JsonObject)result.FunctionResult;
 
-                object obj = null;
+                object codeValue = null;
 
                 // The cloud script signals success only with a "code" field equal to "0". A
                 // missing code or any other value goes to the failure branch, which reports "900"
                 // when no code came back at all.
-                if (jsonValue.TryGetValue("code", out obj) && obj.ToString() == "0")
+                if (jsonValue.TryGetValue("code", out codeValue) && codeValue.ToString() == "0")
                 {
                     processSucceeded = true;
 
@@ -108,7 +108,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
                     // so potion counts match the server again.
                     hero.CurXP = initXp;
 
-                    string returnCode = (obj == null) ? "900" : obj.ToString();
+                    string returnCode = (codeValue == null) ? "900" : codeValue.ToString();
 
                     Singleton<UIGlobalCanvas>.Instance.ShowLog(Singleton<TextDatabase>.Instance.uielementData.error_useXpPotion + returnCode, this);
                     
@@ -166,9 +166,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
                 var jsonValue = (PlayFab.Json.JsonObject)result.FunctionResult;
 
-                object obj = null;
+                object codeValue = null;
 
-                if (jsonValue.TryGetValue("code", out obj) && obj.ToString() == "0")
+                if (jsonValue.TryGetValue("code", out codeValue) && codeValue.ToString() == "0")
                 {
                     processSucceeded = true;
 
@@ -210,7 +210,7 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
                 {
                     Singleton<CommunicationController>.Instance.FinishHeroDataTransfer();
 
-                    string returnCode = (obj == null) ? "900" : obj.ToString();
+                    string returnCode = (codeValue == null) ? "900" : codeValue.ToString();
 
                     Singleton<UIGlobalCanvas>.Instance.ShowLog(Singleton<TextDatabase>.Instance.uielementData.error_evolve + returnCode, this);
                 }
