@@ -367,12 +367,12 @@ public class BallModifier_TeleportBeacon : BallModifier
 	{
 		if (SingleInstance<BattleController>.Instance.CurrentStage.MyStageArea != null)
         {
-            List<StageCoordinatePoint> list = SingleInstance<BattleController>.Instance.CurrentStage.MyStageArea.pointList.FindAll(coordMatch => coordMatch.HasMode(StageModeMask.enemyCanAttack) && coordMatch.isUnlocked);
-			if (list.Count > 0) {
+            List<StageCoordinatePoint> attackablePoints = SingleInstance<BattleController>.Instance.CurrentStage.MyStageArea.pointList.FindAll(coordMatch => coordMatch.HasMode(StageModeMask.enemyCanAttack) && coordMatch.isUnlocked);
+			if (attackablePoints.Count > 0) {
                 if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.LOW)) {
                     Debug.Log("Teleport Beacon choosing a random teleportation point in StageCoordinatePoint with mask: enemyCanAttack");
                 }
-				return list[UnityEngine.Random.Range(0, list.Count)].position;
+				return attackablePoints[UnityEngine.Random.Range(0, attackablePoints.Count)].position;
 			}
 		}
 
@@ -566,44 +566,44 @@ public class BallModifier_TeleportBeacon : BallModifier
 			ExecuteEvents.Execute<IChangeColorMod>(target, null, (x, y) => x.RemoveColorChange(zombieColorModWhenTeleporting.name));
 		}
 	}
-	protected IEnumerator shrinkAndGrow (GameObject obj, float shrinkTime, float delay, float growTime)
+	protected IEnumerator shrinkAndGrow (GameObject target, float shrinkTime, float delay, float growTime)
 	{
 		float timer = 0;
-		Vector3 normalScale = obj.transform.localScale;
-		SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(TeleportFX, obj.transform.position);
+		Vector3 normalScale = target.transform.localScale;
+		SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(TeleportFX, target.transform.position);
 		// Shrinking stops early if this modifier's object is disabled; growing below still runs so
 		// the zombie is not left at zero scale.
 		while (timer < shrinkTime && gameObject.activeSelf)
 		{
-			obj.transform.localScale = Vector3.Lerp(normalScale, Vector3.zero, timer/shrinkTime);
+			target.transform.localScale = Vector3.Lerp(normalScale, Vector3.zero, timer/shrinkTime);
 			timer += Time.deltaTime;
 			yield return null;
 		}
 		// Pushed below ground while hidden, then set back to 0 before growing.
-		obj.transform.position = new Vector3(obj.transform.position.x, -1, obj.transform.position.z);
+		target.transform.position = new Vector3(target.transform.position.x, -1, target.transform.position.z);
 		if (gameObject.activeSelf)
 			yield return new WaitForSeconds(delay + 0.1f);
 		timer = 0;
 		Vector3 initScaleValue = normalScale;
-		ZombieLogic tempZL = obj.GetComponent<ZombieLogic>();
+		ZombieLogic tempZL = target.GetComponent<ZombieLogic>();
 		if (tempZL != null)
 		{
 			// Grows to the zombie's initial scale, not the scale read at start, so a zombie caught
 			// mid-shrink does not stay small.
 			initScaleValue = tempZL.getInitScale();
 		}
-		obj.transform.position = new Vector3(obj.transform.position.x, 0, obj.transform.position.z);
-		SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(TeleportFX, obj.transform.position);
+		target.transform.position = new Vector3(target.transform.position.x, 0, target.transform.position.z);
+		SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(TeleportFX, target.transform.position);
 		while (timer < growTime)
 		{
-			obj.transform.localScale = Vector3.Lerp(Vector3.zero, initScaleValue, timer/growTime);
+			target.transform.localScale = Vector3.Lerp(Vector3.zero, initScaleValue, timer/growTime);
 			timer += Time.deltaTime;
 			yield return null;
 		}
 		// The slow lasts until the zombie has fully grown back.
 		if (Level >= 3)
-			removeModifier(obj.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
-		obj.transform.localScale = initScaleValue;
+			removeModifier(target.GetComponent<ZombieLogic>().ZombieInstance.GetAttribute((int)attributeModifierData.attributeName));
+		target.transform.localScale = initScaleValue;
 	}
 	protected IEnumerator restoreRadius(CapsuleCollider cc)
 	{
