@@ -152,13 +152,13 @@ public class UI_RewardPanel : SingleInstance<UI_RewardPanel>
         Item itemToAdd = Singleton<ItemPool>.Instance.RewardToItem(reward);
         if (itemToAdd != null)
         {
-            string text = string.Empty;
+            string itemName = string.Empty;
             // Name lookup order: "<itemId>_n" key, then the display name used as a key, then the
             // raw display name.
-            if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.ItemId+"_n", out text))
-                if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.DisplayName, out text))
-                    text = itemToAdd.DisplayName;
-            rewardList.Add(new IconName(itemToAdd.GetIconSprite(), text, overrideAmount, false));
+            if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.ItemId+"_n", out itemName))
+                if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.DisplayName, out itemName))
+                    itemName = itemToAdd.DisplayName;
+            rewardList.Add(new IconName(itemToAdd.GetIconSprite(), itemName, overrideAmount, false));
         }
     }
 
@@ -172,11 +172,11 @@ public class UI_RewardPanel : SingleInstance<UI_RewardPanel>
         Item itemToAdd = Singleton<ItemPool>.Instance.RewardToItem(reward);
         if (itemToAdd != null)
         {
-            string text = string.Empty;
-            if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.ItemId+"_n", out text))
-                if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.DisplayName, out text))
-                    text = itemToAdd.DisplayName;
-            rewardList.Add(new IconName(itemToAdd.GetIconSprite(), text, overrideAmount, random));
+            string itemName = string.Empty;
+            if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.ItemId+"_n", out itemName))
+                if(!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemToAdd.DisplayName, out itemName))
+                    itemName = itemToAdd.DisplayName;
+            rewardList.Add(new IconName(itemToAdd.GetIconSprite(), itemName, overrideAmount, random));
         }
     }
 
