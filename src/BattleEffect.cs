@@ -138,7 +138,7 @@ public class BattleEffect : IBattleEffect, IActive, IStackable, IBallHit, IEvent
 		this.OverrideDamageSource = null;
 		if (this.isActive)
 		{
-			GameObject obj = this.target;
+			GameObject oldTarget = this.target;
 			this.SetActive(false);
 			if (this.target_Effectable != null)
 			{
@@ -151,7 +151,7 @@ public class BattleEffect : IBattleEffect, IActive, IStackable, IBallHit, IEvent
 			// registered again for each use.
 			if (this.onEffectDieDelegate != null)
 			{
-				this.onEffectDieDelegate(this, obj);
+				this.onEffectDieDelegate(this, oldTarget);
 				this.onEffectDieDelegate = null;
 			}
 		}
