@@ -54,10 +54,10 @@ public class BorderAnchorPoint : MonoBehaviour
         {
             return;
         }
-            Vector3 vector;
-            vector = (this.next.transform.position - base.transform.position).normalized;
+            Vector3 direction;
+            direction = (this.next.transform.position - base.transform.position).normalized;
             // Border mesh's x axis is aligned with the segment direction.
-            Quaternion rotation = Quaternion.FromToRotation(Vector3.right, vector);
+            Quaternion rotation = Quaternion.FromToRotation(Vector3.right, direction);
             
             // The extra 0.5 makes adjacent border pieces overlap at corners.
             float d = Vector3.Distance(this.next.transform.position, base.transform.position) + 0.5f;
