@@ -70,8 +70,8 @@ public class CameraShake : MonoBehaviour
         this.shakeDirection = new Vector3(2f, 0f, 0f);
         this.originPosition = base.transform.position;
         this.originRotation = base.transform.rotation;
-        Vector3 vector = UnityEngine.Random.insideUnitSphere * this.shakeIntensity * 5f * this.timeInterval;
-        this.randomPosition = this.originPosition + vector;
+        Vector3 randomOffset = UnityEngine.Random.insideUnitSphere * this.shakeIntensity * 5f * this.timeInterval;
+        this.randomPosition = this.originPosition + randomOffset;
         if (this.lockTranslationZ)
         {
             this.randomPosition = new Vector3(this.randomPosition.x, this.randomPosition.y, this.originPosition.z);
@@ -154,8 +154,8 @@ public class CameraShake : MonoBehaviour
                     {
                         this.randomPosition = new Vector3(this.randomPosition.x, this.randomPosition.y, this.originPosition.z);
                     }
-                    Vector3 b = Vector3.Lerp(this.originPosition, this.randomPosition, this.shakeTimer * this.shakeSpeed) - base.transform.position;
-                    base.transform.position += b;
+                    Vector3 positionStep = Vector3.Lerp(this.originPosition, this.randomPosition, this.shakeTimer * this.shakeSpeed) - base.transform.position;
+                    base.transform.position += positionStep;
                 }
                 if (!this.lockRotation)
                 {
@@ -192,13 +192,12 @@ public class CameraShake : MonoBehaviour
     /// </summary>
     private void SphereShakeGetRandomValue()
     {
-        bool flag = true;
         if (this.randomFlag)
         {
             this.originRotation = base.transform.rotation;
             this.originPosition = base.transform.position;
-            Vector3 vector = UnityEngine.Random.insideUnitSphere * this.shakeIntensity * this.timeInterval;
-            this.randomPosition = this.originPosition + vector;
+            Vector3 randomOffset = UnityEngine.Random.insideUnitSphere * this.shakeIntensity * this.timeInterval;
+            this.randomPosition = this.originPosition + randomOffset;
             // Random offsets are added to quaternion components directly, so the result is not
             // unit length.
             this.randomRotation = new Quaternion(this.originRotation.x + UnityEngine.Random.Range(-this.shakeIntensity, this.shakeIntensity) * 0.5f * this.timeInterval, this.originRotation.y + UnityEngine.Random.Range(-this.shakeIntensity, this.shakeIntensity) * 0.5f * this.timeInterval, this.originRotation.z + UnityEngine.Random.Range(-this.shakeIntensity, this.shakeIntensity) * 0.5f * this.timeInterval, this.originRotation.w + UnityEngine.Random.Range(-this.shakeIntensity, this.shakeIntensity) * 0.5f * this.timeInterval);
@@ -208,6 +207,6 @@ public class CameraShake : MonoBehaviour
             this.randomPosition = -this.randomPosition + 2f * this.originPosition;
             this.randomRotation = Quaternion.Inverse(this.randomRotation);
         }
-        this.randomFlag ^= flag;
+        this.randomFlag ^= true;
     }
 }
