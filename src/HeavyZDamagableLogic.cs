@@ -328,18 +328,18 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
         {
             x.KillAll();
         });
-        ZombieSpawnerLogic[] componentsInChildren2 = GetComponentsInChildren<ZombieSpawnerLogic>(true);
-        foreach (ZombieSpawnerLogic zombieSpawnerLogic in componentsInChildren2)
+        ZombieSpawnerLogic[] childSpawners = GetComponentsInChildren<ZombieSpawnerLogic>(true);
+        foreach (ZombieSpawnerLogic zombieSpawnerLogic in childSpawners)
         {
             zombieSpawnerLogic.gameObject.SetActive(false);
         }
         // Other enemies get the death event through IDeath. The boss is skipped so it does not
         // re-enter this method.
-        foreach (GameObject gameObject in SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies)
+        foreach (GameObject zombie in SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies)
         {
-            if (!(gameObject == base.gameObject))
+            if (!(zombie == base.gameObject))
             {
-                ExecuteEvents.Execute(gameObject, null, delegate (IDeath x, BaseEventData y)
+                ExecuteEvents.Execute(zombie, null, delegate (IDeath x, BaseEventData y)
                 {
                     x.OnDeath(0, true);
                 });
@@ -350,10 +350,10 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
         // Count is taken once before the loop; destroyed or inactive ice mages are skipped.
         for (int j = 0; j < count; j++)
         {
-            GameObject gameObject2 = iceMages[j];
-            if (gameObject2 != null && gameObject2.activeInHierarchy)
+            GameObject iceMage = iceMages[j];
+            if (iceMage != null && iceMage.activeInHierarchy)
             {
-                ExecuteEvents.Execute(gameObject2, null, delegate (DamagableZombieLogic x, BaseEventData y)
+                ExecuteEvents.Execute(iceMage, null, delegate (DamagableZombieLogic x, BaseEventData y)
                 {
                     x.OnDeath(0, true);
                 });
