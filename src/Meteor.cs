@@ -101,9 +101,9 @@ public class Meteor : MonoBehaviour, IBomb,IElemental,IHasOwner<Character> {
         }
     }
 
-    private void ExecuteExplosionToAllEffectedObjects(int num)
+    private void ExecuteExplosionToAllEffectedObjects(int hitCount)
     {
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < hitCount; i++)
         {
             Collider collider = effectedObjectHeap[i];
             if (collider != null)
@@ -246,9 +246,9 @@ public class Meteor : MonoBehaviour, IBomb,IElemental,IHasOwner<Character> {
         {
             bounceDirection = Vector3.right;        //Default direction
 
-            GameObject obj = CustomMethods.GetRandomItemFromList(SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies); //Random Selection
-            if (obj != null) {
-                bounceDirection = obj.transform.position - this.transform.position;
+            GameObject targetZombie = CustomMethods.GetRandomItemFromList(SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies); //Random Selection
+            if (targetZombie != null) {
+                bounceDirection = targetZombie.transform.position - this.transform.position;
                 bounceDirection.y = 0;
                 bounceDirection.Normalize();
             }
@@ -313,8 +313,8 @@ public class Meteor : MonoBehaviour, IBomb,IElemental,IHasOwner<Character> {
         if (effectedObjectHeap != null)
         {
             // The base radius is scaled by the battle controller's extra radius multiplier.
-            int num = Physics.OverlapSphereNonAlloc(this.transform.position, data.radius * SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier, effectedObjectHeap, effectableLayer.value);
-            this.ExecuteExplosionToAllEffectedObjects(num);
+            int hitCount = Physics.OverlapSphereNonAlloc(this.transform.position, data.radius * SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier, effectedObjectHeap, effectableLayer.value);
+            this.ExecuteExplosionToAllEffectedObjects(hitCount);
 
         }
         if (OnMeteorExploded != null)
