@@ -119,15 +119,15 @@ public class UltimateSkill : SkillLogic, IActive
 		{
 			// Growth stops after level 5: cost = base + (min(level,5) - 1) * growth, so base 10,
 			// growth 2, level 7 gives 18.
-			int b = Mathf.Min(5, level);
-			EnergyCostAttribute.BaseValue = baseEnergyCost + (b - 1) * energyCostGrowth;
+			int cappedLevel = Mathf.Min(5, level);
+			EnergyCostAttribute.BaseValue = baseEnergyCost + (cappedLevel - 1) * energyCostGrowth;
 			// Clamped to 0..99 before blood magic, so the multiplied cost can exceed 99.
-			int b2 = Mathf.Clamp(Mathf.RoundToInt(EnergyCostAttribute.CurrentValue * energyMulitplier), 0, 99);
+			int energyCost = Mathf.Clamp(Mathf.RoundToInt(EnergyCostAttribute.CurrentValue * energyMulitplier), 0, 99);
 			if (SingleInstance<BattleController>.Instance.bloodMagic)
 			{
-				b2 *= SingleInstance<BattleController>.Instance.bloodMagicEnergyToHpMul;
+				energyCost *= SingleInstance<BattleController>.Instance.bloodMagicEnergyToHpMul;
 			}
-			return b2;
+			return energyCost;
 		}
 	}
 
