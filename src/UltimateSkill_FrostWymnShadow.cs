@@ -174,8 +174,8 @@ public class UltimateSkill_FrostWymnShadow : UltimateSkill {
     }
 
     void Explode() {
-        PinballGameLogic b = owner.MyGameObject.GetComponent<HeroLogic>().MyBall;
-        PinballPhysicalLogic physics = b.GetComponent<PinballPhysicalLogic>();
+        PinballGameLogic ball = owner.MyGameObject.GetComponent<HeroLogic>().MyBall;
+        PinballPhysicalLogic physics = ball.GetComponent<PinballPhysicalLogic>();
         // A grounded ball is frozen kinematically during the burst and released at the end of
         // Explode.
         if (physics.IsOnGround) {
@@ -183,8 +183,8 @@ public class UltimateSkill_FrostWymnShadow : UltimateSkill {
             physics.MyRigidBody.velocity = Vector3.zero;
         }
 
-        if (fx_wymn_instance != null && b != null) {
-            fx_wymn_instance.transform.position = b.transform.position;
+        if (fx_wymn_instance != null && ball != null) {
+            fx_wymn_instance.transform.position = ball.transform.position;
             fx_wymn_instance.Explode();
         }
 
@@ -215,7 +215,7 @@ public class UltimateSkill_FrostWymnShadow : UltimateSkill {
 
 
         Vector3 middlePoint = (maximum + minimum) / 2;
-        Vector3 direction = middlePoint - b.transform.position;
+        Vector3 direction = middlePoint - ball.transform.position;
 
         // This is integer division, so the spacing is a whole number of degrees. Example: 11
         // bullets gives 32.
