@@ -132,15 +132,15 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
 
     void SpawnExplosion() {
         try {
-            BattleController b = SingleInstance<BattleController>.Instance;
+            BattleController battleController = SingleInstance<BattleController>.Instance;
             Vector3 pos = Vector3.zero;
-            if (b.CurrentStage.alivedZombies.Count > 0) {
+            if (battleController.CurrentStage.alivedZombies.Count > 0) {
                 // Blasts a random living zombie, or the main ball when none are alive; the height
                 // is flattened to 0.
-                pos = CustomMethods.GetRandomItemFromList(b.CurrentStage.alivedZombies).transform.position;
+                pos = CustomMethods.GetRandomItemFromList(battleController.CurrentStage.alivedZombies).transform.position;
             }
             else {
-                pos = b.MainBall.transform.position;
+                pos = battleController.MainBall.transform.position;
             }
             pos.y = 0;
             GameObject arcaneExplosionInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(arcaneExplosion_prefab, pos);
