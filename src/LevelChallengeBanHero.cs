@@ -38,15 +38,15 @@ public class LevelChallengeBanHero : LevelChallenge
 
         // param1 is a comma-separated list of hero IDs; empty entries such as from a trailing
         // comma are skipped.
-        foreach (var str in data.param1.Split(','))
+        foreach (var heroIdText in data.param1.Split(','))
         {
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(heroIdText))
             {
                 continue;
             }
 
             int tempID;
-            if (int.TryParse(str, out tempID) && Singleton<HeroPool>.Instance.heros.Find(x => x.ID == tempID) != null)
+            if (int.TryParse(heroIdText, out tempID) && Singleton<HeroPool>.Instance.heros.Find(x => x.ID == tempID) != null)
             {
                 bannedHeros.Add(tempID);
             }
