@@ -65,22 +65,22 @@ public class DropItemLogic : MonoBehaviour, IDropItem, IBallHit
     /// 计算掉落物, 计算大黄金和大绿宝石的掉落数量是否超过游戏限定上限
     /// </summary>
     /// <returns></returns>
-    protected virtual GameObject CalculateDropItem(List<DropItemInfo> list, bool limitedByMaxDroppableAmount)
+    protected virtual GameObject CalculateDropItem(List<DropItemInfo> dropItemInfos, bool limitedByMaxDroppableAmount)
     {
         GameObject dropItem = null;
         Player m_player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
 
         // List order is priority: the first entry whose roll succeeds drops and stops the loop, so
         // later entries only get chances when earlier ones fail.
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < dropItemInfos.Count; i++)
         {
 
-            float dropRate = list[i].dropRate;
+            float dropRate = dropItemInfos[i].dropRate;
             float finalParameter = 1;
             
-            if (list[i].dropRate > 0)
+            if (dropItemInfos[i].dropRate > 0)
             {
-                if (list[i].genre == DropItemGenre.hp)
+                if (dropItemInfos[i].genre == DropItemGenre.hp)
                 {
                     if (isZombie)
                     {
@@ -118,7 +118,7 @@ public class DropItemLogic : MonoBehaviour, IDropItem, IBallHit
                     }
 
                 }
-                else if (list[i].genre == DropItemGenre.energy)
+                else if (dropItemInfos[i].genre == DropItemGenre.energy)
                 {
                     if ( Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.energy == false)
                     {
@@ -134,7 +134,7 @@ public class DropItemLogic : MonoBehaviour, IDropItem, IBallHit
                     }
 
                 } 
-                else if (list[i].genre == DropItemGenre.coin)
+                else if (dropItemInfos[i].genre == DropItemGenre.coin)
                 {
                     finalParameter *= SingleInstance<BattleController>.Instance.comboManager.GoldRateMultiplier;
                     if (limitedByMaxDroppableAmount && SingleInstance<BattleController>.Instance.MaxDroppableAmount_gold <= 0)
@@ -142,7 +142,7 @@ public class DropItemLogic : MonoBehaviour, IDropItem, IBallHit
                         finalParameter = 0;
                     }
                 }
-                else if (list[i].genre == DropItemGenre.diamond)
+                else if (dropItemInfos[i].genre == DropItemGenre.diamond)
                 {                    
                     if (limitedByMaxDroppableAmount && SingleInstance<BattleController>.Instance.MaxDroppableAmount_gem <= 0)
                     {
@@ -157,7 +157,7 @@ public class DropItemLogic : MonoBehaviour, IDropItem, IBallHit
                 float rate = Random.Range(0f, 1f);
                 if (rate <= dropRate)
                 {
-                    dropItem = DropItem(list[i]);
+                    dropItem = DropItem(dropItemInfos[i]);
                     break;
                 }               
             }
@@ -244,8 +244,8 @@ public class DropItemLogic : MonoBehaviour, IDropItem, IBallHit
         {
             for (int i = 0; i < dropItemOnHitList.Count; i++)
             {
-                DropItemInfo temp = dropItemOnHitList[i];
-                if (temp.genre == dropItemInfo.genre)
+                DropItemInfo existingInfo = dropItemOnHitList[i];
+                if (existingInfo.genre == dropItemInfo.genre)
                 {
                     // Every entry with the same genre is replaced, not only the first.
                     dropItemOnHitList[i] = dropItemInfo;
