@@ -266,7 +266,7 @@ public class Meteor : MonoBehaviour, IBomb,IElemental,IHasOwner<Character> {
 
         // Height shrinks by bounceDamp per bounce but never below minBounceHeight: 10 * 0.5^2 =
         // 2.5 becomes 5.
-        float height = Mathf.Max(minBounceHeight,bounceHeight * Mathf.Pow(bounceDamp, (float)bounceCount));
+        float height = Mathf.Max(minBounceHeight,bounceHeight * Mathf.Pow(bounceDamp, bounceCount));
 
         MoveToAnimation moveToAnim = this.GetComponent<MoveToAnimation>();
         moveToAnim.Reset();
