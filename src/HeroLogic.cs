@@ -160,11 +160,11 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
                 //===Calcualte Energy Refill Speed By Pinball===//
                 if (pinball != null)
                 {
-                    float pinball_mutiplier = 1;
+                    float pinball_mutiplier = ENERGY_REFILL_MULTIPLIER_NORMAL;
                     // The longer the ball has gone without hitting a zombie, the longer the
                     // interval: under 8 s x1, under 15 s x1.5, under 30 s x2, after that x3.
                     float waitingTime = Time.time - pinball.LastHitZombieTime;
-                    if (waitingTime < 8)//if player still attacking zombie
+                    if (waitingTime < ENERGY_REFILL_THRESHOLD_NORMAL)//if player still attacking zombie
                     {
                         //do nothing. pinball_mutiplier = 1
                     }
