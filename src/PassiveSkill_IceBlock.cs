@@ -148,14 +148,14 @@ public class PassiveSkill_IceBlock : PassiveSkill
 		}
 		if (this.fx_nova_prefab != null)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.fx_nova_prefab, _hero.MyGameObject.transform.position, this.fx_nova_prefab.transform.rotation);
-			Nova componentInChildren = gameObject.GetComponentInChildren<Nova>();
-			componentInChildren.effectName = BattleEffectName.frozen;
-			componentInChildren.effectParam.SetDuration(this.FrozenEffect_duration);
+			GameObject novaObject = UnityEngine.Object.Instantiate<GameObject>(this.fx_nova_prefab, _hero.MyGameObject.transform.position, this.fx_nova_prefab.transform.rotation);
+			Nova nova = novaObject.GetComponentInChildren<Nova>();
+			nova.effectName = BattleEffectName.frozen;
+			nova.effectParam.SetDuration(this.FrozenEffect_duration);
 			if (this.enableNovaDamage)
 			{
-				componentInChildren.canDealDamage = true;
-				componentInChildren.damageData.damage = (int)(this.novaDamageMultiplier * this.owner.GetAttribute(3).CurrentValue);
+				nova.canDealDamage = true;
+				nova.damageData.damage = (int)(this.novaDamageMultiplier * this.owner.GetAttribute((int)CharacterAttributeName.ElementAttack).CurrentValue);
 			}
 		}
 		// Counted in unscaled time because the slow motion above would otherwise stretch the
