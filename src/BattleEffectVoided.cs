@@ -70,8 +70,8 @@ public class BattleEffectVoided : BattleEffect
 			x.EnterFaint(Duration);
 		});
 		target.GetComponent<ZombieAnimLogic>().OnAnimExplosion();
-		Rigidbody component = target.GetComponent<Rigidbody>();
-		if (component != null)
+		Rigidbody targetRigidbody = target.GetComponent<Rigidbody>();
+		if (targetRigidbody != null)
 		{
 			if (targetZombieLogic != null)
 			{
@@ -79,17 +79,17 @@ public class BattleEffectVoided : BattleEffect
 			}
 			// Drag and constraints are saved before they are overwritten, so that Die can restore
 			// them.
-			originalDrag = component.drag;
-			originalAngularDrag = component.angularDrag;
-			originalConstraints = component.constraints;
-			component.drag = 0.1f;
-			component.angularDrag = 0f;
+			originalDrag = targetRigidbody.drag;
+			originalAngularDrag = targetRigidbody.angularDrag;
+			originalConstraints = targetRigidbody.constraints;
+			targetRigidbody.drag = 0.1f;
+			targetRigidbody.angularDrag = 0f;
 			// Only vertical motion is frozen, so the target keeps drifting sideways and spinning
 			// while it floats.
-			component.constraints = RigidbodyConstraints.FreezePositionY;
+			targetRigidbody.constraints = RigidbodyConstraints.FreezePositionY;
 			// Random.Range with ints excludes the max, so each axis is -1 or 0. The torque is
 			// never positive, and it is zero when all three axes roll 0.
-			component.AddTorque(new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), Random.Range(-1, 1)) * 9000f);
+			targetRigidbody.AddTorque(new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), Random.Range(-1, 1)) * 9000f);
 		}
 		voidedInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(particle_voided_prefab, target.transform.position + Vector3.up * 0.2f);
 		if (target_Effectable != null)
@@ -133,16 +133,16 @@ public class BattleEffectVoided : BattleEffect
 		{
 			// The mass modifier is only removed when a Rigidbody is present, which matches the
 			// condition under which Start added it.
-			Rigidbody component = target.GetComponent<Rigidbody>();
-			if (component != null)
+			Rigidbody targetRigidbody = target.GetComponent<Rigidbody>();
+			if (targetRigidbody != null)
 			{
 				if (targetZombieLogic != null)
 				{
 					targetZombieLogic.RemoveMassModifier(massAttr_setMass);
 				}
-				component.drag = originalDrag;
-				component.angularDrag = originalAngularDrag;
-				component.constraints = originalConstraints;
+				targetRigidbody.drag = originalDrag;
+				targetRigidbody.angularDrag = originalAngularDrag;
+				targetRigidbody.constraints = originalConstraints;
 			}
 			target.GetComponent<ZombieAnimLogic>().OnAnimStandUp();
 		}
