@@ -23,9 +23,9 @@ public class BorderAnchorPoint : MonoBehaviour
         {
             if (this.next != null)
             {
-                Vector3 a = 0.5f * (base.transform.position + this.next.transform.position);
-                a.y = this.borderHeight * 0.25f;
-                return a;
+                Vector3 midPoint = 0.5f * (base.transform.position + this.next.transform.position);
+                midPoint.y = this.borderHeight * 0.25f;
+                return midPoint;
             }
             return Vector3.zero;
         }
