@@ -226,30 +226,30 @@ public class BattleEffectCursedFire : BattleEffectBurn
         {
             for (int i = 0; i < SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies.Count; i++)
             {
-                GameObject gameObject = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies[i];
-                if (gameObject == target || gameObject == null)
+                GameObject zombie = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies[i];
+                if (zombie == target || zombie == null)
                     continue;
                 // Squared distances are compared so no square root is needed; with radius 3 the
                 // limit is 9.
-                float sqrDistance = CustomMethods.GetSquaredHorizontalDistance(target.transform.position, gameObject.transform.position);
+                float sqrDistance = CustomMethods.GetSquaredHorizontalDistance(target.transform.position, zombie.transform.position);
                 if (sqrDistance < kicked_aoe_radius * kicked_aoe_radius)
                 {
-                    ExecuteEvents.Execute<IFaintable>(gameObject, null, delegate (IFaintable x, BaseEventData y)
+                    ExecuteEvents.Execute<IFaintable>(zombie, null, delegate (IFaintable x, BaseEventData y)
                     {
                         x.FallDown(kicked_aoe_faintDuration, false, true, FallDownAnimWay.random);
                     });
-                    ExecuteEvents.Execute<IOnAppyDamage>(gameObject, null, delegate (IOnAppyDamage x, BaseEventData y)
+                    ExecuteEvents.Execute<IOnAppyDamage>(zombie, null, delegate (IOnAppyDamage x, BaseEventData y)
                     {
                         x.OnApplyDamage(kicked_aoe_damageData, showDamageFx: true);
                     });
 
-                    Vector3 pos = gameObject.transform.position + Vector3.up;
-                    Vector3 dir = target.transform.position - gameObject.transform.position;
+                    Vector3 pos = zombie.transform.position + Vector3.up;
+                    Vector3 dir = target.transform.position - zombie.transform.position;
                     dir.y = 0;
                     dir.Normalize();
                     // Moves the hit effect from the victim towards the spinning target, scaled by
                     // the victim's height.
-                    dir *= gameObject.transform.localScale.y;
+                    dir *= zombie.transform.localScale.y;
 
                     pos += dir;
 
