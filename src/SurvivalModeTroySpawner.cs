@@ -72,7 +72,7 @@ public class SurvivalModeTroySpawner : MonoBehaviour, IActive {
 					tier = 2;
 				}
 
-				GameObject gameObject = Singleton<ZombiePool>.Instance.Spawn(
+				GameObject troy = Singleton<ZombiePool>.Instance.Spawn(
 					"Troy", 
 					currentSpawnPoint.position + Vector3.up * prefab.transform.position.y, 
 					Quaternion.identity, 
@@ -82,7 +82,7 @@ public class SurvivalModeTroySpawner : MonoBehaviour, IActive {
 					ElementType.None
 				);
 
-				ExecuteEvents.Execute<IActive>(gameObject, null, (x,y)=>x.SetActive(true));
+				ExecuteEvents.Execute<IActive>(troy, null, (x,y)=>x.SetActive(true));
 
 				tempWeight += spawnAttribute.weightChangeOnSuccess;
 
