@@ -209,11 +209,11 @@ public class UI_3DModelHandler : MonoBehaviour
     /// <summary>
     /// The mole ground is shown only for mole zombies and hidden for every other model.
     /// </summary>
-    public void setUniqueZombieBackground(GameObject obj)
+    public void setUniqueZombieBackground(GameObject model)
     {
         moleGround.SetActive(false);
 
-        if (obj.GetComponent<ZombieMoleLogic>() != null)
+        if (model.GetComponent<ZombieMoleLogic>() != null)
         {
             moleGround.SetActive(true);
         }
