@@ -119,7 +119,7 @@ public class Buff_SteamPunk : Buff
         AddModifier(hero);
     }
 
-    private void HeroSpellCaster_OnHeroCastSkillBegin(Hero hero, UltimateSkill arg2)
+    private void HeroSpellCaster_OnHeroCastSkillBegin(Hero hero, UltimateSkill skill)
     {
         try
         {
