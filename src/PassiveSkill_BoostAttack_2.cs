@@ -100,7 +100,7 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
         this.extraBuff_bullseyeModifier = new AttributeModifier(0f, AttributeModifierAlgorithmType.Addition);
     }
 
-    private void DamagableHeroLogic_OnHeroDamaged(Hero arg1, CalculatedDamageData damageData) {
+    private void DamagableHeroLogic_OnHeroDamaged(Hero hero, CalculatedDamageData damageData) {
         if (DamageCalculator.IsDamageFromZombie(damageData)) {
             // A timer of exactly 0 means the hero was just hit, so hits in a row cost stacks only
             // once until time passes again.
