@@ -196,12 +196,12 @@ public class AutoDataUploader : MonoBehaviour
         return !string.IsNullOrEmpty(zippedData);
     }
 
-    private void MapManager_OnMapLoaded(Map obj)
+    private void MapManager_OnMapLoaded(Map map)
     {
         StartCoroutine(AutoUploadingCoroutine());
     }
 
-    private void MapCanvas_OnEnterBattleFromPrepareBattlePanel(LevelPoint obj)
+    private void MapCanvas_OnEnterBattleFromPrepareBattlePanel(LevelPoint levelPoint)
     {
         // This stops every coroutine on this component, which ends uploading until the next map
         // load.
