@@ -35,7 +35,7 @@ public class LevelChallengeNoTroySelfExplode : LevelChallenge
         ZombieTroy.OnZombieTroyApproachToShipAndExplode += ZombieTroy_OnZombieTroyApproachToShipAndExplode;
     }
 
-    void ZombieTroy_OnZombieTroyApproachToShipAndExplode(ZombieTroy obj)
+    void ZombieTroy_OnZombieTroyApproachToShipAndExplode(ZombieTroy troy)
     {
         // Fail first, so StopTracking leaves the failed state untouched.
         Fail();
