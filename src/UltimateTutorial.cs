@@ -46,7 +46,7 @@ public class UltimateTutorial : TutorialComponent {
 		}
 	}
 
-	void Skill_OnSkillFinished (UltimateSkill obj)
+	void Skill_OnSkillFinished (UltimateSkill skill)
 	{
 		// Unsubscribes on the first skill finish, so the completion dialog plays at most once.
 		UltimateSkill.OnSkillFinished -= Skill_OnSkillFinished;
