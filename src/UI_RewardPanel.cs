@@ -59,9 +59,9 @@ public class UI_RewardPanel : SingleInstance<UI_RewardPanel>
         {
             // Looks up the item twice; a null result from RewardToItem throws here.
             this.m_Icon = Singleton<ItemPool>.Instance.RewardToItem(re).GetIconSprite();
-            Item x = Singleton<ItemPool>.Instance.RewardToItem(re);
-            if (!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(x.ItemId+"_n", out this.m_Name))
-                this.m_Name = x.DisplayName;
+            Item item = Singleton<ItemPool>.Instance.RewardToItem(re);
+            if (!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(item.ItemId+"_n", out this.m_Name))
+                this.m_Name = item.DisplayName;
             this.m_Amount = re.amount;
             this.m_isRandomItem = isRandomItem;
         } 
