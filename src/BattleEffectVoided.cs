@@ -65,7 +65,7 @@ public class BattleEffectVoided : BattleEffect
 		targetZombieLogic = _target.GetComponent<ZombieLogic>();
 		// Faint runs for the same duration as the effect timer, and AddStack re-applies it with
 		// each refresh.
-		ExecuteEvents.Execute<IFaintable>(target, null, (ExecuteEvents.EventFunction<IFaintable>)delegate(IFaintable x, BaseEventData y)
+		ExecuteEvents.Execute<IFaintable>(target, null, delegate(IFaintable x, BaseEventData y)
 		{
 			x.EnterFaint(Duration);
 		});
@@ -96,7 +96,7 @@ public class BattleEffectVoided : BattleEffect
 		{
 			target_ChangeColorMod.PushColorChange(colorMod);
 		}
-		ExecuteEvents.Execute<IEquipmentOwner>(target, null, (ExecuteEvents.EventFunction<IEquipmentOwner>)delegate(IEquipmentOwner x, BaseEventData y)
+		ExecuteEvents.Execute<IEquipmentOwner>(target, null, delegate(IEquipmentOwner x, BaseEventData y)
 		{
 			x.UnequipAll();
 		});
@@ -159,7 +159,7 @@ public class BattleEffectVoided : BattleEffect
 		if (isStackable && timer > 0f)
 		{
 			timer = Duration;
-			ExecuteEvents.Execute<IFaintable>(target, null, (ExecuteEvents.EventFunction<IFaintable>)delegate(IFaintable x, BaseEventData y)
+			ExecuteEvents.Execute<IFaintable>(target, null, delegate(IFaintable x, BaseEventData y)
 			{
 				x.EnterFaint(Duration);
 			});
