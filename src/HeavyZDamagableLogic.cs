@@ -404,9 +404,9 @@ public class HeavyZDamagableLogic : DamagableZombieLogic
         else
         {
             SingleInstance<PinballUtility>.Instance.CameraShake(0.5f, 1f, 30f, 0, false);
-            Vector3 position2 = GetComponent<GenericCharacterBody>().spine.position;
-            position2.y = 0.1f;
-            UnityEngine.Object.Instantiate(fallDownFx_Normal, position2, fallDownFx_Huge.transform.rotation);
+            Vector3 position = GetComponent<GenericCharacterBody>().spine.position;
+            position.y = 0.1f;
+            UnityEngine.Object.Instantiate(fallDownFx_Normal, position, fallDownFx_Huge.transform.rotation);
         }
     }
 }
