@@ -13,9 +13,9 @@ public class UIFriendMessageItemFake : MonoBehaviour
     private bool isGift = false;
 
        
-    public void Init(string str, bool _isGift)
+    public void Init(string message, bool _isGift)
     {
-        content.text = str;
+        content.text = message;
         isGift = _isGift;
     }
 
