@@ -37,8 +37,8 @@ public class BallModifier_Twin : BallModifier_Clone
 			{
 				return 0;
 			}
-			int num = this.smallCloneBall_baseAmount + (this.level - 3) * this.smallCloneBall_amountIncrement;
-			return Mathf.Min(num, this.smallCloneBall_maxAmount);
+			int uncappedAmount = this.smallCloneBall_baseAmount + (this.level - 3) * this.smallCloneBall_amountIncrement;
+			return Mathf.Min(uncappedAmount, this.smallCloneBall_maxAmount);
 		}
 	}
 
@@ -168,13 +168,13 @@ public class BallModifier_Twin : BallModifier_Clone
 				{
 					if (this.clones[i] != null && this.clones[i].activeSelf)
 					{
-						Vector3 vector = target.transform.position - this.clones[i].transform.position;
-						vector.y = 0f;
-						PinballPhysicalLogic component = this.clones[i].GetComponent<PinballPhysicalLogic>();
-						if (component != null)
+						Vector3 toTarget = target.transform.position - this.clones[i].transform.position;
+						toTarget.y = 0f;
+						PinballPhysicalLogic clonePhysics = this.clones[i].GetComponent<PinballPhysicalLogic>();
+						if (clonePhysics != null)
 						{
-							component.SetHomingTarget(target, 0.5f, false);
-							component.ShowHomingVfx(this.homing_vfx_prefab);
+							clonePhysics.SetHomingTarget(target, 0.5f, false);
+							clonePhysics.ShowHomingVfx(this.homing_vfx_prefab);
 						}
 					}
 				}
@@ -261,12 +261,12 @@ public class BallModifier_Twin : BallModifier_Clone
 				{
 					return;
 				}
-				float sqrMagnitude = this.pinballPhysicLogic.MyRigidBody.velocity.sqrMagnitude;
-				float sqrMagnitude2 = this.cloneBall.GetComponent<Rigidbody>().velocity.sqrMagnitude;
-				float num = this.collisionVelocityThreshold * this.collisionVelocityThreshold;
+				float ballSpeedSqr = this.pinballPhysicLogic.MyRigidBody.velocity.sqrMagnitude;
+				float cloneSpeedSqr = this.cloneBall.GetComponent<Rigidbody>().velocity.sqrMagnitude;
+				float thresholdSqr = this.collisionVelocityThreshold * this.collisionVelocityThreshold;
 				// At least one of the two balls must be faster than the threshold; squared speeds
 				// are compared to avoid a square root (default 10 gives 100).
-				if (sqrMagnitude <= num && sqrMagnitude2 <= num)
+				if (ballSpeedSqr <= thresholdSqr && cloneSpeedSqr <= thresholdSqr)
 				{
 					return;
 				}
@@ -280,22 +280,22 @@ public class BallModifier_Twin : BallModifier_Clone
 				};
 				// The small clone is pooled by name, lives SmallCloneBallLifetime seconds and
 				// takes the first free slot; if no slot is free it is not tracked.
-				PinballGameLogic component = Singleton<PinballPool>.Instance.Spawn(param).GetComponent<PinballGameLogic>();
-				component.DamageMultiplier = this.SmallCloneBallDamageMultiplier;
-				component.DelayDisappear(this.SmallCloneBallLifetime);
-				PinballPhysicalLogic component2 = component.GetComponent<PinballPhysicalLogic>();
+				PinballGameLogic smallClone = Singleton<PinballPool>.Instance.Spawn(param).GetComponent<PinballGameLogic>();
+				smallClone.DamageMultiplier = this.SmallCloneBallDamageMultiplier;
+				smallClone.DelayDisappear(this.SmallCloneBallLifetime);
+				PinballPhysicalLogic smallClonePhysics = smallClone.GetComponent<PinballPhysicalLogic>();
 				if (this.overrideSmallCloneBallRadius)
 				{
-					component2.RadiusAttribute.AddModifier(this.ballRadiusModifier);
-					component2.ApplyBallPhysicalAttributes(true);
+					smallClonePhysics.RadiusAttribute.AddModifier(this.ballRadiusModifier);
+					smallClonePhysics.ApplyBallPhysicalAttributes(true);
 				}
-				component2.AdjustVerticalPositionOnGround(true);
+				smallClonePhysics.AdjustVerticalPositionOnGround(true);
 				AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_Env, this.sfx_cloneBallCreate, false);
 				for (int l = 0; l < this.clones.Length; l++)
 				{
 					if (this.clones[l] == null)
 					{
-						this.clones[l] = component.gameObject;
+						this.clones[l] = smallClone.gameObject;
 						return;
 					}
 				}
@@ -312,13 +312,13 @@ public class BallModifier_Twin : BallModifier_Clone
 		try
 		{
 			destination.y = startPosition.y;
-			Vector3 normalized = (destination - startPosition).normalized;
-			destination += normalized * 30f;
-			GameObject gameObject = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(this.projectiles_prefab, startPosition);
-			GenericAmmo component = gameObject.GetComponent<GenericAmmo>();
-			component.SetActive(true);
-			component.SetOwner(this.owner);
-			component.MoveTo(destination, (float)this.projectiles_moveSpeed, 10f);
+			Vector3 direction = (destination - startPosition).normalized;
+			destination += direction * 30f;
+			GameObject projectile = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(this.projectiles_prefab, startPosition);
+			GenericAmmo ammo = projectile.GetComponent<GenericAmmo>();
+			ammo.SetActive(true);
+			ammo.SetOwner(this.owner);
+			ammo.MoveTo(destination, this.projectiles_moveSpeed, 10f);
 		}
 		catch
 		{
