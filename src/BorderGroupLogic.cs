@@ -114,12 +114,12 @@ public class BorderGroupLogic : MonoBehaviour
         {
             return null;
         }
-        int num = this.points.IndexOf(point);
+        int pointIndex = this.points.IndexOf(point);
         Vector3 position = (point.next.transform.position + point.transform.position) * 0.5f;
         BorderAnchorPoint borderAnchorPoint = this.CreatePoint(position);
         borderAnchorPoint.next = point.next;
         point.next = borderAnchorPoint;
-        this.points.Insert(num + 1, borderAnchorPoint);
+        this.points.Insert(pointIndex + 1, borderAnchorPoint);
         return borderAnchorPoint;
     }
 
@@ -276,16 +276,16 @@ public class BorderGroupLogic : MonoBehaviour
         {
             return null;
         }
-        float num = 9999f;
+        float closestDistance = 9999f;
         int index = 0;
         for (int i = 0; i < this.points.Count; i++)
         {
             BorderAnchorPoint borderAnchorPoint = this.points[i];
-            float num2 = Vector2.Distance(position, borderAnchorPoint.transform.position);
-            if (num2 < num)
+            float distance = Vector2.Distance(position, borderAnchorPoint.transform.position);
+            if (distance < closestDistance)
             {
                 index = i;
-                num = num2;
+                closestDistance = distance;
             }
         }
         return this.points[index];
@@ -307,29 +307,29 @@ public class BorderGroupLogic : MonoBehaviour
     public bool IsPointInPolygon(Vector2 point)
     {
         int count = this.points.Count;
-        int num = 0;
-        bool flag = false;
-        float x2 = point.x;
-        float y2 = point.y;
-        float num2;
-        float num3;
-        float num4;
-        float num5;
-        Vector2 vector = new Vector2(this.points[count - 1].transform.position.x, this.points[count - 1].transform.position.z);
-        num4 = vector.x;
-        num5 = vector.y;
-        while (num < count)
+        int index = 0;
+        bool isInside = false;
+        float pointX = point.x;
+        float pointY = point.y;
+        float previousX;
+        float previousY;
+        float currentX;
+        float currentY;
+        Vector2 lastPoint = new Vector2(this.points[count - 1].transform.position.x, this.points[count - 1].transform.position.z);
+        currentX = lastPoint.x;
+        currentY = lastPoint.y;
+        while (index < count)
         {
-            num2 = num4;
-            num3 = num5;
-            Vector2 vector2 = new Vector2(this.points[num].transform.position.x, this.points[num].transform.position.z);
-            num4 = vector2.x;
-            num5 = vector2.y;
+            previousX = currentX;
+            previousY = currentY;
+            Vector2 currentPoint = new Vector2(this.points[index].transform.position.x, this.points[index].transform.position.z);
+            currentX = currentPoint.x;
+            currentY = currentPoint.y;
             // Toggles each time a horizontal ray from the point crosses an edge that straddles its
             // y; an odd crossing count means inside.
-            flag ^= (num5 > y2 ^ num3 > y2 && x2 - num4 < (y2 - num5) * (num2 - num4) / (num3 - num5));
-            num++;
+            isInside ^= (currentY > pointY ^ previousY > pointY && pointX - currentX < (pointY - currentY) * (previousX - currentX) / (previousY - currentY));
+            index++;
         }
-        return flag;
+        return isInside;
     }
 }
