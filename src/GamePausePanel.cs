@@ -63,14 +63,14 @@ public class GamePausePanel : SingleInstance<GamePausePanel>
 	/// </summary>
 	public void Init()
 	{
-		int num = 0;
+		int primaryChallengeRows = 0;
 		// The primary challenge shows only in weekly or elite levels, when a challenge exists and
-		// currentLevelPointData.c is 0. num counts it as one listed row.
+		// currentLevelPointData.c is 0. primaryChallengeRows counts it as one listed row.
 		if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.weekly || SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.elite)
 		{
 			if (SingleInstance<BattleController>.Instance.challenges.Count > 0 && Singleton<GlobalGameController>.Instance.currentLevelPointData.c == 0)
 			{
-				num = 1;
+				primaryChallengeRows = 1;
 				LevelChallenge levelChallenge = SingleInstance<BattleController>.Instance.challenges[0];
 				challengesGroup.gameObject.SetActive(value: true);
 				primaryChallenge.gameObject.SetActive(value: true);
@@ -95,22 +95,22 @@ public class GamePausePanel : SingleInstance<GamePausePanel>
 		if (!Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.unlock_map && btn_quit != null)
 		{
 			btn_quit.SetActive(value: false);
-			RectTransform component = btn_resume.GetComponent<RectTransform>();
-			component.pivot = new Vector2(0.5f, 0.5f);
-			Vector2 anchoredPosition = component.anchoredPosition;
+			RectTransform resumeRect = btn_resume.GetComponent<RectTransform>();
+			resumeRect.pivot = new Vector2(0.5f, 0.5f);
+			Vector2 anchoredPosition = resumeRect.anchoredPosition;
 			anchoredPosition.x = 0f;
-			component.anchoredPosition = anchoredPosition;
+			resumeRect.anchoredPosition = anchoredPosition;
 			return;
 		}
-		int num2 = SingleInstance<BattleController>.Instance.levelMods.Count + num;
+		int rowCount = SingleInstance<BattleController>.Instance.levelMods.Count + primaryChallengeRows;
 		// Up to three rows fit. Each extra row moves the buttons down 215, so 5 rows shift them by
 		// -430.
-		if (num2 > 3)
+		if (rowCount > 3)
 		{
-			int num3 = (num2 - 3) * -215;
-			btn_resume.GetComponent<RectTransform>().anchoredPosition += new Vector2(0f, num3);
-			btn_quit.GetComponent<RectTransform>().anchoredPosition += new Vector2(0f, num3);
-			btn_revive.GetComponent<RectTransform>().anchoredPosition += new Vector2(0f, num3);
+			int buttonShift = (rowCount - 3) * -215;
+			btn_resume.GetComponent<RectTransform>().anchoredPosition += new Vector2(0f, buttonShift);
+			btn_quit.GetComponent<RectTransform>().anchoredPosition += new Vector2(0f, buttonShift);
+			btn_revive.GetComponent<RectTransform>().anchoredPosition += new Vector2(0f, buttonShift);
 		}
 	}
 
