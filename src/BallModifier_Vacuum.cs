@@ -120,26 +120,26 @@ public class BallModifier_Vacuum : BallModifier
 	{
 		base.Update();
 		// The field is kept 0.49 below the ball, held between 0.01 and 20 in height.
-		float y = Mathf.Clamp(base.transform.position.y - 0.49f, 0.01f, 20f);
-		this.field.transform.position = new Vector3(base.transform.position.x, y, base.transform.position.z);
+		float fieldHeight = Mathf.Clamp(base.transform.position.y - 0.49f, 0.01f, 20f);
+		this.field.transform.position = new Vector3(base.transform.position.x, fieldHeight, base.transform.position.z);
 	}
 
 	private void OnTriggerEnter(Collider other)
 	{
 		if (CustomMethods.HasLayer(other.gameObject, this.hitLayer.value) && !this.affecttedZombies.Contains(other))
 		{
-			ZombieLogic component = other.GetComponent<ZombieLogic>();
+			ZombieLogic zombieLogic = other.GetComponent<ZombieLogic>();
 			// Enemies that are underground, crawling, fallen, airborne, bosses or immune to
 			// physical effects are never pulled.
-			if (component != null && component.IsActivated && !component.IsUnderground && !component.isCrawling && !component.IsFallDown && !component.isInTheAir && !component.isBoss && component.CanAffectPhysicalEffect && UnityEngine.Random.Range(0f, 1f) < this.probability)
+			if (zombieLogic != null && zombieLogic.IsActivated && !zombieLogic.IsUnderground && !zombieLogic.isCrawling && !zombieLogic.IsFallDown && !zombieLogic.isInTheAir && !zombieLogic.isBoss && zombieLogic.CanAffectPhysicalEffect && UnityEngine.Random.Range(0f, 1f) < this.probability)
 			{
-				GameObject gameObject = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(this.dragFxPrefab, other.transform.position, other.transform);
-				gameObject.SetActive(true);
+				GameObject dragFx = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(this.dragFxPrefab, other.transform.position, other.transform);
+				dragFx.SetActive(true);
 				Character classInstance = null;
-				IAttributeContainerReference<Character> component2 = other.GetComponent<IAttributeContainerReference<Character>>();
-				if (component2 != null)
+				IAttributeContainerReference<Character> characterReference = other.GetComponent<IAttributeContainerReference<Character>>();
+				if (characterReference != null)
 				{
-					classInstance = component2.GetClassInstance();
+					classInstance = characterReference.GetClassInstance();
 				}
 				this.param.attackMultiplier = this.damageMultiplier;
 				CalculatedDamageData cdd = DamageCalculator.Calculate(this.owner, classInstance, 1f, base.gameObject, this.param);
@@ -167,12 +167,12 @@ public class BallModifier_Vacuum : BallModifier
 			this.affecttedZombies.Remove(other);
 			if (this.activeSlow && base.GetComponentInParent<PinballPhysicalLogic>().IsOnGround)
 			{
-				IEffectable component = other.GetComponent<IEffectable>();
-				if (component != null)
+				IEffectable effectable = other.GetComponent<IEffectable>();
+				if (effectable != null)
 				{
 					this.effectParam.duration = 5f;
-					BattleEffectChill component2 = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.chill, this.effectParam, this.owner) as BattleEffectChill;
-					component.Add(component2, false);
+					BattleEffectChill chill = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.chill, this.effectParam, this.owner) as BattleEffectChill;
+					effectable.Add(chill, false);
 				}
 			}
 		}
@@ -189,11 +189,11 @@ public class BallModifier_Vacuum : BallModifier
 
 	private Vector3 GetForce(Vector3 origin)
 	{
-		Vector3 normalized = base.transform.position - origin;
-		normalized = normalized.normalized;
+		Vector3 direction = base.transform.position - origin;
+		direction = direction.normalized;
 		// Pulls in x toward the ball, but in z only toward negative z; force scales as 80000 +
 		// 10000 per level.
-		return new Vector3(normalized.x, 0f, ((base.transform.position - origin).normalized.z > 0f) ? 0f : (base.transform.position - origin).normalized.z) * (float)(80000 + 10000 * this.level);
+		return new Vector3(direction.x, 0f, ((base.transform.position - origin).normalized.z > 0f) ? 0f : (base.transform.position - origin).normalized.z) * (80000 + 10000 * this.level);
 	}
 
 	public GameObject dragFxPrefab;
