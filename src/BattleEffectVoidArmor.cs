@@ -79,10 +79,10 @@ public class BattleEffectVoidArmor : BattleEffect
 		base.Start(_target);
 		if (!canStackWithFury)
 		{
-			IEffectable component = target.GetComponent<IEffectable>();
-			if (component != null)
+			IEffectable effectable = target.GetComponent<IEffectable>();
+			if (effectable != null)
 			{
-				BattleEffect effect = component.GetEffect(BattleEffectName.fury);
+				BattleEffect effect = effectable.GetEffect(BattleEffectName.fury);
 				if (effect != null)
 				{
 					effect.Die();
@@ -91,10 +91,10 @@ public class BattleEffectVoidArmor : BattleEffect
 		}
 		if (CustomMethods.HasLayer(target, GlobalSettings.enemyLayer))
 		{
-			IAttributeContainerReference<Character> component2 = target.GetComponent<IAttributeContainerReference<Character>>();
-			if (component2 != null)
+			IAttributeContainerReference<Character> characterReference = target.GetComponent<IAttributeContainerReference<Character>>();
+			if (characterReference != null)
 			{
-				targetCharacter = component2.GetClassInstance();
+				targetCharacter = characterReference.GetClassInstance();
 			}
 		}
 		targetZombieLogic = _target.GetComponent<ZombieLogic>();
@@ -102,7 +102,7 @@ public class BattleEffectVoidArmor : BattleEffect
 		// effect still starts, using a non-positive timer.
 		if (Duration <= 0f && DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.LOW))
 		{
-			Debug.LogError((object)"fTime <= 0");
+			Debug.LogError("fTime <= 0");
 			return;
 		}
 		timer = Duration;
@@ -111,7 +111,7 @@ public class BattleEffectVoidArmor : BattleEffect
 		if (param.initDegree >= 1f)
 		{
 			damageResistance = 1f;
-			ExecuteEvents.Execute<IInvulnerable>(target, null, (ExecuteEvents.EventFunction<IInvulnerable>)delegate(IInvulnerable x, BaseEventData y)
+			ExecuteEvents.Execute<IInvulnerable>(target, null, delegate(IInvulnerable x, BaseEventData y)
 			{
 				x.EnterInvulnerable(Duration);
 			});
@@ -126,12 +126,12 @@ public class BattleEffectVoidArmor : BattleEffect
 			DamagableZombieLogic.beforeZombieDamagedCallbackList.Add(DamagableZombieLogic_BeforeZombieDamaged);
 			if (targetCharacter != null)
 			{
-				targetCharacter.GetAttribute(8).AddModifier(speedModifier);
-				targetCharacter.GetAttribute(1001).AddModifier(lifeRegenModifier);
+				targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedModifier);
+				targetCharacter.GetAttribute(CharacterAttributeName.LifeRegeneration).AddModifier(lifeRegenModifier);
 			}
 		}
 		targetZombieLogic.AddMassModifier(attrMass_MassMultiplier);
-		ExecuteEvents.Execute<CharacterPhysics>(target, null, (ExecuteEvents.EventFunction<CharacterPhysics>)delegate(CharacterPhysics x, BaseEventData y)
+		ExecuteEvents.Execute<CharacterPhysics>(target, null, delegate(CharacterPhysics x, BaseEventData y)
 		{
 			x.ToggleCollider(true);
 		});
@@ -193,14 +193,14 @@ public class BattleEffectVoidArmor : BattleEffect
 		{
 			if (targetCharacter != null)
 			{
-				targetCharacter.GetAttribute(8).RemoveModifier(speedModifier);
-				targetCharacter.GetAttribute(1001).RemoveModifier(lifeRegenModifier);
+				targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(speedModifier);
+				targetCharacter.GetAttribute(CharacterAttributeName.LifeRegeneration).RemoveModifier(lifeRegenModifier);
 			}
 			DamagableZombieLogic.beforeZombieDamagedCallbackList.Remove(DamagableZombieLogic_BeforeZombieDamaged);
 		}
 		else
 		{
-			ExecuteEvents.Execute<IInvulnerable>(target, null, (ExecuteEvents.EventFunction<IInvulnerable>)delegate(IInvulnerable x, BaseEventData y)
+			ExecuteEvents.Execute<IInvulnerable>(target, null, delegate(IInvulnerable x, BaseEventData y)
 			{
 				x.ExitInvulnerable();
 			});
@@ -225,7 +225,7 @@ public class BattleEffectVoidArmor : BattleEffect
 			timer = Duration;
 			if (param.initDegree >= 1f)
 			{
-				ExecuteEvents.Execute<IInvulnerable>(target, null, (ExecuteEvents.EventFunction<IInvulnerable>)delegate(IInvulnerable x, BaseEventData y)
+				ExecuteEvents.Execute<IInvulnerable>(target, null, delegate(IInvulnerable x, BaseEventData y)
 				{
 					x.EnterInvulnerable(Duration);
 				});
