@@ -92,8 +92,8 @@ public class BattleEffectChill : BattleEffect
 			if (targetCharacter != null) {
 				// Attribute 8 takes the speed multiplier and attribute 9 the attack interval
 				// multiplier; Die and AddStack must use the same indices.
-				targetCharacter.GetAttribute(8).AddModifier(speedMod);
-				targetCharacter.GetAttribute(9).AddModifier(attackIntervalMod);
+				targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedMod);
+				targetCharacter.GetAttribute(CharacterAttributeName.AttackInterval).AddModifier(attackIntervalMod);
 			}
 		}
 
@@ -105,7 +105,7 @@ public class BattleEffectChill : BattleEffect
 				}
 			}
 			if (targetCharacter != null) {
-				targetCharacter.GetAttribute(2).AddModifier(defMod);
+				targetCharacter.GetAttribute(CharacterAttributeName.Defense).AddModifier(defMod);
 			}
 		}
 
@@ -144,11 +144,11 @@ public class BattleEffectChill : BattleEffect
 
 		speedMod.value = baseChilledSpeedMultipiler;
 		if (targetCharacter != null) {
-			targetCharacter.GetAttribute(8).RemoveModifier(speedMod);
-			targetCharacter.GetAttribute(9).RemoveModifier(attackIntervalMod);
+			targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).RemoveModifier(speedMod);
+			targetCharacter.GetAttribute(CharacterAttributeName.AttackInterval).RemoveModifier(attackIntervalMod);
 
 			if (Singleton<KeywordPool>.Instance.IsKeywordTrue("effect_frozen_reduceDef")) {
-				targetCharacter.GetAttribute(2).RemoveModifier(defMod);
+				targetCharacter.GetAttribute(CharacterAttributeName.Defense).RemoveModifier(defMod);
 			}
 		}
 
@@ -179,7 +179,7 @@ public class BattleEffectChill : BattleEffect
 			// Each stack halves the speed multiplier, e.g. 0.4, then 0.2, then 0.1.
 			speedMod.value *= chilledSpeedMultiplierStep;
 			if (targetCharacter != null) {
-                targetCharacter.GetAttribute(8).AddModifier(speedMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedMod);
             }
 
 			if (target_Effectable != null) {
