@@ -87,7 +87,7 @@ public class BattleEffectDance : BattleEffect
 		if (defMod.value < 0f && ExecuteEvents.CanHandleEvent<IAttributeContainerReference<Character>>(target)) {
 			Character targetCharacter = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
 			if (targetCharacter != null) {
-				defAttribute = targetCharacter.GetAttribute(2);
+				defAttribute = targetCharacter.GetAttribute(CharacterAttributeName.Defense);
 				if (defAttribute != null) {
 					defAttribute.AddModifier(defMod);
 				}
@@ -131,8 +131,8 @@ public class BattleEffectDance : BattleEffect
 			damageData = new CalculatedDamageData(baseDamage * Mathf.Clamp(stackLevel, 1, MaxStackLevel), Relation.none, false, OverrideDamageSource);
 			// Attributes 5 and 4 of the sender are used as crit chance and crit damage, each
 			// scaled by the fields on this effect.
-			if (sender != null && UnityEngine.Random.Range(0f, 1f) < sender.GetAttribute(5).CurrentValue * critChanceMultiplier) {
-				damageData.damage = (int)(damageData.damage * sender.GetAttribute(4).CurrentValue * critDamageMultiplier);
+			if (sender != null && UnityEngine.Random.Range(0f, 1f) < sender.GetAttribute(CharacterAttributeName.CritChance).CurrentValue * critChanceMultiplier) {
+				damageData.damage = (int)(damageData.damage * sender.GetAttribute(CharacterAttributeName.CritDamage).CurrentValue * critDamageMultiplier);
 				damageData.isCritical = true;
 			}
 			damageData.elementDamage = damageData.damage;
