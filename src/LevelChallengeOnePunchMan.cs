@@ -24,12 +24,12 @@ public class LevelChallengeOnePunchMan : LevelChallengeSpecialMode
 
         foreach (Hero hero in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
         {
-            hero.GetAttribute(0).AddModifier(baseValMod);
-            hero.GetAttribute(1).AddModifier(attackMod);
-            hero.GetAttribute(5).AddModifier(critChanceMod);
+            hero.GetAttribute(CharacterAttributeName.Health).AddModifier(baseValMod);
+            hero.GetAttribute(CharacterAttributeName.Attack).AddModifier(attackMod);
+            hero.GetAttribute(CharacterAttributeName.CritChance).AddModifier(critChanceMod);
             // MaxHP is copied once here, after the modifier is added; it does not follow later
             // changes to attribute 0.
-            hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(0).CurrentValue;
+            hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         }
     }
 }
