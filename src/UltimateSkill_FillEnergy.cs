@@ -129,9 +129,9 @@ public class UltimateSkill_FillEnergy : UltimateSkill
             // each cast.
             magicModifier.SetValue(Mathf.Min(2f, magicModifier.value + 0.1f));
             List<Hero> heros = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros;
-            foreach (Hero obj in heros)
+            foreach (Hero hero in heros)
             {
-                obj.Attribute_HighLevelMagic.AddModifier(magicModifier);
+                hero.Attribute_HighLevelMagic.AddModifier(magicModifier);
             }
         }
     }
@@ -144,11 +144,11 @@ public class UltimateSkill_FillEnergy : UltimateSkill
         for (int i = 0; i < energyItemAmount; i++)
         {
             Vector3 position = CustomMethods.RandomHorizontalPointInsideUnit(center);
-            GameObject gameObject = Object.Instantiate(collective_energy_prefab, position, collective_energy_prefab.transform.rotation);
-            CollectiveItem component = gameObject.GetComponent<CollectiveItem>();
-            component.fixAmount = true;
-            component.amount = energyItem_value;
-            component.OnDrop();
+            GameObject energyPickup = Object.Instantiate(collective_energy_prefab, position, collective_energy_prefab.transform.rotation);
+            CollectiveItem collectiveItem = energyPickup.GetComponent<CollectiveItem>();
+            collectiveItem.fixAmount = true;
+            collectiveItem.amount = energyItem_value;
+            collectiveItem.OnDrop();
         }
         yield return new WaitForSeconds(Duration);
         CastSkillOver();
