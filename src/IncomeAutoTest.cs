@@ -128,7 +128,7 @@ public class IncomeAutoTest : MonoBehaviour {
 	}
 
 	bool GetLevelPoint() {
-		bool flag = false;
+		bool foundPoint = false;
 		foreach(LevelPoint point in SingleInstance<MapManager>.Instance.currentMap.levelPoints) {
 			// Puzzle points win immediately; otherwise the last matching point in the list is
 			// chosen.
@@ -138,14 +138,14 @@ public class IncomeAutoTest : MonoBehaviour {
 				}
 				if(point.type == LevelPointType.Puzzle) {
 					levelPoint = point;
-					flag = true;
+					foundPoint = true;
 					return true;
 				}
 				levelPoint = point;
-				flag = true;
+				foundPoint = true;
 			}
 		}
-		if(!flag) {
+		if(!foundPoint) {
 			levelPoint = null;
 		} else {
 			levelID = levelPoint.id;
