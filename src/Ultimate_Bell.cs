@@ -201,12 +201,12 @@ public class Ultimate_Bell : UltimateSkill
         var stage = BattleController.Instance.CurrentStage;
         Rect2D bound = stage.MainZone;
 
-        bool flag = false;
+        bool foundPosition = false;
         float growLenth = 1.0f;
         Vector3 pos = position;
         Rect2D.ClampVector3(ref pos, bound, spawnPosMargin);
 
-        while (flag == false)
+        while (foundPosition == false)
         {
             // Gives up once within sqrt(5) units of the ship, which also ends the loop if dir
             // points away from the ship.
@@ -216,13 +216,13 @@ public class Ultimate_Bell : UltimateSkill
             }
             if (Physics.CheckSphere(pos, bell_spawnPosition_Radius, GlobalSettings.unwalkableLayer | GlobalSettings.destructable) == false)
             {
-                flag = true;
+                foundPosition = true;
                 position = pos;
                 break;
             }
             pos -= dir * growLenth;
         }
-        return flag;
+        return foundPosition;
     }
 
     protected override void FinishQTE()
