@@ -246,16 +246,16 @@ public class MapCamera : MonoBehaviour
         return pos;
     }
 
-    public IEnumerator MoveToTransform(Vector3 vector, Quaternion rotation, float duration)
+    public IEnumerator MoveToTransform(Vector3 targetPosition, Quaternion rotation, float duration)
     {
-        float stepPosition = Vector3.Distance(m_Camera.transform.position, vector) / duration * Time.deltaTime;
+        float stepPosition = Vector3.Distance(m_Camera.transform.position, targetPosition) / duration * Time.deltaTime;
         float stepRotation = Quaternion.Angle(m_Camera.transform.rotation, rotation) / duration * Time.deltaTime;
 
         yield return null;
 
-        while (Vector3.Distance(m_Camera.transform.position, vector) > 0.01 ||
+        while (Vector3.Distance(m_Camera.transform.position, targetPosition) > 0.01 ||
             Quaternion.Angle(m_Camera.transform.rotation, rotation) > 0.01) {
-            m_Camera.transform.position = Vector3.MoveTowards(m_Camera.transform.position, vector, stepPosition);
+            m_Camera.transform.position = Vector3.MoveTowards(m_Camera.transform.position, targetPosition, stepPosition);
             m_Camera.transform.rotation = Quaternion.RotateTowards(m_Camera.transform.rotation, rotation, stepRotation);
 
             yield return null;
