@@ -388,18 +388,18 @@ public class PrebattleItemMercenary : PrebattleItem
             level = 2;
         }
 
-        GameObject obj = Singleton<ZombiePool>.Instance.Spawn("HumanRanger", SingleInstance<BattleController>.Instance.Ship.viceHeroStandPoint.position, Quaternion.Euler(0, 180f, 0), SingleInstance<BattleController>.Instance.Ship.viceHeroStandPoint, 1.0f, level, ElementType.None);
+        GameObject ranger = Singleton<ZombiePool>.Instance.Spawn("HumanRanger", SingleInstance<BattleController>.Instance.Ship.viceHeroStandPoint.position, Quaternion.Euler(0, 180f, 0), SingleInstance<BattleController>.Instance.Ship.viceHeroStandPoint, 1.0f, level, ElementType.None);
         
         // The spawned zombie-pool object is parented under the ship stand point, and this scale is
         // set for that parent.
-        obj.transform.localScale = Vector3.one * 80f;
+        ranger.transform.localScale = Vector3.one * 80f;
 
-        humanLogic = obj.GetComponent<HumanLogic>();
+        humanLogic = ranger.GetComponent<HumanLogic>();
         humanLogic.GetClassInstance().GetAttribute(CharacterAttributeName.Health).AddModifier(new AttributeModifier(30f, AttributeModifierAlgorithmType.Equal));
         humanLogic.isOnShip = true;
 
 
-        SingleInstance<BattleController>.Instance.Ship.RightSlotOccupier = obj;
+        SingleInstance<BattleController>.Instance.Ship.RightSlotOccupier = ranger;
         SingleInstance<BattleController>.Instance.Ship.IsRightSlotOccupied = true;
 
         int sum = 0;
