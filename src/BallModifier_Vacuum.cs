@@ -24,7 +24,7 @@ public class BallModifier_Vacuum : BallModifier
 		{
 			// Radius grows 0.5 per level and stops at level 5: level 1 gives 3.5 and level 5 or
 			// more gives 5.5.
-			return 3f + 0.5f * (float)Mathf.Min(5, this.level);
+			return 3f + 0.5f * Mathf.Min(5, this.level);
 		}
 	}
 
@@ -34,7 +34,7 @@ public class BallModifier_Vacuum : BallModifier
 		{
 			// Chance for each enemy that enters; it reaches 1 at level 14, after which every
 			// eligible enemy is affected.
-			return 0.3f + 0.05f * (float)this.level;
+			return 0.3f + 0.05f * this.level;
 		}
 	}
 
@@ -51,13 +51,13 @@ public class BallModifier_Vacuum : BallModifier
 			case 3:
 			case 4:
 			case 5:
-				return (float)(this.level * this.level) * 0.4f;
+				return (this.level * this.level) * 0.4f;
 			case 6:
 			case 7:
 			case 8:
 			case 9:
 			case 10:
-				return (float)(this.level * this.level) * 0.6f;
+				return (this.level * this.level) * 0.6f;
 			default:
 				return 0f;
 			}
