@@ -13,7 +13,7 @@ public class BallModifier_Twin : BallModifier_Clone
 		{
 			// Grows linearly from level 1 plus a tier-2 bonus; with the defaults and no bonus,
 			// level 3 gives 0.6 + 2 * 0.1 = 0.8.
-			return this.baseMainBallDamageMultiplier + (float)(this.level - 1) * this.mainBallDamageMultiplierGrowth + this.mainBallDamageMutplier_tier2.finalValue(this.level);
+			return this.baseMainBallDamageMultiplier + (this.level - 1) * this.mainBallDamageMultiplierGrowth + this.mainBallDamageMutplier_tier2.finalValue(this.level);
 		}
 	}
 
@@ -21,7 +21,7 @@ public class BallModifier_Twin : BallModifier_Clone
 	{
 		get
 		{
-			return this.baseCloneBallDamageMultplier + (float)(this.level - 1) * this.cloneBallDamageMultplierGrowth + this.cloneBallDamageMutplier_tier2.finalValue(this.level);
+			return this.baseCloneBallDamageMultplier + (this.level - 1) * this.cloneBallDamageMultplierGrowth + this.cloneBallDamageMutplier_tier2.finalValue(this.level);
 		}
 	}
 
