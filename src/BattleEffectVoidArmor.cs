@@ -144,14 +144,14 @@ public class BattleEffectVoidArmor : BattleEffect
 
 	private void DamagableZombieLogic_BeforeZombieDamaged(DamagableZombieLogic zombie, ref CalculatedDamageData damageData)
 	{
-		if (((Component)zombie).gameObject == target)
+		if (zombie.gameObject == target)
 		{
 			// For example, 0.4 resistance turns 25 damage into (int)15.0, which is 15. Each field
 			// is truncated on its own.
-			damageData.baseDamage = (int)((float)damageData.baseDamage * (1f - damageResistance));
-			damageData.damage = (int)((float)damageData.damage * (1f - damageResistance));
-			damageData.elementDamage = (int)((float)damageData.elementDamage * (1f - damageResistance));
-			damageData.physicalDamage = (int)((float)damageData.physicalDamage * (1f - damageResistance));
+			damageData.baseDamage = (int)(damageData.baseDamage * (1f - damageResistance));
+			damageData.damage = (int)(damageData.damage * (1f - damageResistance));
+			damageData.elementDamage = (int)(damageData.elementDamage * (1f - damageResistance));
+			damageData.physicalDamage = (int)(damageData.physicalDamage * (1f - damageResistance));
 			// A hit that lands still deals at least 1, so a degree just under 1 cannot make the
 			// target take no damage.
 			if (damageData.damage < 1)
