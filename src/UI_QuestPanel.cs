@@ -228,7 +228,7 @@ public class UI_QuestPanel : MonoBehaviour
         //create dailyScore
         if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.unlockedDailyQuest)
         {
-            GameObject temp = (GameObject)Instantiate(dailyScorePrefab, this.transform.position, this.transform.rotation);
+            GameObject temp = Instantiate(dailyScorePrefab, this.transform.position, this.transform.rotation);
             temp.transform.SetParent(questsPanelTransform);
             temp.transform.localScale = Vector3.one;
             questScorePanel = temp.GetComponent<UI_QuestScorePanel>();
@@ -350,7 +350,7 @@ public class UI_QuestPanel : MonoBehaviour
         //create the mission counter
         if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.unlockedMission)
         {
-            GameObject tempUI = (GameObject)Instantiate(missionCounterPrefab, this.transform.position, this.transform.rotation);
+            GameObject tempUI = Instantiate(missionCounterPrefab, this.transform.position, this.transform.rotation);
             tempUI.transform.SetParent(questsPanelTransform);
             tempUI.transform.localScale = Vector3.one;
             // Shows how many more missions are needed before an elite mission;
@@ -368,7 +368,7 @@ public class UI_QuestPanel : MonoBehaviour
 
             for (int i = 0; i < GlobalGameController.Instance.CurrentPlayer.currentSave.questBasic.missionTimers.Count; i++)
             {
-                tempUI = (GameObject)Instantiate(missionTimerPrefab, this.transform.position, this.transform.rotation);
+                tempUI = Instantiate(missionTimerPrefab, this.transform.position, this.transform.rotation);
                 tempUI.transform.SetParent(questsPanelTransform);
                 tempUI.transform.localScale = Vector3.one;
                 tempUI.GetComponent<UI_MissionTimerItem>().initMissionTimerItem(GlobalGameController.Instance.CurrentPlayer.currentSave.questBasic.missionTimers[i].storedTime, GlobalGameController.Instance.CurrentPlayer.currentSave.questBasic.missionTimers[i].timerDuration); 
@@ -475,7 +475,7 @@ public class UI_QuestPanel : MonoBehaviour
     {
         if (moreQuestsReference == null)
         {
-            moreQuestsReference = (GameObject)Instantiate(moreQuestsPrefab, this.transform.position, this.transform.rotation);
+            moreQuestsReference = Instantiate(moreQuestsPrefab, this.transform.position, this.transform.rotation);
             moreQuestsReference.transform.SetParent(questsPanelTransform);
             moreQuestsReference.transform.localScale = Vector3.one;
         }
@@ -514,11 +514,11 @@ public class UI_QuestPanel : MonoBehaviour
                 GameObject tempGObj;
                 if (quest.questType == Quest.QuestType.eliteMissionQuest)
                 {
-                    tempGObj = (GameObject)Instantiate(eliteItemPrefab, this.transform.position, this.transform.rotation);
+                    tempGObj = Instantiate(eliteItemPrefab, this.transform.position, this.transform.rotation);
                 }
                 else
                 {
-                    tempGObj = (GameObject)Instantiate(questItemPrefab, this.transform.position, this.transform.rotation);
+                    tempGObj = Instantiate(questItemPrefab, this.transform.position, this.transform.rotation);
                 }
                 tempGObj.transform.SetParent(questsPanelTransform);
                 if (index >= 0)
