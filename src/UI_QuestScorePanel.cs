@@ -110,7 +110,7 @@ public class UI_QuestScorePanel : MonoBehaviour
 
         foreach (dailyScoreReward dReward in rewardList)
         {
-            GameObject tempUI = (GameObject)Instantiate(dailyScoreItemPrefab);
+            GameObject tempUI = Instantiate(dailyScoreItemPrefab);
             tempUI.transform.SetParent(rewardPanel, false);
             // Marker x is the score share times 1160, clamped to 100 to 1100. Example: 50 of 200
             // gives 290.
