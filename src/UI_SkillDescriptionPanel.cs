@@ -187,7 +187,7 @@ public class UI_SkillDescriptionPanel : SingleInstance<UI_SkillDescriptionPanel>
 
         // Scale is reset after reparenting so the row keeps the prefab size inside the layout
         // rather than inheriting a changed scale.
-        GameObject clone = (GameObject)Instantiate(skillDescriptionItemPrefab, transform.position, transform.rotation);
+        GameObject clone = Instantiate(skillDescriptionItemPrefab, transform.position, transform.rotation);
 
         clone.transform.SetParent(panel);
         clone.transform.localScale = Vector3.one;
