@@ -228,10 +228,10 @@ public class UI_QuestPanel : MonoBehaviour
         //create dailyScore
         if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.unlockedDailyQuest)
         {
-            GameObject temp = Instantiate(dailyScorePrefab, this.transform.position, this.transform.rotation);
-            temp.transform.SetParent(questsPanelTransform);
-            temp.transform.localScale = Vector3.one;
-            questScorePanel = temp.GetComponent<UI_QuestScorePanel>();
+            GameObject dailyScoreObject = Instantiate(dailyScorePrefab, this.transform.position, this.transform.rotation);
+            dailyScoreObject.transform.SetParent(questsPanelTransform);
+            dailyScoreObject.transform.localScale = Vector3.one;
+            questScorePanel = dailyScoreObject.GetComponent<UI_QuestScorePanel>();
 
             questScorePanel.init(GlobalGameController.Instance.CurrentPlayer.bank[ItemType.dailyScore]);
 
@@ -430,10 +430,10 @@ public class UI_QuestPanel : MonoBehaviour
                 itemsCreated < questList.Count))
             {
                 //slowly increase the number of items before quit.
-                Rect temp = rectTrans.rect;
+                Rect contentRect = rectTrans.rect;
                 // Checks whether the visible part of the list is within half a viewport, plus
                 // about one row of padding and spacing, of the content's end.
-                if ((temp.height - rectTrans.transform.localPosition.y) < viewportTrans.rect.height / 2 + (VertLayGroup.padding.top + VertLayGroup.padding.bottom + VertLayGroup.spacing) * 1.25f)
+                if ((contentRect.height - rectTrans.transform.localPosition.y) < viewportTrans.rect.height / 2 + (VertLayGroup.padding.top + VertLayGroup.padding.bottom + VertLayGroup.spacing) * 1.25f)
                 {
                     if (itemsCreated >= itemsAllowed)
                     {
