@@ -110,50 +110,50 @@ public class UI_QuestScorePanel : MonoBehaviour
 
         foreach (dailyScoreReward dReward in rewardList)
         {
-            GameObject tempUI = Instantiate(dailyScoreItemPrefab);
-            tempUI.transform.SetParent(rewardPanel, false);
+            GameObject rewardObject = Instantiate(dailyScoreItemPrefab);
+            rewardObject.transform.SetParent(rewardPanel, false);
             // Marker x is the score share times 1160, clamped to 100 to 1100. Example: 50 of 200
             // gives 290.
-            tempUI.GetComponent<RectTransform>().anchoredPosition = new Vector2(Mathf.Clamp((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1160f, 100, 1100), 0);
-            UI_QuestScoreRewardItem uitemp = tempUI.GetComponent<UI_QuestScoreRewardItem>();
-            Vector2 temp = uitemp.whiteSquare.GetComponent<RectTransform>().anchoredPosition;
+            rewardObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(Mathf.Clamp((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1160f, 100, 1100), 0);
+            UI_QuestScoreRewardItem rewardItem = rewardObject.GetComponent<UI_QuestScoreRewardItem>();
+            Vector2 squarePosition = rewardItem.whiteSquare.GetComponent<RectTransform>().anchoredPosition;
             // For markers clamped at either end, the white square is moved so it still points to
             // the true score.
             if ((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1160f < 100)
             {
-                uitemp.whiteSquare.GetComponent<RectTransform>().anchoredPosition = new Vector2((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1160f, temp.y);
+                rewardItem.whiteSquare.GetComponent<RectTransform>().anchoredPosition = new Vector2((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1160f, squarePosition.y);
             }
             if ((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1160f > 1110)
             {
-                uitemp.whiteSquare.GetComponent<RectTransform>().anchoredPosition = new Vector2((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1170f - 1110, temp.y);
+                rewardItem.whiteSquare.GetComponent<RectTransform>().anchoredPosition = new Vector2((float)dReward.scoreNeeded / (float)largestScoreNeeded * 1170f - 1110, squarePosition.y);
             }
-            uitemp.myImage.sprite = dReward.image;
-            uitemp.setReward(index, dReward.currencyType, dReward.amount, dReward.extraInfo);
-            rItemlist[index] = uitemp;
+            rewardItem.myImage.sprite = dReward.image;
+            rewardItem.setReward(index, dReward.currencyType, dReward.amount, dReward.extraInfo);
+            rItemlist[index] = rewardItem;
 
             // Rewards already claimed are destroyed. Their slot in rItemlist still refers to the
             // destroyed item, which Unity's null check treats as null.
             if (GlobalGameController.Instance.CurrentPlayer.currentSave.questBasic.hasClaimedDailies.Contains(index))
             {
-                tempUI.GetComponent<Button>().interactable = false;
-                Destroy(tempUI);
+                rewardObject.GetComponent<Button>().interactable = false;
+                Destroy(rewardObject);
             }
             else
             {
                 if (dailyScore >= dReward.scoreNeeded)
                 {
-                    tempUI.GetComponent<Button>().interactable = true;
-                    uitemp.beginPulse();
+                    rewardObject.GetComponent<Button>().interactable = true;
+                    rewardItem.beginPulse();
 
-                    uitemp.amountReady.gameObject.SetActive(true);
-                    uitemp.amountGray.gameObject.SetActive(false);
+                    rewardItem.amountReady.gameObject.SetActive(true);
+                    rewardItem.amountGray.gameObject.SetActive(false);
                 }
                 else
                 {
-                    tempUI.GetComponent<Button>().interactable = false;
-                    uitemp.myImage.GetComponent<UIToggleImageGreyScale>().SetGreyScale(1);
-                    uitemp.amountReady.gameObject.SetActive(false);
-                    uitemp.amountGray.gameObject.SetActive(true);
+                    rewardObject.GetComponent<Button>().interactable = false;
+                    rewardItem.myImage.GetComponent<UIToggleImageGreyScale>().SetGreyScale(1);
+                    rewardItem.amountReady.gameObject.SetActive(false);
+                    rewardItem.amountGray.gameObject.SetActive(true);
                 }
             }
             index++;
