@@ -104,8 +104,8 @@ public class RingLogic : MonoBehaviour, IBallHit, IDeath, IHasOwner<Character>
                 ExecuteEvents.Execute<IStimulator>(gameObject, null, (x, y) => x.Activate());
                 if (elementIndicator != null)
                 {
-                    elementIndicator.material.SetFloat("_EmissiveStrength", (float)emissiveLightStrength);
-                    elementIndicator.material.SetFloat("_EmissiveStrengthNoon", (float)emissiveLightStrength);
+                    elementIndicator.material.SetFloat("_EmissiveStrength", emissiveLightStrength);
+                    elementIndicator.material.SetFloat("_EmissiveStrengthNoon", emissiveLightStrength);
                 }
             }
         }
