@@ -556,7 +556,7 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 				CalculatedDamageData damageData = new CalculatedDamageData(myBallifySkill.CalculatedExplosionDamage, Relation.none, false, myBallifySkill.GetOwner().MyGameObject);
 				damageData.elementDamage = damageData.damage;
 				ExecuteEvents.Execute<IOnAppyDamage>( col.gameObject, 
-					(BaseEventData)null, 
+					null, 
 						(x,y)=>x.OnApplyDamage(damageData));
 			}
 			// One collider is handled per frame, which spreads the work of a large explosion
@@ -758,7 +758,7 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 				if(myZombieLogic != null && !myZombieLogic.ZombieInstance.MyHealth.IsDead) {
 					myZombie.SetActive(true);
 					myZombie.GetComponent<Collider>().enabled = true;
-					ExecuteEvents.Execute<IActive>(myZombie, (BaseEventData)null, (x,y)=>x.SetActive(true));
+					ExecuteEvents.Execute<IActive>(myZombie, null, (x,y)=>x.SetActive(true));
 					myZombie.transform.position = new Vector3(myBall.transform.position.x, 0f, myBall.transform.position.z);
 
 					myZombie.GetComponent<IHealth>().CurrentHP = Mathf.Max(1, hitPoint);
@@ -780,12 +780,12 @@ public class BallifyLogic : MonoBehaviour, IElemental {
 				var tempDamage = new CalculatedDamageData(100000, Relation.none, false, Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject);
 				myZombie.SetActive(true);
 				myZombie.GetComponent<Collider>().enabled = true;
-				ExecuteEvents.Execute<IActive>(myZombie, (BaseEventData)null, (x,y)=>x.SetActive(true));
+				ExecuteEvents.Execute<IActive>(myZombie, null, (x,y)=>x.SetActive(true));
 				myZombie.transform.position = new Vector3(0f, 0f, 1000f);
 
 				myZombie.GetComponent<IHealth>().CurrentHP = Mathf.Max(1, maxHitPoint);
 				ExecuteEvents.Execute<IOnAppyDamage>( myZombie, 
-					(BaseEventData)null, 
+					null, 
 						(x,y)=>x.OnApplyDamage(tempDamage));
 			}
 
