@@ -307,15 +307,15 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             if (child.GetSiblingIndex() < gResult.itemsInfo.Count + additionalTicketSlot)
             {
                 child.gameObject.SetActive(true);
-                UI_LootTemplate temp = child.GetComponent<UI_LootTemplate>();
-                temp.bgImage.enabled = false;
-                temp.lootImage.raycastTarget = false;
+                UI_LootTemplate lootSlot = child.GetComponent<UI_LootTemplate>();
+                lootSlot.bgImage.enabled = false;
+                lootSlot.lootImage.raycastTarget = false;
                 // Slots are activated but left blank so the layout already has its final size and
                 // does not shift as each item appears.
-                temp.lootImage.enabled = false;
-                temp.lootAmount.text = string.Empty;
-                temp.lootImage.raycastTarget = false;
-                temp.GetComponent<UI_TooltipHandler>().canTriggerByPress = false;
+                lootSlot.lootImage.enabled = false;
+                lootSlot.lootAmount.text = string.Empty;
+                lootSlot.lootImage.raycastTarget = false;
+                lootSlot.GetComponent<UI_TooltipHandler>().canTriggerByPress = false;
                 // changes when reveealed (but this is needed to avoid layout switching when the loot is shown)
             }
             else
@@ -427,24 +427,24 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
 
         // The ticket uses the content child right after the last item, which is the slot reserved
         // by additionalTicketSlot.
-        UI_LootTemplate temp = contentPanel.GetChild(baseItemCount).GetComponent<UI_LootTemplate>();
+        UI_LootTemplate lootSlot = contentPanel.GetChild(baseItemCount).GetComponent<UI_LootTemplate>();
         ZombieRollerz.Item theItem = Singleton<ItemPool>.Instance.items.Find(it =>
         {
             return it.ItemId == ticketTierUpID;
         });
         if (theItem != null)
         {
-            temp.bgImage.enabled = false;
-            temp.lootImage.sprite = theItem.GetIconSprite();
-            temp.lootImage.enabled = true;
-            temp.lootAmount.text = "x1"; // always is 1
-            temp.lootImage.raycastTarget = true;
-            temp.setToolTipText(Singleton<TextDatabase>.Instance.uielementData.gacha_Ticket_TierUp_Return);
-            temp.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
+            lootSlot.bgImage.enabled = false;
+            lootSlot.lootImage.sprite = theItem.GetIconSprite();
+            lootSlot.lootImage.enabled = true;
+            lootSlot.lootAmount.text = "x1"; // always is 1
+            lootSlot.lootImage.raycastTarget = true;
+            lootSlot.setToolTipText(Singleton<TextDatabase>.Instance.uielementData.gacha_Ticket_TierUp_Return);
+            lootSlot.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
 
             if (baseItemCount >= shownIndices.Length || !shownIndices[baseItemCount]) // the ticket slot may lie past the tracked item slots
             {
-                normalFXInstance = Instantiate(normalFX, temp.transform.position, Quaternion.identity);
+                normalFXInstance = Instantiate(normalFX, lootSlot.transform.position, Quaternion.identity);
                 normalFXInstance.transform.SetParent(fxPanel);
             }
         }
@@ -822,7 +822,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
     /// <param name="position">The position the loot will appear</param>
     public void revealOtherLoot(GatchaResult.ItemInfo grii, int index, Vector3 position)
     {
-        UI_LootTemplate temp = contentPanel.GetChild(index).GetComponent<UI_LootTemplate>();
+        UI_LootTemplate lootSlot = contentPanel.GetChild(index).GetComponent<UI_LootTemplate>();
         // An id missing from ItemPool leaves the slot blank and only logs an error.
         ZombieRollerz.Item theItem = Singleton<ItemPool>.Instance.items.Find(it =>
         {
@@ -831,13 +831,13 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
         if (theItem != null)
         {
             AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_UI, audio_lootReveal);
-            temp.bgImage.enabled = false;
-            temp.lootImage.sprite = theItem.GetIconSprite();
-            temp.lootImage.enabled = true;
-            temp.lootAmount.text = "x" + grii.amount.ToString();
-            temp.setToolTipText(theItem.GetDescription);
-            temp.lootImage.raycastTarget = true;
-            temp.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
+            lootSlot.bgImage.enabled = false;
+            lootSlot.lootImage.sprite = theItem.GetIconSprite();
+            lootSlot.lootImage.enabled = true;
+            lootSlot.lootAmount.text = "x" + grii.amount.ToString();
+            lootSlot.setToolTipText(theItem.GetDescription);
+            lootSlot.lootImage.raycastTarget = true;
+            lootSlot.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
         }
         else
         {
@@ -923,11 +923,11 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             if (child.GetSiblingIndex() < storedGResult.itemsInfo.Count + additionalTicketSlot)
             {
                 child.gameObject.SetActive(true);
-                UI_LootTemplate temp = child.GetComponent<UI_LootTemplate>();
-                temp.bgImage.enabled = false;
-                temp.lootImage.enabled = false;
-                temp.lootAmount.text = string.Empty;
-                temp.lootImage.raycastTarget = false;
+                UI_LootTemplate lootSlot = child.GetComponent<UI_LootTemplate>();
+                lootSlot.bgImage.enabled = false;
+                lootSlot.lootImage.enabled = false;
+                lootSlot.lootAmount.text = string.Empty;
+                lootSlot.lootImage.raycastTarget = false;
                 // changes when reveealed (but this is needed to avoid layout switching when the loot is shown)
             }
             else
@@ -947,25 +947,25 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
         int index = 0;
         foreach (var grii in storedGResult.itemsInfo) // reveal all loot
         {
-            UI_LootTemplate temp = contentPanel.GetChild(index).GetComponent<UI_LootTemplate>();
+            UI_LootTemplate lootSlot = contentPanel.GetChild(index).GetComponent<UI_LootTemplate>();
             ZombieRollerz.Item theItem = Singleton<ItemPool>.Instance.items.Find(it =>
             {
                 return it.ItemId == grii.id;
             });
             if (theItem != null)
             {
-                temp.bgImage.enabled = false;
-                temp.lootImage.sprite = theItem.GetIconSprite();
-                temp.lootImage.enabled = true;
-                temp.lootAmount.text = "x" + grii.amount.ToString();
-                temp.lootImage.raycastTarget = true;
-                temp.setToolTipText(theItem.GetDescription);
-                temp.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
+                lootSlot.bgImage.enabled = false;
+                lootSlot.lootImage.sprite = theItem.GetIconSprite();
+                lootSlot.lootImage.enabled = true;
+                lootSlot.lootAmount.text = "x" + grii.amount.ToString();
+                lootSlot.lootImage.raycastTarget = true;
+                lootSlot.setToolTipText(theItem.GetDescription);
+                lootSlot.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
 
                 // Only slots whose reveal never played get the reveal effect.
                 if (!shownIndices[index])
                 {
-                    fxRevealInstance = Instantiate(normalFX, temp.transform.position, Quaternion.identity);
+                    fxRevealInstance = Instantiate(normalFX, lootSlot.transform.position, Quaternion.identity);
                     fxRevealInstance.transform.SetParent(fxPanel);
                 }
             }
