@@ -19,13 +19,13 @@ public class LevelChallengeZombieLifeRegenerate : LevelChallengeMod
         {
             // Any mode other than any, survival or adventure keeps 0.1. The other modes are clamped
             // to the 0.1 to 0.6 range.
-            float m = 0.1f;
+            float multiplier = 0.1f;
             if(levelMode == LevelMode.any || levelMode == LevelMode.survival)
-                m = Mathf.Clamp((0.25f + 0.1f * level), 0.1f, 0.6f);
+                multiplier = Mathf.Clamp((0.25f + 0.1f * level), 0.1f, 0.6f);
             else if(levelMode == LevelMode.adventure)
-                m = Mathf.Clamp((0.3f + 0.05f * level), 0.1f, 0.6f);
+                multiplier = Mathf.Clamp((0.3f + 0.05f * level), 0.1f, 0.6f);
             
-            return m;
+            return multiplier;
         }
     }
 
@@ -69,8 +69,8 @@ public class LevelChallengeZombieLifeRegenerate : LevelChallengeMod
                 health.MaxHP = zombie.ZombieInstance.GetAttribute(CharacterAttributeName.Health).CurrentIntValue;
                 // Group leaders get half the regen.
                 float multi = 1;
-                ZombieGroupLeader a = zombie.GetComponent<ZombieGroupLeader>();
-                if(a != null)
+                ZombieGroupLeader groupLeader = zombie.GetComponent<ZombieGroupLeader>();
+                if(groupLeader != null)
                 {
                     multi = 0.5f;
                 }
