@@ -59,9 +59,9 @@ public class UltimateSkill_LightningSaber : UltimateSkill {
     /// </summary>
     int SuckRadius {
         get {
-            int x = baseSuckRadius + (level - 3) * suckRadiusIncrement;
-            x = Mathf.Min(maxSuckRadius, x);
-            return x;
+            int radius = baseSuckRadius + (level - 3) * suckRadiusIncrement;
+            radius = Mathf.Min(maxSuckRadius, radius);
+            return radius;
         }
     }
 
