@@ -15,9 +15,9 @@ public class PassiveSkill_ReserveMana : PassiveSkill
         get
         {
             // Example at level 10: 40 + 9*(-1) = 31, with a floor of reserveManaMin.
-            int temp = baseReserveMana + (level - 1) * reserveManaIncrement;
-            temp = Mathf.Max(reserveManaMin, temp);
-            return temp;
+            int reserveMana = baseReserveMana + (level - 1) * reserveManaIncrement;
+            reserveMana = Mathf.Max(reserveManaMin, reserveMana);
+            return reserveMana;
         }
     }
 
