@@ -523,8 +523,8 @@ public class EffectableObject : MonoBehaviour, IEffectable, IEffectImmune, IChan
         private bool CanAddEffectGenere(BattleEffectGenre genre)
         {
             // Flag test: any shared bit with the immunity mask blocks the genre.
-            BattleEffectGenre b = genre & immunedBattleEffect;
-            return b == BattleEffectGenre.none;
+            BattleEffectGenre sharedImmunity = genre & immunedBattleEffect;
+            return sharedImmunity == BattleEffectGenre.none;
         }
 
         public bool ImmuneToAllEffects { get; set; }
