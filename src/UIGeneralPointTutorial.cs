@@ -1785,8 +1785,8 @@ public class UIGeneralPointTutorial : MonoBehaviour
 
     GameObject FindPowerupStoneDetailsInfo(Transform parent)
     {
-        var t = parent.Find("UI_StoneDetails/TierInformationButton");
-        if (t != null) return t.gameObject;
+        var tierButton = parent.Find("UI_StoneDetails/TierInformationButton");
+        if (tierButton != null) return tierButton.gameObject;
         return null;
     }
 
@@ -1956,11 +1956,11 @@ public class UIGeneralPointTutorial : MonoBehaviour
         {
             if (item.id.Contains("pu_stone") && item.amount > 0)
             {
-                PowerUp.Genre temp = ((PowerupStone)Singleton<ItemPool>.Instance.items.Find(x => x.ItemId == item.id)).genre;
+                PowerUp.Genre stoneGenre = ((PowerupStone)Singleton<ItemPool>.Instance.items.Find(x => x.ItemId == item.id)).genre;
 
-                if (playerSave.upData.powerupsSaveData.Exists(x => x.genre == temp))
+                if (playerSave.upData.powerupsSaveData.Exists(x => x.genre == stoneGenre))
                 {
-                    return temp;
+                    return stoneGenre;
                 }
             }
         }
@@ -1976,17 +1976,17 @@ public class UIGeneralPointTutorial : MonoBehaviour
     {
         var hero = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroInventory.Heros.Find(x => x.ID == _heroID);
 
-        int coins = 0;
+        int totalXp = 0;
         foreach (ItemMetaData imd in Singleton<GlobalGameController>.Instance.CurrentPlayer.items)
         {
             if (imd.id.Contains("xp_potion"))
             {
-                var temp = (XpPotion)Singleton<ItemPool>.Instance.items.Find(x => x.ItemId == imd.id);
-                coins += temp.xp * imd.amount;
+                var potion = (XpPotion)Singleton<ItemPool>.Instance.items.Find(x => x.ItemId == imd.id);
+                totalXp += potion.xp * imd.amount;
             }
         }
 
-        if (coins >= Hero.NextLevelXP(hero.MaxLevel) - hero.CurXP)
+        if (totalXp >= Hero.NextLevelXP(hero.MaxLevel) - hero.CurXP)
         {
             return true;
         }
