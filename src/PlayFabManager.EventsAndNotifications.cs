@@ -257,10 +257,10 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
         {
             for (int i = 0; i < levelPlayedAmountList.recordList.Count; i++)
             {
-                LevelPlayedAmountList.LevelData t = levelPlayedAmountList.recordList[i];
-                if (t.id == levelId)
+                LevelPlayedAmountList.LevelData levelData = levelPlayedAmountList.recordList[i];
+                if (levelData.id == levelId)
                 {
-                    levelPlayed = t.amount;
+                    levelPlayed = levelData.amount;
                     break;
                 }
             }
