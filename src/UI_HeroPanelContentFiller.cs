@@ -361,7 +361,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour
     #region Add To Lists
     public void addToRecruited(int id)
     {
-        GameObject h = Instantiate(HeroButtonPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject h = Instantiate(HeroButtonPrefab, transform.position, transform.rotation);
         h.transform.SetParent(RecruitedPanel.transform);
         recruitedList.Add(h);
         h.transform.localScale = Vector3.one;
@@ -375,7 +375,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour
     /// </summary>
     public UI_Ark_HeroButton addToBattleDeck(int id, int index, bool save)
     {
-        GameObject h = Instantiate(BattleDeckPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject h = Instantiate(BattleDeckPrefab, transform.position, transform.rotation);
         h.transform.SetParent(BattleDeckPanel.transform);
         battleDeckList.Add(h);
         h.transform.localScale = Vector3.one;
@@ -442,7 +442,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour
 
     public void addPrincess(Transform parentPanel)
     {
-        GameObject h = Instantiate(HeroButtonPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject h = Instantiate(HeroButtonPrefab, transform.position, transform.rotation);
         h.transform.SetParent(parentPanel);
         h.transform.localScale = Vector3.one;
         // 10000 is a fixed hero ID that is shown as a recruited-style button in the hidden panel.
@@ -452,7 +452,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour
 
     public void addSkillBook(Transform parentPanel)
     {
-        GameObject h = Instantiate(SkillBookPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject h = Instantiate(SkillBookPrefab, transform.position, transform.rotation);
         h.transform.SetParent(parentPanel);
         h.transform.localScale = Vector3.one;
         
@@ -460,7 +460,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour
     }
     public void addToHidden(int id)
     {
-        GameObject h = Instantiate(HeroButtonPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject h = Instantiate(HeroButtonPrefab, transform.position, transform.rotation);
         h.transform.SetParent(ToFindPanel.transform);
         toFindList.Add(h);
         h.transform.localScale = Vector3.one;
