@@ -244,7 +244,7 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
                 }
                 else
                 {
-                    fx = Instantiate(explosionFxPrefab, spawnPosition, explosionFxPrefab.transform.rotation) as GameObject;
+                    fx = Instantiate(explosionFxPrefab, spawnPosition, explosionFxPrefab.transform.rotation);
                 }
 
                 if (fx != null)
