@@ -96,7 +96,7 @@ public class IcewallLineTutorial : TutorialComponent {
         
         SingleInstance<UITutorialScreenMask>.Instance.Show();
 
-        fingerInstance2 = Instantiate(fingerPrefab2) as GameObject;
+        fingerInstance2 = Instantiate(fingerPrefab2);
         //Try to press the Skill Btn
         RectTransform skillRect = SingleInstance<BattleUILogic>.Instance.battleButtonSkill.GetComponent<RectTransform>();
 
@@ -139,7 +139,7 @@ public class IcewallLineTutorial : TutorialComponent {
 
         // This first instance is replaced a few lines below and the reference to it is
         // overwritten.
-        fingerInstance = Instantiate(fingerPrefab) as GameObject;
+        fingerInstance = Instantiate(fingerPrefab);
 
         yield return new WaitUntil(() => !SingleInstance<BattleController>.Instance.InCinematic); //Right after the dialog unless the skill use start before dialog.
         // The anchors are moved under the world UI so their dots and effects show over the
@@ -147,7 +147,7 @@ public class IcewallLineTutorial : TutorialComponent {
         lineAnchor.SetParent(SingleInstance<WorldUILogic>.Instance.transform);
         fingerAnchor.SetParent(SingleInstance<WorldUILogic>.Instance.transform);
 
-        fingerInstance = Instantiate(fingerPrefab) as GameObject;
+        fingerInstance = Instantiate(fingerPrefab);
         fingerInstance.transform.SetParent(SingleInstance<BattleUILogic>.Instance.transform, false);
         // Places the screen-space finger over the world anchor by projecting it through the main
         // camera.
