@@ -71,7 +71,7 @@ public class DamagableOnTouch_ThornWall : DamagableOnTouch_Ext
     /// sound, then shrinks it back over 0.1 s and snaps it to exactly one. The shrink divides by
     /// extendTime, which gives the right result only while the two times are equal.
     /// </summary>
-    IEnumerator extendThorn(GameObject obj)
+    IEnumerator extendThorn(GameObject thorn)
     {
         float extendTime = 0.1f;
         float retractTime = 0.1f;
@@ -81,7 +81,7 @@ public class DamagableOnTouch_ThornWall : DamagableOnTouch_Ext
 
         while (timer < extendTime)
         {
-            obj.transform.localScale = Vector3.Lerp(Vector3.one, newScale, timer / extendTime);
+            thorn.transform.localScale = Vector3.Lerp(Vector3.one, newScale, timer / extendTime);
             timer += Time.deltaTime;
             yield return null;
         }
@@ -92,11 +92,11 @@ public class DamagableOnTouch_ThornWall : DamagableOnTouch_Ext
 
         while (timer < retractTime)
         {
-            obj.transform.localScale = Vector3.Lerp(newScale, Vector3.one, timer / extendTime);
+            thorn.transform.localScale = Vector3.Lerp(newScale, Vector3.one, timer / extendTime);
             timer += Time.deltaTime;
             yield return null;
         }
 
-        obj.transform.localScale = Vector3.one;
+        thorn.transform.localScale = Vector3.one;
     }
 }
