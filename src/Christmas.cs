@@ -179,13 +179,13 @@ public class ChristmasController : MonoBehaviour
     }
 
     int timeSinceStageStart = 0;
-    void BattleController_OnStageStart(int obj)
+    void BattleController_OnStageStart(int stageId)
     {
         // Stores whole seconds; rounding can shift the one-second check below by up to half a
         // second.
         timeSinceStageStart = Mathf.RoundToInt(Time.time);
     }
-    void BattleController_OnEnterNextStage(int obj)
+    void BattleController_OnEnterNextStage(int stageId)
     {
         DecorateExistingZombies();
     }
