@@ -580,7 +580,7 @@ public class MapCamera : MonoBehaviour
     }
 
 
-    private void MapCanvas_OnUIPrepareBattlePanelClosed(LevelPoint obj)
+    private void MapCanvas_OnUIPrepareBattlePanelClosed(LevelPoint levelPoint)
     {
         CancelMenu();
     }
