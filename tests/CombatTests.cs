@@ -60,10 +60,10 @@ public abstract class CombatTest : GameTest
             BaseHighLvlHealth = 20, BaseHighLvlAttack = 20, BaseHighLvlMagic = 20,
             HealthGrowth = 2, AttackGrowth = 2, MagicGrowth = 2,
         };
-        var h = new Hero(data.name);
-        h.LoadData(data);
-        h.GetAttribute(CharacterAttributeName.CritChance).AddModifier(new AttributeModifier(0f, AttributeModifierAlgorithmType.Equal));
-        return h;
+        var hero = new Hero(data.name);
+        hero.LoadData(data);
+        hero.GetAttribute(CharacterAttributeName.CritChance).AddModifier(new AttributeModifier(0f, AttributeModifierAlgorithmType.Equal));
+        return hero;
     }
 
     protected static Zombie MakeZombieCharacter(float health = 500f, float defense = 0f, ElementType element = ElementType.None)
@@ -74,9 +74,9 @@ public abstract class CombatTest : GameTest
             Health = health, Attack = 10f, Defense = defense, CritChance = 0f, CritDamageMultiplier = 1.5f,
             ElementAttack = 10f, MovementSpeed = 1f, AttackInterval = 2f, AttackRange = 1f,
         };
-        var z = new Zombie(data.name);
-        z.LoadData(data);
-        return z;
+        var zombie = new Zombie(data.name);
+        zombie.LoadData(data);
+        return zombie;
     }
 
     /// <summary>
