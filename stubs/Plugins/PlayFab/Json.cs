@@ -67,10 +67,10 @@ namespace PlayFab.Json
             switch (token.Type)
             {
                 case JTokenType.Object:
-                    JsonObject obj = new JsonObject();
+                    JsonObject jsonObject = new JsonObject();
                     foreach (JProperty p in ((JObject)token).Properties())
-                        obj[p.Name] = Plain(p.Value);
-                    return obj;
+                        jsonObject[p.Name] = Plain(p.Value);
+                    return jsonObject;
                 case JTokenType.Array:
                     List<object> list = new List<object>();
                     foreach (JToken t in (JArray)token)
