@@ -326,7 +326,7 @@ public class UiLoadingPageTests : UiTest
     public void ALoadingWithHintsOpensWhenTheGameplayTextHasNoHints()
     {
         LoadingPage page = canvas.loadingPage;
-        page.StartLoading(new LoadingPage.LoadingParam { state = "Loading", showHint = true, targetScene = "BattleScene", levelId = 3 });
+        page.StartLoading(new LoadingPage.LoadingParam { state = "Loading", showHint = true, targetScene = GlobalGameController.battleScene, levelId = 3 });
         Assert.True(page.isLoading);
         Assert.True(page.panel.activeSelf);
         Assert.Equal(string.Empty, page.loadingState.text);
