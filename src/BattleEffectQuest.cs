@@ -51,7 +51,7 @@ public class BattleEffectQuest : Quest {
         currentAmount = Amount;
     }
 
-    public override object[] getNumNeeded() { object[] temp = new object[1] { neededAmount.ToString() }; return temp; }
+    public override object[] getNumNeeded() { return new object[1] { neededAmount.ToString() }; }
 
     public override string getProgress()
     {

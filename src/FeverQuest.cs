@@ -52,7 +52,7 @@ public class FeverQuest : Quest
         currentAmount = 0;
     }
 
-    public override object[] getNumNeeded() { object[] temp = new object[1] { neededAmount.ToString() }; return temp; }
+    public override object[] getNumNeeded() { return new object[1] { neededAmount.ToString() }; }
 
     public override string getProgress()
     {

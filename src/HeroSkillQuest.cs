@@ -49,7 +49,7 @@ public class HeroSkillQuest : Quest
     }
 
 
-    public override object[] getNumNeeded() { object[] temp = new object[1] { neededAmount.ToString() }; return temp; }
+    public override object[] getNumNeeded() { return new object[1] { neededAmount.ToString() }; }
 
     public override string getProgress()
     {

@@ -170,7 +170,7 @@ public class KillQuest : Quest
         currentAmount = 0;
     }
 
-    public override object[] getNumNeeded() { object[] temp = new object[1] { neededAmount.ToString() }; return temp; }
+    public override object[] getNumNeeded() { return new object[1] { neededAmount.ToString() }; }
 
     /// <summary>
     /// Caps the numerator at the goal, so overshoot shows as, for example, 50/50 rather than 60/50.

@@ -45,7 +45,7 @@ public class SpecialUniqueQuest : Quest
         return new SpecialUniqueQuestMetaData(questID, QuestClassification.simpleCounter, getQuestState());
     }
 
-    public override object[] getNumNeeded() { object[] temp = new object[1] { neededAmount.ToString() }; return temp; }
+    public override object[] getNumNeeded() { return new object[1] { neededAmount.ToString() }; }
 
     /// <summary>
     /// Always 0, since no progress is stored.

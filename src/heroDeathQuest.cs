@@ -37,7 +37,7 @@ public class heroDeathQuest : Quest {
         currentAmount = 0;
     }
 
-    public override object[] getNumNeeded() { object[] temp = new object[1] { neededAmount.ToString() }; return temp; }
+    public override object[] getNumNeeded() { return new object[1] { neededAmount.ToString() }; }
 
     /// <summary>
     /// Unlike the other quest types, this does not cap the numerator, so 7/5 can show.
