@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class JobSkillTests : MetaTest
+public class SkillEquipTests : MetaTest
 {
     const string WaterOfLife = "PassiveSkill_WaterOfLife";
 
@@ -75,7 +75,7 @@ public class JobSkillTests : MetaTest
     }
 }
 
-public class JobResearchTests : MetaTest
+public class ResearchTests : MetaTest
 {
     /// <summary>The research table with the well alone: one upgrade at 20 researched, 5 gold each, its chill bonus as given.</summary>
     void ShipWellTable(string chill)
@@ -173,7 +173,7 @@ public class JobResearchTests : MetaTest
     }
 }
 
-public class JobSettingsTests : UiTest
+public class SettingsTests : UiTest
 {
     readonly List<string> shippedFiles = new List<string>();
 
@@ -248,7 +248,7 @@ public class JobSettingsTests : UiTest
     }
 }
 
-public class JobDebugTests : MetaTest
+public class DebugToolTests : MetaTest
 {
     [Fact]
     public void TheGoldCheatAddsItsGoldHereAndOnTheServerOnce()
@@ -291,7 +291,7 @@ public class JobDebugTests : MetaTest
     }
 }
 
-public class JobRankingTests : MetaTest
+public class RankingTests : MetaTest
 {
     /// <summary>Three players' zombie scores on the server; the ranking tab of that score is pressed.</summary>
     [Fact]
@@ -320,7 +320,7 @@ public class JobRankingTests : MetaTest
     }
 }
 
-public class JobAdsTests : MetaTest
+public class RewardedAdTests : MetaTest
 {
     /// <summary>The energy panel's free-vitality video, pressed by a logged-in player: no ad is ever ready.</summary>
     [Fact]
@@ -348,7 +348,7 @@ public class JobAdsTests : MetaTest
     }
 }
 
-public class JobMapTests : MetaTest
+public class MapLevelPointTests : MetaTest
 {
     readonly Map map;
 
@@ -357,7 +357,7 @@ public class JobMapTests : MetaTest
     /// open, level 6 locked. The player has the starter hero; the catalog holds gold and gems; the
     /// login left the title's data (none) and the player's combined info.
     /// </summary>
-    public JobMapTests()
+    public MapLevelPointTests()
     {
         playFab.combinedPlayerInfo = new GetPlayerCombinedInfoResultPayload();
         playFab.playfabTitleData = new Dictionary<string, string>();

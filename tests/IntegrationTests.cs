@@ -11,7 +11,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
-public class JoinReviveTests : CombatTest
+public class ReviveTests : CombatTest
 {
     /// <summary>
     /// The zombie pool started on a table of one pooled zombie (health 60, twice that at tier 2),
@@ -118,7 +118,7 @@ public class JoinReviveTests : CombatTest
     }
 }
 
-public class JoinUiTests : UiTest
+public class UiButtonTests : UiTest
 {
     /// <summary>The card of a passive skill, opened for a hero holding one passive (its other slots empty).</summary>
     [Theory]
@@ -210,7 +210,7 @@ public class JoinUiTests : UiTest
     }
 }
 
-public class JoinMetaTests : MetaTest
+public class EventAndNotificationTests : MetaTest
 {
     [Fact]
     public void AClaimedEventTierShowsAsClaimedOnceTheServerGrantsIt()
@@ -259,7 +259,7 @@ public class JoinMetaTests : MetaTest
     }
 }
 
-public class JoinBattleResultTests : BattleTest
+public class BattleResultScoreTests : BattleTest
 {
     /// <summary>
     /// The result page's score rows of an elite win, as ShowVicotryCoroutine starts them once the
@@ -292,7 +292,7 @@ public class JoinBattleResultTests : BattleTest
 
 }
 
-public class JoinLaboratoryTests : LaboratoryTest
+public class LaboratoryPanelTests : LaboratoryTest
 {
     /// <summary>
     /// The satellite at tier 1 with the 20 tier-1 stones its next tier costs: the laboratory's dot
@@ -357,7 +357,7 @@ public class JoinLaboratoryTests : LaboratoryTest
     }
 }
 
-public class JoinEnergyTests : BackendTest
+public class EnergyCountdownTests : BackendTest
 {
     /// <summary>The vitality recharge's countdown that the login's data starts (the energy panel shows it) runs with the frames.</summary>
     [Fact]
