@@ -90,8 +90,8 @@ public class BattleEffectChill : BattleEffect
 				targetCharacter = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
 			}
 			if (targetCharacter != null) {
-				// Attribute 8 takes the speed multiplier and attribute 9 the attack interval
-				// multiplier; Die and AddStack must use the same indices.
+				// Movement speed takes the speed multiplier and attack interval its own multiplier;
+				// Die and AddStack must use the same attributes.
 				targetCharacter.GetAttribute(CharacterAttributeName.MovementSpeed).AddModifier(speedMod);
 				targetCharacter.GetAttribute(CharacterAttributeName.AttackInterval).AddModifier(attackIntervalMod);
 			}

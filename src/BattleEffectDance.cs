@@ -129,7 +129,7 @@ public class BattleEffectDance : BattleEffect
 			CalculatedDamageData damageData = CalculatedDamageData.One;
 			// Damage scales with the stack count, e.g. base 5 at stack 3 gives 15 per tick.
 			damageData = new CalculatedDamageData(baseDamage * Mathf.Clamp(stackLevel, 1, MaxStackLevel), Relation.none, false, OverrideDamageSource);
-			// Attributes 5 and 4 of the sender are used as crit chance and crit damage, each
+			// The sender's crit chance and crit damage are used, each
 			// scaled by the fields on this effect.
 			if (sender != null && UnityEngine.Random.Range(0f, 1f) < sender.GetAttribute(CharacterAttributeName.CritChance).CurrentValue * critChanceMultiplier) {
 				damageData.damage = (int)(damageData.damage * sender.GetAttribute(CharacterAttributeName.CritDamage).CurrentValue * critDamageMultiplier);

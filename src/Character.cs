@@ -124,7 +124,7 @@ public abstract class Character : IEvolvable
     }
 
     /// <summary>
-    /// Attribute 9 is treated as attacks per second, so a value of 2 gives 0.5 s. If that attribute
+    /// AttackInterval is treated as attacks per second, so a value of 2 gives 0.5 s. If that attribute
     /// is missing, GetAttribute returns null and this throws.
     /// </summary>
     public float AttackAnimationTime

@@ -16,8 +16,8 @@ public class LevelChallengeOnePunchMan : LevelChallengeSpecialMode
     {
         base.StartTracking();
 
-        // Every hero's attribute 0 is pinned to 1 and the health max is synced from it, so heroes
-        // die in one hit while attribute 1 is multiplied by 30 and attribute 5 gains 0.5.
+        // Every hero's health attribute is pinned to 1 and the health max is synced from it, so heroes
+        // die in one hit while attack is multiplied by 30 and crit chance gains 0.5.
         AttributeModifier baseValMod = new AttributeModifier(1, AttributeModifierAlgorithmType.Equal);
         AttributeModifier attackMod = new AttributeModifier(attackModValue, AttributeModifierAlgorithmType.LinearMultiplication);
         AttributeModifier critChanceMod = new AttributeModifier(critChanceModValue, AttributeModifierAlgorithmType.Addition);
@@ -28,7 +28,7 @@ public class LevelChallengeOnePunchMan : LevelChallengeSpecialMode
             hero.GetAttribute(CharacterAttributeName.Attack).AddModifier(attackMod);
             hero.GetAttribute(CharacterAttributeName.CritChance).AddModifier(critChanceMod);
             // MaxHP is copied once here, after the modifier is added; it does not follow later
-            // changes to attribute 0.
+            // changes to the health attribute.
             hero.MyGameObject.GetComponent<IHealth>().MaxHP = (int)hero.GetAttribute(CharacterAttributeName.Health).CurrentValue;
         }
     }

@@ -72,7 +72,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
 	{
 		get
 		{
-			// Scales with the owner's attribute 3 current value, read at each tick, so buffs to it
+			// Scales with the owner's element attack, read at each tick, so buffs to it
 			// apply immediately.
 			return (this.baseZombieScalingDamage + this.zombieScalingDamage * (this.Level - 1)) * this.owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
 		}

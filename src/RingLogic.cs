@@ -132,7 +132,7 @@ public class RingLogic : MonoBehaviour, IBallHit, IDeath, IHasOwner<Character>
         owner = _owner;
         if (owner != null)
         {
-            // Damage is attribute 3 times the multiplier, floored at 20, e.g. 30 * 0.4 = 12
+            // Damage is element attack times the multiplier, floored at 20, e.g. 30 * 0.4 = 12
             // becomes 20.
             stimulateDamage.damage = Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * stimulateDamageMultiplier);
             stimulateDamage.damage = Mathf.Max(20, stimulateDamage.damage);

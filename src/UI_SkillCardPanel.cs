@@ -344,7 +344,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
 
     /// <summary>
     /// Replaces numeric markers with percentages of a hero stat. "&lt;n&gt;" uses element damage,
-    /// "&gt;n&lt;" uses damage, and "~n~" uses attribute 0, labelled as health. With a hero,
+    /// "&gt;n&lt;" uses damage, and "~n~" uses the health attribute. With a hero,
     /// "&lt;50&gt;" and element damage 200 show 100 alongside the 50%. With no hero, only the
     /// percentage is shown.
     /// </summary>
