@@ -4,12 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 
-public interface IElemental : IEventSystemHandler
-{
-	ElementType GetElement();
-	void SetElement(ElementType element);
-}
-
 public class BallifyLogic : MonoBehaviour, IElemental {
 
 	public const float BALLIFY_ANIM_TIME = .7428571f;
