@@ -2045,8 +2045,8 @@ public class BattleController : SingleInstance<BattleController> {
 		// The revived hero is invulnerable for 5 seconds and its ball returns to the cannon
 		// without entering strategy mode.
 		ExecuteEvents.Execute<IInvulnerable>(h.MyGameObject, null, (x, y) => x.EnterInvulnerable(5f));
-		(h.MyGameObject.GetComponent<HeroLogic>() as HeroLogic).onShip = true;
-		RetrieveBall((h.MyGameObject.GetComponent<HeroLogic>() as HeroLogic).MyBall, true, false);
+		h.MyGameObject.GetComponent<HeroLogic>().onShip = true;
+		RetrieveBall(h.MyGameObject.GetComponent<HeroLogic>().MyBall, true, false);
 
 		yield return null;
 	}
