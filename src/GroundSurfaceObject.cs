@@ -281,7 +281,7 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
   {
     if (string.IsNullOrEmpty(this.colorMod.name))
       return;
-    ExecuteEvents.Execute<IChangeColorMod>(ball, (BaseEventData) null, (ExecuteEvents.EventFunction<IChangeColorMod>) ((x, y) => x.PushColorChange(this.colorMod)));
+    ExecuteEvents.Execute<IChangeColorMod>(ball, null, (x, y) => x.PushColorChange(this.colorMod));
   }
 
   public virtual void StopAffectBall(GameObject ball)
