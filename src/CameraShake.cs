@@ -207,6 +207,6 @@ public class CameraShake : MonoBehaviour
             this.randomPosition = -this.randomPosition + 2f * this.originPosition;
             this.randomRotation = Quaternion.Inverse(this.randomRotation);
         }
-        this.randomFlag ^= true;
+        this.randomFlag = !this.randomFlag;
     }
 }
