@@ -95,15 +95,6 @@ public class KillQuest : Quest
                 currentAmount+= amount;
             }
         }
-        else
-        {
-            // In a non-matching mode, the progress becomes either 0 or the whole amount; for
-            // example, with neededAmount 50, an amount of 30 gives 0 and an amount of 60 gives 60.
-            if (amount < neededAmount)
-                currentAmount = 0;
-            else
-                currentAmount = amount;
-        }
 
         // Checked on every call, so a quest already at or above its goal completes again on any
         // call, even one that added nothing.

@@ -379,6 +379,23 @@ public class MetaQuestTests : MetaTest
         Assert.Equal(Quest.QuestState.inprogress, pool.getQuestWithID("quest_achievement_gold_2A").getQuestState());
     }
 
+    /// <summary>Kills in another mode than a kill quest's neither add to nor wipe out its progress.</summary>
+    [Fact]
+    public void KillsInAnotherModeLeaveAKillQuestsProgress()
+    {
+        QuestPool pool = LoadQuests("<Quest xsi:type=\"KillQuest\"><questID>quest_achievement_kill_1A</questID><questType>achievementQuest</questType>"
+            + "<neededAmount>20</neededAmount><myKillType>anyZombie</myKillType><myModeType>survival</myModeType></Quest>");
+        var zombie = new GameObject("Zombie");
+        zombie.SetActive(false);
+        DamagableLogic killed = zombie.AddComponent<DamagableZombieLogic>();
+
+        pool.advanceKillQuests(killed, LevelMode.survival, 1);
+        pool.advanceKillQuests(killed, LevelMode.survival, 1);
+        pool.advanceKillQuests(killed, LevelMode.adventure, 1);
+
+        Assert.Equal(2, pool.getQuestWithID("quest_achievement_kill_1A").getProgressInteger());
+    }
+
     [Fact]
     public void QuestProgressIsSavedAndLoadedBack()
     {
