@@ -62,6 +62,7 @@ public class levelCompleteQuest : Quest
 		this.myHeroSequence = new List<int>();
 		this.completedLevels = new List<int>();
 		this.questClassification = QuestClassification.levelComplete;
+		this.neededAmount = Amount;
 		this.myCompleteType = cmpType;
 		this.myDifficultyType = dType;
 		this.myModeType = mType;
@@ -710,9 +711,8 @@ public class levelCompleteQuest : Quest
 		return false;
 	}
 	/// <summary>
-	/// Copies the template's settings with fresh progress. neededAmount is passed through, but the
-	/// constructor does not store it, so it is set elsewhere. neededLevels is copied into a new
-	/// list.
+	/// Copies the template's settings, its target included, with fresh progress. neededLevels is
+	/// copied into a new list.
 	/// </summary>
 	public override Quest clone()
 	{

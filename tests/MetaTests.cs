@@ -379,6 +379,20 @@ public class MetaQuestTests : MetaTest
         Assert.Equal(Quest.QuestState.inprogress, pool.getQuestWithID("quest_achievement_gold_2A").getQuestState());
     }
 
+    /// <summary>A copy of a quest (as an event's quest is made from the table's) counts to the same target.</summary>
+    [Fact]
+    public void AClonedLevelQuestKeepsItsTarget()
+    {
+        QuestPool pool = LoadQuests(LevelCompleteQuest(LevelQuest, "level", 2));
+        var clone = (levelCompleteQuest)pool.getQuestWithID(LevelQuest).clone();
+
+        clone.Advance(1, player.heroSequence, levelCompleteQuest.completeType.level, LevelDifficulty.normal, LevelMode.adventure, BattleController.Result.win, 0, 0, 0, 0, 0, 3, 1);
+        Assert.NotEqual(Quest.QuestState.complete, clone.getQuestState());
+        Assert.Equal("1/2", clone.getProgress());
+        clone.Advance(1, player.heroSequence, levelCompleteQuest.completeType.level, LevelDifficulty.normal, LevelMode.adventure, BattleController.Result.win, 0, 0, 0, 0, 0, 3, 1);
+        Assert.Equal(Quest.QuestState.complete, clone.getQuestState());
+    }
+
     /// <summary>Kills in another mode than a kill quest's neither add to nor wipe out its progress.</summary>
     [Fact]
     public void KillsInAnotherModeLeaveAKillQuestsProgress()
