@@ -17,11 +17,9 @@ public class LoginRewardBundle
     public LoginRewardBundle(int listCount, int days)
     {
         this.list = new LoginReward[listCount];
-        // A single instance fills every slot, so a change to one entry shows in all of them.
-        LoginReward reward = new LoginReward(days);
         for (int i = 0; i < listCount; i++)
         {
-            this.list[i] = reward;
+            this.list[i] = new LoginReward(days);
         }
     }
 

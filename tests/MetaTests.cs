@@ -724,6 +724,18 @@ public class MetaLoginRewardTests : MetaTest
         Assert.Equal(50, bundle.list[1].loginRewardList.rewardList[0].amount);
     }
 
+    /// <summary>A bundle made with empty days holds a reward of its own for each day.</summary>
+    [Fact]
+    public void EachDayOfANewBundleHoldsItsOwnReward()
+    {
+        var days = new LoginRewardBundle(2, 1);
+        days.list[1].threshold = 7;
+        days.list[1].loginRewardList.rewardList[0] = new Reward(ItemType.gems, 50);
+
+        Assert.Equal(0, days.list[0].threshold);
+        Assert.Equal(Reward.None, days.list[0].loginRewardList.rewardList[0]);
+    }
+
     [Fact]
     public void WithoutLoginRewardsInTheTitleDataNoneAreReceived()
     {
