@@ -32,11 +32,11 @@ public class UIEnterSpecialModeTutorial : MonoBehaviour
         replaceButton = SingleInstance<UI_CanvasOverlay>.Instance.replaceButton;
         if (SingleInstance<MapCanvas>.Instance.CurrentLevelPoint.DynamicLevelData.levelMode == LevelMode.survival)
         {
-            isSurvival = true;
             // When survival is already done and testing is off, it falls through to the weekly
             // check, which does not match for a survival level.
             if (!Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.survival || Singleton<GlobalGameController>.Instance.testAllTutorials)
             {
+                isSurvival = true;
                 StartCoroutine(TutorialCoroutine());
                 return;
             }

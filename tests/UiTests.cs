@@ -835,3 +835,52 @@ public class UiSkillBookTests : UiTest
         Assert.Equal(2, book.contentPanel.GetComponentsInChildren<UI_SkillButton_Inventory>(true).Length);
     }
 }
+
+public class UiPrebattleTests : UiTest
+{
+    readonly UI_CanvasOverlay overlay;
+
+    public UiPrebattleTests()
+    {
+        overlay = new GameObject("CanvasOverlay").AddComponent<UI_CanvasOverlay>();
+        overlay.replaceButton = Part<Button>(overlay.gameObject, "ReplaceButton");
+        GameObject prebattle = Child(overlay.gameObject, "PrebattlePanel");
+        prebattle.SetActive(false);
+        overlay.PrebattlePanelScript = prebattle.AddComponent<UI_PrebattlePanelScript>();
+    }
+
+    /// <summary>A level point of the map, of the given mode.</summary>
+    static LevelPoint Point(LevelMode mode)
+    {
+        var go = new GameObject("LevelPoint");
+        go.AddComponent<DynamicLevelGenerater>().data = ScriptableObject.CreateInstance<DynamicLevelGenerationData>();
+        go.GetComponent<DynamicLevelGenerater>().data.levelMode = mode;
+        return go.AddComponent<LevelPoint>();
+    }
+
+    /// <summary>
+    /// The special-mode tutorial opens with the level's pre-battle panel: with the survival
+    /// tutorial done, a survival level shows none, and a weekly level after it starts the first
+    /// weekly tutorial and records it.
+    /// </summary>
+    [Fact]
+    public void AWeeklyLevelAfterADoneSurvivalTutorialStartsTheWeeklyTutorial()
+    {
+        var map = new GameObject("MapCanvas").AddComponent<MapCanvas>();
+        FieldInfo current = typeof(MapCanvas).GetField("levelPoint", BindingFlags.NonPublic | BindingFlags.Instance);
+        GameObject tutorial = Child(map.gameObject, "SpecialModeTutorial");
+        tutorial.SetActive(false);
+        tutorial.AddComponent<UIEnterSpecialModeTutorial>();
+        player.currentSave.tutorialData.survival = true;
+
+        current.SetValue(map, Point(LevelMode.survival));
+        tutorial.SetActive(true);
+        EngineLoop.RunFrame();
+        tutorial.SetActive(false);
+        current.SetValue(map, Point(LevelMode.weekly));
+        tutorial.SetActive(true);
+        EngineLoop.RunFrame();
+
+        Assert.True(player.currentSave.tutorialData.weekly1);
+    }
+}
