@@ -82,6 +82,25 @@ public class UI_Prebattle_HeroInventoryFiller : UI_Panel
             UI_Ark_HeroButton thisButton = child.GetComponent<UI_Ark_HeroButton>();
             thisButton.gameObject.GetComponent<Button>().interactable = true;
             thisButton.checkMarkImage.gameObject.SetActive(false);
+            if(!SingleInstance<UI_CanvasOverlay>.Instance.PrebattlePanelScript.CurrentLevelGenerationData.IsHeroValidForCurrentLevel(thisButton.myID))
+            {
+                UI_TooltipHandler newTooltip = thisButton.GetComponent<UI_TooltipHandler>();
+
+                thisButton.gameObject.GetComponent<Button>().interactable = false;
+                if (newTooltip != null)
+                {
+                    // The button is not interactable, but the tooltip still opens on press to
+                    // show why the hero is not allowed.
+                    newTooltip.canPress = true;
+                    newTooltip.canTriggerByPress = true;
+                    newTooltip.tooltipText = Singleton<TextDatabase>.Instance.uielementData.heronotallowed;
+                }
+
+                foreach(UIToggleImageGreyScale greyScale in thisButton.GetComponentsInChildren<UIToggleImageGreyScale>())
+                {
+                    greyScale.SetGreyScale(1.0f);
+                }
+            }
         }
         foreach (GameObject battleDeck in SingleInstance<UI_CanvasOverlay>.Instance.PrebattlePanelScript.battleDeckList)
         {
@@ -98,27 +117,6 @@ public class UI_Prebattle_HeroInventoryFiller : UI_Panel
                     {
                         thisButton.beginQuiver();
                         quiveringButton = thisButton;
-                    }
-                }
-                // This runs once per deck entry for each button. With an empty deck the level
-                // check never runs, so no button is greyed out.
-                if(!SingleInstance<UI_CanvasOverlay>.Instance.PrebattlePanelScript.CurrentLevelGenerationData.IsHeroValidForCurrentLevel(thisButton.myID))
-                {
-                    UI_TooltipHandler newTooltip = thisButton.GetComponent<UI_TooltipHandler>();
-
-                    thisButton.gameObject.GetComponent<Button>().interactable = false;
-                    if (newTooltip != null)
-                    {
-                        // The button is not interactable, but the tooltip still opens on press to
-                        // show why the hero is not allowed.
-                        newTooltip.canPress = true;
-                        newTooltip.canTriggerByPress = true;
-                        newTooltip.tooltipText = Singleton<TextDatabase>.Instance.uielementData.heronotallowed;
-                    }
-
-                    foreach(UIToggleImageGreyScale greyScale in thisButton.GetComponentsInChildren<UIToggleImageGreyScale>())
-                    {
-                        greyScale.SetGreyScale(1.0f);
                     }
                 }
             }

@@ -883,4 +883,31 @@ public class UiPrebattleTests : UiTest
 
         Assert.True(player.currentSave.tutorialData.weekly1);
     }
+
+    /// <summary>With no hero in the deck yet, the inventory's heroes that the level does not allow can't be picked.</summary>
+    [Fact]
+    public void WithAnEmptyDeckTheHeroesTheLevelForbidsCannotBePicked()
+    {
+        var level = ScriptableObject.CreateInstance<DynamicLevelGenerationData>();
+        level.validHeros.Add(10002);
+        typeof(UI_PrebattlePanelScript).GetField("curLevelGenerationData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(overlay.PrebattlePanelScript, level);
+        var inventory = new GameObject("HeroInventory").AddComponent<UI_Prebattle_HeroInventoryFiller>();
+        inventory.panelReference = Child(inventory.gameObject, "Heroes");
+        Button forbidden = HeroButton(inventory.panelReference, 10001), allowed = HeroButton(inventory.panelReference, 10002);
+
+        inventory.setButtons();
+
+        Assert.False(forbidden.interactable);
+        Assert.True(allowed.interactable);
+    }
+
+    /// <summary>A hero's button of the inventory, as its prefab holds it, loaded with the hero.</summary>
+    static Button HeroButton(GameObject panel, int id)
+    {
+        GameObject go = Child(panel, "Hero" + id);
+        var hero = go.AddComponent<UI_Ark_HeroButton>();
+        hero.checkMarkImage = Part<Image>(go, "CheckMark");
+        hero.myID = id;
+        return go.AddComponent<Button>();
+    }
 }
