@@ -266,7 +266,7 @@ public class Hero: Character , ILevelable
                         }
                 }
 
-                int bonusAtk3 = GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentIntValue;
+                int bonusAtk3 = GetAttribute(CharacterAttributeName.HighLevelHealth).CurrentIntValue;
                 int bonusAtk1 = GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentIntValue;
                 int bonusAtk2 = GetAttribute(CharacterAttributeName.HighLevelMagic).CurrentIntValue;
 

@@ -692,3 +692,21 @@ public class BattleMapProgressTests : BattleTest
         Assert.True(game.LevelMetaInfo.IsLevelOnMainPath(3));
     }
 }
+
+/// <summary>A hero's battle power and the skills and talents that work on heroes in battle.</summary>
+public class BattleHeroTests : CombatTest
+{
+    /// <summary>Each of the three high-level stats (health, attack, magic) counts once in the battle power.</summary>
+    [Theory]
+    [InlineData(CharacterAttributeName.HighLevelHealth)]
+    [InlineData(CharacterAttributeName.HighLevelAttack)]
+    [InlineData(CharacterAttributeName.HighLevelMagic)]
+    public void EachHighLevelStatCountsOnceInTheBattlePower(CharacterAttributeName stat)
+    {
+        int before = hero.Rating;
+
+        hero.GetAttribute(stat).AddModifier(new AttributeModifier(100f, AttributeModifierAlgorithmType.Addition));
+
+        Assert.Equal(before + 70, hero.Rating);
+    }
+}
