@@ -86,9 +86,9 @@ public class HeroFireKnightSpellCaster : HeroSpellCaster {
 
             move.MoveTo(handFx.transform.position+new Vector3(-3.2f,16,0),meteorFlyTime,EaseType.none);
         }
-        if(skill.spellAnimId==(int)SpellAnimWay.shoryuken && !skill.hasQte) ExecuteSkill();
         // Near-holds the final pose until DelayedFinishCastSpell restores normal speed.
         anim.speed = 0.01f;
+        if(skill.spellAnimId==(int)SpellAnimWay.shoryuken && !skill.hasQte) ExecuteSkill();
         isFinalAnimationFinished = true;
         if(controlCinematic)
             SingleInstance<BattleController>.Instance.ExitCinematic();

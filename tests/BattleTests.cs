@@ -709,4 +709,25 @@ public class BattleHeroTests : CombatTest
 
         Assert.Equal(before + 70, hero.Rating);
     }
+
+    /// <summary>A shoryuken without a QTE runs the skill at the punch frame and then plays on at normal speed.</summary>
+    [Fact]
+    public void AShoryukenWithoutAQteLeavesTheAnimationAtNormalSpeedAfterThePunch()
+    {
+        SingleInstance<PinballUtility>.Instance.slowMotion = new GameObject("SlowMotion").AddComponent<SlowMotion>();
+        var go = new GameObject("FireKnight");
+        go.SetActive(false);
+        go.AddComponent<GenericCharacterBody>();
+        var anim = Part<Animator>(go, "Model");
+        var caster = go.AddComponent<HeroFireKnightSpellCaster>();
+        go.SetActive(true);
+        var skill = new GameObject("Shoryuken").AddComponent<UltimateSkill>();
+        skill.SkillMeta = new SkillMetaData(new SkillMetaData.SerializedData { id = "UltimateSkill_Meteor", maxLevel = 10 });
+        caster.SetSkill(skill);
+
+        caster.OnPunchStart();
+        EngineLoop.Run(30);
+
+        Assert.Equal(1f, anim.speed);
+    }
 }
