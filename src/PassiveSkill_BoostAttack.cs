@@ -16,6 +16,7 @@ public class PassiveSkill_BoostAttack : PassiveSkill_BoostAttribute
     [Header("Lvl5+ More effect for equipped hero")]
     public bool moreEffectOnEquippedHero;
     public SkillGrowableValue_Float extraEffectOnEquippedHero;
+    AttributeModifier equippedHeroModifier;
 
     public GameObject fireSword_prefab;
     [Header("Burning Sword")]
@@ -45,21 +46,25 @@ public class PassiveSkill_BoostAttack : PassiveSkill_BoostAttribute
     protected override void OnDisable() {
         base.OnDisable();
         FlipperPhysicalLogic.OnBothFlippersPressed -= FlipperPhysicalLogic_OnBothFlippersPressed;
+        foreach (Hero hero in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
+            hero.GetAttribute((int)attributeModifierData.attributeName).RemoveModifier(equippedHeroModifier);
     }
 
     protected override void AddBuffToHero(Hero hero)
     {
-        // The modifier is shared by all heroes, so the equipped-hero bonus added below also shows
-        // on heroes buffed after it.
+        // The modifier is shared by all heroes, so the equipped hero gets its own copy for the
+        // bonus added below.
         attributeModifier.value = this.ModifierValue;
+        AttributeModifier modifier = attributeModifier;
 
         if (this.moreEffectOnEquippedHero && hero == Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero) {
-            this.attributeModifier.value += this.extraEffectOnEquippedHero.finalValue(level);
+            modifier = AttributeModifier.OwnCopy(ref equippedHeroModifier, attributeModifier);
+            modifier.value += this.extraEffectOnEquippedHero.finalValue(level);
         }
 
         CustomAttribute attack = hero.GetAttribute((int)attributeModifierData.attributeName);
         int valueBefore = attack.CurrentIntValue;
-        attack.AddModifier(attributeModifier);
+        attack.AddModifier(modifier);
         int valueAfter = attack.CurrentIntValue;
 
         if (fx_buff != null)
@@ -74,7 +79,7 @@ public class PassiveSkill_BoostAttack : PassiveSkill_BoostAttribute
                 hero.Name,
                 valueBefore,
                 valueAfter,
-                attributeModifier.value * 100,
+                modifier.value * 100,
                 this.SkillMeta.DisplayName);
         }
     }

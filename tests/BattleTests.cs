@@ -730,4 +730,36 @@ public class BattleHeroTests : CombatTest
 
         Assert.Equal(1f, anim.speed);
     }
+
+    /// <summary>
+    /// Boost attack at level 5 gives every hero 5 + 4 * 5 = 25 attack and the equipped (current)
+    /// hero 10 more, and takes it all back when the skill goes.
+    /// </summary>
+    [Fact]
+    public void BoostAttacksExtraForTheEquippedHeroStaysOffTheOtherHeroes()
+    {
+        var second = new Hero("Second");
+        second.LoadData(new HeroData { id = 10002, name = "Second", star = 1, element = ElementType.Water });
+        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(second);
+        CustomAttribute equipped = hero.GetAttribute(CharacterAttributeName.Attack);
+        CustomAttribute other = second.GetAttribute(CharacterAttributeName.Attack);
+        int equippedBefore = equipped.CurrentIntValue, otherBefore = other.CurrentIntValue;
+        var go = new GameObject("PassiveSkill_BoostAttack");
+        go.SetActive(false);
+        var skill = go.AddComponent<PassiveSkill_BoostAttack>();
+        skill.attributeModifierData = new CharacterAttributeModifier(CharacterAttributeName.Attack, 0f, AttributeModifierAlgorithmType.Addition);
+        skill.attackBoost_v2 = new SkillGrowableValue_Float();
+        skill.extraEffectOnEquippedHero = new SkillGrowableValue_Float { baseValue = 10f };
+        skill.Level = 5;
+        go.SetActive(true);
+
+        battle.IsBattleBegan = true;
+        EngineLoop.RunFrame();
+        Assert.Equal(equippedBefore + 35, equipped.CurrentIntValue);
+        Assert.Equal(otherBefore + 25, other.CurrentIntValue);
+
+        go.SetActive(false);
+        Assert.Equal(equippedBefore, equipped.CurrentIntValue);
+        Assert.Equal(otherBefore, other.CurrentIntValue);
+    }
 }
