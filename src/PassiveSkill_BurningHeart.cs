@@ -141,6 +141,7 @@ public class PassiveSkill_BurningHeart : PassiveSkill
         // Health reduction waits for the battle and its challenges to be ready; onePunchMan stages
         // skip it.
         StartCoroutine(DelayStart());
+        StartCoroutine(calculateManaRegenRoutine());
     }
 
     private void HeroSequence_OnHeroAddedInBattle(Hero h)
@@ -198,6 +199,7 @@ public class PassiveSkill_BurningHeart : PassiveSkill
     protected IEnumerator calculateManaRegenRoutine()
     {
         yield return new WaitUntil(() => SingleInstance<BattleController>.Instance.IsBattleBegan);
+        attributeModifier = attributeModifierData.Mod;
 
         // The first tick only happens after one full interval, since the timer starts at that
         // value.

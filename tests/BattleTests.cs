@@ -762,4 +762,31 @@ public class BattleHeroTests : CombatTest
         Assert.Equal(equippedBefore, equipped.CurrentIntValue);
         Assert.Equal(otherBefore, other.CurrentIntValue);
     }
+
+    /// <summary>Burning heart at level 3 gives every hero 0.5 energy refill per burning zombie, refreshed each second.</summary>
+    [Fact]
+    public void BurningHeartGivesManaRegenForEachBurningZombie()
+    {
+        new GameObject("Hero").AddComponent<DamagableHeroLogic>().SetClassInstance(hero);
+        CustomAttribute refill = hero.GetAttribute(CharacterAttributeName.EnergyRefillSpeed);
+        float before = refill.CurrentValue;
+        var go = new GameObject("PassiveSkill_BurningHeart");
+        go.SetActive(false);
+        var skill = go.AddComponent<PassiveSkill_BurningHeart>();
+        skill.attributeModifierData = new CharacterAttributeModifier(CharacterAttributeName.EnergyRefillSpeed, 0f, AttributeModifierAlgorithmType.Addition);
+        skill.baseManaRegenPerBurningZombie = 0.5f;
+        skill.calculateManaRegenEveryXSeconds = 1f;
+        skill.Level = 3;
+        go.SetActive(true);
+        DamagableZombieLogic zombie = MakeZombie();
+        var burn = (BattleEffectBurn)Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.burn, new BattleEffect.BasicParam(10f, 1f), hero);
+        burn.override_fx_burn_prefab = new GameObject("ParticleZombieOnFire");
+        burn.override_fx_burn_prefab.AddComponent<ScaleParticles>();
+        UnityEngine.EventSystems.ExecuteEvents.Execute<IEffectable>(zombie.gameObject, null, (x, y) => x.Add(burn, false));
+
+        battle.IsBattleBegan = true;
+        EngineLoop.Run(90);
+
+        Assert.Equal(before + 0.5f, refill.CurrentValue, 3);
+    }
 }
