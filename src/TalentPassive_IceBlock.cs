@@ -31,6 +31,7 @@ public class TalentPassive_IceBlock : TalentPassive
 
     public string fx_nova_prefabPath = "Prefabs/Particles/Particle_Nova";
 
+    private DamagableHeroLogic.BeforeSufferFatalDamageCallback beforeHeroSufferFatalDamageCallback;
 
     public TalentPassive_IceBlock(Talent.SerializedData _data)
     {
@@ -70,6 +71,8 @@ public class TalentPassive_IceBlock : TalentPassive
         lastTriggerTime = -99999;
         triggeredGlobally = false;
         fx_nova_prefab = Resources.Load<GameObject>(fx_nova_prefabPath);
+        beforeHeroSufferFatalDamageCallback = new DamagableHeroLogic.BeforeSufferFatalDamageCallback { priority = DamagableHeroLogic.FatalDamagePriority_High, callback = DamagableHeroLogic_BeforeHeroSufferFatalDamage };
+        DamagableHeroLogic.BeforeHeroSufferFatalDamageCallbackList.Add(beforeHeroSufferFatalDamageCallback);
     }
 
     public override void End(Hero hero)
@@ -79,15 +82,16 @@ public class TalentPassive_IceBlock : TalentPassive
             return;
         }
         base.End(hero);
+        DamagableHeroLogic.BeforeHeroSufferFatalDamageCallbackList.Remove(beforeHeroSufferFatalDamageCallback);
         fx_nova_prefab = null;
         triggeredGlobally = false;
     }
 
-    private void DamagableHeroLogic_BeforeHeroSufferFatalDamage(Hero _hero, GameObject killer)
+    private bool DamagableHeroLogic_BeforeHeroSufferFatalDamage(Hero _hero, GameObject killer)
     {
         if (triggeredGlobally)
         {
-            return;
+            return false;
         }
         // Both the triggeredGlobally guard and the cooldown must pass; the flag stays set until
         // the coroutine ends.
@@ -98,7 +102,9 @@ public class TalentPassive_IceBlock : TalentPassive
             // Runs on BattleController so the coroutine survives independently of this plain
             // object.
             SingleInstance<BattleController>.Instance.StartCoroutine(MainCoroutine(_hero));
+            return true;
         }
+        return false;
     }
 
     private IEnumerator MainCoroutine(Hero _hero)

@@ -789,4 +789,34 @@ public class BattleHeroTests : CombatTest
 
         Assert.Equal(before + 0.5f, refill.CurrentValue, 3);
     }
+
+    /// <summary>The ice block talent, once started, makes a hero invulnerable against a fatal hit.</summary>
+    [Fact]
+    public void TheIceBlockTalentSavesAHeroFromAFatalHit()
+    {
+        SingleInstance<PinballUtility>.Instance.slowMotion = new GameObject("SlowMotion").AddComponent<SlowMotion>();
+        var ui = new GameObject("BattleUI");
+        ui.SetActive(false);
+        var sequence = Part<HeroSequenceUI>(ui, "HeroSequence");
+        sequence.waitingHeroPanel = Child(ui, "WaitingHeroes").transform;
+        sequence.heroDialogAnchors = new List<RectTransform>();
+        var battleUI = ui.AddComponent<BattleUILogic>();
+        battleUI.heroSequenceUI = sequence;
+        battleUI.timeCounter = Part<PhaseTimeCounter>(ui, "TimeCounter");
+        ui.SetActive(true);
+        var heroGo = new GameObject("Hero");
+        heroGo.AddComponent<ChangeColorLogic>();
+        var heroLogic = heroGo.AddComponent<DamagableHeroLogic>();
+        heroLogic.SetClassInstance(hero);
+        EngineLoop.RunFrame();
+        var talent = new TalentPassive_IceBlock(new Talent.SerializedData("IceBlock") { className = "TalentPassive_IceBlock", param_1 = "8", param_2 = "600" });
+        talent.Start(hero);
+        int full = heroLogic.CurrentHP;
+
+        heroLogic.OnApplyDamage(new CalculatedDamageData(full, Relation.none, false));
+
+        Assert.Equal(full, heroLogic.CurrentHP);
+        Assert.False(heroLogic.IsDead);
+        talent.End(hero);
+    }
 }
