@@ -71,9 +71,6 @@ public class ChooseElementHint : HintComponent
     {
         if(!isShowingHint)
         {
-            // Grants 2 energy each time a hint is shown, before the checks that can still cancel
-            // it.
-            Singleton<GlobalGameController>.Instance.CurrentPlayer.AddEnergy(2);
             isShowingHint = true;
             if(step < targetElements.Length)
             {
@@ -90,6 +87,8 @@ public class ChooseElementHint : HintComponent
                 isShowingHint = false;
                 return;
             }
+            // Grants 2 energy only when the hint is really shown, after the checks that cancel it.
+            Singleton<GlobalGameController>.Instance.CurrentPlayer.AddEnergy(2);
             if (hintInstance == null)
             {
                 hintInstance = Instantiate(fingerPrefab);

@@ -507,3 +507,27 @@ public class MapLevelPointTests : MetaTest
         Assert.NotSame(locked.LevelProgressData, game.currentLevelPointData);
     }
 }
+
+public class ElementHintTests : CombatTest
+{
+    /// <summary>
+    /// The element hint is asked to show (the third enemy hit of a phase) with its steps done, or
+    /// while the fire hero is already the hinted element: no hint is shown and no energy is given.
+    /// </summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AHintThatShowsNothingGivesNoEnergy(bool stepLeft)
+    {
+        hero.MyGameObject = new GameObject("Hero");
+        hero.MyGameObject.AddComponent<HeroSpellCaster>();
+        var hint = new GameObject("ChooseElementHint").AddComponent<ChooseElementHint>();
+        hint.targetElements = stepLeft ? new[] { ElementType.Fire } : new ElementType[0];
+        Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+        int energy = player.CurrentEnergy;
+
+        hint.ShowHint();
+
+        Assert.Equal(energy, player.CurrentEnergy);
+    }
+}
