@@ -208,6 +208,7 @@ public class HeroDummyPrincess : MonoBehaviour, ILevelID {
         //2. Enable cart function
         if (damaggableCart != null) {
             damaggableCart.enabled = true;
+            damaggableCart.delegateOnDamaged += OnCartDamaged;
             ExecuteEvents.Execute<IActive>(damaggableCart.gameObject, null,
                 delegate (IActive x, BaseEventData y) {
                     x.SetActive(true);

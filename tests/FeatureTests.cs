@@ -531,3 +531,42 @@ public class ElementHintTests : CombatTest
         Assert.Equal(energy, player.CurrentEnergy);
     }
 }
+
+public class PrincessCartTests : CombatTest
+{
+    /// <summary>
+    /// The first stage's princess scene as its prefab holds it: the focus cinematic, the princess
+    /// (with her model) and her cart (100 hit points, hit by zombies). After the intro the cart is
+    /// armed; zombie hits that bring it below 20 make it invulnerable, so it cannot be destroyed.
+    /// </summary>
+    [Fact]
+    public void ZombieHitsAfterTheIntroLeaveTheCartStanding()
+    {
+        battle.feverManager = battle.gameObject.AddComponent<HeroFeverManager>();
+        var scene = new GameObject("PrincessScene");
+        scene.AddComponent<FocusPropCinematic>();
+        GameObject cartObject = Child(scene, "Cart");
+        cartObject.SetActive(false);
+        var cart = cartObject.AddComponent<DamagablePropLogic>();
+        cart.ignoreGlobalPropDamageMultiplier = true;
+        cart.canBeDamagedByZombies = true;
+        cart.showHPBar = false;
+        cart.doShowDamagedEffect = false;
+        cartObject.SetActive(true);
+        GameObject princessObject = Child(scene, "Princess");
+        princessObject.SetActive(false);
+        Child(princessObject, "Model");
+        var princess = princessObject.AddComponent<HeroDummyPrincess>();
+        princess.damaggableCart = cart;
+        princessObject.SetActive(true);
+        var zombie = new GameObject("Male") { layer = LayerMask.NameToLayer("Enemy") };
+
+        princess.OnCameraDefocusedAfterIntro();
+        // Each hit takes 30 (a zombie's hit counts one and a half times): 70, 40, 10, then none.
+        for (int i = 0; i < 4; i++)
+            cart.OnApplyDamage(new CalculatedDamageData(20, Relation.none, false, zombie));
+
+        Assert.False(cart.IsDead);
+        Assert.Equal(10, cart.CurrentHP);
+    }
+}
