@@ -124,13 +124,13 @@ public class LevelPointScene : MonoBehaviour {
         {
             Instantiate(dropFXPrefab, new Vector3(transform.position.x, 0f, transform.position.z),
                         dropFXPrefab.transform.rotation);
-
-            // The parent is expected to be the LevelPoint, because LevelPoint finds this scene
-            // with GetComponentInChildren.
-            if (transform.parent.GetComponent<LevelPoint>() != null)
-                SingleInstance<MapManager>.Instance.currentMap.currentPoint = transform.parent.GetComponent<LevelPoint>();
-            SingleInstance<MapCanvas>.Instance.mapCamera.placeIndicator();
         }
+
+        // The parent is expected to be the LevelPoint, because LevelPoint finds this scene
+        // with GetComponentInChildren.
+        if (transform.parent.GetComponent<LevelPoint>() != null)
+            SingleInstance<MapManager>.Instance.currentMap.currentPoint = transform.parent.GetComponent<LevelPoint>();
+        SingleInstance<MapCanvas>.Instance.mapCamera.placeIndicator();
 
         try
         {

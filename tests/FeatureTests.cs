@@ -506,6 +506,31 @@ public class MapLevelPointTests : MetaTest
         Assert.False(locked.LevelPointScene.gameObject.activeSelf);
         Assert.NotSame(locked.LevelProgressData, game.currentLevelPointData);
     }
+
+    /// <summary>
+    /// Level 6 unlocks and its point drops in (LevelPoint.Unlock); the drop lands (the animation's
+    /// OnDrop) with no drop effect set: the point becomes the map's current one and gets the indicator.
+    /// </summary>
+    [Fact]
+    public void AnUnlockedPointsDropWithoutAnEffectMakesItTheCurrentPoint()
+    {
+        var utility = new GameObject("PinballUtility");
+        utility.AddComponent<CameraShakeLanvirel>();
+        utility.AddComponent<PinballUtility>();
+        var camera = new GameObject("MapCamera");
+        camera.AddComponent<Rigidbody>();
+        var mapCamera = camera.AddComponent<MapCamera>();
+        mapCamera.pointerPrefab = new GameObject("Pointer");
+        new GameObject("MapCanvas").AddComponent<MapCanvas>().mapCamera = mapCamera;
+        EngineLoop.RunFrame();
+        LevelPoint point = map.levelPoints.Single(p => p.id == 6);
+
+        point.Unlock();
+        point.LevelPointScene.OnDrop();
+
+        Assert.Same(point, map.currentPoint);
+        Assert.Contains(point.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Pointer"));
+    }
 }
 
 public class ElementHintTests : CombatTest
