@@ -57,8 +57,7 @@ public class SurvivalModePropSpawner : MonoBehaviour
         }
 
         validCoordinatePoints = new List<StageCoordinatePoint>();
-        // spawnedPatterns is never emptied here, so each pattern can be picked at most once for
-        // the lifetime of this spawner.
+        // A pattern is not picked again until every pattern of its mode has been spawned.
         spawnedPatterns = new List<SurvivalModePropPattern>(10);
     }
     List<StageCoordinatePoint> validCoordinatePoints;
@@ -99,6 +98,10 @@ public class SurvivalModePropSpawner : MonoBehaviour
 
         if (patternLength > 0)
         {
+            if (System.Array.TrueForAll(patterns, spawnedPatterns.Contains))
+            {
+                spawnedPatterns.RemoveAll(p => System.Array.IndexOf(patterns, p) >= 0);
+            }
             // pattern_id carries over between calls, so the search continues from where the last
             // call stopped.
             if(pattern_id >= patternLength)

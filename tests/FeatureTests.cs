@@ -595,3 +595,48 @@ public class PrincessCartTests : CombatTest
         Assert.Equal(10, cart.CurrentHP);
     }
 }
+
+public class SurvivalPropTests : CombatTest
+{
+    /// <summary>
+    /// A survival stage (its floor a stage area of open cells) with a prop spawner holding one prop
+    /// pattern (a crate at the floor's centre). Each phase the stage clears the last props and asks
+    /// for new ones: the second request places the pattern again.
+    /// </summary>
+    [Fact]
+    public void APropSpawnerWithEveryPatternUsedPlacesThemAgain()
+    {
+        var utility = SingleInstance<PinballUtility>.Instance;
+        utility.canvas = new GameObject("Canvas").AddComponent<Canvas>();
+        utility.movieMaskPrefab = new GameObject("MovieMask");
+        utility.movieMaskPrefab.SetActive(false);
+        utility.movieMaskPrefab.AddComponent<MovieMaskGroup>();
+        Part<Image>(utility.movieMaskPrefab, "Top");
+        Part<Image>(utility.movieMaskPrefab, "Bottom");
+        var stageObject = new GameObject("Survival stage");
+        stageObject.SetActive(false);
+        var area = Part<StageArea>(stageObject, "Stage area");
+        area.pointList = new List<StageCoordinatePoint>();
+        area.BuildCoordinatesInRunTime();
+        area.Init();
+        area.pointList.ForEach(p => p.isUnlocked = true);
+        stageObject.AddComponent<LevelLogic>().data = ScriptableObject.CreateInstance<LevelLogicData>();
+        stageObject.SetActive(true);
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(battle, new List<LevelLogic> { stageObject.GetComponent<LevelLogic>() });
+        var spawner = Part<SurvivalModePropSpawner>(stageObject, "Prop spawner");
+        var pattern = Part<SurvivalModePropPattern>(spawner.gameObject, "Crates");
+        pattern.preSettings = new List<SurvivalModePropPattern.Settings> { new SurvivalModePropPattern.Settings() };
+        pattern.list = new List<SurvivalModePropPattern.Unit> { new SurvivalModePropPattern.Unit { prefab = new GameObject("Crate") } };
+        EngineLoop.RunFrame();
+
+        for (int phase = 0; phase < 2; phase++)
+        {
+            spawner.Clear();
+            spawner.StartCoroutine(spawner.Spawn());
+            EngineLoop.Run(30);
+        }
+
+        Assert.Single(pattern.GetComponentsInChildren<Transform>(), t => t.name == "Crate(Clone)");
+    }
+}
