@@ -80,8 +80,8 @@ public class SwitchHeroTutorial : TutorialComponent {
         // get the another hero anim
         Vector3 anotherHeroAvatar = new Vector3();
         List<HeroIconPair> heroList = SingleInstance<BattleUILogic>.Instance.heroSequenceUI.getHeroIconPairList();
-        // With fewer than two heroes there is nothing to switch to, so the tutorial completes at
-        // once.
+        // With fewer than two heroes there is nothing to switch to, so the tutorial puts play
+        // back as it was and completes at once.
         if (heroList.Count < 2)
         {
             // there is only one hero
@@ -89,6 +89,11 @@ public class SwitchHeroTutorial : TutorialComponent {
             {
                 Debug.LogError("Only 1 hero");
             }
+            SingleInstance<PinballUtility>.Instance.StopSlowMotion();
+            SingleInstance<BattleUILogic>.Instance.battleButtonReload.forceHidden = false;
+            SingleInstance<InputController>.Instance.canInput = true;
+            SingleInstance<UITutorialScreenMask>.Instance.transform.SetSiblingIndex(tSiblingIndex);
+            SingleInstance<UITutorialScreenMask>.Instance.Hide();
             CompleteTutorial();
             yield break;
         }

@@ -640,3 +640,44 @@ public class SurvivalPropTests : CombatTest
         Assert.Single(pattern.GetComponentsInChildren<Transform>(), t => t.name == "Crate(Clone)");
     }
 }
+
+public class SwitchHeroTutorialTests : BattleTest
+{
+    /// <summary>
+    /// The switch-hero tutorial of a stage reached with one hero (the battle UI's hero list holding
+    /// fewer than two icons): it freezes play, finds nothing to switch to and completes; play,
+    /// input, the reload button and the screen mask are as they were before it.
+    /// </summary>
+    [Fact]
+    public void ASwitchHeroTutorialWithOneHeroLeavesThePlayAsItWas()
+    {
+        new GameObject("InputController").AddComponent<InputController>();
+        var canvas = new GameObject("BattleCanvas");
+        var mask = Part<Image>(canvas, "TutorialScreenMask").gameObject.AddComponent<UITutorialScreenMask>();
+        Child(canvas, "HeroAvatars");
+        var reload = new GameObject("ReloadButton");
+        reload.SetActive(false);
+        var reloadButton = reload.AddComponent<BattleButtonReload>();
+        reloadButton.button = Part<Button>(reload, "Button");
+        reload.SetActive(true);
+        var heroes = new GameObject("HeroSequenceUI");
+        heroes.SetActive(false);
+        var heroSequenceUI = heroes.AddComponent<HeroSequenceUI>();
+        heroSequenceUI.waitingHeroPanel = Child(heroes, "Waiting").transform;
+        heroes.SetActive(true);
+        BattleUILogic ui = SingleInstance<BattleUILogic>.Instance;
+        ui.battleButtonReload = reloadButton;
+        ui.heroSequenceUI = heroSequenceUI;
+        EngineLoop.RunFrame();
+        var tutorial = new GameObject("SwitchHeroTutorial").AddComponent<SwitchHeroTutorial>();
+
+        tutorial.EnterTutorial();
+        RunSeconds(2f);
+
+        Assert.False(battle.inTutorial);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(SingleInstance<InputController>.Instance.canInput);
+        Assert.False(reloadButton.forceHidden);
+        Assert.Equal(0, mask.transform.GetSiblingIndex());
+    }
+}
