@@ -251,13 +251,11 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
                 {
                     fx.transform.localScale = explosionFxPrefab.transform.localScale * explosionScaleMultplier;
                 }
-
-                // Targets are gathered only when an explosion fx prefab is set; without one no
-                // damage or physics is applied.
-                validExplodedTargetNum = CheckAviableTargetsInArea();
-
-                ExecuteExplosionToAllTargets();
             }
+
+            validExplodedTargetNum = CheckAviableTargetsInArea();
+
+            ExecuteExplosionToAllTargets();
 
             // The bomb leaves play right after exploding either way.
             if (useObjectPool)

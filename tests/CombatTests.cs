@@ -1187,3 +1187,37 @@ public class CombatFrostWymnShadowTests : CombatTest
         Assert.Equal(11 + 1, Object.FindObjectsOfType<GenericAmmo>(true).Length - before);
     }
 }
+
+public class CombatBombAndContactTests : CombatTest
+{
+    /// <summary>A bomb whose area query finds the given zombie, as the physics engine would.</summary>
+    class BombBesideZombie : GenericBomb
+    {
+        public Collider zombie;
+
+        public override int CheckAviableTargetsInArea()
+        {
+            heap[0] = zombie;
+            return 1;
+        }
+    }
+
+    [Fact]
+    public void ABombWithoutAnExplosionEffectStillHurtsWhatIsInRange()
+    {
+        var zombie = MakeZombie(health: 500f);
+        var go = new GameObject("Bomb");
+        go.SetActive(false);
+        var bomb = go.AddComponent<BombBesideZombie>();
+        bomb.useObjectPool = false;
+        bomb.hasCameraShake = false;
+        bomb.damageParam = new DamageCalculator.Param { damageMode = DamageMode.fixedValue, baseDamage = 100f, ignoreDefense = true };
+        bomb.zombie = zombie.GetComponent<Collider>();
+        go.SetActive(true);
+        bomb.SetOwner(hero);
+
+        bomb.Explode(0);
+
+        Assert.Equal(400, zombie.CurrentHP);
+    }
+}
