@@ -82,10 +82,11 @@ public class DamagableOnTouch : MonoBehaviour, IHasOwner<Character>
 		}
 
 		// In multiplier mode the damage is rebuilt from the owner's attack damage, which replaces
-		// any value from SetDamage and also resets the element type set just above.
+		// any value from SetDamage; the owner's element type is set on it again.
 		if (damageMode == DamageMode.multiplier && owner != null)
 		{
 			calculatedDamageData = new CalculatedDamageData(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue, Relation.none, false, gameObject);
+			calculatedDamageData.elementType = owner.GetElementType();
 			defaultDamage = calculatedDamageData.damage;
 		}
 	}

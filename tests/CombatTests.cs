@@ -1220,4 +1220,34 @@ public class CombatBombAndContactTests : CombatTest
 
         Assert.Equal(400, zombie.CurrentHP);
     }
+
+    /// <summary>A target that keeps the last hit it took.</summary>
+    class HitTaker : MonoBehaviour, IOnAppyDamage
+    {
+        public CalculatedDamageData last;
+
+        public void OnApplyDamage(CalculatedDamageData damageData, bool showDamageFx = true)
+        {
+            last = damageData;
+        }
+    }
+
+    [Fact]
+    public void TouchDamageInMultiplierModeKeepsItsOwnersElement()
+    {
+        var go = new GameObject("FireWall");
+        var touch = go.AddComponent<DamagableOnTouch>();
+        touch.damageMode = DamagableOnTouch.DamageMode.multiplier;
+        touch.damagableLayerWhenTouching = LayerMask.GetMask("Enemy");
+        touch.SetOwner(hero);
+        var target = new GameObject("Target");
+        target.layer = LayerMask.NameToLayer("Enemy");
+        var collider = target.AddComponent<CapsuleCollider>();
+        var taker = target.AddComponent<HitTaker>();
+
+        go.SendMessage("OnTriggerEnter", collider, SendMessageOptions.RequireReceiver);
+
+        Assert.Equal(Mathf.RoundToInt(hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue), taker.last.damage);
+        Assert.Equal(ElementType.Fire, taker.last.elementType);
+    }
 }
