@@ -54,7 +54,9 @@ public class MillionSwordSubmunition : FlyLogic
 
     public override void OnReachTarget()
     {
-        if (targetTransform != null)
+        // A missing owner ends the flight with no effect, as a missing owner ends the sword's own
+        // shot.
+        if (targetTransform != null && owner != null)
         {
             if (hitFX != null)
                 SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(hitFX, targetTransform.position);

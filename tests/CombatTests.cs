@@ -1221,6 +1221,20 @@ public class CombatBombAndContactTests : CombatTest
         Assert.Equal(400, zombie.CurrentHP);
     }
 
+    [Fact]
+    public void ASwordBounceWithNoOwnerLeavesWhenItArrives()
+    {
+        var zombie = MakeZombie(health: 500f);
+        var bounce = new GameObject("MillionSwordBounce").AddComponent<MillionSwordSubmunition>();
+        bounce.flyTime = 0.5f;
+        bounce.SetTarget(Vector3.zero, zombie.transform);
+
+        EngineLoop.Run(60);
+
+        Assert.True(bounce == null);
+        Assert.Equal(500, zombie.CurrentHP);
+    }
+
     /// <summary>A target that keeps the last hit it took.</summary>
     class HitTaker : MonoBehaviour, IOnAppyDamage
     {
