@@ -220,6 +220,8 @@ public class BattleEffectCursedFire : BattleEffectBurn
         }
 
         WaitForSeconds waitForTick = new WaitForSeconds(0.25f);
+        // Kept here because the spin clears isKicked when it ends, before this loop's last check.
+        bool wasKicked = isKicked;
         // Every 0.25 s, each living zombie within kicked_aoe_radius on the horizontal plane is
         // knocked down and damaged again, for as long as the spin lasts.
         while (isLost && target != null && isActive)
@@ -261,7 +263,7 @@ public class BattleEffectCursedFire : BattleEffectBurn
 
 
         // When the spin ends after a kick, the kicked zombie falls down as well.
-        if (isKicked)
+        if (wasKicked)
         {
             ExecuteEvents.Execute<IFaintable>(target, null, delegate (IFaintable x, BaseEventData y)
             {

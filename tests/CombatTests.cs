@@ -629,6 +629,27 @@ public class CombatEffectTests : CombatTest
     }
 
     [Fact]
+    public void AZombieKickedWhileSpinningInCursedFireFallsDownWhenTheSpinEnds()
+    {
+        var zombie = MakeZombie(health: 5000f);
+        var logic = zombie.gameObject.AddComponent<ZombieLogic>();
+        Resources.Load<GameObject>("Prefabs/Particles/ParticleZombieOnFire_Lvl3").AddComponent<ScaleParticles>();
+        var cursed = (BattleEffectCursedFire)Get(BattleEffectName.cursedFire, 30f, 1f, hero);
+        Apply(zombie, cursed);
+
+        cursed.TriggerLost();
+        cursed.OnKicked();
+        EngineLoop.Run(60);
+        Assert.True(cursed.IsLost);
+        Assert.False(logic.IsFallDown);
+
+        // The kick doubles the two-second spin; the area loop ends on its next quarter-second tick.
+        EngineLoop.Run(4 * 60);
+        Assert.False(cursed.IsLost);
+        Assert.True(logic.IsFallDown);
+    }
+
+    [Fact]
     public void OilSlowsAndLetsMoreFireThroughUntilItIsWashedOff()
     {
         var oiled = MakeZombie(health: 5000f);
