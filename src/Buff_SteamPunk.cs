@@ -14,10 +14,10 @@ public class Buff_SteamPunk : Buff
     private float conversionMul = 0.4f;
 
     [HideInInspector]
-    private AttributeModifier elementAtkModifier;
+    private AttributeModifier elementAtkModifier = new AttributeModifier(1 - 0.4f, AttributeModifierAlgorithmType.LinearMultiplication);
 
     [HideInInspector]
-    private AttributeModifier physicalAtkModifier;
+    private AttributeModifier physicalAtkModifier = new AttributeModifier(0, AttributeModifierAlgorithmType.Addition);
 
     private GameObject gear_prefab;
     private Hero buffOwnerHero;

@@ -1286,3 +1286,25 @@ public class CombatBombAndContactTests : CombatTest
         Assert.Equal(ElementType.Fire, taker.last.elementType);
     }
 }
+
+public class CombatCostumeBuffTests : CombatTest
+{
+    [Fact]
+    public void SteamPunkMovesFortyPercentOfEachHerosElementAttackToAttack()
+    {
+        var buff = ScriptableObject.CreateInstance<Buff_SteamPunk>();
+        float attack = hero.Attribute_Damage.CurrentValue;
+        float element = hero.Attribute_ElementDamage.CurrentValue;
+
+        buff.Run(new GameObject("SteamPunkCostume"));
+        try
+        {
+            Assert.Equal(element * 0.6f, hero.Attribute_ElementDamage.CurrentValue, 3);
+            Assert.Equal(attack + Mathf.RoundToInt(element * 0.4f), hero.Attribute_Damage.CurrentValue, 3);
+        }
+        finally
+        {
+            buff.Stop();
+        }
+    }
+}
