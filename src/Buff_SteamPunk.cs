@@ -19,6 +19,11 @@ public class Buff_SteamPunk : Buff
     [HideInInspector]
     private AttributeModifier physicalAtkModifier = new AttributeModifier(0, AttributeModifierAlgorithmType.Addition);
 
+    /// <summary>
+    /// Each modified hero's own physical modifier, so Stop can take both modifiers off again.
+    /// </summary>
+    private Dictionary<Hero, AttributeModifier> physicalAtkModifiers = new Dictionary<Hero, AttributeModifier>();
+
     private GameObject gear_prefab;
     private Hero buffOwnerHero;
 
@@ -89,6 +94,12 @@ public class Buff_SteamPunk : Buff
     {
         HeroSequence.OnHeroAddedInBattle -= HeroSequence_OnHeroAddedInBattle;
         HeroSpellCaster.OnHeroCastSkillBegin -= HeroSpellCaster_OnHeroCastSkillBegin;
+        foreach (var pair in physicalAtkModifiers)
+        {
+            pair.Key.Attribute_ElementDamage.RemoveModifier(this.elementAtkModifier);
+            pair.Key.Attribute_Damage.RemoveModifier(pair.Value);
+        }
+        physicalAtkModifiers.Clear();
     }
 
     private void AddModifier(Hero hero)
@@ -102,11 +113,12 @@ public class Buff_SteamPunk : Buff
         // changes to elemental attack do not update it.
         var physicalAttackValue = Mathf.RoundToInt(elementalAttackValue * this.conversionMul);
 
-        // One shared modifier field is rewritten for each hero before being added.
-        this.physicalAtkModifier.value = physicalAttackValue;
+        // Each hero gets its own physical modifier, as the value differs from hero to hero.
+        var physicalAtkModifier = new AttributeModifier(physicalAttackValue, this.physicalAtkModifier.algorithmType);
+        physicalAtkModifiers[hero] = physicalAtkModifier;
 
         elementalAttributeCounter.AddModifier(this.elementAtkModifier);
-        physicalAttributeCounter.AddModifier(this.physicalAtkModifier);
+        physicalAttributeCounter.AddModifier(physicalAtkModifier);
 
         if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.GAMEPLAY, DebugLogUtility.Degree.LOW))
         {

@@ -1289,22 +1289,40 @@ public class CombatBombAndContactTests : CombatTest
 
 public class CombatCostumeBuffTests : CombatTest
 {
+    /// <summary>
+    /// Each hero moves 40 percent of its own element attack to attack while the buff runs, and
+    /// gets both back when it stops; a second run converts once again.
+    /// </summary>
     [Fact]
-    public void SteamPunkMovesFortyPercentOfEachHerosElementAttackToAttack()
+    public void SteamPunkMovesFortyPercentOfEachHerosElementAttackToAttackUntilItStops()
     {
+        var second = new Hero("Second");
+        second.LoadData(new HeroData { id = 10002, name = "Second", star = 1, element = ElementType.Water });
+        second.Attribute_ElementDamage.AddModifier(new AttributeModifier(100f, AttributeModifierAlgorithmType.Equal));
+        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(second);
         var buff = ScriptableObject.CreateInstance<Buff_SteamPunk>();
         float attack = hero.Attribute_Damage.CurrentValue;
         float element = hero.Attribute_ElementDamage.CurrentValue;
+        float secondAttack = second.Attribute_Damage.CurrentValue;
 
-        buff.Run(new GameObject("SteamPunkCostume"));
-        try
+        for (int run = 0; run < 2; run++)
         {
-            Assert.Equal(element * 0.6f, hero.Attribute_ElementDamage.CurrentValue, 3);
-            Assert.Equal(attack + Mathf.RoundToInt(element * 0.4f), hero.Attribute_Damage.CurrentValue, 3);
-        }
-        finally
-        {
-            buff.Stop();
+            buff.Run(new GameObject("SteamPunkCostume"));
+            try
+            {
+                Assert.Equal(element * 0.6f, hero.Attribute_ElementDamage.CurrentValue, 3);
+                Assert.Equal(attack + Mathf.RoundToInt(element * 0.4f), hero.Attribute_Damage.CurrentValue, 3);
+                Assert.Equal(60f, second.Attribute_ElementDamage.CurrentValue, 3);
+                Assert.Equal(secondAttack + 40f, second.Attribute_Damage.CurrentValue, 3);
+            }
+            finally
+            {
+                buff.Stop();
+            }
+            Assert.Equal(element, hero.Attribute_ElementDamage.CurrentValue, 3);
+            Assert.Equal(attack, hero.Attribute_Damage.CurrentValue, 3);
+            Assert.Equal(100f, second.Attribute_ElementDamage.CurrentValue, 3);
+            Assert.Equal(secondAttack, second.Attribute_Damage.CurrentValue, 3);
         }
     }
 }
