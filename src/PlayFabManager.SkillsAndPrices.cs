@@ -844,8 +844,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
 
     public void registerWithGuestPlayfab(string username)
     {
-        // Every guest account is registered with the same default_Password and an empty email.
-        string thePass = default_Password;
+        // Each guest account gets its own random password (kept as the saved password for later
+        // logins) and an empty email.
+        string thePass = Guid.NewGuid().ToString("N");
 
         registerWithPlayfab(username, thePass, string.Empty);
     }

@@ -167,6 +167,27 @@ public class BackendAccountTests : BackendTest
         Assert.True(playFab.isLoggedIn);
         Assert.Equal("Hero", player.metaInfo.savedDisplayName);
     }
+
+    [Fact]
+    public void EachGuestIsRegisteredWithItsOwnPasswordAndLogsInWithTheSavedOne()
+    {
+        PlayFabBackend.SetTitleData("version", Application.version);
+        var ids = new List<string>();
+        var passwords = new List<string>();
+        foreach (string guest in new[] { "guest1", "guest2" })
+        {
+            playFab.registerWithGuestPlayfab(guest);
+            EngineLoop.Run(2); // the registration's answer, then that of the login it makes
+            Assert.Equal(player.metaInfo.savedID, PlayFabBackend.LoggedInPlayFabId);
+            ids.Add(player.metaInfo.savedID);
+            passwords.Add(player.metaInfo.savedPassword);
+        }
+
+        Assert.NotEqual(passwords[0], passwords[1]);
+        playFab.LoginWithPlayfab("guest1", passwords[0]);
+        EngineLoop.RunFrame();
+        Assert.Equal(ids[0], PlayFabBackend.LoggedInPlayFabId);
+    }
 }
 
 public class BackendCouponTests : BackendTest
