@@ -421,7 +421,11 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
     public void updatePlayerTeam()
     {
         // Prepare the power level data
-        int[] powerLevels = new int[Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupSequence.Length];
+        PlayerSave.UpgradeData upData = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData;
+        int[] powerLevels = new int[upData.powerupSequence.Length];
+        for (int i = 0; i < powerLevels.Length; i++)
+            if (upData.powerupSequence[i] >= 0 && upData.powerupSequence[i] < upData.powerupsSaveData.Count)
+                powerLevels[i] = upData.powerupsSaveData[upData.powerupSequence[i]].level;
         
         // Prepare new team request
         UpdateUserDataRequest request = new UpdateUserDataRequest()

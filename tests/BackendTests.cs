@@ -188,6 +188,23 @@ public class BackendAccountTests : BackendTest
         EngineLoop.RunFrame();
         Assert.Equal(ids[0], PlayFabBackend.LoggedInPlayFabId);
     }
+
+    [Fact]
+    public void ThePublicTeamCarriesThePowerLevelOfEachHerosPowerup()
+    {
+        var upData = player.currentSave.upData;
+        upData.powerupsSaveData.Add(new PowerupMetaData(PowerUp.Genre.satellite, 1, 2));
+        upData.powerupsSaveData.Add(new PowerupMetaData(PowerUp.Genre.tail, 1, 3));
+        upData.powerupSequence = new[] { 1, -1, 0 };
+
+        playFab.updatePlayerTeam();
+        EngineLoop.RunFrame();
+
+        string levels = null;
+        PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => levels = r.Data["pTeam_PowerLevels"].Value, e => { });
+        EngineLoop.RunFrame();
+        Assert.Equal("[3,0,2]", levels);
+    }
 }
 
 public class BackendCouponTests : BackendTest
