@@ -218,12 +218,12 @@ public partial class PlayFabManager : Singleton<PlayFabManager> {
 		return wasNullified;
 	}
 
-	public int CreatedTimeInSeconds {
+	public long CreatedTimeInSeconds {
 		get {
 			if (combinedPlayerInfo != null && combinedPlayerInfo.AccountInfo != null) {
-				// Seconds since 1900-01-01, not the Unix epoch; a count beyond int range overflows
-				// the cast. Returns 0 when account info has not been received.
-				return (int)combinedPlayerInfo.AccountInfo.Created.Subtract(new DateTime(1900, 1, 1)).TotalSeconds;
+				// Seconds since 1900-01-01, not the Unix epoch (a count past int range, hence long).
+				// Returns 0 when account info has not been received.
+				return (long)combinedPlayerInfo.AccountInfo.Created.Subtract(new DateTime(1900, 1, 1)).TotalSeconds;
 			}
 			return 0;
 		}

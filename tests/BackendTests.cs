@@ -205,6 +205,15 @@ public class BackendAccountTests : BackendTest
         EngineLoop.RunFrame();
         Assert.Equal("[3,0,2]", levels);
     }
+
+    [Fact]
+    public void TheAccountsCreationTimeIsCountedInSecondsSince1900()
+    {
+        LogInThroughTheGame();
+
+        long expected = (long)(DateTime.UtcNow - new DateTime(1900, 1, 1)).TotalSeconds;
+        Assert.InRange(playFab.CreatedTimeInSeconds, expected - 60, expected);
+    }
 }
 
 public class BackendCouponTests : BackendTest
