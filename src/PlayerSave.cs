@@ -140,12 +140,18 @@ public class PlayerSave
     }
 
     /// <summary>
-    /// Adds time to totalTime only and appends nothing to playTimeRecord. When the list holds more
-    /// than 10 entries, the first ten are removed; with 11 entries only the last one remains.
+    /// Adds time to totalTime and to today's entry of playTimeRecord (appended when the last entry
+    /// is of another day). When the list holds more than 10 entries, the first ten are removed;
+    /// with 11 entries only the last one remains.
     /// </summary>
     public void AddPlayTimeRecord(int time)
     {
         basicData.totalTime += time;
+        string today = DateTime.Now.ToString("yyyy-MM-dd");
+        if (basicData.playTimeRecord.Count > 0 && basicData.playTimeRecord[basicData.playTimeRecord.Count - 1].date == today)
+            basicData.playTimeRecord[basicData.playTimeRecord.Count - 1].playTime += time;
+        else
+            basicData.playTimeRecord.Add(new PlayTimeRecord { date = today, playTime = time });
         if (basicData.playTimeRecord.Count > 10) {
             basicData.playTimeRecord.RemoveRange(0, 10);
         }

@@ -117,6 +117,27 @@ public class BackendSessionTests : BackendTest
         Assert.Contains(AndroidNotifications.Scheduled.Values, n => n.delayMilliseconds == expected);
     }
 
+    [Fact]
+    public void QuittingOnTheMapRecordsTheSessionsPlayTimeInTheSave()
+    {
+        LogInThroughTheGame();
+        game.LoadAsset("quest", QuestDatabase.path);
+        Singleton<QuestPool>.Instance.Init();
+        GlobalGameController.initialized = true;
+        GlobalGameController.currentScene = GlobalGameController.mapScene;
+        game.startGameTime = 0;
+        EngineLoop.Run(90 * 60);
+
+        // The engine's quit message, without ending the world the other tests share.
+        typeof(GlobalGameController).GetMethod("OnApplicationQuit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
+        GlobalGameController.currentScene = GlobalGameController.menuScene;
+
+        PlayTimeRecord record = Assert.Single(player.currentSave.basicData.playTimeRecord);
+        Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), record.date);
+        Assert.Equal(player.currentSave.basicData.totalTime, record.playTime);
+        Assert.InRange(record.playTime, 90, 92);
+    }
+
     /// <summary>The ark panel's news dot (with its number, as its prefab holds it) after the login's news fetch.</summary>
     [Fact]
     public void TheNewsDotCountsThePublishedNewsNotYetRead()
