@@ -141,8 +141,7 @@ public class PlayerSave
 
     /// <summary>
     /// Adds time to totalTime and to today's entry of playTimeRecord (appended when the last entry
-    /// is of another day). When the list holds more than 10 entries, the first ten are removed;
-    /// with 11 entries only the last one remains.
+    /// is of another day). The list keeps the last 10 entries.
     /// </summary>
     public void AddPlayTimeRecord(int time)
     {
@@ -153,7 +152,7 @@ public class PlayerSave
         else
             basicData.playTimeRecord.Add(new PlayTimeRecord { date = today, playTime = time });
         if (basicData.playTimeRecord.Count > 10) {
-            basicData.playTimeRecord.RemoveRange(0, 10);
+            basicData.playTimeRecord.RemoveRange(0, basicData.playTimeRecord.Count - 10);
         }
     }
 

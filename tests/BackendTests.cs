@@ -138,6 +138,20 @@ public class BackendSessionTests : BackendTest
         Assert.InRange(record.playTime, 90, 92);
     }
 
+    [Fact]
+    public void ANewDaysPlayTimeDropsOnlyTheOldestOfTenRecordedDays()
+    {
+        var records = player.currentSave.basicData.playTimeRecord;
+        for (int day = 1; day <= 10; day++)
+            records.Add(new PlayTimeRecord { date = "2020-01-" + day.ToString("00"), playTime = day });
+
+        player.currentSave.AddPlayTimeRecord(60);
+
+        Assert.Equal(10, records.Count);
+        Assert.Equal("2020-01-02", records[0].date);
+        Assert.Equal(60, records[9].playTime);
+    }
+
     /// <summary>The ark panel's news dot (with its number, as its prefab holds it) after the login's news fetch.</summary>
     [Fact]
     public void TheNewsDotCountsThePublishedNewsNotYetRead()
