@@ -50,6 +50,7 @@ public class QuestMetaData
             if (qmd.dataType == QuestClassification.questComplete && quest is questCompleteQuest)
             {
                 questCompleteQuest qq = quest as questCompleteQuest;
+                qq.setQuestList(((questCompleteQuestMetaData)qmd).remainingQuests);
             }
             if (qmd.dataType == QuestClassification.collect && quest is collectQuest)
             {
@@ -138,6 +139,8 @@ public class levelCompleteQuestMetaData: QuestMetaData
 [Serializable]
 public class questCompleteQuestMetaData : QuestMetaData
 {
+    public List<string> remainingQuests;
+
     public questCompleteQuestMetaData()
     {
     }
@@ -147,6 +150,7 @@ public class questCompleteQuestMetaData : QuestMetaData
         id = ID;
         dataType = DataType;
         questState = QuestState;
+        remainingQuests = RemainingQuests;
     }
 }
 

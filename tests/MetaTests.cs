@@ -423,6 +423,22 @@ public class MetaQuestTests : MetaTest
         Assert.Equal(1, reloaded.getQuestWithID(LevelQuest).getProgressInteger());
         Assert.Equal(Quest.QuestState.complete, reloaded.getQuestWithID("quest_daily_ball_1A").getQuestState());
     }
+
+    [Fact]
+    public void AQuestCompleteQuestsRemainingQuestsAreKeptInItsMetaData()
+    {
+        var quests = new List<string> { LevelQuest, NextQuest };
+        var quest = new questCompleteQuest(quests) { questID = "quest_achievement_quest_1A" };
+        quest.Advance(LevelQuest);
+
+        var xml = new System.Xml.Serialization.XmlSerializer(typeof(QuestMetaData));
+        var text = new System.IO.StringWriter();
+        xml.Serialize(text, quest.createMetaData());
+        var loaded = new questCompleteQuest(quests) { questID = quest.questID };
+        QuestMetaData.loadQuest((QuestMetaData)xml.Deserialize(new System.IO.StringReader(text.ToString())), loaded);
+
+        Assert.Equal("1 Remaining", loaded.getProgress());
+    }
 }
 
 /// <summary>A meta test that goes into the battle scene.</summary>
