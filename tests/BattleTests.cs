@@ -738,9 +738,7 @@ public class BattleHeroTests : CombatTest
     [Fact]
     public void BoostAttacksExtraForTheEquippedHeroStaysOffTheOtherHeroes()
     {
-        var second = new Hero("Second");
-        second.LoadData(new HeroData { id = 10002, name = "Second", star = 1, element = ElementType.Water });
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(second);
+        var second = AddSecondHero();
         CustomAttribute equipped = hero.GetAttribute(CharacterAttributeName.Attack);
         CustomAttribute other = second.GetAttribute(CharacterAttributeName.Attack);
         int equippedBefore = equipped.CurrentIntValue, otherBefore = other.CurrentIntValue;

@@ -66,6 +66,15 @@ public abstract class CombatTest : GameTest
         return hero;
     }
 
+    /// <summary>A second, water hero with no stats of its own, added to the player's sequence.</summary>
+    protected static Hero AddSecondHero()
+    {
+        var second = new Hero("Second");
+        second.LoadData(new HeroData { id = 10002, name = "Second", star = 1, element = ElementType.Water });
+        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(second);
+        return second;
+    }
+
     protected static Zombie MakeZombieCharacter(float health = 500f, float defense = 0f, ElementType element = ElementType.None)
     {
         var data = new ZombieData
@@ -475,9 +484,7 @@ public class CombatAttributeTests : CombatTest
     [Fact]
     public void LowCritChallengeLowersTheCurrentHerosOwnCritChanceEachTickDownToZero()
     {
-        var second = new Hero("Second");
-        second.LoadData(new HeroData { id = 10002, name = "Second", star = 1, element = ElementType.Water });
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(second);
+        var second = AddSecondHero();
         var firstCrit = hero.GetAttribute(CharacterAttributeName.CritChance);
         var secondCrit = second.GetAttribute(CharacterAttributeName.CritChance);
         firstCrit.AddModifier(new AttributeModifier(0.015f, AttributeModifierAlgorithmType.Equal));
@@ -1296,10 +1303,8 @@ public class CombatCostumeBuffTests : CombatTest
     [Fact]
     public void SteamPunkMovesFortyPercentOfEachHerosElementAttackToAttackUntilItStops()
     {
-        var second = new Hero("Second");
-        second.LoadData(new HeroData { id = 10002, name = "Second", star = 1, element = ElementType.Water });
+        var second = AddSecondHero();
         second.Attribute_ElementDamage.AddModifier(new AttributeModifier(100f, AttributeModifierAlgorithmType.Equal));
-        Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.AddHero(second);
         var buff = ScriptableObject.CreateInstance<Buff_SteamPunk>();
         float attack = hero.Attribute_Damage.CurrentValue;
         float element = hero.Attribute_ElementDamage.CurrentValue;
