@@ -190,7 +190,7 @@ public static class SpecialWeeks
     public static string GetRewardInfoOfSpecialWeek(string key)
     {
         // Make sure that global game controller is initialized.
-        if (!GlobalGameController.initialized && Singleton<PlayFabManager>.Instance.playfabTitleData == null)
+        if (!GlobalGameController.initialized || Singleton<PlayFabManager>.Instance.playfabTitleData == null)
         {
             if (DebugLogUtility.CanDisplayLog(DebugLogUtility.LogGenre.SYSTEM, DebugLogUtility.Degree.MEDIUM))
             {

@@ -700,6 +700,15 @@ public class MetaActivityTests : MetaBattleTest
 
         Assert.Equal(gold, player.collectedCoins);
     }
+
+    [Fact]
+    public void ASpecialWeeksRewardInfoIsNullWhileTheTitleDataIsNotLoaded()
+    {
+        GlobalGameController.initialized = true;
+        playFab.playfabTitleData = null;
+
+        Assert.Null(SpecialWeeks.GetRewardInfoOfSpecialWeek("Halloween"));
+    }
 }
 
 public class MetaLoginRewardTests : MetaTest
