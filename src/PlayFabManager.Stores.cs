@@ -609,9 +609,9 @@ public partial class PlayFabManager : Singleton<PlayFabManager>
                     ) {
                         // 只處理還沒擁有的英雄，不然會當機 (requestId 為 0 表示英雄都收集完畢了)
                         var heroMetaData = new HeroMetaData(requestId, 1);
+                        Hero newHero = player.AddHero(heroMetaData);
                         if (showUI)
                         {
-                            Hero newHero = player.AddHero(heroMetaData);
                             if (newHero != null)
                             {
                                 // Get string id
