@@ -74,10 +74,10 @@ public class LevelChallengeZombieLifeRegenerate : LevelChallengeMod
                 {
                     multi = 0.5f;
                 }
-                // This single modifier is shared by every zombie, and setting its value here
-                // changes it for all zombies already holding it. Example: 0.3 × 1 × 200 HP = 60.
-                lifeRegenModifier.value = Mathf.RoundToInt(currentLifeRegenMultiplier * multi * health.MaxHP);
-                zombie.ZombieInstance.GetAttribute(CharacterAttributeName.LifeRegeneration).AddModifier(lifeRegenModifier);
+                // Each zombie gets its own modifier, so a later zombie's value does not change the
+                // regen of zombies already holding one. Example: 0.3 × 1 × 200 HP = 60.
+                AttributeModifier regen = new AttributeModifier(Mathf.RoundToInt(currentLifeRegenMultiplier * multi * health.MaxHP), lifeRegenModifier.algorithmType);
+                zombie.ZombieInstance.GetAttribute(CharacterAttributeName.LifeRegeneration).AddModifier(regen);
             }
         }
     }
