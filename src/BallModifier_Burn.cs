@@ -24,14 +24,23 @@ public class BallModifier_Burn : BallModifier
 	protected float BurnEffectDuration => burnEffect_baseDuration + (level - 1) * burnEffect_durationIncrement;
 	protected BattleEffect.BasicParam burnEffect_param;
 	protected EffectableObjectColorMod colorMod;
+	public override int Level
+	{
+		get { return base.Level; }
+		set
+		{
+			base.Level = value;
+			burnEffect_param.duration = BurnEffectDuration;
+		}
+	}
 	protected override void Awake()
 	{
 		base.Awake();
 
 		colorMod = new EffectableObjectColorMod("ballModIgnite", true, Color.white, true, fireBallTintColor);
 		Singleton<BattleEffectPool>.Instance.AddPooledList(BattleEffectName.burn, 30);
-		// The duration is read once here, so a level change after Awake does not update it; level
-		// 3 gives 5 + 2 * 1.5 = 8 seconds.
+		// The duration is set here and again by the Level setter, so a level change after Awake
+		// updates it; level 3 gives 5 + 2 * 1.5 = 8 seconds.
 		burnEffect_param.duration = BurnEffectDuration;
 		burnEffect_param.initDegree = 1;
 	}

@@ -46,6 +46,7 @@ public class BallModifier_CursedFire : BallModifier_Burn
             // Level is clamped here instead of through the base setter, so the interval is worked
             // out from the clamped value.
             level = Mathf.Clamp(value, minLevel, MaxLevel);
+            burnEffect_param.duration = BurnEffectDuration;
 
             // The reduction is negative, so the interval shrinks per level down to the floor:
             // level 1 is 6, level 4 is 4.5, level 5 and up stays at 4.

@@ -636,6 +636,24 @@ public class CombatEffectTests : CombatTest
     }
 
     [Fact]
+    public void AFireBallRaisedToLevelThreeAfterItWakesBurnsTheZombieItHitsForEightSeconds()
+    {
+        var zombie = MakeZombie(health: 5000f);
+        MakeZombie();
+        var ball = MakeBall();
+        var ignite = Part<BallModifier_Ignite>(ball.gameObject, "IgniteModifier");
+        ignite.hitLayer = GlobalSettings.enemyLayer;
+        ignite.SetOwner(hero);
+        // As the skill pool makes it: the level is set once the modifier is awake.
+        ignite.Level = 3;
+        ball.m_Modifier = ignite;
+
+        Hit(ball, zombie);
+
+        Assert.Equal(5f + 2 * 1.5f, zombie.GetComponent<EffectableObject>().GetEffect(BattleEffectName.burn).Duration);
+    }
+
+    [Fact]
     public void AZombieKickedWhileSpinningInCursedFireFallsDownWhenTheSpinEnds()
     {
         var zombie = MakeZombie(health: 5000f);
