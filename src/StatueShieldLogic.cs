@@ -145,9 +145,9 @@ public class StatueShieldLogic: MonoBehaviour, IBallHit, IElemental
                 fx_ready.Stop();
             }
 
-            // Unlike the death path, the research duration bonus is not added here, so a
-            // ball-triggered pulse lasts duration * ticksPerSecond ticks.
-            counter = duration * ticksPerSecond;
+            // As on the death path, the research duration bonus is added here, so a
+            // ball-triggered pulse lasts (duration + durationBonus) * ticksPerSecond ticks.
+            counter = (duration + durationBonus) * ticksPerSecond;
             if (ticksPerSecond <= 0)
                 ticksPerSecond = 1;
             if (appliesShake)

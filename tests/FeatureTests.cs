@@ -171,6 +171,47 @@ public class ResearchTests : MetaTest
             System.Globalization.CultureInfo.CurrentCulture = culture;
         }
     }
+
+    /// <summary>
+    /// A statue that one ball hit triggers, its pulse 1 s at one tick a second, with its duration
+    /// upgrade (+2 s) researched. Its shield is back after 1 s but the pulse ticks 3 times, so a
+    /// ball hit at 1.5 s is ignored; one at 2.5 s, the pulse over, triggers it again. Each trigger
+    /// counts towards the statue's research.
+    /// </summary>
+    [Fact]
+    public void AStatuesResearchedDurationLengthensTheBallTriggeredPulse()
+    {
+        var statueResearch = new ResearchData { id = "StatueShield", rType = researchType.prop_statue_shield, isAvailable = true,
+            upgradeList = new[] { new ConditionUpgrade { needed = 20, paramEnum = upgradeType.statue_shield_duration, paramValue = "2", name = "statue_shield_duration" } } };
+        var table = new StringWriter();
+        new XmlSerializer(typeof(ResearchDatabase)).Serialize(table, new ResearchDatabase { pool = { statueResearch } });
+        game.m_Configuration.files["research"] = table.ToString();
+        Singleton<ResearchPool>.Instance.Init();
+        researchMetaData save = player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_statue_shield);
+        save.cardLevel = 1;
+        player.currentSave.tutorialData.hasGalleryKey = true;
+        var statueObject = new GameObject("StatueShield");
+        statueObject.SetActive(false);
+        statueObject.AddComponent<PropChangeColorLogic>();
+        var statue = statueObject.AddComponent<StatueShieldLogic>();
+        statue.hitsNeededToTrigger = 1;
+        statue.duration = 1;
+        statue.shieldTransform = Child(statueObject, "Shield").transform;
+        statue.shieldAnimationLowPoint = Child(statueObject, "Low").transform;
+        statue.shieldAnimationHighPoint = Child(statueObject, "High").transform;
+        statue.fx_ready = Part<ParticleSystem>(statueObject, "Ready");
+        statueObject.SetActive(true);
+        var ball = new GameObject("Ball").AddComponent<SphereCollider>();
+        EngineLoop.RunFrame();
+
+        statue.OnBallHit(ball, statue.transform.position);
+        EngineLoop.Run(90);
+        statue.OnBallHit(ball, statue.transform.position);
+        Assert.Equal(1, save.rAmount);
+        EngineLoop.Run(60);
+        statue.OnBallHit(ball, statue.transform.position);
+        Assert.Equal(2, save.rAmount);
+    }
 }
 
 public class SettingsTests : UiTest
