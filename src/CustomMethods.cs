@@ -498,11 +498,12 @@ public static class CustomMethods
             return default(T);
         }
 
-        // Makes list.Count random draws with repetition, not a scan of every element, so a
-        // matching item can be missed and default(T) is returned.
-        for (int i = list.Count; i > 0; i--)
+        // Starts at a random index and checks every element once, wrapping around, so a match is
+        // always found if the list holds one.
+        int start = UnityEngine.Random.Range(0, list.Count);
+        for (int i = 0; i < list.Count; i++)
         {
-            T result = list[UnityEngine.Random.Range(0, list.Count)];
+            T result = list[(start + i) % list.Count];
             if (match(result))
             {
                 return result;

@@ -1349,3 +1349,33 @@ public class CombatCostumeBuffTests : CombatTest
         }
     }
 }
+
+public class CombatRehitBackstabTests : CombatTest
+{
+    /// <summary>
+    /// With the marked zombie and one other alive, every backstab strike, which leaves out the
+    /// marked one, lands on the other zombie and counts a combo.
+    /// </summary>
+    [Fact]
+    public void EveryBackstabStrikeLandsOnTheOneOtherZombie()
+    {
+        var marked = MakeZombie(health: 100000f);
+        var other = MakeZombie(health: 100000f);
+        var ball = MakeBall();
+        var rehit = Part<BallModifier_Rehit>(ball.gameObject, "RehitModifier");
+        rehit.SkillMeta = new SkillMetaData(new SkillMetaData.SerializedData { id = "BallModifier_Rehit", maxLevel = 10 });
+        rehit.Level = 10;
+        rehit.backstab_amount = 50;
+        rehit.SetOwner(hero);
+        ball.m_Modifier = rehit;
+
+        // The first hit marks the zombie; the ninth, with eight hits on the mark counted, starts the backstab.
+        for (int i = 0; i < 9; i++)
+            Hit(ball, marked);
+        int comboBefore = battle.comboManager.CurrentCombo;
+        EngineLoop.Run(8 * 60);
+
+        Assert.Equal(comboBefore + 50, battle.comboManager.CurrentCombo);
+        Assert.True(other.CurrentHP < 100000);
+    }
+}
