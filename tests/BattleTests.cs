@@ -138,14 +138,14 @@ public abstract class BattleTest : GameTest
     }
 
     /// <summary>A zombie spawned on the current stage.</summary>
-    protected GameObject SpawnZombie(int score = 0, float health = 0f)
+    protected GameObject SpawnZombie(int score = 0)
     {
         var go = new GameObject("Male") { layer = LayerMask.NameToLayer("Enemy") };
         go.AddComponent<Rigidbody>();
         go.AddComponent<BoxCollider>();
         go.AddComponent<EffectableObject>();
         var zombie = new Zombie("Male");
-        zombie.LoadData(new ZombieData { name = "Male", score = score, Health = health });
+        zombie.LoadData(new ZombieData { name = "Male", score = score });
         go.AddComponent<DamagableZombieLogic>().SetClassInstance(zombie);
         battle.CurrentStage.AddZombie(go);
         return go;
@@ -443,35 +443,6 @@ public class BattleChallengeTests : BattleTest
             ExecuteEvents.Execute<IBallHit>(zombie, null, (x, y) => x.OnBallHit(null, zombie.transform.position));
         Hit(zombie, 30);
         Assert.Equal(70, health.CurrentHP);
-    }
-
-    /// <summary>
-    /// Regen is a quarter of the max HP the challenge leaves (85% of 400 = 340, so 85), and a
-    /// tougher zombie activated after it does not change that. The global zombie modifiers are
-    /// the plain ones Initalize leaves for a level with no extra zombie strength.
-    /// </summary>
-    [Fact]
-    public void LifeRegenChallengeKeepsEachZombiesOwnRegen()
-    {
-        foreach (string field in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod", "globalZombieAttackIntervalMod" })
-            typeof(BattleController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(battle, new AttributeModifier(1f, AttributeModifierAlgorithmType.LinearMultiplication) { level = 1 });
-        LevelChallenge challenge = TrackChallenge(LevelChallenge.Type.zombieLifeRegenerate);
-        ZombieLogic Activate(float health)
-        {
-            GameObject go = SpawnZombie(health: health);
-            var logic = go.AddComponent<ZombieLogic>();
-            logic.tier_2_objects = logic.tier_3_objects = new GameObject[0];
-            logic.SetClassInstance(go.GetComponent<DamagableZombieLogic>().GetClassInstance());
-            logic.SetActive(true);
-            return logic;
-        }
-
-        ZombieLogic first = Activate(400f);
-        Activate(1000f);
-
-        Assert.Equal(85, first.ZombieInstance.GetAttribute(CharacterAttributeName.LifeRegeneration).CurrentIntValue);
-        challenge.StopTracking();
     }
 
     [Fact]

@@ -113,6 +113,27 @@ public abstract class CombatTest : GameTest
     }
 
     /// <summary>
+    /// The battle's global zombie modifiers as Initalize sets them: health times hpMod, the others
+    /// plain.
+    /// </summary>
+    protected void SetGlobalZombieMods(float hpMod = 1f)
+    {
+        foreach (string field in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod", "globalZombieAttackIntervalMod" })
+            typeof(BattleController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(battle, new AttributeModifier(field == "globalZombieHpMod" ? hpMod : 1f, AttributeModifierAlgorithmType.LinearMultiplication) { level = 1 });
+    }
+
+    /// <summary>The zombie's ZombieLogic, as its prefab holds it, activated as the pool does.</summary>
+    protected static ZombieLogic ActivateZombie(DamagableZombieLogic damagable)
+    {
+        var logic = damagable.gameObject.AddComponent<ZombieLogic>();
+        logic.tier_2_objects = logic.tier_3_objects = new GameObject[0];
+        logic.SetClassInstance(damagable.GetClassInstance());
+        logic.SetActive(true);
+        return logic;
+    }
+
+    /// <summary>
     /// A main ball on the ground owned by the hero, as the pinball pool hands it out.
     /// </summary>
     protected PinballGameLogic MakeBall()
@@ -443,18 +464,12 @@ public class CombatAttributeTests : CombatTest
     [Fact]
     public void EachZombieTakesTheGlobalBonusScaledByItsOwnTierBuffOnce()
     {
-        foreach (string field in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod", "globalZombieAttackIntervalMod" })
-            typeof(BattleController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(battle, new AttributeModifier(field == "globalZombieHpMod" ? 3f : 1f, AttributeModifierAlgorithmType.LinearMultiplication) { level = 1 });
+        SetGlobalZombieMods(3f);
         ZombieLogic Activate(int buff)
         {
             DamagableZombieLogic damagable = MakeZombie(health: 100f);
             ((Zombie)damagable.GetClassInstance()).BaseData.globalBuffMultiplierArrays = new[] { buff };
-            var logic = damagable.gameObject.AddComponent<ZombieLogic>();
-            logic.tier_2_objects = logic.tier_3_objects = new GameObject[0];
-            logic.SetClassInstance(damagable.GetClassInstance());
-            logic.SetActive(true);
-            return logic;
+            return ActivateZombie(damagable);
         }
 
         var strong = Activate(150);
@@ -464,6 +479,24 @@ public class CombatAttributeTests : CombatTest
         Assert.Equal(400f, strong.GetClassInstance().GetAttribute(CharacterAttributeName.Health).CurrentValue, 3);
         Assert.Equal(200f, weak.GetClassInstance().GetAttribute(CharacterAttributeName.Health).CurrentValue, 3);
         Assert.Equal(3f, battle.GlobalZombieHpMod.value);
+    }
+
+    /// <summary>
+    /// Regen is a quarter of the max HP the challenge leaves (85% of 400 = 340, so 85), and a
+    /// tougher zombie activated after it does not change that.
+    /// </summary>
+    [Fact]
+    public void LifeRegenChallengeKeepsEachZombiesOwnRegen()
+    {
+        SetGlobalZombieMods();
+        LevelChallenge challenge = LevelChallenge.GetChallengeInstance(new LevelChallengeData(LevelChallenge.Type.zombieLifeRegenerate));
+        challenge.StartTracking();
+
+        ZombieLogic first = ActivateZombie(MakeZombie(health: 400f));
+        ActivateZombie(MakeZombie(health: 1000f));
+
+        Assert.Equal(85, first.ZombieInstance.GetAttribute(CharacterAttributeName.LifeRegeneration).CurrentIntValue);
+        challenge.StopTracking();
     }
 
     [Fact]
